@@ -1,0 +1,6 @@
+using Source.Core.WebServices.Data;
+
+
+namespace SYBEVAN.WebServices.Data
+{
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+
+namespace Source.Core.WebServices.Data
+{
+    /// <summary>
+    /// Catalogue entry for a jet trail.
+    /// </summary>
+    public sealed class JetTrailData : BaseData
+    {
+        [JsonProperty("jet_id")]
+        public int JetID { get; set; }
+
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("rarity_id")]
+        public int RarityID { get; set; }
+
+        [JsonProperty("store_bundle_id")]
+        public int BundleID { get; set; }
+
+        [JsonProperty("is_enabled")]
+        public bool IsEnabled { get; set; }
+
+        [JsonProperty("game_version")]
+        public int GameVersion { get; set; }
+    }
+}

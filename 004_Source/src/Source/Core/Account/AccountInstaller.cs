@@ -1,0 +1,19 @@
+using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.DependencyInjection.Installers;
+
+namespace Source.Core.Account
+{
+    public class AccountInstaller : MonoInstaller
+    {
+        #region Public Methods
+        public override void InstallBindings(IContainer container)
+        {
+            // One shared AccountService for the container, so login state and pending callbacks
+            // are held in a single place.
+            container
+                .Bind<AccountService>()
+                .AsSingle<AccountService>();
+        }
+        #endregion
+    }
+}

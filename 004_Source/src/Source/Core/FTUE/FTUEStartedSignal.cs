@@ -1,0 +1,11 @@
+using SYBEVAN.DependencyInjection.Signals;
+
+namespace Source.Core.FTUE
+{
+    /// <summary>
+    /// Payload-free signal, bound in FTUEInstaller.
+    /// </summary>
+    public class FTUEStartedSignal : Signal
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Source.Core.WebServices.Data
+{
+    /// <summary>
+    /// Ownership state of one badge.
+    /// </summary>
+    [Serializable]
+    public sealed class UserBadgeData
+    {
+        [Newtonsoft.Json.JsonProperty("id")]
+        public int ID { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("is_owned")]
+        public Boolean IsOwned { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using SYBEVAN.DependencyInjection.Signals;
+
+namespace Source.Core.ZalbenexClientService
+{
+    /// <summary>
+    /// Has no payload; it marks the start of a matchmaking connection.
+    /// </summary>
+    public sealed class MatchmakingConnectingSignal : Signal {}
+}

@@ -1,0 +1,63 @@
+using SYBEVAN.DependencyInjection.Installers;
+using SYBEVAN.DependencyInjection.Signals;
+using Source.Core.ArmajetClientService;
+using Source.Game.UI.Gameplay;
+using Source.Game.UI.Gameplay.HUD;
+using Source.Game.UI.Menus.Settings;
+using UnityEngine;
+
+namespace Source.Game.InputDevices
+{
+    /// <summary>
+    /// Binds the input services for gameplay. The touch device is the IInputDevice bound here.
+    /// </summary>
+    public sealed class InputDeviceInstaller : DelayInstaller
+    {
+        [SerializeField]private Transform _reticle;
+        [SerializeField]private GameObject _hud;
+        [SerializeField]private TouchHUDPackage _mobileHUDInput;
+        [SerializeField]private GameObject _virtualController;
+        [SerializeField]private GameObject _mobileHud;
+        [SerializeField]private bool _forceMobileInput;
+        
+        public override void InstallBindings(SYBEVAN.DependencyInjection.Containers.IContainer container)
+        {
+            container.Bind<AutoAimEngine>().AsSingle<AutoAimEngine>();
+            container.Bind<FireEngine>().AsSingle<FireEngine>();
+            container.Bind<AmmoChargeController>().AsSingle<AmmoChargeController>().NonLazy();
+            container.Bind<WeaponChargeController>().AsSingle<WeaponChargeController>().NonLazy();
+            container.Bind<InputStateContainer>().AsSingle<InputStateContainer>();
+            container.Bind<ActivateNavbarButtonSignal>().AsSingle<ActivateNavbarButtonSignal>();
+	        
+            container.Bind<ITouchInputService>().AsSingle<TouchEventService>().NonLazy();
+            container.Bind<InputDeviceSignals>().AsSingle<InputDeviceSignals>();
+            // Binds the scene-assigned HUD package as the instance.
+            container.Bind<TouchHUDPackage>().AsSingle<TouchHUDPackage>(_mobileHUDInput);
+            container.Bind<GamepadInputDevice>().AsSingle<GamepadInputDevice>().NonLazy();
+            
+            // isMobile is a constant false, so the condition below always holds and the touch
+            // device is always bound.
+            bool isMobile = false;
+            if (!isMobile || _forceMobileInput)
+            {
+                container.Bind<IInputDevice>()
+                    .AsSingle<TouchInputDevice>()
+                    .WithArguments(_virtualController, _mobileHud)
+                    .NonLazy();
+            }
+            
+            container.Bind<NorviRio.Core.Input.IInputController>().AsSingle<InputController>().NonLazy();
+            container.BindSelf<AdaptiveControllerSignal>();
+            container.BindSelf<VirtualJoystickLayoutSignal>();
+            container.BindSelf<MouseSensitivityChangedSignal>();
+            container.BindSelf<KeyBindingChangedSignal>();
+        }
+
+        private void Start()
+        {
+            // IInputDevice and the client service are injected late, from Start rather than at
+            // install time.
+            DelayInject<IInputDevice, IArmajetClientService>();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Source.Game.Objects.Pawns.Client
+{
+    /// <summary>
+    /// No arguments are passed; listeners must already know which pawn despawned.
+    /// </summary>
+    public delegate void PawnDespawnedHandler();
+}

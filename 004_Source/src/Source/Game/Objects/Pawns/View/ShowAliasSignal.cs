@@ -1,0 +1,11 @@
+using SYBEVAN.DependencyInjection.Signals;
+
+namespace Source.Game.Objects.Pawns.View
+{
+    /// <summary>
+    /// Signal carrying a bool.
+    /// </summary>
+    public sealed class ShowAliasSignal : Signal<bool>
+    {
+    }
+}

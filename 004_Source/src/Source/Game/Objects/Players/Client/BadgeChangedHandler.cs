@@ -1,0 +1,7 @@
+namespace Source.Game.Objects.Players.Client
+{
+    /// <summary>
+    /// Passes the id of the new badge.
+    /// </summary>
+    public delegate void BadgeChangedHandler(int badgeID);
+}

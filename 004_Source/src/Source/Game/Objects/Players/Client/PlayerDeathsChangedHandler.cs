@@ -1,0 +1,7 @@
+namespace Source.Game.Objects.Players.Client
+{
+    /// <summary>
+    /// Passes the new death total.
+    /// </summary>
+    public delegate void PlayerDeathsChangedHandler(int deaths);
+}

@@ -1,0 +1,7 @@
+namespace Source.Game.Objects.Players.Client
+{
+    /// <summary>
+    /// Passes the new ready state.
+    /// </summary>
+    public delegate void PlayerIsReadyChangedHandler(bool isReady);
+}

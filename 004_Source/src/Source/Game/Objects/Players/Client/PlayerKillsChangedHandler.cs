@@ -1,0 +1,7 @@
+namespace Source.Game.Objects.Players.Client
+{
+    /// <summary>
+    /// Passes the new kill total.
+    /// </summary>
+    public delegate void PlayerKillsChangedHandler(int kills);
+}

@@ -1,0 +1,7 @@
+namespace Source.Game.Objects.Players.Client
+{
+    /// <summary>
+    /// Passes the new score.
+    /// </summary>
+    public delegate void PlayerScoreChangedHandler(int score);
+}

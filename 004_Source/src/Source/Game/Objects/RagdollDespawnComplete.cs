@@ -1,0 +1,7 @@
+namespace Source.Game.Objects
+{
+    /// <summary>
+    /// Fires once the given ragdoll has finished despawning.
+    /// </summary>
+    public delegate void RagdollDespawnComplete(Ragdoll doll);
+}

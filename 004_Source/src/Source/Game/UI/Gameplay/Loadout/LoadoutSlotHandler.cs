@@ -1,0 +1,8 @@
+namespace Source.Game.UI.Gameplay.Loadout
+{
+    /// <summary>
+    /// Passes the loadout slot involved.
+    /// </summary>
+    public delegate void LoadoutSlotHandler(LoadoutSlotView slot);
+
+}

@@ -1,0 +1,11 @@
+using SYBEVAN.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Menus
+{
+    /// <summary>
+    /// Signal carrying a single int payload.
+    /// </summary>
+    public class BountyAwardSignal : Signal<int>
+    {
+    }
+}

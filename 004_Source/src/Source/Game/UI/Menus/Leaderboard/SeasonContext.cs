@@ -1,0 +1,13 @@
+using Source.Core.WebServices.Responses.User;
+using Source.Core.Managers;
+
+namespace Source.Game.UI.Menus.Leaderboard
+{
+    /// <summary>
+    /// Holds the pending reward payload for the last season.
+    /// </summary>
+    public class SeasonContext : ISeasonContext
+    {
+        public PendingRewardPayload LastSeasonData { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Source.Game.UI.Navigation
+{
+    public enum NavigationEventType
+    {
+        GameBack,
+        GameChat
+    }
+}

@@ -1,0 +1,22 @@
+using Source.Core.UI.Components;
+using Source.Core.WebServices;
+using Source.Game.Data.Event;
+using Source.Game.Gameplay.Colyseus.ServerMessages;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Source.Game.UI.PowerUpHUD
+{
+    /// <summary>
+    /// Explicit values; Num counts the real reasons and Invalid sits below them.
+    /// </summary>
+    public enum PowerUpDeactivationReason
+    {
+        Invalid = -1,
+        Success = 0,
+        Expired = 1,
+        Fail = 2,
+        Death = 3,
+        Num = 4,
+    }
+}

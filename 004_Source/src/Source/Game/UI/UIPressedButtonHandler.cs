@@ -1,0 +1,7 @@
+namespace Source.Game.UI
+{
+    /// <summary>
+    /// A callback for a button press; no arguments are passed.
+    /// </summary>
+    public delegate void UIPressedButtonHandler();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Source.Game.VisualEffects
+{
+    public delegate void OnAnimationComplete(DustParticle dustParticle);
+}
