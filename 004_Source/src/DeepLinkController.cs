@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Source.Core.Connectivity;
-using Source.Core.DeepLink;
 using Source.Core.Scenes;
 using Source.Core.ThirdParty;
 using Source.Game.UI.Menus;

@@ -1,7 +1,7 @@
 using System;
 using Source.Core;
 using Source.Core.Account;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.Connectivity;
 using Source.Core.FTUE;
 using Source.Game.UI.Menus.Settings;

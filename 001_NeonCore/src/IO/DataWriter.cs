@@ -789,6 +789,31 @@ namespace Neon.Core.IO
 		}
 
 		/// <summary>
+		/// The pending bit state, saved and restored by DataWriteMeasurer to try writes and undo
+		/// them.
+		/// </summary>
+		internal struct BitState
+		{
+			internal ulong Scratch;
+			internal int BitsWritten;
+			internal int BitIndex;
+			internal bool FlushNeeded;
+		}
+
+		internal BitState GetBitState()
+		{
+			return new BitState { Scratch = _scratch, BitsWritten = _bitsWritten, BitIndex = _bitIndex, FlushNeeded = _flushNeeded };
+		}
+
+		internal void SetBitState(BitState state)
+		{
+			_scratch = state.Scratch;
+			_bitsWritten = state.BitsWritten;
+			_bitIndex = state.BitIndex;
+			_flushNeeded = state.FlushNeeded;
+		}
+
+		/// <summary>
 		/// Truncates the specified value into a bit-range using the specified number
 		/// of desired bits
 		/// </summary>

@@ -618,27 +618,29 @@ namespace Neon.Core.Server
                 }
             }
 
-            // Settled approvals are handled inside the lock, then all non-Pending entries are
-            // removed together, so removal never shifts the loop index.
+            // Settled approvals are handled and removed inside the lock. The loop runs over a copy,
+            // because a denied client's disconnect removes its entry from the list, and each state
+            // is read once, so an approval settled on another thread meanwhile waits for the next
+            // tick. Pending and Suspended entries stay parked.
             lock (_pendingApprovals)
             {
                 if (_pendingApprovals.Count > 0)
                 {
-                    for (int i = 0; i < _pendingApprovals.Count; i++)
+                    foreach (ServerClientApproval approval in _pendingApprovals.ToArray())
                     {
-                        if (_pendingApprovals[i].ApprovalState == ClientApprovalState.Approved)
+                        ClientApprovalState state = approval.ApprovalState;
+                        if (state == ClientApprovalState.Approved)
                         {
-                            HandleApprovedClient(_pendingApprovals[i].Client, _pendingApprovals[i]._clientSlot);
+                            HandleApprovedClient(approval.Client, approval._clientSlot);
                         }
-                        else if (_pendingApprovals[i].ApprovalState == ClientApprovalState.Denied)
+                        else if (state == ClientApprovalState.Denied)
                         {
-                            _pendingApprovals[i].Client.Disconnect("Server denied connection");
+                            approval.Client.Disconnect("Server denied connection");
                         }
-                    }
 
-                    // Suspended entries are not Pending, so ApprovalHandled removes them too,
-                    // without approving or disconnecting the client.
-                    _pendingApprovals.RemoveAll(ApprovalHandled);
+                        if (ApprovalHandled(state))
+                            _pendingApprovals.Remove(approval);
+                    }
                 }
             }
 
@@ -664,9 +666,9 @@ namespace Neon.Core.Server
         }
         
 
-        private bool ApprovalHandled(ServerClientApproval approval)
+        private bool ApprovalHandled(ClientApprovalState state)
         {
-            return approval.ApprovalState != ClientApprovalState.Pending;
+            return state == ClientApprovalState.Approved || state == ClientApprovalState.Denied;
         }
     }
 }

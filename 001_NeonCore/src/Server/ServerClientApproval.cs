@@ -5,8 +5,8 @@ using System;
 namespace Neon.Core.Server
 {
     /// <summary>
-    /// Records one connection's approval decision. The state leaves Pending at most once; any later
-    /// Approve, Deny or Suspend only prints a message and changes nothing.
+    /// Records one connection's approval decision. Suspend defers the decision; Approve or Deny,
+    /// from Pending or Suspended, settle it once. Any other change only prints a message.
     /// </summary>
     public class ServerClientApproval
     {
@@ -31,7 +31,7 @@ namespace Neon.Core.Server
 
         public void Approve()
         {
-            if (_approvalState != ClientApprovalState.Pending)
+            if (_approvalState != ClientApprovalState.Pending && _approvalState != ClientApprovalState.Suspended)
             {
                 Console.WriteLine($"Cannot change approval status from {_approvalState}");
                 return;
@@ -42,7 +42,7 @@ namespace Neon.Core.Server
 
         public void Deny()
         {
-            if (_approvalState != ClientApprovalState.Pending)
+            if (_approvalState != ClientApprovalState.Pending && _approvalState != ClientApprovalState.Suspended)
             {
                 Console.WriteLine($"Cannot change approval status from {_approvalState}");
                 return;
@@ -59,8 +59,8 @@ namespace Neon.Core.Server
                 return;
             }
 
-            // Suspended is final too: EndpointTick drops Suspended entries from its pending list
-            // without approving or disconnecting the client.
+            // A suspended approval stays parked in the server's pending list until Approve or Deny
+            // settles it.
             _approvalState = ClientApprovalState.Suspended;
         }
 

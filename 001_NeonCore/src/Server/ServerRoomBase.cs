@@ -1,6 +1,5 @@
 using Neon.Core.Entities;
 using Neon.Core.IO;
-using Neon.Core.Registry;
 using Neon.Core.Server.CommandSystem;
 using Neon.Core.Snapshot;
 using Neon.Core.Utils;

@@ -37,9 +37,10 @@ namespace Neon.Core.Server.CommandSystem
                 }
                 if (!flag)
                 {
-                    if (char.IsWhiteSpace(c) && _tokenSize > 0)
+                    if (char.IsWhiteSpace(c))
                     {
-                        outputTokens.Add(new string(_tokenBuffer, 0, _tokenSize));
+                        if (_tokenSize > 0)
+                            outputTokens.Add(new string(_tokenBuffer, 0, _tokenSize));
                         _tokenSize = 0;
                         continue;
                     }

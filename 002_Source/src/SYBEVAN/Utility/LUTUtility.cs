@@ -125,7 +125,7 @@ namespace SYBEVAN.Utility
         /// </summary>
         /// <param name="value">Value to convert to string</param>
         /// <returns>Value from the LUT or string if not found</returns>
-        public static String GetIntStringFromLUT(Int32 value)
+        public static String GetIntStringFromLUT(this Int32 value)
         {
             if (!_isInitialized)
             {

@@ -29,7 +29,7 @@ namespace SYBEVAN.WebSockets
         /// <summary>
         /// This class extends the <see cref="Quobject.SocketIoClientDotNet.Client.IO.Options"/> to provide No Obsolete Warnings
         /// </summary>
-        public class Options : IO.Options {}
+        public class Options : Quobject.SocketIoClientDotNet.Client.IO.Options {}
         
         #region Members
 
@@ -151,7 +151,13 @@ namespace SYBEVAN.WebSockets
             const int connectionAttempTime = 5000;
             // After the timeout expires, the background attempt keeps running and may still set
             // Socket and Connected later, even though this call returns false.
-            task.Wait(connectionAttempTime);
+            try
+            {
+                task.Wait(connectionAttempTime);
+            }
+            catch (AggregateException)
+            {
+            }
             // A faulted task, meaning an error or timeout, or one that has not finished yet, both
             // give false.
             return task.Status == TaskStatus.RanToCompletion && task.Result;

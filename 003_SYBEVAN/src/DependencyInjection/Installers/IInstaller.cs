@@ -1,4 +1,3 @@
-using SYBEVAN.Configuration;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.Logging;
 using SYBEVAN.Tickers;

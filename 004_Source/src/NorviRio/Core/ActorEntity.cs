@@ -1,4 +1,5 @@
 using NorviRio.Data;
+using Neon.Core;
 using Neon.Core.GameEngine;
 using Neon.Core.Server;
 using Newtonsoft.Json;

@@ -1,10 +1,6 @@
 using Neon.Core;
-using Neon.Core.Data;
 using Neon.Core.Entities;
 using Neon.Core.IO;
-using Neon.Core.Math;
-using Neon.Core.Networking;
-using Neon.Core.Util;
 
 namespace NorviRio.Core
 {

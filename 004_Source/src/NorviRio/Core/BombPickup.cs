@@ -4,7 +4,6 @@ using NorviRio.Data;
 using Neon.Core;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
-using Neon.Core.Net;
 using Neon.Core.Utils;
 
 namespace NorviRio.Core {
@@ -145,7 +144,7 @@ namespace NorviRio.Core {
       // Messy way to do this lmao; wanted to put this in the weapon system but.
       DataWriter writer = Engine.ServerContext.BeginMessage((ushort)AlertMessages.OnBombExploded);
       writer.WriteUInt32(NetworkID.Value);
-      Engine.ServerContext.EndMessage(writer);
+      Engine.ServerContext.EndMessage(writer, QoSChannel.ReliableOrdered);
 
       _exploded = true;
     }
@@ -161,7 +160,7 @@ namespace NorviRio.Core {
         proj.Position = pos;
         proj.SetWeaponInfo(weaponInfo);
         proj.IsDoubleDamage = false;
-        proj.Fire(playerController, Angle, 1);
+        proj.Fire(playerController, Angle, 1, false, false);
       }
     }
   }

@@ -1,8 +1,8 @@
-using Neon.Core.Networking;
 using NorviRio.Core.Pathfinding;
 using Source.Core.WebServices.Data;
 using System;
 using System.Collections.Generic;
+using Neon.Core;
 using Neon.Core.GameEngine;
 using NorviRio.Core.Utils;
 using Neon.Core.Utils;
@@ -657,7 +657,7 @@ namespace NorviRio.Core
                 return;
             }
 
-            if (Context == GameContext.CLIENT)
+            if (Context == GameContext.Client)
             {
                 lock (_activeTask)
                 {

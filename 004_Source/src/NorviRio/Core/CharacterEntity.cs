@@ -7,7 +7,6 @@ using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.Server;
 using Source.Core.WebServices.Data;
-using SourceUnity.Core;
 
 namespace NorviRio.Core
 {
@@ -891,10 +890,10 @@ public class CharacterEntity : PlayableEntity<CharacterEntity, CharacterEntityNe
     public void StorePush(ushort pastFrameNumber, Vector2D push)
     {
         InputFrameMeta meta;
-        if (GetMeta(pastFrameNumber, out meta))
+        if (GetMeta((SequenceNumber)pastFrameNumber, out meta))
         {
             meta.AddForce += push;
-            StoreMeta(pastFrameNumber, meta);
+            StoreMeta((SequenceNumber)pastFrameNumber, meta);
         }
     }
     protected override CharacterEntityFrame InterpolateFrame(CharacterEntityFrame lhs, CharacterEntityFrame rhs,

@@ -1,4 +1,3 @@
-using NorviRio.Core.Directives;
 using Neon.Core.GameEngine;
 using SYBEVAN.WebServices.Data;
 using System;

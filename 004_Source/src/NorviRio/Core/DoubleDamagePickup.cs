@@ -1,11 +1,9 @@
 using Neon.Core;
 using Neon.Core.Server;
-using Neon.Core.DataStructures;
 using Neon.Core.IO;
 using NorviRio.Data;
 using Neon.Core.Utils;
 
-using static NorviRio.Core.GameInstance;
 
 namespace NorviRio.Core
 {
@@ -41,7 +39,7 @@ namespace NorviRio.Core
                 Duration = duration;
             }
 
-            pawn.SendMessage(new Pawn.DoubleDamageMessage()
+            pawn.SendMessage(new DoubleDamageMessage()
             {
                 Duration = Duration
             });

@@ -3,7 +3,6 @@ using NorviRio.Core.Pathfinding;
 using Neon.Core;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
-using Neon.Core.Serialization;
 using Neon.Core.Utils;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using Neon.Core.Server;
 using Neon.Core.Entities;
 using NorviRio.Data;
 
-using static NorviRio.Core.GameInstance;
 
 namespace NorviRio.Core
 {
@@ -46,11 +45,11 @@ namespace NorviRio.Core
         {
             base.OnServerUpdate(dt);
 
-            if (GameArena.KillHeightAnchor != null)
+            if (GameInstance.GameArena.KillHeightAnchor != null)
             {
                 // A cell that falls below the arena's kill height is removed at once, with the
                 // same despawn message as a timed despawn.
-                if (Position.Y < GameArena.KillHeightAnchor.Position.Y)
+                if (Position.Y < GameInstance.GameArena.KillHeightAnchor.Position.Y)
                 {
                     OnPickupDespawn();
                     Engine.ServerContext.Despawn(this);
@@ -64,7 +63,7 @@ namespace NorviRio.Core
             base.OnPickupDespawn();
             
             // Game mode is told after the base despawn message has been queued.
-            GameMode.SendMessage(new FuelCellDespawnedMsg());
+            GameInstance.GameMode.SendMessage(new FuelCellDespawnedMsg());
         }
 
         public override bool CanPickUp(IPlayableEntity pawn)
@@ -78,7 +77,7 @@ namespace NorviRio.Core
         {
             base.OnPickedUp(pawn);
 
-            pawn.SendMessage(new Pawn.GrabFuelCellMessage());
+            pawn.SendMessage(new GrabFuelCellMessage());
         }
     }
 }

@@ -6,8 +6,6 @@ using Neon.Core.Server;
 using Newtonsoft.Json;
 
 namespace NorviRio.Core {
-  public delegate void FuelCellSpawnedEvent();
-
   public class FuelCellSpawnerEntity : PropEntity<FuelCellSpawnerEntity, NorviRio.Data.PropEntityNetState> {
 
     private double _scheduledFuelSpawnTime;

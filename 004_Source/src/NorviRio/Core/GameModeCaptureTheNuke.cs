@@ -70,7 +70,7 @@ namespace NorviRio.Core
 
             var capSoundMessage = Engine.ServerContext.BeginMessage(MessageTypes.OnBombCaptured);
             capSoundMessage.WriteUInt16(message.Character.Owner.PlayerID);
-            Engine.ServerContext.EndMessage(capSoundMessage);
+            Engine.ServerContext.EndMessage(capSoundMessage, QoSChannel.ReliableOrdered);
         }
 
         public void ReceiveMessage(DropBombMessage message)
@@ -97,7 +97,7 @@ namespace NorviRio.Core
 
                 DataWriter dropSoundMessage = Engine.ServerContext.BeginMessage(MessageTypes.OnBombDropped);
                 dropSoundMessage.WriteUInt16(message.DropFromPawn.Owner.PlayerID);
-                Engine.ServerContext.EndMessage(dropSoundMessage);
+                Engine.ServerContext.EndMessage(dropSoundMessage, QoSChannel.ReliableOrdered);
             }
 
         }
@@ -110,7 +110,7 @@ namespace NorviRio.Core
 
             DataWriter grabSoundMessage = Engine.ServerContext.BeginMessage(MessageTypes.OnBombGrabbed);
             grabSoundMessage.WriteUInt16(message.Character.Owner.PlayerID);
-            Engine.ServerContext.EndMessage(grabSoundMessage);
+            Engine.ServerContext.EndMessage(grabSoundMessage, QoSChannel.ReliableOrdered);
         }
         public override void OnStart()
         {

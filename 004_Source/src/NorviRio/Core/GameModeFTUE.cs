@@ -77,12 +77,12 @@ namespace NorviRio.Core
                         EnsureFiringStepPosition();
                         break;
                     case FTUEStepIndex.EnemyNameColorInfo:
-                        GameInstance.RemoveBots();
+                        GameInstance.RemoveBots(GameInstance.Bots.Count);
                         GameInstance.InvokeRoomCommand($"/sv_create_bot_at \"{BotSpawns[2]}\" false 50 false true true Enemy");
                         GameInstance.InvokeRoomCommand("/sv_bot_difficulty still");
                         break;
                     case FTUEStepIndex.GetFragGrenadeKillStep:
-                        GameInstance.RemoveBots();
+                        GameInstance.RemoveBots(GameInstance.Bots.Count);
                         GameInstance.InvokeRoomCommand($"/sv_create_bot_at \"{BotSpawns[0]}\" false 50 false true true Enemy");
                         GameInstance.InvokeRoomCommand("/sv_bot_difficulty still");
                         break;
@@ -94,7 +94,7 @@ namespace NorviRio.Core
                         // multiplier back to 1.
                         _player.AddPerkCharge(0.5f);
 
-                        GameInstance.RemoveBots();
+                        GameInstance.RemoveBots(GameInstance.Bots.Count);
                         GameInstance.InvokeRoomCommand($"/sv_create_bot_at \"{BotSpawns[0]}\" false 50 false true true Enemy");
                         GameInstance.InvokeRoomCommand($"/sv_create_bot_at \"{BotSpawns[1]}\" false 50 false true true Enemy");
                         GameInstance.InvokeRoomCommand($"/sv_create_bot_at \"{BotSpawns[2]}\" false 50 false true true Enemy");
@@ -111,7 +111,7 @@ namespace NorviRio.Core
                         // the score from the tutorial steps does not count toward the 2-point
                         // goal.
                         BeginProgress();
-                        GameInstance.RemoveBots();
+                        GameInstance.RemoveBots(GameInstance.Bots.Count);
                         Team1Score = 0;
                         Team2Score = 0;
                         GameInstance.InvokeRoomCommand($"/sv_create_bot_at \"{BotSpawns[0]}\" false 50 false true true Enemy");

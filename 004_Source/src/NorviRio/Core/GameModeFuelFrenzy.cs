@@ -1,4 +1,3 @@
-using NorviRio.Networking;
 using Neon.Core;
 using Neon.Core.Entities;
 using Neon.Core.IO;
@@ -108,9 +107,9 @@ namespace NorviRio.Core
                     var fuelSpawnerEntity = Engine.EntityTable.FindByName<FuelCellSpawnerEntity>(
                         "FuelCellSpawner");
 
-                    // The spawner is copied from the template found by name; preventSpawn defers
-                    // networking until its position is set and Spawn is called.
-                    _fuelSpawnerEntity = Engine.Instantiate(fuelSpawnerEntity, preventSpawn: true);
+                    // The spawner is copied from the template found by name; it is not networked
+                    // until its position is set and Spawn is called.
+                    _fuelSpawnerEntity = GameInstance.Instantiate(fuelSpawnerEntity);
                     _fuelSpawnerEntity.Position = _fuelSpawner.Position;
                     Engine.ServerContext.Spawn(_fuelSpawnerEntity);
                 }
@@ -264,7 +263,7 @@ namespace NorviRio.Core
             {
                 var nextFuelSpawnMsg = Engine.ServerContext.BeginMessage(MessageTypes.SetFuelSpawnTime);
                 nextFuelSpawnMsg.WriteDouble(Engine.NetworkTime + FuelCellSpawnInterval);
-                Engine.ServerContext.EndMessage(nextFuelSpawnMsg);
+                Engine.ServerContext.EndMessage(nextFuelSpawnMsg, QoSChannel.ReliableOrdered);
             }
         }
 

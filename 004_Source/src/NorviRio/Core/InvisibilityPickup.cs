@@ -1,11 +1,9 @@
 using Neon.Core;
 using Neon.Core.Server;
-using Neon.Core.DataStructures;
 using Neon.Core.IO;
 using NorviRio.Data;
 using Neon.Core.Utils;
 
-using static NorviRio.Core.GameInstance;
 
 namespace NorviRio.Core
 {
@@ -37,7 +35,7 @@ namespace NorviRio.Core
             // as set.
             base.OnPickedUp(pawn);
 
-            pawn.SendMessage(new Pawn.InvisibilityMessage()
+            pawn.SendMessage(new InvisibilityMessage()
             {
                 Duration = Duration
             });

@@ -10,6 +10,9 @@ namespace NorviRio.Core {
         public const float PI = 3.14159274f;
         public const float Deg2Rad = PI / 180.0f;
         public const float Rad2Deg = 180.0f / PI;
+        public const float DegToRad = Deg2Rad;
+        public const float DEG_TO_RAD = Deg2Rad;
+        public const float RAD_TO_DEG = Rad2Deg;
         public const float Infinity = float.PositiveInfinity;
 
         public static float Sign(float input) {
@@ -22,7 +25,7 @@ namespace NorviRio.Core {
             return 0.0f;
         }
 
-        public static float Clamp01(float input) {
+        public static float Clamp01(this float input) {
             return Clamp(input, 0.0f, 1.0f);
         }
 
@@ -165,7 +168,7 @@ namespace NorviRio.Core {
             return vector * precision;
         }
 
-        public static bool NonZero(float value) {
+        public static bool NonZero(this float value) {
             return value > EPSILON || value < -EPSILON;
         }
 

@@ -1,11 +1,9 @@
 using Neon.Core;
 using Neon.Core.Server;
-using Neon.Core.DataStructures;
 using Neon.Core.IO;
 using NorviRio.Data;
 using Neon.Core.Utils;
 
-using static NorviRio.Core.GameInstance;
 
 namespace NorviRio.Core
 {
@@ -32,7 +30,7 @@ namespace NorviRio.Core
             base.OnPickedUp(pawn);
 
             // Fill amount is fixed at 100 for every perk charge pickup.
-            pawn.SendMessage(new IPerkCharger.FillPerkChargeMessage()
+            pawn.SendMessage(new FillPerkChargeMessage()
             {
                 Amount = 100
             });

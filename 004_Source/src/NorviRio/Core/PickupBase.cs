@@ -1,11 +1,9 @@
 using Neon.Core;
 using Neon.Core.Server;
 using Neon.Core.Entities;
-using Neon.Core.DataStructures;
 using Neon.Core.IO;
 using NorviRio.Data;
 using Newtonsoft.Json;
-using static NorviRio.Core.GameInstance;
 
 namespace NorviRio.Core
 {
@@ -170,11 +168,11 @@ namespace NorviRio.Core
                 RayHit2D hit;
 
                 // Check for wall collisions
-                float collisionSize = Config.PickUpSize + CollisionPadding;
+                float collisionSize = GameInstance.Config.PickUpSize + CollisionPadding;
 
                 // Sweep from the old to the new position so fast pickups cannot pass through thin
                 // walls.
-                if (GameArena.SweepCircle(
+                if (GameInstance.GameArena.SweepCircle(
                     ref prevPosition, 
                     ref nextPosition, 
                     collisionSize, 
@@ -200,7 +198,7 @@ namespace NorviRio.Core
                 }
 
                 // Apply gravity after sim
-                _velocity.Y -= Config.Gravity * dt;
+                _velocity.Y -= GameInstance.Config.Gravity * dt;
 
                 // Check if should enter sleep state
                 if((nextPosition - prevPosition).SquareMagnitude <= float.Epsilon)
@@ -233,9 +231,9 @@ namespace NorviRio.Core
             }
 
             // Check for pawn intersections
-            for(int i = 0; i < Pawns.Count; ++i)
+            for(int i = 0; i < GameInstance.Pawns.Count; ++i)
             {
-                IPlayableEntity pawn = Pawns[i];
+                IPlayableEntity pawn = GameInstance.Pawns[i];
 
                 // Dead pawns are skipped before CanPickUp is asked.
                 if (pawn is IDamageable && (pawn as IDamageable).IsAlive == false)
@@ -249,7 +247,7 @@ namespace NorviRio.Core
                 {
                     ICircleTestable testable = pawn as ICircleTestable;
                     Vector2D circlePosition = Position;
-                    float circleSize = Config.PickUpSize;
+                    float circleSize = GameInstance.Config.PickUpSize;
 
                     if(testable.IntersectCircle(circlePosition, circleSize))
                     {
@@ -270,12 +268,12 @@ namespace NorviRio.Core
 
             // Client side only marks overlap with a living local player for display; collection
             // itself is decided on the server.
-            if (LocalPlayer?.ControlledEntity is IDamageable &&
-                (LocalPlayer.ControlledEntity as IDamageable)?.IsAlive == true &&
-                LocalPlayer.ControlledEntity is ICircleTestable)
+            if (GameInstance.LocalPlayer?.ControlledEntity is IDamageable &&
+                (GameInstance.LocalPlayer.ControlledEntity as IDamageable)?.IsAlive == true &&
+                GameInstance.LocalPlayer.ControlledEntity is ICircleTestable)
             {
-                IsIntersectingLocalPlayer = (LocalPlayer.ControlledEntity as ICircleTestable)
-                    .IntersectCircle(Position, Config.PickUpSize);
+                IsIntersectingLocalPlayer = (GameInstance.LocalPlayer.ControlledEntity as ICircleTestable)
+                    .IntersectCircle(Position, GameInstance.Config.PickUpSize);
             }
             else
             {
@@ -291,7 +289,7 @@ namespace NorviRio.Core
         {
             if (pawn is IOwnableEntity)
             {
-                DataWriter writer = Engine.ServerContext.BeginMessage((ushort)NetworkID.ItemPickedUp);
+                DataWriter writer = Engine.ServerContext.BeginMessage((ushort)ArmajetNetworkMessages.MsgPickup);
 
                 writer.WriteUInt16((pawn as IOwnableEntity).Owner.PlayerID);
                 writer.WriteUInt16((ushort)_pickupType);
@@ -328,7 +326,7 @@ namespace NorviRio.Core
         {
             // Clients are told the type and position of a pickup that disappears without being
             // collected.
-            DataWriter writer = Engine.ServerContext.BeginMessage((ushort)NetworkID.ItemDespawn);
+            DataWriter writer = Engine.ServerContext.BeginMessage((ushort)ArmajetNetworkMessages.MsgPickupDespawned);
 
             writer.WriteUInt16((ushort)_pickupType);
 

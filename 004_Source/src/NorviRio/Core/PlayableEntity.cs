@@ -1,3 +1,4 @@
+using Neon.Core;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
@@ -744,7 +745,7 @@ namespace NorviRio.Core
                     prev = cur;
                 }
 
-                Engine.ClientContext.EndMessage(messageWriter, Neon.Core.QoSChannel.RELIABLE);
+                Engine.ClientContext.EndMessage(messageWriter, Neon.Core.QoSChannel.Reliable);
             }
         }
 

@@ -1307,7 +1307,7 @@ namespace NorviRio.Core
             // damage and despawns it.
             var msg = Engine.ServerContext.BeginMessage((ushort)SybevanMessageType.DetonateProximityProjectile);
             msg.WriteUInt32(NetworkID.Value);
-            Engine.ServerContext.EndMessage(msg);
+            Engine.ServerContext.EndMessage(msg, QoSChannel.ReliableOrdered);
 
             _hasExploded = true;
             if (sourceWeapon == null)

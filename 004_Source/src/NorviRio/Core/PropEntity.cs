@@ -2,7 +2,6 @@ using NorviRio.Core;
 using NorviRio.Data;
 using Neon.Core.Entities;
 using Neon.Core.Server;
-using Neon.Core.Serialization;
 using Neon.Core.Utils;
 using Newtonsoft.Json;
 

@@ -1,8 +1,7 @@
-using NorviRio.Core.Entities;
+using Neon.Core;
 using NorviRio.Core.Utils;
 using NorviRio.Data;
 using Neon.Core.GameEngine;
-using Neon.Core.Physics;
 using Neon.Core.Server;
 using Newtonsoft.Json;
 using Source.Core.WebServices.Data;

@@ -284,7 +284,7 @@ namespace NorviRio.Core {
                 double fireDelay = 0.0;
                 float simDelay = 0.0f;
 
-                if (_gameInstance.Engine.ContextType == Neon.Core.GameEngine.GameContext.Client
+                if (_gameInstance.Engine.ContextType == Neon.Core.GameContext.Client
                     && _heldByEntity is IPlayableEntity) {
 
                     // RTT is in milliseconds and is converted to seconds here.

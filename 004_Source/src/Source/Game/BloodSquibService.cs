@@ -3,7 +3,7 @@ using System;
 using SYBEVAN.DependencyInjection.Signals;
 using SYBEVAN.Logging;
 
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Game.Factories;
 using Source.Game.VisualEffects;
 

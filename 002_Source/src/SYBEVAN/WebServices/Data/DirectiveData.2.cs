@@ -11,7 +11,14 @@ namespace SYBEVAN.WebServices.Data
         RoundsPlayed,
         MedalsEarned,
         Kills,
-        Assists
+        Assists,
+
+        // The names the match rules count by, one for each requirement type above.
+        You = Kills,
+        Medal = MedalsEarned,
+        Assist = Assists,
+        Play = RoundsPlayed,
+        Score = RoundsWon
     }
 
     /// <summary>
@@ -23,6 +30,10 @@ namespace SYBEVAN.WebServices.Data
         GameMode,
         WeaponSlot,
         Weapon,
-        Medal
+        Medal,
+
+        // The names the match rules count deaths by: a weapon class (slot) or one weapon.
+        DieToWeaponClass = WeaponSlot,
+        DieToWeapon = Weapon
     }
 }

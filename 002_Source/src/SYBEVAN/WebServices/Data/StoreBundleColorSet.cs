@@ -12,5 +12,6 @@ namespace SYBEVAN.WebServices.Data
         Blueprint = 5,
         Gold = 6,
         Paragon = 7,
+        Uncommon = 8,
     }
 }

@@ -17,6 +17,14 @@ namespace SYBEVAN.WebServices.Data
         PerkBlueprint = 10,
         AvatarSkin = 11,
         Jet = 12,
+        // Names the store code uses for the same item types.
+        ParagonCurrency = Paragon,
+        ParagonBundle = Paragon,
+        GearStore = Gold,
+        GoldBundle = Gold,
+        WeaponMod = Weapon,
+        WeaponBlueprint = WeaponType,
+        AvatarJetTrail = Jet,
     }
 
 }

@@ -28,14 +28,23 @@ namespace Source.Core.StorageServices
         }
 
         /// <summary>
-        /// Assets resolve to the data path, every other location to a folder named after the enum
-        /// value under the game root. The parent folder is created as a side effect, so even a read
+        /// Assets resolve to the data path, PersistentData to the game root, PlayerDataDirectory to
+        /// the PlayerData folder and every other location to a folder named after the enum value
+        /// under the game root. The parent folder is created as a side effect, so even a read
         /// or existence check leaves directories behind.
         /// </summary>
         public string GenerateFilePath(LocationDirectory directory, string fileName)
         {
             string dirPath = string.Empty;
-            if (directory != LocationDirectory.Assets)
+            if (directory == LocationDirectory.PersistentData)
+            {
+                dirPath = _gameRootFolder;
+            }
+            else if (directory == LocationDirectory.PlayerDataDirectory)
+            {
+                dirPath = Path.Combine(_gameRootFolder, LocationDirectory.PlayerData.ToString());
+            }
+            else if (directory != LocationDirectory.Assets)
             {
                 dirPath = Path.Combine(_gameRootFolder, directory.ToString());
             }

@@ -217,7 +217,9 @@ namespace Source.Core.WebServices
                     // The PopulateCollection calls keep the first asset for each ID. Later
                     // duplicates are only logged.
                     PopulateCollection(_staticData.Badges, _badges);
+                    PopulateCollection(_staticData.BadgeCategories, _badgeCategories);
                     PopulateCollection(_staticData.Challenges, _challenges);
+                    PopulateCollection(_staticData.ChallengeCategories, _challengeCategories);
 
                     // Reset before summing so a repeated Configure does not add to the old total.
                     _totalChallengeLevelCount = 0;

@@ -4,20 +4,16 @@ using System.Collections.Generic;
 using SYBEVAN;
 #endif
 using Newtonsoft.Json;
-using SYBEVANGrayLog;
 using Source.Core;
 using Source.Core.Caches;
-using Source.Core.Constants;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads;
 using Source.Core.WebServices.Payloads.Server;
 using Source.Core.WebServices.Responses;
-using Source.Core.WebServices.Responses.Generic;
 using Source.Core.WebServices.Responses.Server;
 using Source.Core.WebServices.Responses.Static;
-using Source.Core.WebServices.Responses.User;
 
 /// <summary>
 /// Class used to serivce REST based web service calls
@@ -162,7 +158,7 @@ namespace Source.Core.WebServices
 
             string staticDataJSON;
             StorageResponse sr = _storageService.Read<string>(out staticDataJSON, LocationDirectory.AppData, _settings.StaticDataFileName);
-            if (sr.Code == StorageResponseCode.Success && staticDataJSON != null)
+            if (sr.Code == StatusCode.Success && staticDataJSON != null)
             {
                 //We have static data JSON, now, deserialize it
                 try

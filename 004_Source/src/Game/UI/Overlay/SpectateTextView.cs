@@ -1,7 +1,7 @@
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using Source.Core;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.FTUE;
 using Source.Core.Obfuscation;
 using Source.Core.Spectating;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using UnityEngine;
+using NorviRio.Core.Pathfinding;
 
 namespace NorviRio.Unity.Editor
 {

@@ -13,6 +13,9 @@ namespace Source.Core.Account
             container
                 .Bind<AccountService>()
                 .AsSingle<AccountService>();
+
+            // The options of the MIDATOR login menus, shared by every menu of that flow.
+            container.Bind<Source.Game.UI.Login.SBIDContext>().AsSingle();
         }
         #endregion
     }

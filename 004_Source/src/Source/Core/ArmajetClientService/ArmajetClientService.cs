@@ -364,37 +364,37 @@ namespace Source.Core.ArmajetClientService
 
             if (_neonService != null)
             {
-                _neonService.AddMessageListener((byte)ServerMessage.JoinRequestResponse, OnJoinRequestResponse);
-                _neonService.AddMessageListener((byte)ServerMessage.SpectateRequestResponse, OnSpectateRequestResponse);
-                _neonService.AddMessageListener((byte)ServerMessage.GameAward, OnGetAward);
-                _neonService.AddMessageListener((byte)ServerMessage.SpreeStarted, OnSpreeStarted);
-                _neonService.AddMessageListener((byte)ServerMessage.SpreeEnded, OnSpreeEnded);
-                _neonService.AddMessageListener((byte)ServerMessage.PlayerKilled, OnPlayerKilled);
-                _neonService.AddMessageListener((byte)ServerMessage.PlayerDamaged, OnPlayerDamaged);
-                _neonService.AddMessageListener((byte)ServerMessage.PickedUp, OnPickedUp);
-                _neonService.AddMessageListener((byte)ServerMessage.PickupDespawned, OnPickupDespawned);
-                _neonService.AddMessageListener((byte)ServerMessage.PlayerChat, OnPlayerChat);
-                _neonService.AddMessageListener((byte)ClientMessage.PlayerChatWindowToggled, OnPlayerChatWindowToggled);
-                _neonService.AddMessageListener((byte)ServerMessage.PlayerLoadout, OnPlayerLoadout);
-                _neonService.AddMessageListener((byte)ServerMessage.JumperHit, OnJumperHit);
-                _neonService.AddMessageListener((byte)ServerMessage.AirstrikeStarted, OnAirstrikeStarted);
-                _neonService.AddMessageListener((byte)ServerMessage.RoundStats, OnRoundStatsReceived);
-                _neonService.AddMessageListener((byte)ServerMessage.SpectatorListResponse, OnSpectatorListUpdated);
-                _neonService.AddMessageListener((byte)ServerMessage.MapVoteCandidateResponse, OnMapVoteCandidateResponse);
-                _neonService.AddMessageListener((byte)ServerMessage.MapVotesUpdated, OnMapVotesUpdated);
-                _neonService.AddMessageListener((byte)ServerMessage.BountyAvailable, OnBountyAvailable);
-                _neonService.AddMessageListener((byte)ServerMessage.BountyCompleted, OnBountyCompleted);
-                _neonService.AddMessageListener((byte)ServerMessage.BountyLost, OnBountyLost);
-                _neonService.AddMessageListener((byte)ServerMessage.PerkActivated, OnPerkActivated);
-                _neonService.AddMessageListener((byte)ServerMessage.ScheduledPickupSpawnList, OnReceivedScheduledPickupSpawnList);
-                _neonService.AddMessageListener((byte)ServerMessage.BombDropped, OnBombDropped);
-                _neonService.AddMessageListener((byte)ServerMessage.BombPickedUp, OnBombPickedUp);
-                _neonService.AddMessageListener((byte)ServerMessage.BombReceptacleReset, OnBombReset);
-                _neonService.AddMessageListener((byte)ServerMessage.BombScored, OnBombScored);
-                _neonService.AddMessageListener((byte)ServerMessage.DestroyProjectile, OnDestroyProjectile);
-                _neonService.AddMessageListener((byte)ServerMessage.AvatarChanged, OnAvatarChanged);
-                _neonService.AddMessageListener((byte)ServerMessage.LoadoutUsed, OnLoadoutUsed);
-                _neonService.AddMessageListener((byte)ServerMessage.ChangeTimeScale, OnTimeScaleChanged);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgJoinResponse, OnJoinRequestResponse);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgSpectateResponse, OnSpectateRequestResponse);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgGetAward, OnGetAward);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgSpreeBegin, OnSpreeStarted);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgSpreeEnd, OnSpreeEnded);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgPlayerKill, OnPlayerKilled);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgPlayerDamage, OnPlayerDamaged);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgPickup, OnPickedUp);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgPickupDespawned, OnPickupDespawned);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgPlayerChat, OnPlayerChat);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgChatWindow, OnPlayerChatWindowToggled);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgLoadout, OnPlayerLoadout);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgJumperHit, OnJumperHit);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgAirstrikeBegin, OnAirstrikeStarted);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgRoundStats, OnRoundStatsReceived);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgSpectatorList, OnSpectatorListUpdated);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgMapVoteCandidateResponse, OnMapVoteCandidateResponse);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgMapVotesUpdated, OnMapVotesUpdated);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgBountyAvailable, OnBountyAvailable);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgBountyCompleted, OnBountyCompleted);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgBountyLost, OnBountyLost);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgPerkActivated, OnPerkActivated);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgPickupScheduleList, OnReceivedScheduledPickupSpawnList);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgBombDropped, OnBombDropped);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgBombPickedUp, OnBombPickedUp);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgBombReset, OnBombReset);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgBombScored, OnBombScored);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgDestroyProjectile, OnDestroyProjectile);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgAvatarChanged, OnAvatarChanged);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgLoadoutUsed, OnLoadoutUsed);
+                _neonService.AddMessageListener((byte)ArmajetNetworkMessages.MsgTimeScaleChanged, OnTimeScaleChanged);
             }
 
             _pawnFacades = new ExposableList<PawnFacade>();
@@ -470,7 +470,7 @@ namespace Source.Core.ArmajetClientService
 
             // Command strings are still sent as chat after running locally. The user id follows
             // the text only when there is no local player.
-            DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.PlayerChat);
+            DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgPlayerChat);
 
             writer.WriteBool(_game.LocalPlayer != null);
             writer.WriteUInt16(_game.LocalPlayer?.PlayerID ?? 0);
@@ -488,7 +488,7 @@ namespace Source.Core.ArmajetClientService
         {
             if (_neonService != null)
             {
-                DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.MapVoteCandidateRequest);
+                DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgRequestMapVoteCandidates);
                 _neonService.EndMessage(writer, QoSChannel.Reliable);
             }
             else
@@ -501,7 +501,7 @@ namespace Source.Core.ArmajetClientService
         {
             if (_game?.LocalPlayer != null)
             {
-                DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.MapVote);
+                DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgMapVote);
                 // The player id is written as a ranged int over -1 to 65535.
                 writer.WriteInt32(_game.LocalPlayer.PlayerID, -1, ushort.MaxValue);
                 writer.WriteByte((byte)voteIndex);
@@ -518,7 +518,7 @@ namespace Source.Core.ArmajetClientService
 
             if (_game != null && _game.LocalPlayer != null)
             {
-                DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.PlayerChatWindowToggled);
+                DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgChatWindow);
                 writer.WriteUInt16(_game.LocalPlayer.PlayerID);
                 writer.WriteBool(enabled);
                 _neonService.EndMessage(writer, QoSChannel.Reliable);
@@ -545,7 +545,7 @@ namespace Source.Core.ArmajetClientService
 
             _isRejoining = false;
 
-            DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.JoinRequest);
+            DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgRequestJoin);
             writer.WriteBits((byte)preferredTeam, 4);
             
             _neonService.EndMessage(writer, QoSChannel.Reliable);
@@ -569,7 +569,7 @@ namespace Source.Core.ArmajetClientService
             }
 
             _logger.Log("Requesting spectate");
-            DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.SpectateRequest);
+            DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgRequestSpectate);
             _neonService.EndMessage(writer, QoSChannel.Reliable);
         }
 
@@ -587,7 +587,7 @@ namespace Source.Core.ArmajetClientService
                 return;
             }
 
-            DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.RequestTeamChanged);
+            DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgRequestTeamChange);
             writer.WriteUInt16(_game.LocalPlayer.PlayerID);
             writer.WriteBits((byte)team, 4);
             
@@ -632,7 +632,7 @@ namespace Source.Core.ArmajetClientService
 
             if (!isGhosted)
             {
-                DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.RequestLoadout);
+                DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgSetActiveLoadout);
                 writer.WriteUInt16(_game.LocalPlayer.PlayerID);
                 writer.WriteByte((byte)loadoutIndex);
 
@@ -654,7 +654,7 @@ namespace Source.Core.ArmajetClientService
                 return;
             }
 
-            DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.PlayerIsReadySet);
+            DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgPlayerIsReadySet);
             writer.WriteBool(isReady);
             _neonService.EndMessage(writer, QoSChannel.Reliable);
         }
@@ -666,7 +666,7 @@ namespace Source.Core.ArmajetClientService
                 return;
             }
 
-            DataWriter writer = _neonService.BeginMessage((byte)ClientMessage.AvatarChanged);
+            DataWriter writer = _neonService.BeginMessage((byte)ArmajetNetworkMessages.MsgAvatarChanged);
             writer.WriteUInt16(LocalPlayer.PlayerID);
             writer.WriteUInt16((ushort)newAvatarID);
             writer.WriteUInt16((ushort)newSkinID);
@@ -682,32 +682,32 @@ namespace Source.Core.ArmajetClientService
         {
             if (_neonService != null)
             {
-                _neonService.RemoveMessageListener((byte)ServerMessage.JoinRequestResponse, OnJoinRequestResponse);
-                _neonService.RemoveMessageListener((byte)ServerMessage.SpectateRequestResponse, OnSpectateRequestResponse);
-                _neonService.RemoveMessageListener((byte)ServerMessage.GameAward, OnGetAward);
-                _neonService.RemoveMessageListener((byte)ServerMessage.SpreeStarted, OnSpreeStarted);
-                _neonService.RemoveMessageListener((byte)ServerMessage.SpreeEnded, OnSpreeEnded);
-                _neonService.RemoveMessageListener((byte)ServerMessage.PlayerKilled, OnPlayerKilled);
-                _neonService.RemoveMessageListener((byte)ServerMessage.PlayerDamaged, OnPlayerDamaged);
-                _neonService.RemoveMessageListener((byte)ServerMessage.PickedUp, OnPickedUp);
-                _neonService.RemoveMessageListener((byte)ServerMessage.JumperHit, OnJumperHit);
-                _neonService.RemoveMessageListener((byte)ServerMessage.AirstrikeStarted, OnAirstrikeStarted);
-                _neonService.RemoveMessageListener((byte)ServerMessage.RoundStats, OnRoundStatsReceived);
-                _neonService.RemoveMessageListener((byte)ServerMessage.SpectatorListResponse, OnSpectatorListUpdated);
-                _neonService.RemoveMessageListener((byte)ServerMessage.MapVoteCandidateResponse, OnMapVoteCandidateResponse);
-                _neonService.RemoveMessageListener((byte)ServerMessage.MapVotesUpdated, OnMapVotesUpdated);
-                _neonService.RemoveMessageListener((byte)ServerMessage.BountyAvailable, OnBountyAvailable);
-                _neonService.RemoveMessageListener((byte)ServerMessage.BountyCompleted, OnBountyCompleted);
-                _neonService.RemoveMessageListener((byte)ServerMessage.BountyLost, OnBountyLost);
-                _neonService.RemoveMessageListener((byte)ServerMessage.PerkActivated, OnPerkActivated);
-                _neonService.RemoveMessageListener((byte)ServerMessage.ScheduledPickupSpawnList, OnReceivedScheduledPickupSpawnList);
-                _neonService.RemoveMessageListener((byte)ServerMessage.BombDropped, OnBombDropped);
-                _neonService.RemoveMessageListener((byte)ServerMessage.BombPickedUp, OnBombPickedUp);
-                _neonService.RemoveMessageListener((byte)ServerMessage.BombReceptacleReset, OnBombReset);
-                _neonService.RemoveMessageListener((byte)ServerMessage.BombScored, OnBombScored);
-                _neonService.RemoveMessageListener((byte)ServerMessage.DestroyProjectile, OnDestroyProjectile);
-                _neonService.RemoveMessageListener((byte)ServerMessage.LoadoutUsed, OnLoadoutUsed);
-                _neonService.RemoveMessageListener((byte)ServerMessage.ChangeTimeScale, OnTimeScaleChanged);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgJoinResponse, OnJoinRequestResponse);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgSpectateResponse, OnSpectateRequestResponse);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgGetAward, OnGetAward);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgSpreeBegin, OnSpreeStarted);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgSpreeEnd, OnSpreeEnded);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgPlayerKill, OnPlayerKilled);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgPlayerDamage, OnPlayerDamaged);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgPickup, OnPickedUp);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgJumperHit, OnJumperHit);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgAirstrikeBegin, OnAirstrikeStarted);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgRoundStats, OnRoundStatsReceived);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgSpectatorList, OnSpectatorListUpdated);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgMapVoteCandidateResponse, OnMapVoteCandidateResponse);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgMapVotesUpdated, OnMapVotesUpdated);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgBountyAvailable, OnBountyAvailable);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgBountyCompleted, OnBountyCompleted);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgBountyLost, OnBountyLost);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgPerkActivated, OnPerkActivated);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgPickupScheduleList, OnReceivedScheduledPickupSpawnList);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgBombDropped, OnBombDropped);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgBombPickedUp, OnBombPickedUp);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgBombReset, OnBombReset);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgBombScored, OnBombScored);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgDestroyProjectile, OnDestroyProjectile);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgLoadoutUsed, OnLoadoutUsed);
+                _neonService.RemoveMessageListener((byte)ArmajetNetworkMessages.MsgTimeScaleChanged, OnTimeScaleChanged);
             }
 
             JoinedRoom?.UnRegister(OnJoinedRoom);

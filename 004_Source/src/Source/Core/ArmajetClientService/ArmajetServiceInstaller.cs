@@ -1,13 +1,10 @@
-using NorviRio.Client;
 using Source.Core.Caches;
 using Source.Core.Purchasing;
 using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.CustomGames;
 using Source.Game.UI.Menus.Lobby;
-using Source.Game.UI.Menus.LoadingScreen;
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Binding;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Installers;
 using Source.Game.Gameplay;

@@ -12,7 +12,6 @@ using SYBEVAN.Logging;
 using Source.Core.ResourceServices;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
-using Source.Core.Utilities;
 using Source.Game.Data;
 using Source.Game.Settings;
 using UnityEngine;

@@ -9,7 +9,7 @@ namespace Source.Core.Boot
     /// Boot screen view that shows load progress and raises login events. Serialized references may
     /// be left unassigned, so most members null-check them before use.
     /// </summary>
-    public sealed class BootView : SYBEVANBehaviour
+    public sealed class BootView : SYBEVANBehaviour, IBootView
     {
         [SerializeField]
         private TextMeshProUGUI _title = default;
@@ -34,7 +34,6 @@ namespace Source.Core.Boot
         [SerializeField]
         private GameObject _canvas = default;
 
-        public delegate void BootButtonPressed();
         public event BootButtonPressed GuestLoginPressed;
         public event BootButtonPressed MidatorLoginPressed;
 

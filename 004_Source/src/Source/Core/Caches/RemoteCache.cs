@@ -9,6 +9,7 @@ using Source.Core.ThirdParty.Telemetry;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses;
+using Source.Core.WebServices.Responses.Data;
 using Source.Core.WebServices.Responses.Clan;
 using Source.Core.WebServices.Responses.Friend;
 using Source.Core.WebServices.Responses.User;

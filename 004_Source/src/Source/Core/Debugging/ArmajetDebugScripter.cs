@@ -116,7 +116,7 @@ namespace Source.Core.Debugging
         public void SquareHud()
         {
             // This assumes a HUDView is present in the scene, so it fails outside gameplay.
-            HUDView hudView = FindObjectOfType<HUDView>();
+            HUDView hudView = UnityEngine.Object.FindObjectOfType<HUDView>();
             hudView.Swap();
         }
 
@@ -397,7 +397,7 @@ namespace Source.Core.Debugging
 
                 // The local HUD gauge is refreshed right away rather than waiting for a server
                 // update.
-                HUDView hudView = FindObjectOfType<HUDView>();
+                HUDView hudView = UnityEngine.Object.FindObjectOfType<HUDView>();
                 hudView.UpdateHudFillGauge(false, 1);
             }
             else
@@ -707,7 +707,7 @@ namespace Source.Core.Debugging
 
             // The CozyBarView is stored here because FindObjectOfType cannot find it once it is
             // inactive. ShowGameUI needs this reference to turn it back on.
-            _hiddenCozy = FindObjectOfType<CozyBarView>();
+            _hiddenCozy = UnityEngine.Object.FindObjectOfType<CozyBarView>();
             if (_hiddenCozy != null)
             {
                 _hiddenCozy.gameObject.SetActive(false);
@@ -1368,7 +1368,7 @@ namespace Source.Core.Debugging
         /// </summary>
         private static void UpdateHRTrail(int jetTrailID)
         {
-            JetTrailAttacher _jetTrailAttacher = FindObjectOfType<JetTrailAttacher>();
+            JetTrailAttacher _jetTrailAttacher = UnityEngine.Object.FindObjectOfType<JetTrailAttacher>();
             if(_jetTrailAttacher)
             {
                 _jetTrailAttacher.AttachJetTrail(jetTrailID);

@@ -2,7 +2,7 @@ using System;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.Tickers;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Game.Objects.Pawns.Client;
 using UnityEngine;
 
@@ -23,7 +23,7 @@ namespace Source.Core.FTUE
 		private FTUEService FTUEService { get; set; }
 
 		[Inject]
-		private IZalbenexClientService ZalbenexClientService { get; set; }
+		private IArmajetClientService ZalbenexClientService { get; set; }
 
 		[SerializeField]
 		private Animator _animator;

@@ -4,8 +4,10 @@ namespace Source.Core.FTUE
     public enum FTUEStepIndex
     {
         /// <summary>
-        /// Values are explicit and start at 1, so a default of zero names no step.
+        /// Values are explicit; zero, the default, names no step and the steps start at 1.
         /// </summary>
+        UnInitialized = 0,
+
         FirstStep = 1,
 
         IntroDelayStep = 2,

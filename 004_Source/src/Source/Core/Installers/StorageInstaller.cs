@@ -5,8 +5,6 @@ using Source.Game.Installers;
 using SYBEVAN.WebServices;
 using Source.Core.Caches;
 using Source.Core.StorageServices;
-using Source.Game.Input;
-using Source.Game.UI.Menus.Gameplay;
 using UnityEngine;
 using SYBEVAN.Logging;
 using Source.Core.WebServices;

@@ -2,20 +2,17 @@ using NorviRio.Core;
 using NeonUnityClient;
 using Neon.Core.Client;
 using Neon.Core.Entities;
-using NeonUnityClient.Manifest;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;
 using SYBEVAN.Tickers;
 using SYBEVAN.Logging;
 using Source.Core.ArmajetClientService;
 using Source.Core.Connectivity;
-using Source.Core.Connetctivity.Exceptions;
 using Source.Core.FTUE;
 using Source.Core.Scenes;
 using Source.Game.Objects;
 using Source.Game.Objects.Projectiles;
 using Source.Game.Signals;
-using Source.Core.StateMachine;
 using Neon.Core.IO;
 using System;
 using System.Collections.Generic;
@@ -33,7 +30,7 @@ using Neon.Core;
 
 namespace Source.Core.NeonService
 {
-    public sealed class NeonService : INeonService
+    public sealed class NeonService : INeonService, IInitialize, ITickable, IDisposable
     {
         [Inject] private MatchmakingService MatchmakingService { get; set; }
         [Inject] private LoopbackServerShutdownSignal ServerShutdownSignal { get; set; }
@@ -524,8 +521,8 @@ namespace Source.Core.NeonService
             }
 
             // Disconnect is a no-op unless the client is CONNECTING or CONNECTED.
-            if (_client.Status == ConnectionStatus.CONNECTING ||
-                _client.Status == ConnectionStatus.CONNECTED)
+            if (_client.Status == ConnectionStatus.Connecting ||
+                _client.Status == ConnectionStatus.Connected)
             {
                 _client.Disconnect();
             }
@@ -537,7 +534,7 @@ namespace Source.Core.NeonService
             Connect(connectToken);
         }
         
-        private void ConnectToExistingRoom(ServerDetail server, byte[] connectToken)
+        private void ConnectToExistingRoom(SearchGameResponseData server, byte[] connectToken)
         {
             _connectingToGameSignal?.Fire(server.GameModeID, server.MapID);
             Connect(connectToken);
@@ -822,8 +819,8 @@ namespace Source.Core.NeonService
             // only from CONNECTING or CONNECTED, matching Disconnect.
             if (_client != null && !userTriggered)
             {
-                if (_client.Status == ConnectionStatus.CONNECTING ||
-                    _client.Status == ConnectionStatus.CONNECTED)
+                if (_client.Status == ConnectionStatus.Connecting ||
+                    _client.Status == ConnectionStatus.Connected)
                 {
                     _client.Disconnect();
                 }

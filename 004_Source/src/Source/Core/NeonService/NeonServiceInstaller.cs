@@ -3,8 +3,6 @@ using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection.Installers;
 using Source.Game.Objects.Projectiles;
 using Source.Game.Signals;
-using Source.Game.Signals.PostConnection;
-using Source.Game.Signals.PreConnection;
 using Source.Game.UI.Gameplay;
 using UnityEngine;
 

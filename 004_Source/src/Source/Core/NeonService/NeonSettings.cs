@@ -1,4 +1,3 @@
-using Neon.Core.NetworkSim;
 using NeonUnityClient;
 using UnityEngine;
 

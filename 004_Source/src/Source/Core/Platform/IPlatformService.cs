@@ -1,4 +1,3 @@
-using Source.Core.Services;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 

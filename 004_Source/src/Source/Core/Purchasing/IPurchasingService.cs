@@ -1,5 +1,4 @@
 using Source.Core.WebServices.Data;
-using Source.Game.UI.Media;
 
 namespace Source.Core.Purchasing
 {

@@ -1,4 +1,3 @@
-using Neon.Core.Packets;
 using Source.Core.AssetBundleServices;
 using System;
 using UnityEngine;

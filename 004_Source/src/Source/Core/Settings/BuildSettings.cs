@@ -48,6 +48,9 @@ namespace Source.Core.Settings
         public EnvironmentTarget EnvironmentTarget { get; set; }
         public RealTimeServerSettings ServerSettings { get; set; }
         public LogSettings LogSettings { get; set; }
+        // Replaced, not filled in, when read from JSON: the placeholder set by the parameterless
+        // constructor has read-only addresses.
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public APISettings APISettings { get; set; }
         public FeatureSettings FeatureSettings { get; set; }
         public AnalyticsSettings AnalyticsSettings { get; set; }

@@ -48,7 +48,15 @@ namespace Source.Core.Tweens
         Running,
         Stop,
         Pause,
-        Delay
+        Delay,
+        /// <summary>
+        /// Other names callers use for the same states: Active, Processing and Playing are
+        /// Running; None is Stop.
+        /// </summary>
+        Active = Running,
+        Processing = Running,
+        Playing = Running,
+        None = Stop
     }
 
     public interface ITween : IDisposable

@@ -11,7 +11,6 @@ using UnityEngine.Scripting;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.Logging;
-using SYBEVAN.Utils.Networking;
 using SYBEVAN.WebServices.Data;
 using Source.Core.Caches;
 using Source.Core.Settings;
@@ -203,23 +202,23 @@ namespace Source.Core.WebServices
             // request null, and the next property access throws.
             switch (method)
             {
-                case WebRequestMethod.POST:
+                case WebRequestMethod.Post:
                     request = UnityWebRequest.Post(url, payload);
                     break;
-                case WebRequestMethod.PUT:
+                case WebRequestMethod.Put:
                     request = UnityWebRequest.Put(url, payload);
                     break;
-                case WebRequestMethod.GET:
+                case WebRequestMethod.Get:
                     request = UnityWebRequest.Get(url);
                     break;
-                case WebRequestMethod.DELETE:
+                case WebRequestMethod.Delete:
                     request = UnityWebRequest.Delete(url);
                     break;
             }
 
             // Replaces the upload handler created by Post/Put with raw UTF-8 bytes, so the body
             // goes out as given and is not form-encoded. A null payload makes GetBytes throw.
-            if (method == WebRequestMethod.POST || method == WebRequestMethod.PUT)
+            if (method == WebRequestMethod.Post || method == WebRequestMethod.Put)
             {
                 var bytes = Encoding.UTF8.GetBytes(payload);
                 request.uploadHandler = new UploadHandlerRaw(bytes);

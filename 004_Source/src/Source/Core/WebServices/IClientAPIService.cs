@@ -1,5 +1,4 @@
 using Source.Core.Caches;
-using Source.Core.UserDatas;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Clan;

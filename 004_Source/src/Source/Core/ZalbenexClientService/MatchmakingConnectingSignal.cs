@@ -1,6 +1,6 @@
 using SYBEVAN.DependencyInjection.Signals;
 
-namespace Source.Core.ZalbenexClientService
+namespace Source.Core.ArmajetClientService
 {
     /// <summary>
     /// Has no payload; it marks the start of a matchmaking connection.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Com.LuisPedroFonseca.ProCamera2D;
 using Neon.Core.Client;
 using Neon.Core.Entities;
-using Neon.Core.Messages;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;

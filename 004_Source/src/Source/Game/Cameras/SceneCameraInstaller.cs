@@ -16,6 +16,7 @@ namespace Source.Game.Cameras
         public override void InstallBindings(IContainer container)
         {
             container.Bind<ISceneCameras>().AsSingle(_sceneCameras);
+            container.Bind<ILightController>().AsSingle<LightController>().NonLazy();
         }
 
         private void Start()

@@ -9,7 +9,6 @@ using Source.Game.Objects.Projectiles;
 using Source.Game.Objects.Robots.View;
 using Source.Game.Objects.Pickups;
 using Source.Game.Objects.Weapons;
-using Source.Game.UI.Avatars;
 using Source.Game.VisualEffects.Player;
 using SpawnItemType = NorviRio.Core.SpawnItemType;
 

@@ -1,6 +1,6 @@
 using Source.Core.Attributes;
 using Source.Core.Audio;
-using Source.Game.PhotoStudio;
+using Source.Game.UI.PhotoStudio;
 using System;
 using UnityEngine;
 using UnityEngine.U2D;

@@ -1,4 +1,3 @@
-using Source.Game.Voting;
 using UnityEngine;
 
 namespace Source.Game.Data

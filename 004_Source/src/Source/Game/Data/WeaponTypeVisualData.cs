@@ -1,6 +1,6 @@
 using Source.Core.Attributes;
 using Source.Game.Objects.Weapons;
-using Source.Game.PhotoStudio;
+using Source.Game.UI.PhotoStudio;
 using Source.Game.UI.Menus;
 using UnityEngine;
 
@@ -26,8 +26,8 @@ namespace Source.Game.Data
         [SerializeField, ObjectField(typeof(Sprite)), Header("Outlines")] private AssetReference _weaponOutline;
         [SerializeField, ObjectField(typeof(Sprite))] private AssetReference _blueprintOutline;
         
-        [SerializeField, Header("Photo Settings")] private Source.Game.PhotoStudio.PhotoSettingsData _normalPhotoSettings;
-        [SerializeField] private Source.Game.PhotoStudio.PhotoSettingsData _blueprintPhotoSettings;
+        [SerializeField, Header("Photo Settings")] private Source.Game.UI.PhotoStudio.PhotoSettingsData _normalPhotoSettings;
+        [SerializeField] private Source.Game.UI.PhotoStudio.PhotoSettingsData _blueprintPhotoSettings;
         /// <summary>
         /// Limited to 0..1 in the inspector; the default is 0.2.
         /// </summary>

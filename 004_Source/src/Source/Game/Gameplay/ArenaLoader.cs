@@ -1,6 +1,6 @@
 using System.Collections;
 using NorviRio.Core;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;
 using Source.Core.AssetBundleServices;

@@ -1,4 +1,4 @@
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.Audio;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;

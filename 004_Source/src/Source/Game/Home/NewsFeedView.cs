@@ -2,7 +2,6 @@ using Source.Core.Audio;
 using Source.Game.UI;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Signals;
-using Source.Game.UI.Windows.Settings;
 using Source.Game;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,3 +1,4 @@
+using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using System;
 using System.Collections;

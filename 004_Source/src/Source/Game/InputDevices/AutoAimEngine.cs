@@ -9,7 +9,7 @@ using Source.Game.Cameras;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.UI.Gameplay.HUD;
 using UnityEngine;
-using State = Source.Core.Tweens.States.State;
+using State = Source.Core.Tweens.TweenState;
 
 namespace Source.Game.InputDevices
 {

@@ -99,8 +99,6 @@ namespace Source.Game.InputDevices
                 case "FIRE":
                     key = Fire;
                     break;
-                // There is no MOVE DOWN case here, although SetKey accepts one. Reading that
-                // binding hits the default branch.
                 case "FIRE SECONDARY":
                     key = FireSecondary;
                     break;
@@ -115,6 +113,9 @@ namespace Source.Game.InputDevices
                     break;
                 case "MOVE UP":
                     key = MoveUp;
+                    break;
+                case "MOVE DOWN":
+                    key = MoveDown;
                     break;
                 case "USE ULTIMATE":
                     key = UsePerk;

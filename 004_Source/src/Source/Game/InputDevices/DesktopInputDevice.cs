@@ -5,10 +5,8 @@ using SYBEVAN.DependencyInjection.Signals;
 using SYBEVAN.Logging;
 using Source.Core.ArmajetClientService;
 using Source.Core.Connectivity;
-using Source.Core.Models;
 using Source.Core.Util;
 using Source.Game.Cameras;
-using Source.Game.GameModes.Weapons;
 using Source.Game.Menus;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.UI.Gameplay;
@@ -230,7 +228,7 @@ namespace Source.Game.InputDevices
 
             // Held is checked before up, so on a release frame the up branch runs only when held
             // is false.
-            if (desktopButtons.Scoreboard.GetKeyHeld())
+            if (DesktopButtons.Scoreboard.GetKeyHeld())
             {
                 if (!_menuButtonEventFired)
                 {
@@ -239,14 +237,14 @@ namespace Source.Game.InputDevices
                     _menuButtonEventFired = true;
                 }
             }
-            else if (desktopButtons.Scoreboard.GetKeyUp())
+            else if (DesktopButtons.Scoreboard.GetKeyUp())
             {
                 MenuButtonPressedSignal.Fire(false);
                 ActivateScoreboardSignal.Fire(false);
                 // Clears the latch so the next hold fires the open signals again.
                 _menuButtonEventFired = false;
             }
-            else if (desktopButtons.SettingsMenu.GetKeyDown())
+            else if (DesktopButtons.SettingsMenu.GetKeyDown())
             {
                 ActivateNavbarSignal.Fire(PhoneMenuButtonType.Settings);
             }

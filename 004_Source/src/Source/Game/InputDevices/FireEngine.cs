@@ -1,4 +1,5 @@
 using NorviRio.Core;
+using Source.Core.Util;
 using Source.Game.Objects.Pawns.Client;
 using UnityEngine;
 

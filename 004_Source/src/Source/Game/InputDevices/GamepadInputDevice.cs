@@ -1,6 +1,5 @@
 using NorviRio.Core;
 using Source.Core.ArmajetClientService;
-using Source.Core.Models;
 using Source.Core.Util;
 using Source.Game.Objects.Pawns.Client;
 using SYBEVAN.DependencyInjection;

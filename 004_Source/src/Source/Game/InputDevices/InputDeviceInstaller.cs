@@ -9,7 +9,8 @@ using UnityEngine;
 namespace Source.Game.InputDevices
 {
     /// <summary>
-    /// Binds the input services for gameplay. The touch device is the IInputDevice bound here.
+    /// Binds the input services for gameplay: the touch device on phones (or when forced), the
+    /// keyboard and mouse device elsewhere (the Mac one on macOS), and the gamepad input.
     /// </summary>
     public sealed class InputDeviceInstaller : DelayInstaller
     {
@@ -33,17 +34,24 @@ namespace Source.Game.InputDevices
             container.Bind<InputDeviceSignals>().AsSingle<InputDeviceSignals>();
             // Binds the scene-assigned HUD package as the instance.
             container.Bind<TouchHUDPackage>().AsSingle<TouchHUDPackage>(_mobileHUDInput);
+            GamepadInstaller.InstallBindings(container);
             container.Bind<GamepadInputDevice>().AsSingle<GamepadInputDevice>().NonLazy();
             
-            // isMobile is a constant false, so the condition below always holds and the touch
-            // device is always bound.
-            bool isMobile = false;
-            if (!isMobile || _forceMobileInput)
+            bool isMobile = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+            if (isMobile || _forceMobileInput)
             {
                 container.Bind<IInputDevice>()
                     .AsSingle<TouchInputDevice>()
                     .WithArguments(_virtualController, _mobileHud)
                     .NonLazy();
+            }
+            else if (Application.platform == RuntimePlatform.OSXPlayer)
+            {
+                container.Bind<IInputDevice>().AsSingle<OSXInputDevice>().WithArguments(_reticle, _hud).NonLazy();
+            }
+            else
+            {
+                container.Bind<IInputDevice>().AsSingle<DesktopInputDevice>().WithArguments(_reticle, _hud).NonLazy();
             }
             
             container.Bind<NorviRio.Core.Input.IInputController>().AsSingle<InputController>().NonLazy();

@@ -18,12 +18,12 @@ namespace Source.Game.InputDevices
         /// <summary>
         /// This overload sets the start position to Vector2.zero.
         /// </summary>
-        public InputEventData(Vector2 position, int fingerIndex, int count, float time, GameObject pointerObject, bool gamepadConnected = false)
+        public InputEventData(Vector2 position, int fingerIndex, int count, float time, GameObject pointerObject = null, bool gamepadConnected = false)
             : this(position, fingerIndex, Vector2.zero, count, time, pointerObject, gamepadConnected)
         {
         }
 
-        public InputEventData(Vector2 position, int fingerIndex, Vector2 startPosition, int count, float time, GameObject pointerObject, bool gamepadConnected = false)
+        public InputEventData(Vector2 position, int fingerIndex, Vector2 startPosition, int count, float time, GameObject pointerObject = null, bool gamepadConnected = false)
         {
             _position = position;
             _fingerIndex = fingerIndex;

@@ -1,4 +1,5 @@
 using System;
+using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;
 using SYBEVAN.Tickers;

@@ -1,28 +1,19 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 using NorviRio.Core;
 
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.Audio;
 using Source.Core.FTUE;
-using Source.Core.NetCode;
-using Source.Core.Storage;
 using Source.Core.ThirdParty;
 using Source.Core.Util;
 using Source.Game.Installers;
 using Source.Game.Menus;
-using Source.Game.Menus.Shared.Containers;
-using Source.Game.Menus.Shared.Controllers;
-using Source.Game.Menus.Shared.Elements;
-using Source.Game.Menus.Shared.Settings;
 using Source.Game.Objects.Pawns.Client;
-using Source.Game.Overlays;
 using Source.Game.UI.Gameplay.HUD;
 using Source.Game.UI.Menus.Settings;
-using Source.Game.UI.Overlays;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.Logging;
 
@@ -44,8 +35,7 @@ namespace Source.Game.InputDevices
     [Inject] private AutoAimEngine AutoAimEngine { get; set; }
 
     [Inject] private LocalPawnCreatedSignal LocalPawnCreatedSignal { get; set; }
-    [Inject] private IZalbenexClientService ZalbenexClientService { get; set; }
-    [Inject] private ThirdPartyServices ThirdPartyServices { get; set; }
+    [Inject] private IArmajetClientService ZalbenexClientService { get; set; }
     [Inject] private ITouchInputService TouchInputService { get; set; }
     [Inject] private AdaptiveControllerSignal AdpativeControllerSignal { get; set; }
     [Inject] private MenuVisibilityController MenuVisibilityController { get; set; }

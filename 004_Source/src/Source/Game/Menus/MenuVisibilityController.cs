@@ -7,7 +7,6 @@ using Source.Game.UI;
 using Source.Game.UI.Chat;
 using Source.Game.UI.InGameMenu;
 using Source.Game.UI.Navigation;
-using Source.Game.UI.Overlays;
 
 namespace Source.Game.Menus
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Source.Game.UI.PhotoStudio;
 
 namespace Source.Game.PhotoStudio
 {

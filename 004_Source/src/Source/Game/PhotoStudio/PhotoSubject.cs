@@ -1,4 +1,3 @@
-using NorviRio.Core.Types;
 using SYBEVAN;
 using UnityEngine;
 

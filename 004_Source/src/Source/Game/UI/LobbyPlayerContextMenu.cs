@@ -1,4 +1,3 @@
-using Source.Core.DailyGoals;
 using Source.Core.Util;
 using Source.Game.Atlases;
 using Source.Game.UI.Menus.CustomGames;

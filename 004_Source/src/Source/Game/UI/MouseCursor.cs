@@ -1,3 +1,4 @@
+using SYBEVAN;
 using System.Collections;
 using SYBEVAN.DependencyInjection;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using Source.Core.Connectivity;
-using Source.Core.Events.Signals;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

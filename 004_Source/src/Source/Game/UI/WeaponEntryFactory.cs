@@ -9,9 +9,9 @@ namespace Source.Game.UI
     /// Pool-backed factory for armory weapon entries, starting with ten prefab instances by
     /// default.
     /// </summary>
-    public sealed class WeaponEntryFactory : MonoFactory<WeaponEntry>
+    public sealed class WeaponEntryFactory : MonoFactory<ArmoryWeaponEntry>
     {
-        public WeaponEntryFactory(WeaponEntry prefab, int initialSize = 10) : base(prefab, initialSize)
+        public WeaponEntryFactory(ArmoryWeaponEntry prefab, int initialSize = 10) : base(prefab, initialSize)
         {
         }
     }

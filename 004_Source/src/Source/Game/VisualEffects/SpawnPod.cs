@@ -114,7 +114,7 @@ namespace Source.Game.VisualEffects
 
                 transform.localEulerAngles = rotationVector;
 
-                while (_positionTweener.State == TweenStates.Running)
+                while (_positionTweener.State == TweenState.Running)
                 {
                     _positionTweener.Update();
                     _alphaTweener.Update();
@@ -152,7 +152,7 @@ namespace Source.Game.VisualEffects
 
                 // Only position animates in this loop; the alpha tween is started but its value is
                 // never applied here.
-                while (_positionTweener.State == TweenStates.Running)
+                while (_positionTweener.State == TweenState.Running)
                 {
                     _positionTweener.Update();
                     transform.position = _positionTweener.Value;

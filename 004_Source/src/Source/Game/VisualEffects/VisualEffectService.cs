@@ -3,7 +3,6 @@ using SYBEVAN.DependencyInjection.Installers;
 using SYBEVAN.Logging;
 using Source.Core.AssetBundleServices;
 using Source.Core.Audio;
-using Source.Core.Data;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Game.Data;
@@ -188,7 +187,7 @@ namespace Source.Game.VisualEffects
         {
             if (_resourceService != null)
             {
-                _resourceService.GetAllAssets<VisualEffectData>(AssetBundleUtility.GetAssetBundleName(AssetBundleType.data), OnAssetLoaded);
+                _resourceService.GetAllAssets<VisualEffectData>(AssetBundleUtility.GetAssetBundleName(AssetBundleType.data, string.Empty), OnAssetLoaded);
             }
         }
 

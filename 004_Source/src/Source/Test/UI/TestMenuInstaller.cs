@@ -37,7 +37,7 @@ namespace Source.Test.UI
         [SerializeField] private TestSeasonContext _seasonContext;
         [SerializeField] private TestProfileViewModel _profileViewModel;
         [SerializeField] private LeaderboardPlayerEntry _leaderboardPlayerEntry;
-        [SerializeField] private ClanEntry _leaderboardClanEntry;
+        [SerializeField] private LeaderboardClanEntry _leaderboardClanEntry;
         
         public override void InstallBindings(IContainer container)
         {
@@ -65,7 +65,7 @@ namespace Source.Test.UI
             container.Bind<IProfileViewModel>().AsSingle(_profileViewModel).NonLazy();
             // The trailing 0 is passed straight through as the factory's second argument.
             container.Bind<LeaderboardPlayerEntryFactory>().AsSingle().WithArguments(_leaderboardPlayerEntry, 0);
-            container.Bind<ClanEntryFactory>().AsSingle().WithArguments(_leaderboardClanEntry, 0);
+            container.Bind<LeaderboardClanEntryFactory>().AsSingle().WithArguments(_leaderboardClanEntry, 0);
             container.Bind<LastMenuLoadout>().AsSingle();
             // Gets the 3D root animator so the avatar showcase can run without the full menu scene
             // setup.

@@ -10,5 +10,6 @@ namespace Source.Core.WebServices.Data
         Rare,
         Epic,
         Legendary,
+        Shared,
     }
 }

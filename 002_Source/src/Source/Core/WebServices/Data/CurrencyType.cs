@@ -7,7 +7,10 @@ namespace Source.Core.WebServices.Data
     public enum CurrencyType
     {
         Invalid = -1,
-        gold = 0,
-        paragon = 1,
+        Gold = 0,
+        Paragon = 1,
+        Credits = 2,
+        GC = 3,
+        Gems = 4,
     }
 }

@@ -7,7 +7,7 @@ namespace Source.Game.Home.Play
     /// Marker contract so the play controller can be bound as a service and initialized by the
     /// container.
     /// </summary>
-    public interface IPlayController : SYBEVAN.IService, IInitialize
+    public interface IPlayController : IInitialize
     {
     }
 }

@@ -1,11 +1,9 @@
 using System;
 using Source.Core.ArmajetClientService;
 using Source.Game.Data;
-using Source.Game.Message;
 using Source.Game.Objects.Pawns.Client;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
-using Source.Core.MessageQueueService;
 using Source.Game.VisualEffects;
 using UnityEngine;
 

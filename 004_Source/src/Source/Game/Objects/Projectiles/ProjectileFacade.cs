@@ -80,7 +80,7 @@ namespace Source.Game.Objects.Projectiles
         private ProjectileExplodeHandler _onProjectileExploded;
         private PredictedProjectileDamagedHandler _onPredictedProjectileDamaged;
 
-        private List<Tuple<float, float>> _trailStartWidths;
+        private List<SYBEVAN.Tuples.Tuple<float, float>> _trailStartWidths;
 
         private float _damageRadius;
         private float _hitKnockback;
@@ -123,11 +123,11 @@ namespace Source.Game.Objects.Projectiles
                 // TrailOff.
                 if (_scaleTrail)
                 {
-                    _trailStartWidths = new List<Tuple<float, float>>();
+                    _trailStartWidths = new List<SYBEVAN.Tuples.Tuple<float, float>>();
                     for (int i = 0; i < _numTrails; i++)
                     {
                         TrailRenderer tr = _trailRenderer[i];
-                        Tuple<float, float> widths = new Tuple<float, float>(tr.startWidth, tr.endWidth);
+                        SYBEVAN.Tuples.Tuple<float, float> widths = new SYBEVAN.Tuples.Tuple<float, float>(tr.startWidth, tr.endWidth);
                         _trailStartWidths.Add(widths);
                     }
                 }
@@ -502,7 +502,7 @@ namespace Source.Game.Objects.Projectiles
                 bool isFreeForAll = localTeam == GameTeam.None;
                 if (isFreeForAll)
                 {
-                    _isEnemyProjectile = _entity.Owner.CompareTeam(GameTeam.TeamTwo);
+                    _isEnemyProjectile = _entity.Owner.CompareTeam(GameTeam.Team2);
                 }
                 else
                 {
@@ -531,7 +531,7 @@ namespace Source.Game.Objects.Projectiles
                 {
                     for (int i = 0; i < _numTrails; i++)
                     {
-                        Tuple<float, float> widths = _trailStartWidths[i];
+                        SYBEVAN.Tuples.Tuple<float, float> widths = _trailStartWidths[i];
                         TrailRenderer tr = _trailRenderer[i];
                         tr.startWidth = widths.First;
                         tr.endWidth = widths.Second;

@@ -5,7 +5,7 @@ using System.Text;
 using NorviRio.Core;
 using Neon.Core.Entities;
 using Neon.Core.IO;
-using Neon.Core.Protobuffers;
+using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection.Signals;
@@ -26,20 +26,6 @@ using UnityEngine.UI;
 
 namespace Source.Game.UI.Chat
 {
-    /// <summary>
-    /// Interface for chat controller
-    /// </summary>
-    public interface IChatMenuController : IDisplayable
-    {
-        event UIPressedButtonHandler MenuClosed;
-        event UIPressedButtonHandler MenuOpened;
-
-        /// <summary>
-        /// Used to prevent the chat menu from opening during a loading screen.
-        /// </summary>
-        bool AllowChat { get; set; }
-    }
-
     /// <summary>
     /// Owns the chat history list and the pooled entries in it. It turns network, scene and
     /// game-state signals into timed chat lines and opens the input box when Enter is pressed.
@@ -948,7 +934,7 @@ namespace Source.Game.UI.Chat
             MenuClosed?.Invoke();
         }
 
-        private void OnJoinedRoom( ReaderState arg1, DataReader arg2 )
+        private void OnJoinedRoom( DataReader.ReaderState arg1, DataReader arg2 )
         {
             //=====================
             // Clear Chat History

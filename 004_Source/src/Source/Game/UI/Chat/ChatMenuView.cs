@@ -1,4 +1,3 @@
-using SYBEVAN.Unity.Components.UGUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

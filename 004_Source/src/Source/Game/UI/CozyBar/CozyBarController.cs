@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using NorviRio.Core;
 using Neon.Core.Client;
-using Neon.Core.Messages;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;

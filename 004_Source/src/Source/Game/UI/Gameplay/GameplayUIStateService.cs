@@ -10,7 +10,6 @@ using Source.Core.Settings;
 using Source.Game.Objects.GameMode;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.UI.Gameplay.CountdownTimers;
-using Source.Game.UI.Gameplay.Ftue;
 using Source.Game.UI.Gameplay.HUD;
 using Source.Game.UI.Gameplay.Spawning;
 using Source.Game.UI.Menus;

@@ -1,14 +1,13 @@
 using NorviRio.Core;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.Logging;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.FTUE;
 using Source.Core.NeonService;
 using Source.Core.Scenes;
 using Source.Game.InputDevices;
 using Source.Game.Menus;
 using Source.Game.UI.Chat;
-using Source.Game.UI.Common;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.Navigation;
@@ -37,7 +36,7 @@ namespace Source.Game.UI.InGameMenu
         private bool _chatMenuFromInGame;
         private JoinRequestGrantedSignal _joinedSignal;
         private LeftRoomSignal _leftSignal;
-        IZalbenexClientService _zalbenexClient;
+        IArmajetClientService _zalbenexClient;
         private GameStateChangedSignal _gameStateChangedSignal;
 
         private MenuButtonPressedSignal _menuButtonPressedSignal;
@@ -71,7 +70,7 @@ namespace Source.Game.UI.InGameMenu
             EmojiMenu emojiMenu,
             JoinRequestGrantedSignal postEntitySpawnedSignal,
             LeftRoomSignal leftSignal,
-            IZalbenexClientService zalbenexClient,
+            IArmajetClientService zalbenexClient,
             GameStateChangedSignal gameStateChangedSignal,
             MenuButtonPressedSignal menuButtonPressedSignal,
             ShowPlayerChatMessageSignal showPlayerChatMessageSignal,

@@ -1,6 +1,6 @@
 using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection.Installers;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Game.UI.Chat;
 using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Menus.Settings;

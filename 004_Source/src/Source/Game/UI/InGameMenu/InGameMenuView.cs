@@ -1,8 +1,6 @@
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Injectors;
 using SYBEVAN.Logging;
 using Source.Core.FTUE;
-using Source.Game.UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,7 @@
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Injectors;
 using SYBEVAN;
 using System;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using TMPro;
 using UnityEngine;
 
@@ -20,9 +19,9 @@ namespace Source.Game.UI.InGameMenu
             set { _postJoinRoomSignal = value; }
         }
         
-        private IZalbenexClientService _clientService;
+        private IArmajetClientService _clientService;
         [Inject]
-        private IZalbenexClientService ClientService
+        private IArmajetClientService ClientService
         {
             set { _clientService = value; }
         }

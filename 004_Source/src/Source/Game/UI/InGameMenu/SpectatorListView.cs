@@ -1,7 +1,6 @@
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Injectors;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -23,9 +22,9 @@ namespace Source.Game.UI.InGameMenu
             set { _spectateListChangedSignal = value; }
         }
 
-        private IZalbenexClientService _clientService;
+        private IArmajetClientService _clientService;
         [Inject]
-        private IZalbenexClientService ClientService
+        private IArmajetClientService ClientService
         {
             set { _clientService = value; }
         }

@@ -1,5 +1,5 @@
 using SYBEVAN.DependencyInjection;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.Scenes;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Responses;
@@ -16,7 +16,7 @@ namespace Source.Game.UI.InviteFriends
         [Inject] PostJoinRoomSignal PostJoinRoomSignal { get; set; }
         [Inject] CustomGameContext CustomGameContext { get; set; }
         [Inject] IClientAPIService APIService { get; set; }
-        [Inject] IZalbenexClientService ClientService { get; set; }
+        [Inject] IArmajetClientService ClientService { get; set; }
         [Inject] FriendInvitedSignal FriendInvitedSignal { get; set; }
         [Inject] ISceneLoader SceneLoader { get; set; }
 

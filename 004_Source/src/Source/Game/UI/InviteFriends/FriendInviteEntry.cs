@@ -2,7 +2,6 @@ using Source.Core.WebServices.Data;
 using Source.Game.Atlases;
 using Source.Core.Util;
 using Source.Core.WebServices;
-using Source.Game.GUI.Windows.Lobby;
 using SYBEVAN.DependencyInjection.Factories;
 using TMPro;
 using UnityEngine;

@@ -4,14 +4,11 @@ using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Game.Atlases;
-using Source.Game.CustomGame;
 using Source.Game.UI.Menus.CustomGames;
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Injectors;
 using SYBEVAN.DependencyInjection.Signals;
 using UnityEngine;
 using Source.Core.ThirdParty.Telemetry;
-using Source.Core.Context;
 using Source.Core.Caches;
 
 namespace Source.Game.UI.InviteFriends
@@ -37,7 +34,7 @@ namespace Source.Game.UI.InviteFriends
     [Inject] private IRankAtlas RankAtlas { set => _rankAtlas = value; }
     [Inject] private FriendInviteEntryFactory FriendInviteEntryFactory { set => _friendEntryFactory = value; }
     [Inject] private Source.Core.WebServices.IClientAPIService APIService { set => _apiService = value; }
-    [Inject] private Source.Core.ZalbenexClientService.IZalbenexClientService ClientService { get; set; }
+    [Inject] private Source.Core.ArmajetClientService.IArmajetClientService ClientService { get; set; }
     [Inject] private FriendInvitedSignal FriendInvitedSignal { get; set; }
     [Inject] private CustomGameContext CustomGameContext { get; set; }
     [Inject] private Source.Game.Atlases.ClanAtlas ClanAtlas { get; set; }

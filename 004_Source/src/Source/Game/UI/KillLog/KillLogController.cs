@@ -1,6 +1,5 @@
 using System;
 using NorviRio.Core;
-using Source.Core.Logging;
 using Neon.Core.GameEngine;
 using Source.Core.ArmajetClientService;
 using Source.Core.ResourceServices;

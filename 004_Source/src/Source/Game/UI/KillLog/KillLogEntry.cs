@@ -1,6 +1,5 @@
 using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection;
-using Source.Core.Logging;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -9,6 +9,7 @@ using Source.Core.Account;
 using Source.Core.ArmajetClientService;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
+using Source.Core.Util;
 using Source.Core.FTUE;
 using Source.Core.NeonService;
 using Source.Core.Overlays;

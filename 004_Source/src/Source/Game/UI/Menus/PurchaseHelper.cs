@@ -64,7 +64,7 @@ namespace Source.Game.UI.Menus
 
             // Setup bundles are never bought through this helper; the call returns without
             // feedback.
-            if (bundle.CategoryID == (int)StoreBundleCategory.Setups)
+            if (bundle.CategoryID == (int)StoreBundleCategoryType.Setups)
             {
                 return;
             }

@@ -1,4 +1,3 @@
-using Source.Core.Progression.Screens;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Server;

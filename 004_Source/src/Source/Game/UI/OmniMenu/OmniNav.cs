@@ -1,4 +1,3 @@
-using Source.Core.UI.Components;
 using Source.Core.WebServices;
 using Source.Game.Data;
 using UnityEngine;

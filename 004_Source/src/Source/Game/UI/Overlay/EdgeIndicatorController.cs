@@ -2,19 +2,18 @@
 
 using System;
 using System.Collections.Generic;
+using Neon.Core.Entities;
 using NorviRio.Core;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;
 using SYBEVAN.Logging;
 using SYBEVAN.Tickers;
-using Source.Core.ZalbenexClientService;
-using Source.Core.ZalbenexClientService.Messages;
+using Source.Core.ArmajetClientService;
 using Source.Core.NeonService;
 using Source.Core.ResourceServices;
 using Source.Core.Util;
 using Source.Game.Cameras;
 using Source.Game.Objects.Pawns.Client;
-using Source.Game.UI.EdgeIndicator;
 using UnityEngine;
 using UnityEngine.UI;
 using MathUtility = Source.Core.Util.MathUtility;
@@ -44,7 +43,7 @@ namespace Source.Game.UI.Overlay
         private float _indicatorOffset = 1.5f;
         private SYBEVANScreenRect _canvas;
         private ICameraController _cameraController;
-        private IZalbenexClientService _client;
+        private IArmajetClientService _client;
 
         private ICoroutine _coroutineService;
         private ISBMLog _logger;
@@ -131,7 +130,7 @@ namespace Source.Game.UI.Overlay
                                        IResourceService resourceService,
                                        CustomColors customColors,
                                        PawnKilledSignal pawnKilledSignal,
-                                       IZalbenexClientService client,
+                                       IArmajetClientService client,
                                        SYBEVANScreenRect sybevanScreenRect,
                                        Transform parent,
                                        RectTransform canvas,

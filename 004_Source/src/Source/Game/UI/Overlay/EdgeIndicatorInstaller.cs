@@ -1,6 +1,5 @@
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Installers;
-using Source.Game.UI.EdgeIndicator;
 using UnityEngine;
 
 namespace Source.Game.UI.Overlay

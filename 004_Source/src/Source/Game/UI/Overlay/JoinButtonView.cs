@@ -13,6 +13,7 @@ using Source.Core.NeonService;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
 using Source.Game.InputDevices;
+using IInputDevice = Source.Game.InputDevices.IInputDevice;
 using Source.Game.UI.Gameplay;
 using TMPro;
 using UnityEngine;

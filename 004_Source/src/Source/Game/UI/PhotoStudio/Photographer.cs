@@ -3,7 +3,6 @@ using UnityEngine;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Installers;
-using SYBEVAN.Resources;
 using SYBEVAN.Tickers;
 
 /// <summary>

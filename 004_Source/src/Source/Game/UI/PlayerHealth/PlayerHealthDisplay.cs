@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = SYBEVAN.DependencyInjection.Logging.Logger;
+
 
 
 namespace Source.Game.UI.PlayerHealth

@@ -1,7 +1,4 @@
-using Source.Core.UI.Components;
 using Source.Core.WebServices;
-using Source.Game.Data.Event;
-using Source.Game.Gameplay.Colyseus.ServerMessages;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System;
-using Neon.Utilities.Duration;
 using Source.Core.ArmajetClientService;
 using Source.Game.UI.CozyBar;
 using Source.Game.UI.Gameplay;

@@ -1,8 +1,5 @@
 using System;
 using NorviRio.Core;
-using NorviRio.Core.Conditions;
-using NorviRio.Core.ConditionsMap;
-using Neon.Utilities.Duration;
 using Source.Core.ArmajetClientService;
 using Source.Core.FTUE;
 using Source.Game.UI.CozyBar;

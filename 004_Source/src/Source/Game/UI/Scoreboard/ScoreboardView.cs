@@ -457,11 +457,11 @@ namespace Source.Game.UI.Scoreboard
 
         private void OnJoinTeamAPressed()
         {
-            _requestJoinSignal.Fire(GameTeam.a);
+            _requestJoinSignal.Fire(GameTeam.Team1);
         }
         private void OnJoinTeamBPressed()
         {
-            _requestJoinSignal.Fire(GameTeam.b);
+            _requestJoinSignal.Fire(GameTeam.Team2);
         }
         private void OnJoinSpectatorPressed()
         {

@@ -1,12 +1,10 @@
 using UnityEngine;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Core;
 using SYBEVAN.DependencyInjection.Installers;
 using SYBEVAN.DependencyInjection.Containers;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.HUD;
-using Source.Game.UI.Gameplay.KillCardView;
 using Source.Game.UI.Gameplay.DamageNumbers;
 using Source.Game.Objects;
 using Source.Game.UI.Gameplay.CountdownTimers;

@@ -1,6 +1,5 @@
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
-using Source.Core.Models;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,12 +1,9 @@
 using NorviRio.Core;
-using Source.Core.ZalbenexClientService;
-using Source.Game.Player;
+using Source.Core.ArmajetClientService;
 using UnityEngine;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Attributes;
 using SYBEVAN.Tickers;
-using SYBEVAN.Tickers.Attributes;
 
 namespace Source.Game.VisualEffects.Player
 {
@@ -43,7 +40,7 @@ namespace Source.Game.VisualEffects.Player
         private RayHit2D _hit;
         private bool _hasHit;
 
-        private IZalbenexClientService _zalbenexClientService;
+        private IArmajetClientService _zalbenexClientService;
 
         public Vector2 Normal => _normal;
 
@@ -72,7 +69,7 @@ namespace Source.Game.VisualEffects.Player
             }
         }
 
-        public void Inject(IZalbenexClientService zalbenexClientService)
+        public void Inject(IArmajetClientService zalbenexClientService)
         {
             _zalbenexClientService = zalbenexClientService;
         }

@@ -8,6 +8,10 @@ namespace Source.Core.WebServices.Payloads.Authentication
 		register,
 		consolidated,
 		existing,
-        current
+        Current,
+        Anonymous,
+        New,
+        Loaded,
+        AccountNeedsSwitch
 	}
 }

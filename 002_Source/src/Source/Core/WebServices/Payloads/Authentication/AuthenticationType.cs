@@ -7,6 +7,10 @@ namespace Source.Core.WebServices.Payloads.Authentication
 	{
 		desktop,
 		ios,
-		android
+		android,
+		none,
+		Standard,
+		Steam,
+		Valorant
 	}
 }

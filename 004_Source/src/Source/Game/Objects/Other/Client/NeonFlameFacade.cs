@@ -8,7 +8,6 @@ using Source.Core.ArmajetClientService;
 using Source.Core.NeonService;
 using Source.Game.Graphics;
 using UnityEngine;
-using Timing = Source.Core.Timing;
 
 namespace Source.Game.Objects.Other.Client
 {

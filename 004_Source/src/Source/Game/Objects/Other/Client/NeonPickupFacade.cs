@@ -7,13 +7,11 @@ using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using Source.Core.ArmajetClientService;
 using Source.Core.NeonService;
-using Source.Core.Shaders;
 using Source.Game.Graphics;
 using Source.Game.Objects.Pickups;
 using Source.Game.Util;
 using Source.Game.VisualEffects.Player;
 using UnityEngine;
-using Timing = Source.Core.Timing;
 
 namespace Source.Game.Objects.Other.Client
 {

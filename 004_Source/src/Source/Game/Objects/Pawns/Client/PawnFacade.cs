@@ -17,13 +17,11 @@ using Source.Game.Objects.Projectiles;
 using Source.Game.Objects.Pawns.View;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.HUD;
-using Source.Game.Data.LocalPlayer;
 using Source.Core.FTUE;
 using Source.Game.Util;
 using System.Collections.Generic;
 using NorviRio.Core;
 using NorviRio.Data;
-using SYBEVAN.Debugging;
 using Source.Core.UI;
 using Source.Core.WebServices;
 using SYBEVAN.DependencyInjection.Context;
@@ -97,7 +95,7 @@ namespace Source.Game.Objects.Pawns.Client
 
 		#region Dependencies
 		
-		[Inject] private IInputDevice InputDevice { get; set; } = null;
+		[Inject] private Source.Game.InputDevices.IInputDevice InputDevice { get; set; } = null;
 
 		[Inject] private IVisualDataService VisualDataService { get; set; } = null;
 

@@ -1,5 +1,4 @@
 using SYBEVAN.DependencyInjection.Containers;
-using Source.Game.DependencyInjection;
 using Source.Core.WebServices.Data;
 
 namespace Source.Game.Objects.Pawns.Client

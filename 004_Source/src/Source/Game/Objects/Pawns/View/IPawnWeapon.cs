@@ -1,10 +1,8 @@
 using System;
 using Source.Core.WebServices.Data;
 using Source.Game.Data;
-using Source.Game.Objects.Weapons.Effects;
 using Source.Game.UI.Gameplay;
 using Source.Game.VisualEffects.Player;
-using Source.Game.VisualEffects.Spectacle;
 using UnityEngine;
 
 namespace Source.Game.Objects.Pawns.View

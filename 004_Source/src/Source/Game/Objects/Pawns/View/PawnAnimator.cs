@@ -268,7 +268,7 @@ namespace Source.Game.Objects.Pawns.View
 				{
 					_animator.SetInteger(DirectionParameter, RightDirection);
 				}
-                else if (movement == PawnFlag.None && value)
+                else if (movement == PawnFlag.Still && value)
                 {
                     _animator.SetInteger(DirectionParameter, NoDirection);
                 }

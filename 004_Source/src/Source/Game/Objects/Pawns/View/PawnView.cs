@@ -13,9 +13,7 @@ using Source.Game.Cameras;
 using Source.Game.Data;
 using Source.Game.Graphics;
 using Source.Game.InputDevices;
-using Source.Game.Objects.Pawns.Animators.Actor;
 using Source.Game.Objects.Pawns.Client;
-using Source.Game.Overview;
 using Source.Game.Settings;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.BountyIndicator;
@@ -262,7 +260,7 @@ namespace Source.Game.Objects.Pawns.View
         AnimatedPointLight _light;
 
         [Inject]
-        public BatchInstanceInfo BatchInstanceInfo { get; set; }
+        public BatchInstanceInfo BatchInstanceInfo { get; set; } = new BatchInstanceInfo();
 
         [Inject]
         public IPawnBones PlayerBones { get; set; }
@@ -896,7 +894,7 @@ namespace Source.Game.Objects.Pawns.View
 
             // Team values are tested as bit flags. A spectator (local team None) treats TeamOne as
             // friendly, so a spectator still sees one side in friendly colours.
-            _isFriendlyToLocalPlayer = (team & localPlayerTeam) != 0 || (_isLocalPlayerSpectating && (team & GameTeam.TeamOne) != 0);
+            _isFriendlyToLocalPlayer = (team & localPlayerTeam) != 0 || (_isLocalPlayerSpectating && (team & GameTeam.Team1) != 0);
 
             if (_aliasTextInstance != null)
             {

@@ -1,5 +1,4 @@
 using SYBEVAN.DependencyInjection.Containers;
-using Source.Game.Objects.Pawn;
 using UnityEngine;
 
 namespace Source.Game.Objects.Pawns.View

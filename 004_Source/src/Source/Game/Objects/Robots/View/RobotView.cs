@@ -344,7 +344,7 @@ namespace Source.Game.Objects.Robots.View
             bool accessAllTeams = localPlayerTeam == NorviRio.Core.GameTeam.None;
             // Team is a flag set, so any shared bit counts as friendly. With no local team, team
             // One is treated as friendly. For example, One compared with None gives true.
-            this._isFriendlyToLocalPlayer = ((team & localPlayerTeam) != (byte)0) || (accessAllTeams && ((team & NorviRio.Core.GameTeam.One) != (byte)0));
+            this._isFriendlyToLocalPlayer = ((team & localPlayerTeam) != (byte)0) || (accessAllTeams && ((team & NorviRio.Core.GameTeam.Team1) != (byte)0));
             if (_aliasTextInstance != null)
             {
                 this._aliasTextInstance.SetTeamColor(this._isFriendlyToLocalPlayer, ownedByLocalPlayer);

@@ -1,6 +1,5 @@
 using NorviRio.Core;
 using Source.Core;
-using Source.Core.Agnostics.Sound;
 using Source.Core.ArmajetClientService;
 using Source.Core.Audio;
 using Source.Core.ResourceServices;
@@ -10,8 +9,6 @@ using Source.Core.WebServices.Data;
 using Source.Game.Data;
 using Source.Game.Objects.Pawns.View;
 using Source.Game.VisualEffects;
-using NorviRio.Core.Physics;
-using SYBEVAN.Loggers;
 using SYBEVAN.Logging;
 using SYBEVAN.Tickers;
 using Source.Game.Settings;

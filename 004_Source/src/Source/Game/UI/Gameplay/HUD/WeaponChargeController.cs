@@ -22,10 +22,10 @@ namespace Source.Game.UI.Gameplay.HUD
 		public InputDeviceSignals InputSignals { get; set; }
 
 		[Inject]
-		public ArmajetClientService.LocalPawnCreatedSignal LocalPawnCreatedSignal { get; set; }
+		public Source.Core.ArmajetClientService.LocalPawnCreatedSignal LocalPawnCreatedSignal { get; set; }
 
 		[Inject]
-		public ArmajetClientService.LocalPawnDestroyedSignal LocalPawnDestroyedSignal { get; set; }
+		public Source.Core.ArmajetClientService.LocalPawnDestroyedSignal LocalPawnDestroyedSignal { get; set; }
 
 		private PawnFacade _localPlayer;
 

@@ -7,6 +7,7 @@ using Source.Core.Audio;
 using Source.Core.FTUE;
 using Source.Core.Scenes;
 using Source.Game.InputDevices;
+using IInputDevice = Source.Game.InputDevices.IInputDevice;
 using Source.Game.UI.InGameMenu;
 using System;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Source.Game.InputDevices;
 using Source.Game.Objects.Pawns;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.Settings;
-using Source.Game.UI.OutOfBounds;
 using TMPro;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,5 +1,4 @@
 using System;
-using Neon.Utilities;
 using SYBEVAN.DependencyInjection;
 using Source.Core.Audio;
 using Source.Core.Caches;
@@ -7,7 +6,6 @@ using UnityEngine;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.Loadout;
 using Source.Game.UI.Signals;
-using Source.Game.Avatar.View;
 using Source.Core.FTUE;
 using Source.Core.Settings;
 using Source.Core.WebServices.Data;

@@ -1523,8 +1523,8 @@ namespace Source.Game.UI.Menus.Armory
 
 				var dataArray = new[]
 				{
-					new EquipPilotItemData() {ItemTypeID = (int)ItemType.Avatar, ItemID = _selectedAvatar.ID},
-					new EquipPilotItemData() {ItemTypeID = (int)ItemType.Skin, ItemID = _selectedSkin.ID},
+					new EquipPilotItemData() {ItemTypeID = (int)StoreBundleItemType.Avatar, ItemID = _selectedAvatar.ID},
+					new EquipPilotItemData() {ItemTypeID = (int)StoreBundleItemType.AvatarSkin, ItemID = _selectedSkin.ID},
 				};
 
 				APIService.EquipPilotItems(dataArray, OnAvatarAndSkinEquipped);
@@ -1556,7 +1556,7 @@ namespace Source.Game.UI.Menus.Armory
 
 				var dataArray = new[]
 				{
-					new EquipPilotItemData() {ItemTypeID = (int)ItemType.JetTrail, ItemID = _selectedJetTrail.ID}
+					new EquipPilotItemData() {ItemTypeID = (int)StoreBundleItemType.AvatarJetTrail, ItemID = _selectedJetTrail.ID}
 				};
 				APIService.EquipPilotItems(dataArray, OnJetTrailItemEquipped);
 			}
@@ -1697,7 +1697,7 @@ namespace Source.Game.UI.Menus.Armory
 
 				var dataArray = new[]
 				{
-					new EquipPilotItemData() {ItemTypeID = (int)ItemType.Skin, ItemID = _selectedSkin.ID}
+					new EquipPilotItemData() {ItemTypeID = (int)StoreBundleItemType.AvatarSkin, ItemID = _selectedSkin.ID}
 				};
 				APIService.EquipPilotItems(dataArray, OnSkinItemEquipped);
 			}

@@ -6,7 +6,6 @@ using Source.Core.FTUE;
 using Source.Core.Settings;
 using Source.Core.Tweens;
 using Source.Core.WebServices.Data;
-using Source.Game.Particles;
 using System;
 using System.Collections;
 using System.Collections.Generic;

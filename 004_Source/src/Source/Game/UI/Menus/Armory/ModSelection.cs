@@ -9,7 +9,6 @@ using TMPro;
 
 using Source.Core.Audio;
 using Source.Core.Caches;
-using Source.Core.Managers;
 using Source.Core.Overlays;
 using Source.Core.ResourceServices;
 using Source.Core.ThirdParty;
@@ -22,7 +21,6 @@ using Source.Core.WebServices.Payloads.User;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.Data;
 using Source.Game.Tutorials;
-using Source.Game.UI.Menus.Data;
 
 using UnityEngine;
 using UnityEngine.EventSystems;

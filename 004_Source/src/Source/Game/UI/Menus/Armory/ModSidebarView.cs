@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.Util;
 using UnityEngine.UI;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using SYBEVAN.DependencyInjection.Factories;
-using SYBEVAN.Util;
 
 namespace Source.Game.UI.Menus.Armory
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using SYBEVAN.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

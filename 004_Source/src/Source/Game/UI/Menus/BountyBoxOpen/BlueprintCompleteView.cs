@@ -1,3 +1,4 @@
+using Source.Core.WebServices;
 using Source.Core.Audio;
 using Source.Core.FTUE;
 using Source.Core.Util;

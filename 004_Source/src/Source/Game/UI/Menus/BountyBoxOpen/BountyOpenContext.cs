@@ -2,7 +2,6 @@ using Source.Core.Caches;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Server;
-using Source.Core.WebServices.RequestHandlers;
 using SYBEVAN.DependencyInjection.Signals;
 using SYBEVAN.Logging;
 

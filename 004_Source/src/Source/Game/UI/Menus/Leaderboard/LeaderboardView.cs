@@ -15,9 +15,7 @@ using Source.Core.WebServices.Data;
 
 using Source.Game.Atlases;
 using Source.Game.UI.Menus.Clan;
-using Source.Game.UI.Menus.Utility;
 using Source.Game.UI.Signals;
-using Source.Game.UI.Views;
 
 namespace Source.Game.UI.Menus.Leaderboard
 {

@@ -1,5 +1,4 @@
 using Source.Core.WebServices.Responses.User;
-using Source.Core.Managers;
 
 namespace Source.Game.UI.Menus.Leaderboard
 {

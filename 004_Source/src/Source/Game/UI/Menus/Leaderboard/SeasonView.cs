@@ -7,7 +7,6 @@ using TMPro;
 
 using Source.Core.Util;
 using Source.Core.WebServices.Responses.User;
-using Source.Game.UI.Views;
 
 namespace Source.Game.UI.Menus.Leaderboard
 {

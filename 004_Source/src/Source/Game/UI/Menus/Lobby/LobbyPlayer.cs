@@ -1,4 +1,3 @@
-using Armajet.UI;
 using Neon.Core;
 using Source.Core;
 using Source.Core.ResourceServices;

@@ -1,6 +1,3 @@
-using Armajet.UI;
-using Armajet.UI.Tween;
-using Game.Services.SYBEVANSignalr.LobbyCommunication;
 using Source.Game.UI.Menus;
 using UnityEngine;
 

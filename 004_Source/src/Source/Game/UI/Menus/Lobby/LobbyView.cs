@@ -13,7 +13,6 @@ using Source.Core.Scenes;
 using Source.Core.ThirdParty.Telemetry;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
-using Source.Core.WebServices.Requests;
 using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Friend;
 using Source.Core.WebServices.Responses.User;

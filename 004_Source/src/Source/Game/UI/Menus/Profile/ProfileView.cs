@@ -1,9 +1,7 @@
 using Neon.Core.Client;
-using Neon.Util;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;
 using Source.Core.ArmajetClientService;
-using Source.Core.Atlases;
 using Source.Core.Caches;
 using Source.Core.NeonService;
 using Source.Core.Overlays;
@@ -12,7 +10,6 @@ using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses;
 using Source.Game.Atlases;
-using Source.Game.UI.Badges;
 using Source.Game.UI.Menus.Challenges;
 using Source.Game.UI.Signals;
 using TMPro;

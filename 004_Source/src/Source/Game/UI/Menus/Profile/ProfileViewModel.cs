@@ -1,6 +1,6 @@
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.Logging;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
 using Source.Core.NeonService;
@@ -32,7 +32,7 @@ namespace Source.Game.UI.Menus.Profile
         [Inject] private IMessageBox MessageBox { get; set; }
         [Inject] private ApplicationReloadSignal ApplicationReloadSignal { get; set; }
         [Inject] private DeepLinkContext DeepLinkContext { get; set; }
-        [Inject] private IZalbenexClientService ClientService { get; set; }
+        [Inject] private IArmajetClientService ClientService { get; set; }
 
         public event FullUserReceivedHandler UserUpdated;
         private const string QuitTitle = "Quit Game";

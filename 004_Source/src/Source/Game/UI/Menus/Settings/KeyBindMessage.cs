@@ -1,4 +1,3 @@
-using SYBEVAN.SYBEVANBehaviorExtensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.U2D;

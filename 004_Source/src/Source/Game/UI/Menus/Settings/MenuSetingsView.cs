@@ -1,4 +1,3 @@
-using SYBEVAN.SYBEVANBehaviorExtensions;
 using UnityEngine;
 
 namespace Source.Game.UI.Menus.Settings

@@ -1,4 +1,3 @@
-using SYBEVAN.SYBEVANBehaviorExtensions;
 using SYBEVAN.Tickers;
 using SYBEVAN.Utility;
 using TMPro;

@@ -1,7 +1,6 @@
 using Source.Core.Audio;
 using Source.Game.InputDevices;
 using SYBEVAN.DependencyInjection;
-using SYBEVAN.SYBEVANBehaviorExtensions;
 using Source.Game.UI.Menus.CustomGames;
 using System;
 using UnityEngine;

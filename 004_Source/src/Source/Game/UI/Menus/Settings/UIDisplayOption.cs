@@ -1,7 +1,6 @@
 using Source.Core.Attributes;
 using Source.Game;
 using Source.Game.UI;
-using SplashScreen.Core.Extensions;
 using TMPro;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using SYBEVAN.DependencyInjection.Signals;
-using Source.Core.Data;
 using Source.Core.StorageServices;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Game.InputDevices;
@@ -155,7 +154,7 @@ namespace Source.Game.UI.Menus.Settings
                 UserSettingsData fileSettings = null;
                 StorageResponse response = _storageService.Read<UserSettingsData>(out fileSettings, LocationDirectory.PlayerDataDirectory, SettingsFileName);
 
-                if (response.Code == StatusCode.NoError)
+                if (response.Code == StatusCode.Success)
                 {
                     ReadFile(fileSettings);
                 }
@@ -165,7 +164,7 @@ namespace Source.Game.UI.Menus.Settings
                     // so the next launch finds a file.
                     response = _storageService.Write(this, LocationDirectory.PlayerDataDirectory, SettingsFileName);
 
-                    if (response.Code != StatusCode.NoError)
+                    if (response.Code != StatusCode.Success)
                     {
                         _logger.LogError("Failed to write default settings to file! Response: {0}", response);
                     }
@@ -307,7 +306,7 @@ namespace Source.Game.UI.Menus.Settings
             ControllerSetttings.Version = 2;
             StorageResponse response = _storageService.Write(this, LocationDirectory.PlayerDataDirectory, SettingsFileName);
 
-            if (response.Code != StatusCode.NoError)
+            if (response.Code != StatusCode.Success)
             {
                 _logger.LogError("Failed to write default settings to file! Response: {0}", response);
             }

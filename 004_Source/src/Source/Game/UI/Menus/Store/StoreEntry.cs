@@ -1,24 +1,20 @@
 using System.Collections.Generic;
-using SYBEVAN.Audio;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Factories;
-using SYBEVAN.Tracking;
 using SYBEVAN.WebServices.Data;
-using Source.Core.Tracking;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
 using Source.Game.Atlases;
 using Source.Game.Data;
 using Source.Game.UI.Menus.BountyBoxOpen;
 using Source.Game.Util;
-using Source.Game.Visual;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using BaseData = Source.Core.WebServices.Data.BaseData;
 using ProfileData = Source.Core.WebServices.Data.ProfileData;
 
-using AssetLoadedHandler = Source.Core.ResourceServices.AssetLoadedHandler<UnityEngine.GameObject>;
+using Source.Core.ResourceServices;
 
 namespace Source.Game.UI.Menus.Store
 {
@@ -68,7 +64,7 @@ namespace Source.Game.UI.Menus.Store
     // Pooled stuff
     private MenuAvatar _menuAvatar;
     private MenuAvatarWeapon _menuAvatarWeapon;
-    private readonly AssetLoadedHandler _prefabLoadedHandler;
+    private readonly AssetLoadedHandler<UnityEngine.GameObject> _prefabLoadedHandler;
     private readonly AssetLoadedHandler<MenuAvatarWeapon> _weaponLoadedHandler;
     private readonly AssetLoadedHandler<MenuAvatar> _avatarLoadedHandler;
 

@@ -1,3 +1,4 @@
+using SYBEVAN;
 using Neon.Core;
 using System;
 using System.Collections;
@@ -13,9 +14,7 @@ using SYBEVAN.WebServices.Data;
 using Source.Core;
 using Source.Core.Audio;
 using Source.Core.Caches;
-using Source.Core.Converters.WebServices;
 using Source.Core.Overlays;
-using Source.Core.Payloads.Server;
 using Source.Core.Purchasing;
 using Source.Core.Tweens;
 using Source.Core.Util;
@@ -26,7 +25,6 @@ using Source.Core.WebServices.Responses.User;
 using Source.Game.Atlases;
 using Source.Game.Data;
 using Source.Game.UI.Menus.Armory;
-using Source.Game.UI.Menus.Loadout;
 using Source.Game.UI.Menus.BountyBoxOpen;
 
 using GetDynamicStoreResponse = Source.Core.WebServices.Responses.User.GetDynamicStoreResponse;

@@ -9,7 +9,7 @@ using Source.Game.Data;
 using Source.Core.FTUE;
 using Source.Core.Audio;
 using Source.Game.UI.Signals;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using NorviRio.Core;
 using DependencyInjection = SYBEVAN.DependencyInjection;
 

@@ -2,7 +2,7 @@ using System;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.Logging;
-using Source.Core.ZalbenexClientService;
+using Source.Core.ArmajetClientService;
 using Source.Core.WebServices.Data;
 using Source.Core.Caches;
 using DependencyInjection = SYBEVAN.DependencyInjection;
@@ -15,16 +15,16 @@ namespace Source.Game.UI.Menus.Lobby.EndRound
     /// </summary>
     public sealed class EndRoundRewardsViewModel : IEndRoundRewardsViewModel, DependencyInjection.IInitialize, IDisposable
     {
-        private IZalbenexClientService _clientService;
-        private ZalbenexClientLoadouts _clientLoadouts;
+        private IArmajetClientService _clientService;
+        private ArmajetClientLoadouts _clientLoadouts;
         private IPlayerCache _playerCache;
         private RoundEndStats _roundStats;
         private ISBMLog _logger;
 
         [DependencyInjection.Inject]
-        private IZalbenexClientService ZalbenexClientService { set { _clientService = value; } }
+        private IArmajetClientService ZalbenexClientService { set { _clientService = value; } }
         [DependencyInjection.Inject]
-        private ZalbenexClientLoadouts ZalbenexClientLoadouts { set { _clientLoadouts = value; } }
+        private ArmajetClientLoadouts ZalbenexClientLoadouts { set { _clientLoadouts = value; } }
         [DependencyInjection.Inject]
         private IPlayerCache PlayerCache { set { _playerCache = value; } }
         [DependencyInjection.Inject]

@@ -1,0 +1,7 @@
+namespace Neon.Core.Server
+{
+    /// <summary>
+    /// Raised when an approved client disconnects.
+    /// </summary>
+    public delegate void ServerClientDisconnected(IServerClient client);
+}

@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace Source.Core.WebServices.Responses.Store
+{
+    /// <summary>
+    /// The order the purchase goes under.
+    /// </summary>
+    public sealed class InitializePurchaseResponseData
+    {
+        [JsonProperty("order_id")]
+        public ulong OrderID { get; set; }
+    }
+}

@@ -1,0 +1,379 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Backend;
+using Newtonsoft.Json.Linq;
+using SYBEVAN.DependencyInjection;
+using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.DependencyInjection.Context;
+using SYBEVAN.DependencyInjection.Installers;
+using Source.Core.Account;
+using Source.Core.Boot;
+using Source.Core.Caches;
+using Source.Core.Connectivity;
+using Source.Core.FTUE;
+using Source.Core.Installers;
+using Source.Core.LocalNotifications;
+using Source.Core.NeonService;
+using Source.Core.Overlays;
+using Source.Core.Platform;
+using Source.Core.Purchasing;
+using Source.Core.StorageServices;
+using Source.Core.Tweens;
+using Source.Core.Audio;
+using Source.Core.ArmajetClientService;
+using Source.Core.BitMasking;
+using Source.Core.Users;
+using Source.Core.Util;
+using Source.Game.UI.Menus.Settings;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Video;
+
+namespace Host
+{
+    /// <summary>
+    /// Plays Unity's part: registers the ProjectContext prefab with the project-wide installers,
+    /// builds the Boot scene as the scene file would, starts the backend stand-in and runs the frame
+    /// loop. Scenes loaded later have no content here.
+    /// </summary>
+    public sealed class GameHost : IDisposable
+    {
+        private const string SettingsFileName = "UserSettings_local.dat";
+
+        private readonly HostOptions _options;
+        private readonly string _root;
+        private BootView _bootView;
+        private TextMeshProUGUI _description;
+        private PressedButton _guestButton;
+        private bool _guestPressed;
+        private bool _loopbackStarted;
+        private readonly bool _ownsBackend;
+        private string _resourcesOverride;
+        private string _dataFolder;
+
+        public BackendServer Backend { get; }
+        public string BootDescription => _description != null ? _description.text : null;
+        public List<string> LoadedScenes { get; } = new List<string>();
+        public int Frame { get; private set; }
+
+        public GameHost(HostOptions options, BackendServer backend = null)
+        {
+            _options = options;
+            _ownsBackend = backend == null;
+            _root = FindRoot();
+
+            ResetEngine();
+            string dataFolder = options.DataFolder ?? Path.Combine(Directory.GetCurrentDirectory(), "AppData");
+            if (options.FirstRun)
+            {
+                // A new device: nothing saved, so the backend makes a new player.
+                dataFolder = Path.Combine(Path.GetTempPath(), "host-first-run-" + Guid.NewGuid().ToString("N"));
+            }
+            FrameLoop.SetDataFolder(dataFolder);
+            _dataFolder = dataFolder;
+
+            var buildSettings = JObject.Parse(File.ReadAllText(Path.Combine(_root, "004_Source/src/Resources/Settings/BuildSettings.json")));
+            int port = new Uri((string)buildSettings["APISettings"]["APIURL"]).Port;
+            if (options.Port.HasValue && options.Port.Value != port)
+            {
+                // Build settings of their own, as a build for another address would ship them.
+                port = options.Port.Value;
+                foreach (string key in new[] { "APIURL", "StoreURL", "CDNURL" })
+                {
+                    var address = new UriBuilder((string)buildSettings["APISettings"][key]) { Port = port };
+                    buildSettings["APISettings"][key] = address.Uri.ToString().TrimEnd('/');
+                }
+                string resources = Path.Combine(dataFolder, "Resources");
+                Directory.CreateDirectory(Path.Combine(resources, "Settings"));
+                File.WriteAllText(Path.Combine(resources, "Settings", "BuildSettings.json"), buildSettings.ToString());
+                FrameLoop.AddResourcesFolder(resources);
+                _resourcesOverride = resources;
+            }
+            Backend = backend;
+            if (_ownsBackend)
+            {
+                Backend = new BackendServer(port, Path.Combine(_root, "004_Source/src/Resources/StaticData.json"));
+                Backend.Start();
+                Print("backend stand-in on " + Backend.URL);
+            }
+
+            // A returning player has done the tutorial; the first run of a new player gets it.
+            FTUEService.SkipFTUE = !options.FirstRun;
+
+            if (options.Offline)
+            {
+                SetOfflineMode();
+            }
+
+            RegisterProjectContext();
+            FrameLoop.RegisterScene("Boot", BuildBootScene);
+            foreach (string scene in new[] { "Menus", "Gameplay", "Tutorial", "Transition" })
+            {
+                FrameLoop.RegisterScene(scene, _ => { });
+            }
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            BuildBootScene(SceneManager.GetActiveScene());
+        }
+
+        public static void Print(string message)
+        {
+            Console.WriteLine("[host] " + message);
+        }
+
+        /// <summary>
+        /// Runs frames until the program quits, the frame limit, or the condition holds.
+        /// </summary>
+        public bool Run(Func<bool> until = null)
+        {
+            for (; Frame < _options.MaxFrames; Frame++)
+            {
+                if (FrameLoop.QuitRequested || (until != null && until()))
+                {
+                    return true;
+                }
+
+                FrameLoop.RunFrame();
+                PlayAsThePlayer();
+                // Frames wait a little for the backend's answers, which come in real time.
+                Thread.Sleep(1);
+            }
+            return until == null;
+        }
+
+        public void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            ResetEngine();
+            if (_ownsBackend)
+            {
+                Backend.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// What the player does: the guest button once the login panel shows, and the Play
+        /// button's loopback match once the menus are up.
+        /// </summary>
+        private void PlayAsThePlayer()
+        {
+            if (_options.Guest && !_guestPressed && _guestButton != null && _guestButton.gameObject.activeInHierarchy)
+            {
+                _guestPressed = true;
+                Print("pressing the guest login button");
+                _guestButton.onClick.Invoke();
+            }
+
+            if (_options.Loopback && !_loopbackStarted && LoadedScenes.Contains("Menus"))
+            {
+                _loopbackStarted = true;
+                Print("starting a loopback match");
+                ProjectContext.ProjectContainer.Get<INeonService>().ConnectToLoopback();
+            }
+        }
+
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            LoadedScenes.Add(scene.name);
+            Print("scene loaded: " + scene.name);
+            if (scene.name == "Menus")
+            {
+                var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+                var profile = playerCache?.UserData?.Profile;
+                if (profile != null)
+                {
+                    Print($"player {profile.UserID} \"{profile.Alias}\": level {profile.LevelID}, gold {profile.Gold}, games {profile.TotalGames}, loadouts {playerCache.UserData.Loadouts?.Length ?? 0}, weapons {playerCache.UserData.Weapons?.Length ?? 0}");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Offline play runs on what an online session saved: the player's settings get offline
+        /// mode as the settings menu sets it. Without a saved session a guest session is run first.
+        /// </summary>
+        private void SetOfflineMode()
+        {
+            var storage = new StorageService(Application.persistentDataPath, Application.dataPath);
+            StorageResponse response = storage.Read<UserSettingsData>(out UserSettingsData settings, LocationDirectory.PlayerDataDirectory, SettingsFileName);
+            if (response.Code != StatusCode.Success || settings?.LastLoggedUserData?.Profile == null)
+            {
+                Print("no saved player for offline play: running a guest session first");
+                using (var guest = new GameHost(new HostOptions { Guest = true, MaxFrames = _options.MaxFrames, DataFolder = _dataFolder, Port = _options.Port }, Backend))
+                {
+                    guest.Run(() => guest.LoadedScenes.Contains("Menus"));
+                }
+                FrameLoop.SetDataFolder(_dataFolder);
+                if (_resourcesOverride != null)
+                {
+                    FrameLoop.AddResourcesFolder(_resourcesOverride);
+                }
+                storage.Read<UserSettingsData>(out settings, LocationDirectory.PlayerDataDirectory, SettingsFileName);
+            }
+
+            settings.OfflineMode = true;
+            storage.Write(settings, LocationDirectory.PlayerDataDirectory, SettingsFileName);
+            Print("offline mode on");
+        }
+
+        /// <summary>
+        /// The Context/ProjectContext prefab: one GameObject with the project-wide installers, in
+        /// the order their bindings depend on each other.
+        /// </summary>
+        private void RegisterProjectContext()
+        {
+            using (FrameLoop.PrefabScope())
+            {
+                var root = new GameObject("ProjectContext");
+                var context = root.AddComponent<ProjectContext>();
+                var installers = new List<MonoInstaller>
+                {
+                    root.AddComponent<LoggerInstaller>(),
+                    Set(root.AddComponent<CoroutineInstaller>(), "_starter", root.AddComponent<CoroutineStarter>()),
+                    root.AddComponent<StorageInstaller>(),
+                    root.AddComponent<SettingsInstaller>(),
+                    root.AddComponent<ResourceInstaller>(),
+                    root.AddComponent<SceneLoaderInstaller>(),
+                    root.AddComponent<SignalsInstaller>(),
+                    root.AddComponent<ApplicationStateInstaller>(),
+                    root.AddComponent<PlatformInstaller>(),
+                    root.AddComponent<AccountInstaller>(),
+                    root.AddComponent<UserControllerInstaller>(),
+                    root.AddComponent<NeonServiceInstaller>(),
+                    root.AddComponent<ArmajetServiceInstaller>(),
+                    root.AddComponent<AudioServiceInstaller>(),
+                    root.AddComponent<TweenInstaller>(),
+                    root.AddComponent<BitMaskInstaller>(),
+                    root.AddComponent<MessageBoxInstaller>(),
+                    root.AddComponent<DebugMenuInstaller>(),
+                    root.AddComponent<FTUEInstaller>(),
+                    root.AddComponent<LocalNotificationsInstaller>(),
+                    root.AddComponent<PurchasingServiceInstaller>(),
+                    root.AddComponent<CurrencyInstaller>(),
+                    root.AddComponent<CustomColorInstaller>(),
+                };
+                foreach (MonoInstaller installer in installers)
+                {
+                    FillReferences(root, installer);
+                }
+                Set(context, "_installers", installers);
+                Set(context, "_components", new List<MonoBehaviour>());
+                FrameLoop.RegisterResource("Context/ProjectContext", root);
+            }
+        }
+
+        /// <summary>
+        /// The Boot scene: its SceneContext with BootLoaderInstaller, the boot view with its canvas,
+        /// panels, texts, bar and buttons, and the intro video player.
+        /// </summary>
+        private void BuildBootScene(Scene scene)
+        {
+            var canvas = new GameObject("BootCanvas");
+            GameObject loginPanel = Child(canvas, "LoginPanel");
+            GameObject sliderPanel = Child(canvas, "SliderPanel");
+            var title = Child(sliderPanel, "Title").AddComponent<TextMeshProUGUI>();
+            var description = _description = Child(sliderPanel, "Description").AddComponent<TextMeshProUGUI>();
+            var progressBar = Child(sliderPanel, "ProgressBar").AddComponent<Slider>();
+            _guestButton = Child(loginPanel, "GuestLoginButton").AddComponent<PressedButton>();
+            var midatorButton = Child(loginPanel, "MidatorLoginButton").AddComponent<PressedButton>();
+            _guestPressed = false;
+
+            var viewObject = new GameObject("BootView");
+            viewObject.SetActive(false);
+            _bootView = viewObject.AddComponent<BootView>();
+            Set(_bootView, "_title", title);
+            Set(_bootView, "_description", description);
+            Set(_bootView, "_progressBar", progressBar);
+            Set(_bootView, "_loginPanel", loginPanel);
+            Set(_bootView, "_sliderPanel", sliderPanel);
+            Set(_bootView, "_guestLoginButton", _guestButton);
+            Set(_bootView, "_midatorLoginButton", midatorButton);
+            Set(_bootView, "_canvas", canvas);
+            viewObject.SetActive(true);
+
+            var contextObject = new GameObject("SceneContext");
+            contextObject.SetActive(false);
+            var sceneContext = contextObject.AddComponent<SceneContext>();
+            var installer = contextObject.AddComponent<BootLoaderInstaller>();
+            Set(installer, "_view", _bootView);
+            Set(installer, "_introVideo", contextObject.AddComponent<VideoPlayer>());
+            Set(sceneContext, "_installers", new List<MonoInstaller> { installer });
+            Set(sceneContext, "_components", new List<MonoBehaviour>());
+            contextObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// Gives each unset serialized reference of an installer what the scene would hold: a
+        /// component on a child object (prefabs are such children) or an asset from Resources.
+        /// </summary>
+        private static void FillReferences(GameObject root, MonoBehaviour installer)
+        {
+            foreach (FieldInfo field in installer.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                if (field.GetCustomAttribute<SerializeField>() == null && !field.IsPublic) continue;
+                if (field.GetValue(installer) != null) continue;
+                Type type = field.FieldType;
+                if (type.IsAbstract) continue;
+                if (typeof(ScriptableObject).IsAssignableFrom(type))
+                {
+                    var asset = Resources.Load("Settings/" + type.Name, type) ?? ScriptableObject.CreateInstance(type);
+                    field.SetValue(installer, asset);
+                }
+                else if (typeof(Component).IsAssignableFrom(type))
+                {
+                    field.SetValue(installer, Child(root, type.Name).AddComponent(type));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A fresh engine: no live objects, scenes or registered assets, and no framework statics
+        /// left from an earlier run in this process.
+        /// </summary>
+        private static void ResetEngine()
+        {
+            // The old ticker's finalizer would destroy the next ticker's host.
+            if (Container.Ticker != null)
+            {
+                GC.SuppressFinalize(Container.Ticker);
+            }
+            FrameLoop.Reset("Boot");
+            Container.Ticker = null;
+            Container.Logger = null;
+            ProjectContext.SceneContainer = null;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        private static T Set<T>(T target, string fieldName, object value)
+        {
+            FieldInfo field = null;
+            for (Type type = target.GetType(); type != null && field == null; type = type.BaseType)
+            {
+                field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            }
+            field.SetValue(target, value);
+            return target;
+        }
+
+        private static string FindRoot()
+        {
+            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+            {
+                for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                {
+                    if (File.Exists(Path.Combine(dir.FullName, "Game.csproj"))) return dir.FullName;
+                }
+            }
+            throw new DirectoryNotFoundException("The project root (Game.csproj) was not found.");
+        }
+    }
+}

@@ -1,0 +1,563 @@
+// Stand-in for the game's web backend (not rebuilt here): an HTTP server on 127.0.0.1 that answers the client's and the match server's routes from the request and an in-memory store; store purchases answer unpaid.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Backend
+{
+	public sealed class BackendServer : IDisposable
+	{
+		private const int PaymentRequired = 402;
+
+		private readonly HttpListener _listener = new HttpListener();
+		private readonly JObject _staticData;
+		private readonly string _staticHash;
+		private Thread _thread;
+		private volatile bool _running;
+
+		public BackendStore Store { get; } = new BackendStore();
+		public int Port { get; }
+		public string URL => "http://127.0.0.1:" + Port;
+
+		/// <summary>Each request as "METHOD path", in the order they came.</summary>
+		public List<string> Requests { get; } = new List<string>();
+
+		/// <summary>Starts serving on 127.0.0.1:port (0 picks a free port) the static data read from the given JSON file.</summary>
+		public BackendServer(int port, string staticDataFile)
+		{
+			string staticText = staticDataFile != null && File.Exists(staticDataFile) ? File.ReadAllText(staticDataFile) : "{}";
+			_staticData = JObject.Parse(staticText);
+			using (SHA1 sha = SHA1.Create())
+			{
+				_staticHash = Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(staticText))).ToLowerInvariant();
+			}
+			Port = port > 0 ? port : FreePort();
+			_listener.Prefixes.Add(URL + "/");
+		}
+
+		public void Start()
+		{
+			_listener.Start();
+			_running = true;
+			_thread = new Thread(Serve) { IsBackground = true, Name = "Backend" };
+			_thread.Start();
+		}
+
+		public void Dispose()
+		{
+			_running = false;
+			try { _listener.Stop(); } catch (ObjectDisposedException) { }
+			_listener.Close();
+			_thread?.Join(2000);
+		}
+
+		private static int FreePort()
+		{
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		private void Serve()
+		{
+			while (_running)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = _listener.GetContext();
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				ThreadPool.QueueUserWorkItem(_ => Handle(context));
+			}
+		}
+
+		private void Handle(HttpListenerContext context)
+		{
+			int status = 200;
+			JObject answer;
+			try
+			{
+				string body;
+				using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+				{
+					body = reader.ReadToEnd();
+				}
+				JObject request = string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body);
+				string path = context.Request.Url.AbsolutePath;
+				// The client may put the API version after "/api": both forms are one route.
+				path = Regex.Replace(path, "^/api/v[0-9]+/", "/api/");
+				string jwt = context.Request.Headers["Authorization"];
+				lock (Store.Lock)
+				{
+					Requests.Add(context.Request.HttpMethod + " " + path);
+					answer = Route(context.Request.HttpMethod, path, request, jwt != null && jwt.StartsWith("jwt ") ? jwt.Substring(4) : null, ref status);
+				}
+			}
+			catch (JsonException e)
+			{
+				status = 400;
+				answer = Error("Malformed request: " + e.Message);
+			}
+			catch (Exception e)
+			{
+				status = 500;
+				answer = Error(e.Message);
+			}
+
+			byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
+			try
+			{
+				context.Response.StatusCode = status;
+				context.Response.ContentType = "application/json";
+				context.Response.ContentLength64 = bytes.Length;
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				context.Response.Close();
+			}
+			catch (Exception)
+			{
+				// The client went away.
+			}
+		}
+
+		#region Answers
+		private static JObject Ok(JToken data = null, JObject extra = null)
+		{
+			var answer = new JObject { ["success"] = true };
+			if (data != null) answer["data"] = data;
+			if (extra != null) answer.Merge(extra);
+			return answer;
+		}
+
+		private static JObject Error(string message, int platformCode = 0)
+		{
+			return new JObject { ["success"] = false, ["error"] = new JObject { ["message"] = message, ["platform_code"] = platformCode } };
+		}
+
+		private static JObject Inventory(params (string path, JToken amount)[] updates)
+		{
+			return new JObject { ["inventory"] = new JArray(updates.Select(u => new JObject { ["path"] = u.path, ["amount"] = u.amount })) };
+		}
+
+		private static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		#endregion
+
+		private JObject Route(string method, string path, JObject request, string jwt, ref int status)
+		{
+			JObject data = request["data"] as JObject ?? new JObject();
+			Match m;
+
+			switch (path)
+			{
+				case "/api/static/data":
+				{
+					var staticData = (JObject)_staticData.DeepClone();
+					staticData["hash"] = _staticHash;
+					staticData["cached"] = data.Value<string>("hash") == _staticHash;
+					return Ok(staticData);
+				}
+				case "/api/cdn/get-url":
+					return Ok(new JObject { ["cdn_url"] = _staticData.Value<string>("cdn_url") ?? string.Empty, ["cdn_port"] = string.Empty });
+				case "/api/account/access":
+					return AccountAccess(data, ref status);
+				case "/api/account/check-platform":
+				case "/api/account/switch":
+					return Ok(new JObject { ["account_status"] = "Current", ["requires_midator_id"] = false });
+				case "/api/account/login":
+				case "/api/account/register":
+				{
+					string midatorID = data.Value<string>("midator_id");
+					if (string.IsNullOrEmpty(midatorID)) { status = 400; return Error("An ID is required."); }
+					if (path.EndsWith("login") && Store.FindByMidator(midatorID) == null) { status = 404; return Error("No account has this ID."); }
+					Store.PendingCodes[midatorID] = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
+					return Ok(new JObject { ["midator_id"] = midatorID, ["code_sent"] = true });
+				}
+				case "/api/account/verify":
+				{
+					string midatorID = data.Value<string>("midator_id");
+					bool known = midatorID != null && Store.PendingCodes.TryGetValue(midatorID, out string code);
+					bool valid = known && Store.PendingCodes[midatorID] == data.Value<string>("midator_code");
+					if (!valid) return Ok(new JObject { ["code_expired"] = !known, ["code_invalid"] = known });
+					Store.PendingCodes.Remove(midatorID);
+					BackendUser user = Store.FindByMidator(midatorID) ?? Store.CreateUser(data.Value<string>("device_id"), midatorID, _staticData);
+					user.MidatorToken = Guid.NewGuid().ToString("N");
+					return Ok(new JObject { ["code_expired"] = false, ["code_invalid"] = false, ["midator_id"] = midatorID, ["midator_token"] = user.MidatorToken });
+				}
+				case "/api/account/logout":
+				{
+					BackendUser user = Store.FindByMidator(data.Value<string>("midator_id"));
+					if (user != null) user.MidatorToken = null;
+					return Ok(new JObject { ["logged_out"] = user != null });
+				}
+			}
+
+			if (path.StartsWith("/purchase/"))
+			{
+				// Purchases with money: this stand-in takes no payment, so none is ever paid.
+				status = PaymentRequired;
+				return Error("Payment required: purchases are not available.", PaymentRequired);
+			}
+
+			if (path.StartsWith("/api/server/"))
+			{
+				return ServerRoute(path, request, data);
+			}
+
+			BackendUser me = Store.Authenticate(request["auth"]) ?? (jwt != null ? Store.FindByJWT(jwt) : null);
+			if (me == null)
+			{
+				status = 401;
+				return Error("Invalid credentials.");
+			}
+			JObject profile = me.Profile;
+
+			switch (path)
+			{
+				case "/api/user/initialize":
+				case "/api/user/resume":
+					return Ok(me.Data);
+				case "/api/user/edit/loadout":
+				{
+					int id = data.Value<int>("id");
+					JObject loadout = me.Data["loadouts"].OfType<JObject>().FirstOrDefault(l => l.Value<int>("id") == id);
+					if (loadout == null) { status = 404; return Error("No such loadout."); }
+					loadout["primary_id"] = data.Value<int>("primary_id");
+					loadout["secondary_id"] = data.Value<int>("secondary_id");
+					return Ok(new JObject { ["loadout_id"] = id, ["primary_id"] = loadout["primary_id"], ["secondary_id"] = loadout["secondary_id"] });
+				}
+				case "/api/user/edit/perk":
+					profile["perk_id"] = data.Value<int>("perk_id");
+					return Ok(new JObject { ["perk_id"] = profile["perk_id"] });
+				case "/api/user/edit/avatar":
+					profile["avatar_id"] = data.Value<int>("avatar_id");
+					return Ok(new JObject { ["avatar_id"] = profile["avatar_id"] });
+				case "/api/user/edit/badge":
+					profile["badge_id"] = data.Value<int>("badge_id");
+					return Ok(new JObject { ["badge_id"] = profile["badge_id"] });
+				case "/api/user/edit/alias":
+				{
+					string alias = data.Value<string>("alias");
+					if (string.IsNullOrWhiteSpace(alias)) { status = 400; return Error("An alias is required."); }
+					profile["alias"] = alias;
+					profile["need_new_alias"] = false;
+					return Ok(new JObject { ["alias"] = alias, ["bad_word"] = false });
+				}
+				case "/api/user/bounty/unlock":
+				case "/api/user/bounty/collect":
+				case "/api/user/bounty/collect-with-currency":
+				{
+					int slotID = data.Value<int>("slot_id");
+					int index = me.Data["bounty_slots"].Select((s, i) => (s, i)).Where(x => x.s.Value<int>("slot_id") == slotID).Select(x => x.i).DefaultIfEmpty(-1).First();
+					if (index < 0) { status = 404; return Error("No bounty in this slot."); }
+					if (path.EndsWith("unlock"))
+					{
+						me.Data["bounty_slots"][index]["is_unlocking"] = true;
+						return Ok(null, Inventory(($"bounty_slots[{index}].is_unlocking", true)));
+					}
+					me.Data["bounty_slots"][index]["is_full"] = false;
+					return Ok(null, Inventory(($"bounty_slots[{index}].is_full", false)));
+				}
+				case "/api/user/directive/collect":
+				case "/api/user/directive/skip":
+				{
+					int directiveID = data.Value<int>("directive_id");
+					var directives = (JArray)me.Data["directives"];
+					JToken directive = directives.FirstOrDefault(d => d.Value<int>("id") == directiveID);
+					if (directive == null) { status = 404; return Error("No such directive."); }
+					directive.Remove();
+					return Ok(null, Inventory());
+				}
+				case "/api/user/directive/refresh":
+				case "/api/user/challenge/collect":
+				case "/api/user/chroma":
+					return Ok(null, Inventory());
+				case "/api/user/rewards":
+					return Ok(new JObject { ["items"] = new JArray(), ["inventory"] = new JArray() });
+				case "/api/leaderboard/current-season":
+				{
+					var users = Store.Users.Values.OrderByDescending(u => u.Profile.Value<int>("valor")).Select((u, i) => new JObject
+					{
+						["rank"] = i + 1, ["valor"] = u.Profile["valor"], ["user_id"] = u.UserID, ["clan_id"] = u.Profile["clan_id"],
+						["alias"] = u.Profile["alias"], ["level_id"] = u.Profile["level_id"], ["badge_id"] = u.Profile["badge_id"], ["avatar_id"] = u.Profile["avatar_id"]
+					});
+					return Ok(new JObject { ["valor"] = profile["valor"], ["season"] = new JObject { ["id"] = 1, ["name"] = "Season 1" }, ["users"] = new JArray(users), ["clans"] = new JArray() });
+				}
+				case "/api/user/search":
+				{
+					string alias = data.Value<string>("alias") ?? string.Empty;
+					var found = Store.Users.Values.Where(u => u.Profile.Value<string>("alias").IndexOf(alias, StringComparison.OrdinalIgnoreCase) >= 0)
+						.Select(u => new JObject { ["alias"] = u.Profile["alias"], ["user"] = u.Profile.DeepClone() });
+					return Ok(new JArray(found));
+				}
+				case "/api/user/store/get":
+					return Ok(null, new JObject { ["store_slots"] = me.Data["store_slots"], ["inventory"] = new JArray() });
+				case "/api/user/purchase/with-game-currency":
+				case "/api/user/purchase/redeem":
+					status = PaymentRequired;
+					return Error("Payment required: purchases are not available.", PaymentRequired);
+				case "/api/user/register-notification-token":
+					return Ok();
+				case "/api/user/equip":
+				{
+					var updates = new List<(string, JToken)>();
+					foreach (JToken item in request["data"] as JArray ?? new JArray())
+					{
+						string field = item.Value<int>("item_type_id") == 12 ? "jet_id" : item.Value<int>("item_type_id") == 11 ? "avatar_skin_id" : "avatar_id";
+						profile[field] = item["item_id"];
+						updates.Add(("profile." + field, item["item_id"]));
+					}
+					return Ok(null, Inventory(updates.ToArray()));
+				}
+				case "/api/user/save-preferences":
+					me.Data["preferences"] = request["data"];
+					return Ok();
+				case "/api/friend/upload":
+				case "/api/friend/game/invite":
+					return Ok();
+				case "/api/clan/search":
+				{
+					string name = data.Value<string>("clan_name") ?? string.Empty;
+					return Ok(new JObject { ["clans"] = new JArray(Store.Clans.Values.Where(c => c.Value<string>("name").IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0).Select(ClanOnly)) });
+				}
+				case "/api/clan/get-suggested":
+					return Ok(new JObject { ["clans"] = new JArray(Store.Clans.Values.Select(ClanOnly)) });
+				case "/api/clan/create":
+				{
+					if (profile.Value<int>("clan_id") != 0) { status = 400; return Error("You are already in a clan."); }
+					JObject clan = Store.CreateClan(data, me);
+					clan["owner_id"] = me.UserID;
+					profile["clan_id"] = clan["clan_id"];
+					me.Data["clan"] = ClanWithMembers(clan);
+					return Ok(new JObject { ["clan"] = ClanWithMembers(clan) }, Inventory(("profile.clan_id", clan["clan_id"])));
+				}
+				case "/api/clan/edit":
+				case "/api/clan/edit-name":
+				{
+					if (!Store.Clans.TryGetValue(data.Value<int>("clan_id"), out JObject clan) || clan.Value<int>("owner_id") != me.UserID) { status = 403; return Error("You do not lead this clan."); }
+					foreach (var field in data.Properties().Where(p => p.Name != "clan_id")) clan[field.Name] = field.Value;
+					me.Data["clan"] = ClanWithMembers(clan);
+					return path.EndsWith("edit-name") ? Ok(new JObject { ["clan"] = ClanWithMembers(clan) }, Inventory()) : Ok(new JObject { ["clan"] = ClanWithMembers(clan) });
+				}
+				case "/api/clan/leave":
+				{
+					if (Store.Clans.TryGetValue(profile.Value<int>("clan_id"), out JObject clan))
+					{
+						((JArray)clan["members"]).Where(t => (int)t == me.UserID).ToList().ForEach(t => t.Remove());
+					}
+					profile["clan_id"] = 0;
+					me.Data["clan"] = null;
+					return Ok();
+				}
+			}
+
+			if ((m = Regex.Match(path, "^/api/user/([0-9]+)/data$")).Success)
+			{
+				if (!Store.Users.TryGetValue(int.Parse(m.Groups[1].Value), out BackendUser other)) { status = 404; return Error("No such user."); }
+				return Ok(new JObject { ["profile"] = other.Profile.DeepClone() });
+			}
+			if ((m = Regex.Match(path, "^/api/friend/([0-9]+)/(add|remove|request/accept|request/deny)$")).Success)
+			{
+				if (!Store.Users.TryGetValue(int.Parse(m.Groups[1].Value), out BackendUser other) || other == me) { status = 404; return Error("No such user."); }
+				switch (m.Groups[2].Value)
+				{
+					case "add":
+						if (me.Friends.Contains(other.UserID)) { status = 400; return Error("You are already friends."); }
+						other.FriendRequestsFrom.Add(me.UserID);
+						((JArray)other.Data["inbox"]).Add(new JObject { ["id"] = me.UserID, ["type"] = 1, ["created"] = Now(), ["user"] = profile.DeepClone() });
+						break;
+					case "request/accept":
+						if (!me.FriendRequestsFrom.Remove(other.UserID)) { status = 404; return Error("No friend request from this user."); }
+						me.Friends.Add(other.UserID);
+						other.Friends.Add(me.UserID);
+						((JArray)me.Data["friends"]).Add(other.Profile.DeepClone());
+						((JArray)other.Data["friends"]).Add(profile.DeepClone());
+						break;
+					case "request/deny":
+						if (!me.FriendRequestsFrom.Remove(other.UserID)) { status = 404; return Error("No friend request from this user."); }
+						break;
+					case "remove":
+						if (!me.Friends.Remove(other.UserID)) { status = 404; return Error("You are not friends."); }
+						other.Friends.Remove(me.UserID);
+						me.Data["friends"].Where(f => f.Value<int>("user_id") == other.UserID).ToList().ForEach(f => f.Remove());
+						other.Data["friends"].Where(f => f.Value<int>("user_id") == me.UserID).ToList().ForEach(f => f.Remove());
+						break;
+				}
+				return Ok(new JObject { ["friend_id"] = other.UserID, ["profile"] = other.Profile.DeepClone() });
+			}
+			if ((m = Regex.Match(path, "^/api/clan/([0-9]+)/(data|join|accept-invite|deny-invite)$")).Success)
+			{
+				if (!Store.Clans.TryGetValue(int.Parse(m.Groups[1].Value), out JObject clan)) { status = 404; return Error("No such clan."); }
+				if (m.Groups[2].Value == "data") return Ok(ClanWithMembers(clan));
+				if (m.Groups[2].Value == "deny-invite") return Ok();
+				if (profile.Value<int>("clan_id") != 0) { status = 400; return Error("You are already in a clan."); }
+				((JArray)clan["members"]).Add(me.UserID);
+				profile["clan_id"] = clan["clan_id"];
+				me.Data["clan"] = ClanWithMembers(clan);
+				return Ok();
+			}
+			if ((m = Regex.Match(path, "^/api/clan/members/([0-9]+)/(accept|deny|remove|invite)$")).Success)
+			{
+				if (!Store.Clans.TryGetValue(profile.Value<int>("clan_id"), out JObject clan) || clan.Value<int>("owner_id") != me.UserID) { status = 403; return Error("You do not lead a clan."); }
+				if (!Store.Users.TryGetValue(int.Parse(m.Groups[1].Value), out BackendUser other)) { status = 404; return Error("No such user."); }
+				if (m.Groups[2].Value == "remove")
+				{
+					((JArray)clan["members"]).Where(t => (int)t == other.UserID).ToList().ForEach(t => t.Remove());
+					other.Profile["clan_id"] = 0;
+				}
+				else if (m.Groups[2].Value == "accept" && other.Profile.Value<int>("clan_id") == 0)
+				{
+					((JArray)clan["members"]).Add(other.UserID);
+					other.Profile["clan_id"] = clan["clan_id"];
+				}
+				return Ok();
+			}
+			if ((m = Regex.Match(path, "^/api/user/weapons/([0-9]+)/(craft|recycle)$")).Success)
+			{
+				status = 400;
+				return Error("Not enough materials.");
+			}
+			if (path == "/api/game/join" || path == "/api/game/create" || path == "/api/game/search")
+			{
+				if (path == "/api/game/search") return Ok(new JArray(Store.Rooms.Values));
+				status = 503;
+				return Error("No game server is available.");
+			}
+
+			status = 404;
+			return Error("No route " + method + " " + path);
+		}
+
+		private JObject AccountAccess(JObject data, ref int status)
+		{
+			string deviceID = data.Value<string>("device_id");
+			string midatorID = data.Value<string>("midator_id");
+			BackendUser user;
+			string accountStatus = "Current";
+			if (!string.IsNullOrEmpty(midatorID))
+			{
+				user = Store.FindByMidator(midatorID);
+				if (user == null || user.MidatorToken == null || user.MidatorToken != data.Value<string>("midator_token"))
+				{
+					status = 401;
+					return Error("This ID login is no longer valid. Please log in again.");
+				}
+			}
+			else
+			{
+				if (string.IsNullOrEmpty(deviceID)) { status = 400; return Error("A device ID is required."); }
+				user = Store.FindByDevice(deviceID);
+				if (user == null)
+				{
+					user = Store.CreateUser(deviceID, null, _staticData);
+					accountStatus = "New";
+				}
+			}
+			user.JWT = Guid.NewGuid().ToString("N");
+			return Ok(new JObject
+			{
+				["auth"] = new JObject { ["user_id"] = user.UserID, ["user_token"] = user.Token },
+				["jwt"] = user.JWT,
+				["notification_channel"] = "user-" + user.UserID,
+				["current_time"] = Now(),
+				["account_status"] = accountStatus
+			});
+		}
+
+		/// <summary>The routes the match server calls: it registers, checks its players' tokens, keeps its rooms and sends the scores.</summary>
+		private JObject ServerRoute(string path, JObject request, JObject data)
+		{
+			switch (path)
+			{
+				case "/api/server/authenticate":
+				{
+					int serverID = Store.RegisterServer(data.Value<string>("auth_ip") ?? "127.0.0.1");
+					return Ok(new JObject { ["server_id"] = serverID });
+				}
+				case "/api/server/user/authenticate":
+				{
+					var results = new JArray();
+					foreach (JToken entry in request["data"] as JArray ?? new JArray())
+					{
+						int userID = entry.Value<int?>("user_id") ?? -1;
+						if (Store.Users.TryGetValue(userID, out BackendUser user) && user.Token == entry.Value<string>("user_token"))
+						{
+							var result = new JObject { ["user_id"] = userID, ["profile"] = user.Profile.DeepClone(), ["loadouts"] = user.Data["loadouts"].DeepClone() };
+							results.Add(result);
+						}
+					}
+					return Ok(results);
+				}
+				case "/api/server/user/disconnect":
+					return Ok();
+				case "/api/server/rooms/create":
+				{
+					foreach (JToken room in data["room_list"] as JArray ?? new JArray())
+					{
+						int roomID = room.Value<int?>("room_id") ?? Store.Rooms.Count + 1;
+						Store.Rooms[roomID] = (JObject)room.DeepClone();
+					}
+					return Ok(new JArray(Store.Rooms.Values));
+				}
+				case "/api/server/rooms/destroy":
+				{
+					foreach (JToken room in data["room_list"] as JArray ?? new JArray())
+					{
+						Store.Rooms.Remove(room.Value<int?>("room_id") ?? -1);
+					}
+					return Ok();
+				}
+				case "/api/server/rooms/update":
+				{
+					if (int.TryParse(data.Value<string>("room_id"), out int roomID) && Store.Rooms.TryGetValue(roomID, out JObject room))
+					{
+						room.Merge(data);
+					}
+					return Ok();
+				}
+				case "/api/server/rooms/submit-scores":
+				{
+					var results = new JArray();
+					foreach (JToken score in data["scores"] as JArray ?? new JArray())
+					{
+						if (!Store.Users.TryGetValue(score.Value<int?>("user_id") ?? -1, out BackendUser user)) continue;
+						JObject profile = user.Profile;
+						profile["total_games"] = profile.Value<int>("total_games") + 1;
+						profile["total_score"] = profile.Value<int>("total_score") + (score.Value<int?>("score") ?? 0);
+						profile["total_kills"] = profile.Value<int>("total_kills") + (score.Value<int?>("kills") ?? 0);
+						profile["total_deaths"] = profile.Value<int>("total_deaths") + (score.Value<int?>("deaths") ?? 0);
+						results.Add(new JObject { ["user_id"] = user.UserID });
+					}
+					return Ok(results);
+				}
+			}
+			return Error("No route " + path);
+		}
+
+		private static JObject ClanOnly(JObject clan)
+		{
+			var copy = (JObject)clan.DeepClone();
+			copy["member_amount"] = ((JArray)clan["members"]).Count;
+			copy.Remove("members");
+			return copy;
+		}
+
+		private JObject ClanWithMembers(JObject clan)
+		{
+			var members = ((JArray)clan["members"]).Select(id => Store.Users.TryGetValue((int)id, out BackendUser u) ? u.Profile.DeepClone() : null).Where(p => p != null);
+			return new JObject { ["clan"] = ClanOnly(clan), ["members"] = new JArray(members) };
+		}
+	}
+}

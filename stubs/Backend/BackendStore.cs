@@ -1,0 +1,102 @@
+// Stand-in for the game's web backend (not rebuilt here): the in-memory store of players, clans, rooms and login codes it answers from.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Backend
+{
+	public sealed class BackendStore
+	{
+		private readonly object _lock = new object();
+		private int _nextUserID = 1000;
+		private int _nextClanID = 1;
+		private int _nextServerID = 1;
+
+		public object Lock => _lock;
+		public Dictionary<int, BackendUser> Users { get; } = new Dictionary<int, BackendUser>();
+		public Dictionary<int, JObject> Clans { get; } = new Dictionary<int, JObject>();
+		public Dictionary<int, JObject> Rooms { get; } = new Dictionary<int, JObject>();
+		public Dictionary<int, string> Servers { get; } = new Dictionary<int, string>();
+
+		/// <summary>Login codes sent to each ID (in place of the e-mail the real backend sends).</summary>
+		public Dictionary<string, string> PendingCodes { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+		public BackendUser FindByDevice(string deviceID) => Users.Values.FirstOrDefault(u => u.DeviceID == deviceID && u.MidatorID == null);
+
+		public BackendUser FindByMidator(string midatorID) => Users.Values.FirstOrDefault(u => string.Equals(u.MidatorID, midatorID, StringComparison.OrdinalIgnoreCase));
+
+		public BackendUser Authenticate(JToken auth)
+		{
+			if (auth == null || auth.Type != JTokenType.Object) return null;
+			int userID = auth.Value<int?>("user_id") ?? -1;
+			string token = auth.Value<string>("user_token");
+			return Users.TryGetValue(userID, out BackendUser user) && user.Token == token ? user : null;
+		}
+
+		public BackendUser FindByJWT(string jwt) => Users.Values.FirstOrDefault(u => u.JWT == jwt);
+
+		/// <summary>A new player with the starting loadouts: the first weapons, avatar and perk of the static data.</summary>
+		public BackendUser CreateUser(string deviceID, string midatorID, JObject staticData)
+		{
+			int userID = _nextUserID++;
+			JArray weapons = staticData?["weapons"] as JArray ?? new JArray();
+			JArray avatars = staticData?["avatars"] as JArray ?? new JArray();
+			JArray perks = staticData?["perks"] as JArray ?? new JArray();
+			int firstWeapon = weapons.Count > 0 ? (int)weapons[0]["id"] : 0;
+			int secondWeapon = weapons.Count > 1 ? (int)weapons[1]["id"] : firstWeapon;
+			int avatarID = avatars.Count > 0 ? (int)avatars[0]["id"] : 0;
+			int perkID = perks.Count > 0 ? (int)perks[0]["id"] : 0;
+
+			var profile = new JObject
+			{
+				["user_id"] = userID, ["clan_id"] = 0, ["alias"] = "Player" + userID, ["level_id"] = 1, ["xp"] = 0,
+				["valor"] = 0, ["gold"] = 500, ["paragon"] = 0, ["badge_id"] = 0, ["avatar_id"] = avatarID,
+				["avatar_skin_id"] = 0, ["jet_id"] = 0, ["perk_id"] = perkID, ["total_games"] = 0, ["total_wins"] = 0,
+				["total_losses"] = 0, ["total_kills"] = 0, ["total_deaths"] = 0, ["total_score"] = 0, ["need_new_alias"] = false,
+				["is_admin"] = false, ["region"] = "NA"
+			};
+			var loadouts = new JArray();
+			for (int i = 1; i <= 3; i++)
+			{
+				loadouts.Add(new JObject { ["id"] = i, ["name"] = "Loadout " + i, ["primary_id"] = firstWeapon, ["secondary_id"] = secondWeapon });
+			}
+			var data = new JObject
+			{
+				["profile"] = profile,
+				["avatars"] = new JArray(avatars.Select(a => new JObject { ["id"] = a["id"], ["is_owned"] = true })),
+				["weapons"] = new JArray(weapons.Select(w => new JObject { ["id"] = w["id"], ["amount"] = 1, ["weapon_kills"] = 0 })),
+				["perks"] = new JArray(perks.Select(p => new JObject { ["id"] = p["id"], ["is_owned"] = true, ["blueprints_collected"] = 0 })),
+				["loadouts"] = loadouts,
+				["badges"] = new JArray(), ["challenges"] = new JArray(), ["directives"] = new JArray(), ["store_slots"] = new JArray(),
+				["medals"] = new JArray(), ["weapon_types"] = new JArray(), ["bounty_slots"] = new JArray(), ["friends"] = new JArray(),
+				["friend_presence"] = new JArray(), ["friends_clans"] = new JArray(), ["clan_member_presence"] = new JArray(),
+				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(), ["jets"] = new JArray(), ["avatar_skins"] = new JArray()
+			};
+			var user = new BackendUser
+			{
+				UserID = userID, Token = Guid.NewGuid().ToString("N"), JWT = Guid.NewGuid().ToString("N"),
+				DeviceID = deviceID, MidatorID = midatorID, Data = data
+			};
+			Users[userID] = user;
+			return user;
+		}
+
+		public JObject CreateClan(JObject clanData, BackendUser leader)
+		{
+			int clanID = _nextClanID++;
+			var clan = (JObject)clanData.DeepClone();
+			clan["clan_id"] = clanID;
+			clan["members"] = new JArray(leader.UserID);
+			Clans[clanID] = clan;
+			return clan;
+		}
+
+		public int RegisterServer(string address)
+		{
+			int serverID = _nextServerID++;
+			Servers[serverID] = address;
+			return serverID;
+		}
+	}
+}

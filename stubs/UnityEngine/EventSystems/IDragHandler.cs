@@ -1,0 +1,8 @@
+// Stand-in for Unity's UnityEngine.EventSystems IDragHandler (the engine is not served by any registry): the handler contract the UI calls.
+namespace UnityEngine.EventSystems
+{
+	public interface IDragHandler : IEventSystemHandler
+	{
+		void OnDrag(PointerEventData eventData);
+	}
+}

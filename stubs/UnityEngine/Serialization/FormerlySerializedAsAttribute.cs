@@ -1,0 +1,16 @@
+// Stand-in for Unity's FormerlySerializedAsAttribute (the engine is not served by any registry): the field's old serialized name.
+using System;
+
+namespace UnityEngine.Serialization
+{
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public class FormerlySerializedAsAttribute : Attribute
+	{
+		public FormerlySerializedAsAttribute(string oldName)
+		{
+			this.oldName = oldName;
+		}
+
+		public string oldName { get; }
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for Unity's SocialPlatforms IScore (the engine is not served by any registry): named by the game's platform code, never filled.
+namespace UnityEngine.SocialPlatforms
+{
+    public interface IScore
+    {
+    }
+}

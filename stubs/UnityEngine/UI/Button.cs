@@ -1,0 +1,39 @@
+// Stand-in for Unity's Button (the engine is not served by any registry): a click or submit invokes onClick's listeners.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	{
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent
+		{
+		}
+
+		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+		private void Press()
+		{
+			if (!IsActive() || !IsInteractable())
+			{
+				return;
+			}
+
+			m_OnClick.Invoke();
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			Press();
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			Press();
+		}
+	}
+}

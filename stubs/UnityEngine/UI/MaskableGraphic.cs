@@ -1,0 +1,12 @@
+// Stand-in for Unity's MaskableGraphic (the engine is not served by any registry): a graphic that masks may clip; holds its values.
+namespace UnityEngine.UI
+{
+	public abstract class MaskableGraphic : Graphic
+	{
+		public bool maskable { get; set; } = true;
+
+		public virtual void Cull(Rect clipRect, bool validRect)
+		{
+		}
+	}
+}

@@ -1,0 +1,17 @@
+// Stand-in for Unity's WaitUntil (the engine is not served by any registry): waits until the predicate is true.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class WaitUntil : CustomYieldInstruction
+	{
+		private readonly Func<bool> _predicate;
+
+		public WaitUntil(Func<bool> predicate)
+		{
+			_predicate = predicate;
+		}
+
+		public override bool keepWaiting => !_predicate();
+	}
+}

@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using Backend;
+using Game.Tests.Foundation;
+using Host;
+using SYBEVAN.DependencyInjection.Context;
+using Source.Core.Account;
+using Source.Core.Caches;
+using Source.Core.WebServices;
+using Source.Game.UI.Menus.Settings;
+using Xunit;
+
+namespace Game.Tests.Client
+{
+    /// <summary>
+    /// The start of the program as the host runs it: the boot scene, the backend stand-in on
+    /// 127.0.0.1 and the frame loop.
+    /// </summary>
+    [Collection("Engine")]
+    public sealed class BootTests : IDisposable
+    {
+        private const int MaxFrames = 3000;
+
+        private readonly EngineState _engine = new EngineState();
+
+        public void Dispose()
+        {
+            _engine.Dispose();
+        }
+
+        private GameHost StartHost(bool offline = false, bool firstRun = false)
+        {
+            return new GameHost(new HostOptions
+            {
+                Offline = offline,
+                Guest = !offline,
+                FirstRun = firstRun,
+                MaxFrames = MaxFrames,
+                DataFolder = _engine.DataFolder,
+                Port = FreePort()
+            });
+        }
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void GuestLoginOnTheBackendLoadsTheMenus()
+        {
+            using (GameHost host = StartHost())
+            {
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
+
+                Assert.Contains("POST /api/account/access", host.Backend.Requests);
+                Assert.Contains("POST /api/user/initialize", host.Backend.Requests);
+                BackendUser user = host.Backend.Store.Users.Values.Single();
+                var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+                Assert.Equal(user.UserID, playerCache.UserData.Profile.UserID);
+                Assert.Equal(user.Token, playerCache.UserToken);
+                Assert.Equal(user.JWT, ProjectContext.ProjectContainer.Get<IAPIService>().JWTAuthToken);
+                Assert.Equal(3, playerCache.UserData.Loadouts.Length);
+            }
+        }
+
+        [Fact]
+        public void RefusedLoginShowsTheBackendsErrorOnTheBootView()
+        {
+            using (GameHost host = StartHost())
+            {
+                // A remembered ID login whose token the backend does not know.
+                ProjectContext.ProjectContainer.Get<AccountService>().SetMidatorLogin(new ProfileSettingsData { ID = "pilot@example.invalid", Token = "expired" });
+
+                host.Run(() => host.BootDescription != null && host.BootDescription.Contains("no longer valid"));
+
+                Assert.Contains("no longer valid", host.BootDescription);
+                Assert.DoesNotContain("Menus", host.LoadedScenes);
+                Assert.DoesNotContain("POST /api/user/initialize", host.Backend.Requests);
+            }
+        }
+
+        [Fact]
+        public void OfflineBootUsesTheSavedPlayerAndLoadsTheMenus()
+        {
+            using (GameHost host = StartHost(offline: true))
+            {
+                int requestsBefore = host.Backend.Requests.Count;
+
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
+
+                // Nothing is asked of the backend offline: the static data and the player come
+                // from what the guest session saved.
+                Assert.Equal(requestsBefore, host.Backend.Requests.Count);
+                Assert.IsType<OfflineAPIService>(ProjectContext.ProjectContainer.Get<IAPIService>());
+                Assert.Equal(host.Backend.Store.Users.Values.Single().UserID, ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.UserID);
+                Assert.NotEmpty(ProjectContext.ProjectContainer.Get<IDataService>().Playlists);
+            }
+        }
+
+        [Fact]
+        public void ClientCallsRoundTripThroughTheBackendIntoTheCaches()
+        {
+            using (GameHost host = StartHost())
+            {
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")));
+                var api = ProjectContext.ProjectContainer.Get<IClientAPIService>();
+                var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+                BackendUser other = host.Backend.Store.CreateUser("other-device", null, null);
+
+                // Loadouts: the edited loadout is stored in the player cache.
+                bool done = false;
+                api.EditLoadout(2, 6, 2, response => done = response.Success);
+                host.Run(() => done);
+                Assert.True(done);
+                var loadout = playerCache.UserData.Loadouts.Single(l => l.ID == 2);
+                Assert.Equal(6, loadout.PrimaryID);
+
+                // Friends: the request reaches the other player's inbox.
+                done = false;
+                api.AddFriend(other.UserID, response => done = response.Success && response.Data.FriendID == other.UserID);
+                host.Run(() => done);
+                Assert.True(done);
+                Assert.Contains(playerCache.UserData.Profile.UserID, other.FriendRequestsFrom);
+
+                // Clans: the new clan's ID comes back as an inventory update of the profile.
+                done = false;
+                api.CreateClan(new Source.Core.WebServices.Data.ClanData { Name = "Testers", Motto = "Run it", tag = "TST" }, response => done = response.Success);
+                host.Run(() => done);
+                Assert.True(done);
+                Assert.NotEqual(0, playerCache.UserData.Profile.ClanID);
+
+                // Store: a purchase with money answers unpaid.
+                Source.Core.WebServices.Responses.Store.InitializePurchaseResponse purchase = null;
+                api.InitializePurchase("steam", 1, r => purchase = r);
+                host.Run(() => purchase != null);
+                Assert.False(purchase.Success);
+                Assert.Equal(402, purchase.StatusCode);
+            }
+        }
+    }
+}

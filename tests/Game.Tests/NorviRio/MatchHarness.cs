@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Neon.Core.Server;
+using Neon.Debug;
+using NorviRio.Core;
+using Source.Core.StorageServices;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+
+namespace Game.Tests.NorviRio
+{
+    /// <summary>
+    /// A NorviRioCore server game on the shipped map and entity manifest, with the test static
+    /// data, in a MatchRoom with one connected client. Ticks run at the game's 30 Hz step.
+    /// </summary>
+    internal sealed class MatchHarness
+    {
+        public const int TrainingPlaylistID = 0;
+        public const int QuickPlayPlaylistID = 1;
+        public const int MapID = 1;
+        public const int RifleID = 1;
+        public const int LauncherID = 2;
+
+        public readonly GameServer Server;
+        public readonly MatchRoom Room;
+        public readonly DataService Data;
+        public readonly NorviRioCore Game;
+        public readonly MatchClient Client;
+
+        private ushort _nextBotUserID = 1;
+
+        public MatchHarness(int modeID, int playlistID = QuickPlayPlaylistID)
+        {
+            string root = FindRoot();
+            ConsoleLogger logger = new ConsoleLogger();
+
+            Server = new GameServer(8, "127.0.0.1", 0, 1UL, new byte[32]);
+            Server.EntityTable.LoadTypes(File.ReadAllText(Path.Combine(root, "004_Source/src/NorviRio/Resources/Neon/EntityManifest.json")));
+            Room = new MatchRoom(Server);
+            Room.DebugLogger = logger;
+
+            Data = new DataService(logger);
+            Data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json"))));
+
+            string resources = Path.Combine(root, "004_Source/src/NorviRio/Resources");
+            Game = new NorviRioCore(Data, new StorageService(resources, resources), Room, logger, null);
+            Game.AvailableBots = new List<BotData>(Data.Bots);
+            Game.Bots = new List<BotPlayerController>();
+            Game.LoadPlaylist(playlistID);
+            Game.LoadMap(MapID);
+            Game.InitGameMode(Data.GetGameMode(modeID));
+            Game.InitMapVoting();
+
+            Client = new MatchClient(1);
+            Room.AddClient(Client);
+        }
+
+        public IGameMode Mode { get { return Game.GameMode; } }
+
+        /// <summary>
+        /// Adds a bot with the rifle and launcher loadout, as the room does for a bot slot.
+        /// </summary>
+        public BotPlayerController AddBot(GameTeam team = GameTeam.None)
+        {
+            BotData source = Game.AvailableBots[0];
+            Game.AvailableBots.RemoveAt(0);
+            BotPlayerController template = Game.Engine.EntityTable.FindByName<BotPlayerController>("BotController");
+            BotPlayerController bot = Game.CreatePlayer(template, source.Name, 0, 0, 0, source.UserID, team);
+            bot.SourceBot = source;
+            bot.Loadouts.Add(new LoadoutInfo(Data.GetWeapon(RifleID), Data.GetWeapon(LauncherID)));
+            Game.Bots.Add(bot);
+            Game.Spawn(bot);
+            _nextBotUserID++;
+            return bot;
+        }
+
+        /// <summary>
+        /// Runs the game for the given number of seconds of game time.
+        /// </summary>
+        public void Run(float seconds)
+        {
+            int ticks = (int)Math.Ceiling(seconds / Game.Timestep);
+            for (int i = 0; i < ticks; i++)
+            {
+                Game.Tick(Game.Timestep);
+            }
+        }
+
+        /// <summary>
+        /// Ticks until the condition holds or the game time runs out; true if it held.
+        /// </summary>
+        public bool RunUntil(Func<bool> condition, float maxSeconds)
+        {
+            int ticks = (int)Math.Ceiling(maxSeconds / Game.Timestep);
+            for (int i = 0; i < ticks; i++)
+            {
+                if (condition()) { return true; }
+                Game.Tick(Game.Timestep);
+            }
+            return condition();
+        }
+
+        private static string FindRoot()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.csproj")))
+            {
+                dir = dir.Parent;
+            }
+            if (dir == null) { throw new DirectoryNotFoundException("Game.csproj not found above " + AppContext.BaseDirectory); }
+            return dir.FullName;
+        }
+    }
+}
