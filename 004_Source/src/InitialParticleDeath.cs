@@ -1,5 +1,3 @@
-using Source.Game.ResourceManagement;
-
 /// <summary>
 /// Event for signifying the end of an emitter being attached to a player aura's attractor effect
 /// </summary>

@@ -9,10 +9,6 @@ using System;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
-public delegate void ParticleAttractorComplete(ParticleAttractor attractor);
-
-public delegate void InitialParticleDeath(ParticleAttractor attractor);
-
 /// <summary>
 /// Pooled effect that bursts particles outward from one of three particle systems, eases each one
 /// to _attractor, then releases itself to the pool once the system stops playing.

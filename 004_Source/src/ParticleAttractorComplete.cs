@@ -1,5 +1,3 @@
-using Source.Game.ResourceManagement;
-
 /// <summary>
 /// Event for signifying the end of an emitter's lifetime
 /// </summary>

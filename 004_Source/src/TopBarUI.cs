@@ -1,6 +1,5 @@
 using System;
 using Source.Core;
-using Source.Game.GameUI;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Signals;
 using Source.Game.UI.Menus;

@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static ValidRenderArea;
 
 /// <summary>
 /// Dims the screen behind tutorial steps and rewrites stencil settings on chosen images, renderers
@@ -371,7 +372,7 @@ public class UICutout : SYBEVAN.SYBEVANBehaviour, IDisposable, SYBEVAN.Dependenc
             _cutoutCanvas.worldCamera = camera;
             // The cutout canvas is moved to the "UI" sorting layer; this throws no error if the
             // layer is missing.
-            _cutoutCanvas.sortingLayerID= SortingLayer.NameToID("UI");
+            _cutoutCanvas.sortingLayerID= UnityEngine.SortingLayer.NameToID("UI");
         }
     }
 

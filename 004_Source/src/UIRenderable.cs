@@ -2,6 +2,7 @@ using Source.Game.Graphics;
 using Source.Game.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using static ValidRenderArea;
 
 /// <summary>
 /// Item whose renderer materials get stencil values from a ValidRenderArea.

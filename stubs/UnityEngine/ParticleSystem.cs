@@ -11,6 +11,7 @@ namespace UnityEngine
 		private MinMaxGradient _startColor = new MinMaxGradient(Color.white);
 		private MinMaxCurve _startLifetime = new MinMaxCurve(5f);
 		private int _maxParticles = 1000;
+		private MinMaxCurve _rateOverTime = new MinMaxCurve(10f);
 		private float _lingerUntil;
 
 		public bool isPlaying { get; private set; }
@@ -205,6 +206,12 @@ namespace UnityEngine
 			{
 				get => _system._emissionEnabled;
 				set => _system._emissionEnabled = value;
+			}
+
+			public MinMaxCurve rateOverTime
+			{
+				get => _system._rateOverTime;
+				set => _system._rateOverTime = value;
 			}
 		}
 

@@ -25,6 +25,8 @@ namespace UnityEngine.UI
 		[SerializeField] private Transition m_Transition = Transition.ColorTint;
 		[SerializeField] private Graphic m_TargetGraphic;
 		[SerializeField] private bool m_Interactable = true;
+		[SerializeField] private SpriteState m_SpriteState;
+		[SerializeField] private AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
 
 		private bool _isPointerInside;
 		private bool _isPointerDown;
@@ -35,6 +37,10 @@ namespace UnityEngine.UI
 		public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
 
 		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+
+		public SpriteState spriteState { get => m_SpriteState; set => m_SpriteState = value; }
+
+		public AnimationTriggers animationTriggers { get => m_AnimationTriggers; set => m_AnimationTriggers = value; }
 
 		public bool interactable
 		{

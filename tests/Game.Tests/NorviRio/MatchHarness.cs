@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using Neon.Core.IO;
 using Neon.Core.Server;
 using Neon.Debug;
 using NorviRio.Core;
@@ -28,8 +29,6 @@ namespace Game.Tests.NorviRio
         public readonly DataService Data;
         public readonly NorviRioCore Game;
         public readonly MatchClient Client;
-
-        private ushort _nextBotUserID = 1;
 
         public MatchHarness(int modeID, int playlistID = QuickPlayPlaylistID)
         {
@@ -60,7 +59,8 @@ namespace Game.Tests.NorviRio
         public IGameMode Mode { get { return Game.GameMode; } }
 
         /// <summary>
-        /// Adds a bot with the rifle and launcher loadout, as the room does for a bot slot.
+        /// Adds a bot with the rifle and launcher loadout and the super speed perk, as the room does
+        /// for a bot slot.
         /// </summary>
         public BotPlayerController AddBot(GameTeam team = GameTeam.None)
         {
@@ -69,11 +69,66 @@ namespace Game.Tests.NorviRio
             BotPlayerController template = Game.Engine.EntityTable.FindByName<BotPlayerController>("BotController");
             BotPlayerController bot = Game.CreatePlayer(template, source.Name, 0, 0, 0, source.UserID, team);
             bot.SourceBot = source;
-            bot.Loadouts.Add(new LoadoutInfo(Data.GetWeapon(RifleID), Data.GetWeapon(LauncherID)));
+            bot.Loadouts.Add(new LoadoutInfo(Data.GetWeapon(RifleID), Data.GetWeapon(RifleID)));
+            bot.EquippedPerk = Data.GetPerk((int)PerkType.SuperSpeed);
             Game.Bots.Add(bot);
             Game.Spawn(bot);
-            _nextBotUserID++;
             return bot;
+        }
+
+        /// <summary>
+        /// Adds a player owned by the test client, with the rifle and launcher loadout, as the room
+        /// does when a client joins.
+        /// </summary>
+        public BasePlayerController AddHuman(GameTeam team = GameTeam.None)
+        {
+            BasePlayerController template = Game.Engine.EntityTable.FindByName<BasePlayerController>("PlayerController");
+            BasePlayerController human = Game.CreatePlayer(template, "Human", 0, 0, 0, 100, team, Client);
+            human.Loadouts.Add(new LoadoutInfo(Data.GetWeapon(RifleID), Data.GetWeapon(LauncherID)));
+            human.EquippedPerk = Data.GetPerk((int)PerkType.SuperSpeed);
+            Game.Spawn(human);
+            return human;
+        }
+
+        /// <summary>
+        /// Picks the human's first loadout and spawns its character, as the room does when the
+        /// client chooses a loadout.
+        /// </summary>
+        public CharacterEntity SpawnHuman(BasePlayerController human)
+        {
+            human.SelectLoadout(0);
+            Game.RespawnAll();
+            return (CharacterEntity)human.ControlledEntity;
+        }
+
+        /// <summary>
+        /// Runs until the mode is in Progress.
+        /// </summary>
+        public void StartProgress()
+        {
+            Game.EnableLoadTesting = true;
+            if (!RunUntil(() => Mode.State == GameState.Progress, 30f))
+            {
+                throw new InvalidOperationException("The match did not reach Progress but stayed in " + Mode.State);
+            }
+        }
+
+        /// <summary>
+        /// Sends one input of the human's client to the server, in the form its character sends it.
+        /// </summary>
+        public void SendInput(BasePlayerController human, ushort sequence, PlayerInputState input)
+        {
+            DataWriter writer = DataWriter.Get();
+            writer.WriteUInt16(human.PlayerID);
+            writer.WriteVarUInt16(0);
+            writer.WriteUInt16(sequence);
+            input.Serialize(writer);
+            writer.Flush();
+            ByteBuffer buffer = writer.BaseWriter.InternalBuffer;
+            byte[] bytes = new byte[buffer.Length];
+            Array.Copy(buffer.InternalBuffer, bytes, buffer.Length);
+            writer.Dispose();
+            Room.HandleMessage(Client, (ushort)GameMessageType.ClientInput, DataReader.Get(bytes, bytes.Length));
         }
 
         /// <summary>

@@ -45,6 +45,13 @@ namespace SYBEVAN.DependencyInjection.Containers {
       return _container.Register<T, DefaultProvider<T>>(_interfaceType, new DefaultProvider<T>());
     }
 
+    /// <summary>
+    /// Binds a new instance of the contract type itself.
+    /// </summary>
+    public IBindCondition<Contractor> AsSingle() {
+      return AsSingle<Contractor>();
+    }
+
     public IBindCondition<T> ToFactory<T>(IProvider<T> provider) where T : class, Contractor {
       return _container.Register<T, IProvider<T>>(_interfaceType, provider);
     }

@@ -23,6 +23,11 @@ namespace SYBEVAN.DependencyInjection.Containers {
     IBindCondition<T> AsSingle<T>() where T : Contractor;
 
     /// <summary>
+    /// Binds a new instance of the contract type itself, as AsSingle&lt;Contractor&gt;() does.
+    /// </summary>
+    IBindCondition<Contractor> AsSingle();
+
+    /// <summary>
     /// Binds to a Factory with the provided provider.
     /// </summary>
     /// <typeparam name="T">The Contract that is being bound.</typeparam>

@@ -31,8 +31,10 @@ namespace NorviRio.Core
 			float c = Vector2D.Dot(offset, offset) - combinedRadius * combinedRadius;
 			if (c <= 0f)
 			{
+				// Already overlapping: a hit only when moving toward the target, as for a vertex,
+				// so a shot fired from inside its shooter does not hit the shooter.
 				t = 0f;
-				return true;
+				return Vector2D.Dot(offset, relativeVelocity) < 0f;
 			}
 
 			return SolveEntry(offset, relativeVelocity, c, out t);

@@ -16,6 +16,8 @@ namespace NorviRio.Core
 		GameMode ModeInfo { get; set; }
 		int MapID { get; set; }
 		bool IsTeamBased { get; }
+		bool SilentOvertime { get; }
+		bool HasTeamCountdown { get; }
 		int CountdownDuration { get; }
 		int Team1Score { get; set; }
 		int Team2Score { get; set; }

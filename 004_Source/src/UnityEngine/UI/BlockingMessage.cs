@@ -75,7 +75,7 @@ namespace UnityEngine.UI
         {
             // Stopping a running tween keeps a stale fade from resuming when the object is enabled
             // again.
-            if (_warningTween != null && _warningTween.State == ETweenState.Running)
+            if (_warningTween != null && _warningTween.State == TweenState.Running)
             {
                 _warningTween.Stop();
             }
@@ -111,12 +111,12 @@ namespace UnityEngine.UI
                 gameObject.SetActive(false);
                 _warningTween.Stop();
             }
-            else if (Time.time > _fadeOutStartTime && _warningTween.State != ETweenState.Running)
+            else if (Time.time > _fadeOutStartTime && _warningTween.State != TweenState.Running)
             {
                 _warningTween.Start(1.0f, 0.0f, EasingTypes.CubicIn, _fadeOutDuration);
             }
 
-            if (_warningTween.State == ETweenState.Running)
+            if (_warningTween.State == TweenState.Running)
             {
                 _warningTween.Update(false);
                 SetAlpha(_text, _warningTween.Value);

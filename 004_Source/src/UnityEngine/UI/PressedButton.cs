@@ -43,9 +43,9 @@ namespace UnityEngine.UI
 
 		        if ( interactable )
 		        {
-		            // OnPress fires only on the first press, because _currentTapCount is never
+		            // Single fires only on the first press, because _currentTapCount is never
 		            // reset. MultiTap fires on every press. The count rises for every type.
-		            if ( ( _currentTapCount++ == 0 && _buttonType == ButtonType.OnPress ) ||
+		            if ( ( _currentTapCount++ == 0 && _buttonType == ButtonType.Single ) ||
 		                 ( _buttonType == ButtonType.MultiTap ) )
 		            {
 		                InvokeEvents();

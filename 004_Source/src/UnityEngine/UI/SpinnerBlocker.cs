@@ -91,7 +91,7 @@ namespace UnityEngine.UI
 
 		private void OnDisable()
 		{
-			if ( _warningTween != null && _warningTween.State == ETweenState.Running )
+			if ( _warningTween != null && _warningTween.State == TweenState.Running )
 			{
 				_warningTween.Stop();
 			}
@@ -126,7 +126,7 @@ namespace UnityEngine.UI
 					_text.gameObject.SetActive( false );
 					_backgroundImage.gameObject.SetActive( false );
 				}
-				else if ( _warningTween.State == ETweenState.Running )
+				else if ( _warningTween.State == TweenState.Running )
 				{
 					_warningTween.Update( false );
 					Color color = _text.color;

@@ -3,8 +3,6 @@ using SYBEVAN.DependencyInjection;
 using Source.Core;
 using Source.Core.ArmajetClientService;
 using Source.Core.FTUE;
-using Source.Core.Obfuscation;
-using Source.Core.Spectating;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.UI.Gameplay;
 using System;

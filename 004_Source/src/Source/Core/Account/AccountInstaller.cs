@@ -15,7 +15,7 @@ namespace Source.Core.Account
                 .AsSingle<AccountService>();
 
             // The options of the MIDATOR login menus, shared by every menu of that flow.
-            container.Bind<Source.Game.UI.Login.SBIDContext>().AsSingle();
+            container.Bind<Source.Game.UI.Login.SBIDContext>().AsSingle<Source.Game.UI.Login.SBIDContext>();
         }
         #endregion
     }

@@ -957,7 +957,7 @@ namespace Source.Core.FTUE
                 return;
             }
 
-            RequestJoinSignal.Fire(GameTeam.Playing);
+            RequestJoinSignal.Fire(GameTeam.None);
         }
 
         /// <summary>

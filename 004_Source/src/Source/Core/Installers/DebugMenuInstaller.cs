@@ -1,4 +1,6 @@
+using NorviRio.Unity.Debugging;
 using Source.Core.Debugging;
+using Source.Core.ThirdParty;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Installers;
@@ -19,6 +21,9 @@ namespace Source.Core.Installers
 
         [SerializeField]
         private Overlay _overlay;
+
+        [SerializeField]
+        private NetworkMonitorGraph _networkMonitorGraph;
 
         /// <summary>
         /// Explicit constructor
@@ -55,6 +60,13 @@ namespace Source.Core.Installers
 
             container.Bind<Overlay>()
                 .AsPrefab(_overlay, true);
+
+            // The debug scripter toggles the traffic graph and reaches the device services.
+            container.Bind<NetworkMonitorGraph>()
+                .AsPrefab(_networkMonitorGraph, true);
+
+            container.Bind<ThirdPartyServices>()
+                .AsSingle<ThirdPartyServices>();
         }
     }
 }

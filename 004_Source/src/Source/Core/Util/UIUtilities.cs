@@ -13,7 +13,7 @@ namespace Source.Core.Util
         /// A duration in seconds in its two largest units, for example "2d 5h", "3h 10m", "4m 05s"
         /// or "9s". Negative durations show as "0s".
         /// </summary>
-        public static string ToDisplayTime(int seconds)
+        public static string ToDisplayTime(this int seconds)
         {
             if (seconds < 0)
             {

@@ -9,5 +9,21 @@ namespace Source.Core.WebServices
         {
             return region.ToString();
         }
+
+        /// <summary>
+        /// The name a player sees for the region ("North America", "Europe", ...).
+        /// </summary>
+        public static string GetName(this Region region)
+        {
+            switch (region)
+            {
+                case Region.NA: return "North America";
+                case Region.SA: return "South America";
+                case Region.EU: return "Europe";
+                case Region.AP: return "Asia Pacific";
+                case Region.AU: return "Australia";
+                default: return region.ToString();
+            }
+        }
     }
 }

@@ -95,7 +95,7 @@ namespace Source.Test.UI
         {
             var stats = new RoundEndStats();
             stats.HasBounty = _hasBounty;
-            stats.RoundResult = _wonRound ? RoundResult.Victory : RoundResult.Defeat;
+            stats.RoundResult = _wonRound ? RoundResult.Won : RoundResult.Lost;
             stats.KilledBounty = _killedTarget;
             stats.PreviousXP = _oldXP;
             stats.PreviousLevelID = _oldLevel;

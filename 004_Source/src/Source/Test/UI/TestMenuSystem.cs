@@ -4,7 +4,6 @@ using Source.Game.UI.Menus;
 using Source.Game.UI.Signals;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = SYBEVAN.Logging.Logger;
 
 namespace Source.Test.UI
 {

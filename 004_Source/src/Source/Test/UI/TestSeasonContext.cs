@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Leaderboard;
-using Source.Game.UI.Menus.MatchMaking;
 using System;
 
 namespace Source.Test.UI

@@ -849,11 +849,11 @@ namespace Source.Game.UI.Chat
                     _messageBuilder.Append( SystemNotificationPrefix );
                     _messageBuilder.Append( player.Name );
                     _messageBuilder.Append( SpaceSeparator );
-                    if( ( player.Team & TeamData.ALPHA ) != TeamData.NONE )
+                    if( ( player.Team & GameTeam.Team1 ) != GameTeam.None )
                     {
                         _messageBuilder.Append( JoinAlphaMessage );
                     }
-                    else if( ( player.Team & TeamData.BRAVO ) != TeamData.NONE )
+                    else if( ( player.Team & GameTeam.Team2 ) != GameTeam.None )
                     {
                         _messageBuilder.Append( JoinBravoMessage );
                     }

@@ -29,7 +29,7 @@ namespace Source.Game.UI.Chat
             // Bind the prefab and create it as dependency in this container
             // during runtime and have it injected
             //========================================================
-            container.Bind<IChatMenuView>().AsPrefab( _chatMenuPrefab, constructUsingInjection: true );
+            container.Bind<IChatMenuView>().AsPrefab( _chatMenuPrefab );
 
             //============
             // Controllers

@@ -762,7 +762,7 @@ namespace Source.Game.UI.CozyBar
 
         private void OnApplicationReloaded(SceneLocation sceneLocation)
         {
-            if(sceneLocation == SceneLocation.Menus)
+            if(sceneLocation == SceneLocation.Home)
             {
                 // Returning to menus through a reload clears both bars and any running search
                 // timer.

@@ -372,7 +372,7 @@ namespace Source.Game.UI.Gameplay
             {
                 UpdateWeaponImageSignal.Fire(isPrimary, weaponData);
             }
-            else if (!(FtueService.Instance?.IsActive == true && weaponID == 0))
+            else if (!(FTUEService.Instance?.IsActive == true && weaponID == 0))
             {
                 // We need the weapon visual data to show the correct weapon iamge.
                 Logger.LogError($"weaponData could not be found {weaponID}");

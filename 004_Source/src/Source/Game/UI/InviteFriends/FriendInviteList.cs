@@ -156,7 +156,7 @@ namespace Source.Game.UI.InviteFriends
           UserStorageState userState = _remoteCache.GetUserState(friendID);
           // Friends whose user data is not yet fetched to at least this state are skipped and
           // logged rather than shown.
-          if (userState >= UserStorageState.WhitelistFetched)
+          if (userState >= UserStorageState.Shallow)
           {
             FriendInviteEntry entry = SpawnEntry();
             PopulateFriend(_remoteCache.GetCachedUser(friendID), entry);

@@ -231,7 +231,7 @@ namespace Source.Game.UI.Menus
             // exceeds 12.8.
             return Time.time > _landingTimestamp + LandingDragDisableDuration;
         }
-        public void SetAvatarAndWeapon(int avatarID, int avatarSkinID, int weaponID, int jetTrailID, AvatarLoadedHandler onAvatarLoaded, ReferenceCounter counter = null)
+        public void SetAvatarAndWeapon(int avatarID, int avatarSkinID, int weaponID, int jetTrailID, AvatarLoadedHandler onAvatarLoaded = null, ReferenceCounter counter = null)
         {
             // The callback is still invoked on this early exit so callers waiting for the load are
             // not left hanging.

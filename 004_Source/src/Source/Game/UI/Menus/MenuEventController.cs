@@ -258,7 +258,7 @@ namespace Source.Game.UI.Menus
                                     // cache.
                                     if (profile.UserID != PlayerCache.UserData.Profile.UserID)
                                     {
-                                        RemoteCache.SetUser(profile);
+                                        RemoteCache.SetUser(profile, false);
                                     }
 
                                     RequestActiveMenuSignal?.Fire(screenContext.TransitionType, screenContext.ID, true, profile.UserID);
@@ -288,7 +288,7 @@ namespace Source.Game.UI.Menus
 
                                 if (clan.ClanID != PlayerCache.UserData.Profile.ClanID)
                                 {
-                                    RemoteCache.SetClan(clan);
+                                    RemoteCache.SetClan(clan, false);
                                 }
 
                                 // The clan menu opens only after full member data loads, so it
@@ -326,11 +326,11 @@ namespace Source.Game.UI.Menus
                 // A nonzero room ID wins over a room code; with neither set, nothing connects.
                 if (gameContext.RoomID != 0)
                 {
-                    NeonService.ConnectWithRoomID(gameContext.RoomID);
+                    NeonService.ConnectWithRoomID(gameContext.RoomID, null);
                 }
                 else if (gameContext.RoomCode != null)
                 {
-                    NeonService.ConnectWithRoomCode(gameContext.RoomCode);
+                    NeonService.ConnectWithRoomCode(gameContext.RoomCode, null);
                 }
             }
 

@@ -173,7 +173,7 @@ namespace Source.Game.UI.OmniMenu
 		{
 			_inputField.text = string.Empty;
 			_inputField.ActivateInputField();
-			_inputField.MoveToStartOfLine(shift: false, actionKeyDown: false);
+			_inputField.MoveToStartOfLine(false, false);
 		}
 
 		/// <summary>
@@ -215,7 +215,7 @@ namespace Source.Game.UI.OmniMenu
 			{
 				if (Spinner != null)
 				{
-					Spinner.SetIsSpinning(isSpinning: true, _searchSpinnerTarget, manualFade: true);
+					Spinner.SetIsSpinning(true, _searchSpinnerTarget, true);
 				}
 				_apiService?.SearchUser(_inputField.text, OnSearched);
 			}
@@ -227,7 +227,7 @@ namespace Source.Game.UI.OmniMenu
 			int statusCode = response.StatusCode;
 			if (Spinner != null)
 			{
-				Spinner.SetIsSpinning(isSpinning: false, _searchSpinnerTarget, manualFade: true);
+				Spinner.SetIsSpinning(false, _searchSpinnerTarget, true);
 			}
 			if (APIConstants.IsValidSuccessCode(statusCode))
 			{
@@ -302,12 +302,12 @@ namespace Source.Game.UI.OmniMenu
 			// With no spinner available the request is not sent at all.
 			if (!(entry == null) && Spinner != null)
 			{
-				Spinner.SetIsSpinning(isSpinning: true, entry.AddFriendButtonSpinnerTarget, manualFade: true);
+				Spinner.SetIsSpinning(true, entry.AddFriendButtonSpinnerTarget, true);
 				_apiService.AddFriend(entry.ProfileData.UserID, delegate(RequestFriendResponse requestFriendResponse)
 				{
 					if (Spinner != null)
 					{
-						Spinner.SetIsSpinning(isSpinning: false, entry.AddFriendButtonSpinnerTarget, manualFade: true);
+						Spinner.SetIsSpinning(false, entry.AddFriendButtonSpinnerTarget, true);
 					}
 					if (requestFriendResponse.Success)
 					{
@@ -344,7 +344,7 @@ namespace Source.Game.UI.OmniMenu
 			// requested; the entry's user ID is read after Close.
 			Close();
 			OmniMenuStateSignal.Fire(OmniMenuState.CloseRequested);
-			RequestActiveMenuSignal?.Fire(ScreenTransitionType.Scroll, ScreenId.Profile, deactivateCurrent: false, entry.ProfileData.UserID);
+			RequestActiveMenuSignal?.Fire(ScreenTransitionType.Scroll, ScreenId.Profile, false, entry.ProfileData.UserID);
 		}
 	}
 }

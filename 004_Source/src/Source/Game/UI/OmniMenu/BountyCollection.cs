@@ -762,7 +762,7 @@ namespace Source.Game.UI.OmniMenu
 
                             // When gameplay starts with a chest that has less than five minutes
                             // left, the reminder is dropped.
-                            if (timeLeftInSeconds < (long)Period.SecondsPerMinute * 5L)
+                            if (timeLeftInSeconds < 60L * 5L)
                             {
                                 CancelBountyNotification();
                                 return;

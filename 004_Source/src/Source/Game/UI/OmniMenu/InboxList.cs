@@ -215,7 +215,7 @@ namespace Source.Game.UI.OmniMenu
 
             // An inbox sender missing from the user cache gets no entry; the message stays in the
             // cache and appears on a later refresh if the user arrives.
-            if (state == UserStorageState.Unknown)
+            if (state == UserStorageState.Invalid)
             {
                 _logger.LogError("Friend is in friend list but not in user data, this is an invalid state, id: " + userID);
                 return;

@@ -185,7 +185,7 @@ namespace Source.Game.UI.OtherMenus
 
         private void OnApplicationReloaded(SceneLocation sceneLocation)
         {
-            if (sceneLocation == SceneLocation.BootStrap)
+            if (sceneLocation == SceneLocation.Boot)
             {
                 Close();
             }

@@ -817,7 +817,7 @@ namespace Source.Game.UI.Overlay
 
             if (isDamageVisible)
             {
-                EdgeIndicator edgeIndicator = FindOrCreate(victim.ControlledEntity);
+                EdgeIndicator edgeIndicator = FindOrCreate(victim.ControlledEntity as INetworkedEntity);
                 if (edgeIndicator != null)
                 {
                     edgeIndicator.Blink();

@@ -319,7 +319,7 @@ namespace Source.Game.UI.Overlay {
             AudioService.Play(_joinButtonPressed);
 
             if (_requestJoin != null) {
-                _requestJoin.Fire(GameTeam.Spectator);
+                _requestJoin.Fire(GameTeam.None);
             } else {
                 LogError("Request Join Signal Failed To Be Fired By the Join Button View Class.");
             }
@@ -347,8 +347,8 @@ namespace Source.Game.UI.Overlay {
 
         void OnGameStateChanged(GameState newState) {
             // The fuel cell cutoff is captured once, on the first move into Progress from
-            // PreProgress or earlier. It is measured against network time so clients agree.
-            if (newState == GameState.Progress && _cachedGameState <= GameState.PreProgress) {
+            // Starting or earlier. It is measured against network time so clients agree.
+            if (newState == GameState.Progress && _cachedGameState <= GameState.Starting) {
                 _timeToLastFuelCellSpawn = GetMaxDurationForLastFuelCellBeforeJoinCutoff();
                 _fuelCellTimestamp = NeonService.NetworkTime;
             }

@@ -75,7 +75,7 @@ namespace Source.Game.UI.Signals
         /// </summary>
         public void Start()
         {
-            DelayInject<GameplayUIStateChangeSignal, Overlay>();
+            DelayInject<GameplayUIStateChangeSignal, Source.Core.Debugging.Overlay>();
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Source.Core.WebServices.Responses.User
     public sealed class PendingRewardsResponseData
     {
         [JsonProperty("items")]
-        public PendingRewardPayload[] Items { get; set; }
+        public PendingRewardData[] Items { get; set; }
 
         [JsonProperty("inventory")]
         public InventoryUpdate[] InventoryUpdates { get; set; }

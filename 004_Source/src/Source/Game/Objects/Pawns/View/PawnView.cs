@@ -260,7 +260,7 @@ namespace Source.Game.Objects.Pawns.View
         AnimatedPointLight _light;
 
         [Inject]
-        public BatchInstanceInfo BatchInstanceInfo { get; set; } = new BatchInstanceInfo();
+        public BatchInstanceInfo BatchInstanceInfo { get; set; }
 
         [Inject]
         public IPawnBones PlayerBones { get; set; }

@@ -1,4 +1,5 @@
 using SYBEVAN.DependencyInjection.Containers;
+using Source.Game.Graphics;
 using UnityEngine;
 
 namespace Source.Game.Objects.Pawns.View
@@ -17,6 +18,8 @@ namespace Source.Game.Objects.Pawns.View
             // The bones component set in the inspector is bound as the single instance, so each
             // weapon resolved from this container attaches to this pawn's hands.
             container.Bind<IPawnBones>().AsSingle<PawnBones>(_actorbones);
+            // One batch entry per pawn, shared by its view and its ragdoll.
+            container.BindSelf<BatchInstanceInfo>();
         }
     }
 }

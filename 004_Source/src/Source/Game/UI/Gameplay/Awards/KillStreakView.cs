@@ -103,7 +103,7 @@ namespace Source.Game.UI.Gameplay.Awards
 			bool localRespawn = _localPlayer != null && _localPlayer.PlayerID == victimID;
 
 			// server assigns kill type to the prey player, not the predator themselves
-			if (!localRespawn && killType == AwardKillType.AWARD_KILL)
+			if (!localRespawn && killType == AwardKillType.Kill)
 			{
 				_killCounter++;
 				if (_killCounter > 2)

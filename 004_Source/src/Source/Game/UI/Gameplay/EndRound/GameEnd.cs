@@ -102,11 +102,11 @@ namespace Source.Game.UI.Gameplay.EndRound
             {
                 BasePlayerController localPlayerController = ArmajetClientService.LocalPlayer;
                 // Spectators and a missing local player get no result panel and complete at once.
-                if (localPlayerController != null && localPlayerController.Team != GameTeam.Spectator)
+                if (localPlayerController != null && localPlayerController.Team != GameTeam.None)
                 {
-                    // Scores are mapped from the local player's side: Eloan reads TeamOneScore as
+                    // Scores are mapped from the local player's side: Team1 reads TeamOneScore as
                     // friendly, every other team reads TeamTwoScore.
-                    bool isTeamOne = localPlayerController.CompareTeam(GameTeam.Eloan);
+                    bool isTeamOne = localPlayerController.CompareTeam(GameTeam.Team1);
                     
                     int friendlyScore = isTeamOne ? GameModeFacade.TeamOneScore : GameModeFacade.TeamTwoScore;
                     int enemyScore = isTeamOne ? GameModeFacade.TeamTwoScore : GameModeFacade.TeamOneScore;

@@ -287,6 +287,15 @@ namespace Source.Game.UI.Gameplay.HUD
 		}
 
 		/// <summary>
+		/// Mirrors the anchors horizontally: anchors spanning x 0.1 to 0.3 span 0.7 to 0.9.
+		/// </summary>
+		private static void ToFlippedAnchors(Vector2 anchorMin, Vector2 anchorMax, out Vector2 flippedMin, out Vector2 flippedMax)
+		{
+			flippedMin = new Vector2(1f - anchorMax.x, anchorMin.y);
+			flippedMax = new Vector2(1f - anchorMin.x, anchorMax.y);
+		}
+
+		/// <summary>
 		/// A pivot x of 0 becomes 1, so the element grows from the opposite edge once mirrored.
 		/// </summary>
 		private Vector2 ToFlippedPivot(Vector2 pivot)
@@ -315,15 +324,15 @@ namespace Source.Game.UI.Gameplay.HUD
 			// Releases any held stick so a stick hidden mid-touch does not stay pressed.
 			if (_moveStick.InUse)
 			{
-				_moveStick.ProcessTouchUp(new InputEventData(_moveStick.LastTouchPosition, _moveStick.FingerIndex));
+				_moveStick.ProcessTouchUp(new InputEventData(_moveStick.LastTouchPosition, _moveStick.FingerIndex, 1, Time.time));
 			}
 			if (_primaryStick.InUse)
 			{
-				_primaryStick.ProcessTouchUp(new InputEventData(_primaryStick.LastTouchPosition, _primaryStick.FingerIndex));
+				_primaryStick.ProcessTouchUp(new InputEventData(_primaryStick.LastTouchPosition, _primaryStick.FingerIndex, 1, Time.time));
 			}
 			if (_secondaryStick.InUse)
 			{
-				_secondaryStick.ProcessTouchUp(new InputEventData(_secondaryStick.LastTouchPosition, _secondaryStick.FingerIndex));
+				_secondaryStick.ProcessTouchUp(new InputEventData(_secondaryStick.LastTouchPosition, _secondaryStick.FingerIndex, 1, Time.time));
 			}
 			// On completion the tutorial hints are cleared instead of setting a new one.
 			if (isCompleted)
@@ -382,7 +391,7 @@ namespace Source.Game.UI.Gameplay.HUD
 			// never falls through to another stick.
 			if (!_moveStick.InUse && _moveStick.InArea(data.Position))
 			{
-				if ((fTUEInputAvailability & (FTUEInputAvailability.Walking | FTUEInputAvailability.Flying)) != 0)
+				if ((fTUEInputAvailability & (FTUEInputAvailability.HorizontalInput | FTUEInputAvailability.VerticalInput)) != 0)
 				{
 					_moveStick.ProcessTouchDown(data);
 				}
@@ -391,12 +400,12 @@ namespace Source.Game.UI.Gameplay.HUD
 			{
 				// The secondary stick also needs a full charge; an empty touch here is dropped
 				// rather than passed to primary.
-				if (_secondaryCharge.IsFull() && (fTUEInputAvailability & FTUEInputAvailability.Secondary) != 0)
+				if (_secondaryCharge.IsFull() && (fTUEInputAvailability & FTUEInputAvailability.SecondaryFiring) != 0)
 				{
 					_secondaryStick.ProcessTouchDown(data);
 				}
 			}
-			else if (!_primaryStick.InUse && _primaryStick.InArea(data.Position) && (fTUEInputAvailability & FTUEInputAvailability.Primary) != 0)
+			else if (!_primaryStick.InUse && _primaryStick.InArea(data.Position) && (fTUEInputAvailability & FTUEInputAvailability.PrimaryFiring) != 0)
 			{
 				_primaryStick.ProcessTouchDown(data);
 			}

@@ -488,7 +488,7 @@ namespace Source.Game.UI.Menus.Armory
 
 			PlaceScreen(to);
 
-			if (to == ScreenPlacement.OnScreen)
+			if (to == ScreenPlacement.InView)
 			{
 				OnMenuActive();
 			}

@@ -193,7 +193,7 @@ namespace Source.Game.UI.Menus.Armory
         /// Expects the data service to be injected and weapon to be non-null, since weapon is
         /// dereferenced before the null check below.
         /// </summary>
-        public void SetWeapon(Weapon weapon, bool tweenSlidersOnEnable)
+        public void SetWeapon(Weapon weapon, bool tweenSlidersOnEnable = true)
         {
             _weapon = weapon;
             _weaponType = _dataService.GetWeaponType(weapon.WeaponTypeID);

@@ -153,7 +153,7 @@ namespace Source.Game.UI.Menus.Armory
             }
         }
 
-        public void Tween(bool up)
+        public void Tween(bool up = true)
         {
             if (this._tween != null && this._tween.IsRunning)
             {
@@ -167,7 +167,7 @@ namespace Source.Game.UI.Menus.Armory
             }
         }
 
-        public void TweenWithFanfare(bool up)
+        public void TweenWithFanfare(bool up = true)
         {
             if (this._tween != null && this._tween.IsRunning)
             {
@@ -246,7 +246,7 @@ namespace Source.Game.UI.Menus.Armory
 
         private void OnParticleLifetimeComplete(ParticleAttractor.ParticleType particleType)
         {
-            if (particleType == ParticleAttractor.ParticleType.WeaponXP)
+            if (particleType == ParticleAttractor.ParticleType.Xp)
             {
                 this._xpIcon.PlayAnimation();
             }

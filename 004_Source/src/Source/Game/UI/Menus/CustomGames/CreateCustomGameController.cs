@@ -7,6 +7,7 @@ using SYBEVAN.DependencyInjection;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.Game;
+using Source.Game.UI.Gameplay;
 using Source.Game.UI.InviteFriends;
 using TMPro;
 using UnityEngine;

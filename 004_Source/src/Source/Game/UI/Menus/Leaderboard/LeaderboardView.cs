@@ -539,7 +539,7 @@ namespace Source.Game.UI.Menus.Leaderboard
 
                 if (rcd == null)
                 {
-                    RemoteCache.SetClan(_pendingProfileEntry.Clan);
+                    RemoteCache.SetClan(_pendingProfileEntry.Clan, false);
                 }
             }
 

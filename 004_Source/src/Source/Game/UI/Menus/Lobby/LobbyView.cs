@@ -387,7 +387,7 @@ namespace Source.Game.UI.Menus.Lobby
                 {
                     BasePlayerController player = players[playerIt];
 
-                    if (player.CompareTeam(GameTeam.Alpha))
+                    if (player.CompareTeam(GameTeam.Team1))
                     {
                         // Slots are filled in the order players appear in the list. There is no
                         // bound check, so more players on one team than the array length would
@@ -536,7 +536,7 @@ namespace Source.Game.UI.Menus.Lobby
 
             LobbyPlayer[] lobbyPlayers = _teamAlpha;
 
-            if (newPlayer.CompareTeam(GameTeam.Bravo))
+            if (newPlayer.CompareTeam(GameTeam.Team2))
             {
                 lobbyPlayers = _teamBravo;
             }
@@ -579,7 +579,7 @@ namespace Source.Game.UI.Menus.Lobby
                     // not already FullFresh.
                     if (RemoteCache.GetUserState(profile.UserID) != UserStorageState.FullFresh)
                     {
-                        RemoteCache.SetUser(profile);
+                        RemoteCache.SetUser(profile, true);
                     }
 
                     contextMenu.ToggleButtonRenderers(false);
@@ -733,7 +733,7 @@ namespace Source.Game.UI.Menus.Lobby
             {
                 LobbyPlayer[] lobbyPlayers = _teamAlpha;
 
-                if (player.CompareTeam(GameTeam.Bravo))
+                if (player.CompareTeam(GameTeam.Team2))
                 {
                     lobbyPlayers = _teamBravo;
                 }
@@ -823,7 +823,7 @@ namespace Source.Game.UI.Menus.Lobby
 
             // The team is derived from the player's current team. A player whose team changed
             // would not be found in their old column.
-            LobbyPlayer[] lobbyPlayers = player.CompareTeam(GameTeam.Bravo) ? _teamBravo : _teamAlpha;
+            LobbyPlayer[] lobbyPlayers = player.CompareTeam(GameTeam.Team2) ? _teamBravo : _teamAlpha;
 
             foreach (LobbyPlayer lobbyPlayer in lobbyPlayers)
             {

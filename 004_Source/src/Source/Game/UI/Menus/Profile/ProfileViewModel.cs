@@ -273,7 +273,7 @@ namespace Source.Game.UI.Menus.Profile
             if (_friendRequestMessage == null)
             {
                 Logger.LogError("Trying to accept a friend without a friend request");
-                onResponse(APIService.PrepareResponse<Response>(null));
+                onResponse(APIService.PrepareResponse<Response>(null, -1));
                 return;
             }
 
@@ -292,7 +292,7 @@ namespace Source.Game.UI.Menus.Profile
             if (_friendRequestMessage == null)
             {
                 Logger.LogError("Trying to accept a friend without a friend request");
-                onResponse(APIService.PrepareResponse<Response>(null));
+                onResponse(APIService.PrepareResponse<Response>(null, -1));
                 return;
             }
 

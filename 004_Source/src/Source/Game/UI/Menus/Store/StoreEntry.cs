@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using BaseData = Source.Core.WebServices.Data.BaseData;
 using ProfileData = Source.Core.WebServices.Data.ProfileData;
+using Avatar = Source.Core.WebServices.Data.Avatar;
 
 using Source.Core.ResourceServices;
 

@@ -566,7 +566,7 @@ namespace Source.Game.UI.Menus.Store
             }
             PlaceScreen(to);
 
-            if (to == ScreenPlacement.Center)
+            if (to == ScreenPlacement.InView)
             {
                 OnMenuActive();
             }
