@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Backend;
 using Newtonsoft.Json.Linq;
+using Object = UnityEngine.Object;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Context;
@@ -27,6 +28,7 @@ using Source.Core.ArmajetClientService;
 using Source.Core.BitMasking;
 using Source.Core.Users;
 using Source.Core.Util;
+using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using TMPro;
 using UnityEngine;
@@ -86,7 +88,7 @@ namespace Host
                 foreach (string key in new[] { "APIURL", "StoreURL", "CDNURL" })
                 {
                     var address = new UriBuilder((string)buildSettings["APISettings"][key]) { Port = port };
-                    buildSettings["APISettings"][key] = address.Uri.ToString().TrimEnd('/');
+                    buildSettings["APISettings"][key] = address.Uri.GetLeftPart(UriPartial.Path);
                 }
                 string resources = Path.Combine(dataFolder, "Resources");
                 Directory.CreateDirectory(Path.Combine(resources, "Settings"));
@@ -98,6 +100,7 @@ namespace Host
             if (_ownsBackend)
             {
                 Backend = new BackendServer(port, Path.Combine(_root, "004_Source/src/Resources/StaticData.json"));
+                Backend.ContentFolder = Path.Combine(_root, "004_Source/src/Resources/CDN");
                 Backend.Start();
                 Print("backend stand-in on " + Backend.URL);
             }
@@ -235,8 +238,10 @@ namespace Host
                     Set(root.AddComponent<CoroutineInstaller>(), "_starter", root.AddComponent<CoroutineStarter>()),
                     root.AddComponent<StorageInstaller>(),
                     root.AddComponent<SettingsInstaller>(),
-                    root.AddComponent<ResourceInstaller>(),
+                    // The scene loader comes first of the services that are built at once: building it
+                    // builds the services it leads to, and those need it back.
                     root.AddComponent<SceneLoaderInstaller>(),
+                    root.AddComponent<ResourceInstaller>(),
                     root.AddComponent<SignalsInstaller>(),
                     root.AddComponent<ApplicationStateInstaller>(),
                     root.AddComponent<PlatformInstaller>(),
@@ -254,6 +259,9 @@ namespace Host
                     root.AddComponent<PurchasingServiceInstaller>(),
                     root.AddComponent<CurrencyInstaller>(),
                     root.AddComponent<CustomColorInstaller>(),
+                    root.AddComponent<MenuGameplayContextInstaller>(),
+                    root.AddComponent<MenuContextInstaller>(),
+                    root.AddComponent<SBIDLoginControllerInstaller>(),
                 };
                 foreach (MonoInstaller installer in installers)
                 {
@@ -306,25 +314,58 @@ namespace Host
         }
 
         /// <summary>
-        /// Gives each unset serialized reference of an installer what the scene would hold: a
-        /// component on a child object (prefabs are such children) or an asset from Resources.
+        /// Gives each unset serialized reference what the scene or prefab would hold: a component
+        /// on an object of its own (with its own references filled in the same way, two levels
+        /// deep), a child object, or an asset from Resources.
         /// </summary>
-        private static void FillReferences(GameObject root, MonoBehaviour installer)
+        private static void FillReferences(GameObject owner, object component, int depth = 0)
         {
-            foreach (FieldInfo field in installer.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
             {
                 if (field.GetCustomAttribute<SerializeField>() == null && !field.IsPublic) continue;
-                if (field.GetValue(installer) != null) continue;
+                if (field.GetValue(component) != null) continue;
                 Type type = field.FieldType;
-                if (type.IsAbstract) continue;
+                if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+                {
+                    // A field of a base type holds one of its kinds, e.g. TMP_Text a TextMeshProUGUI.
+                    type = Array.Find(type.Assembly.GetTypes(), t => type.IsAssignableFrom(t) && !t.IsAbstract);
+                }
+                if (type == null || type.IsAbstract) continue;
                 if (typeof(ScriptableObject).IsAssignableFrom(type))
                 {
-                    var asset = Resources.Load("Settings/" + type.Name, type) ?? ScriptableObject.CreateInstance(type);
-                    field.SetValue(installer, asset);
+                    Object asset = Resources.Load("Settings/" + type.Name, type);
+                    if (asset == null)
+                    {
+                        asset = ScriptableObject.CreateInstance(type);
+                        FillReferences(null, asset, depth + 1);
+                    }
+                    field.SetValue(component, asset);
                 }
-                else if (typeof(Component).IsAssignableFrom(type))
+                else if (owner == null && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
                 {
-                    field.SetValue(installer, Child(root, type.Name).AddComponent(type));
+                    // An asset holds no scene objects.
+                }
+                else if (type == typeof(GameObject))
+                {
+                    field.SetValue(component, Child(owner, field.Name));
+                }
+                else if (typeof(Component).IsAssignableFrom(type) && type != typeof(Transform) && depth < 2)
+                {
+                    Component created = Child(owner, type.Name).AddComponent(type);
+                    field.SetValue(component, created);
+                    FillReferences(created.gameObject, created, depth + 1);
+                }
+                else if (!typeof(Component).IsAssignableFrom(type) && (typeof(UnityEngine.Object).IsAssignableFrom(type) || (type.IsSerializable && type.IsClass && type != typeof(string) && !type.IsArray))
+                    && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    // Assets (an audio mixer) and serializable values (a curve), which Unity never
+                    // leaves unset.
+                    object value = Activator.CreateInstance(type, true);
+                    field.SetValue(component, value);
+                    if (depth < 2)
+                    {
+                        FillReferences(null, value, depth + 1);
+                    }
                 }
             }
         }

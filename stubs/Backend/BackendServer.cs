@@ -22,8 +22,13 @@ namespace Backend
 		private readonly string _staticHash;
 		private Thread _thread;
 		private volatile bool _running;
+		private IPEndPoint _gameServer;
+		private NetcodeIO.NET.TokenFactory _tokenFactory;
 
 		public BackendStore Store { get; } = new BackendStore();
+
+		/// <summary>The folder served as the CDN under /cdn/ (asset bundles by platform).</summary>
+		public string ContentFolder { get; set; }
 		public int Port { get; }
 		public string URL => "http://127.0.0.1:" + Port;
 
@@ -100,6 +105,11 @@ namespace Backend
 				string path = context.Request.Url.AbsolutePath;
 				// The client may put the API version after "/api": both forms are one route.
 				path = Regex.Replace(path, "^/api/v[0-9]+/", "/api/");
+				if (path.StartsWith("/cdn/"))
+				{
+					ServeContent(context, path.Substring("/cdn/".Length));
+					return;
+				}
 				string jwt = context.Request.Headers["Authorization"];
 				lock (Store.Lock)
 				{
@@ -123,6 +133,31 @@ namespace Backend
 			{
 				context.Response.StatusCode = status;
 				context.Response.ContentType = "application/json";
+				context.Response.ContentLength64 = bytes.Length;
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				context.Response.Close();
+			}
+			catch (Exception)
+			{
+				// The client went away.
+			}
+		}
+
+		/// <summary>
+		/// The CDN: files of the content folder, by their path under it.
+		/// </summary>
+		private void ServeContent(HttpListenerContext context, string relativePath)
+		{
+			lock (Store.Lock)
+			{
+				Requests.Add(context.Request.HttpMethod + " /cdn/" + relativePath);
+			}
+			string file = ContentFolder != null ? Path.GetFullPath(Path.Combine(ContentFolder, Uri.UnescapeDataString(relativePath))) : null;
+			bool found = file != null && file.StartsWith(Path.GetFullPath(ContentFolder)) && File.Exists(file);
+			byte[] bytes = found ? File.ReadAllBytes(file) : Encoding.UTF8.GetBytes("Not found");
+			try
+			{
+				context.Response.StatusCode = found ? 200 : 404;
 				context.Response.ContentLength64 = bytes.Length;
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				context.Response.Close();
@@ -429,15 +464,68 @@ namespace Backend
 				status = 400;
 				return Error("Not enough materials.");
 			}
-			if (path == "/api/game/join" || path == "/api/game/create" || path == "/api/game/search")
+			if (path == "/api/game/search")
 			{
-				if (path == "/api/game/search") return Ok(new JArray(Store.Rooms.Values));
-				status = 503;
-				return Error("No game server is available.");
+				return Ok(new JArray(Store.Rooms.Values));
+			}
+			if (path == "/api/game/join" || path == "/api/game/create")
+			{
+				if (_gameServer == null)
+				{
+					status = 503;
+					return Error("No game server is available.");
+				}
+				int roomID = -1;
+				if (data["room_id"] != null) roomID = data.Value<int>("room_id");
+				else if (data["room_code"] != null)
+				{
+					JObject room = Store.Rooms.Values.FirstOrDefault(r => string.Equals(r.Value<string>("room_code"), data.Value<string>("room_code"), StringComparison.OrdinalIgnoreCase));
+					if (room == null) { status = 404; return Error("No game has this room code."); }
+					roomID = room.Value<int>("room_id");
+				}
+				return Ok(Convert.ToBase64String(ConnectToken(me, path.EndsWith("create") ? -2 : roomID, path.EndsWith("create") ? data : null)));
 			}
 
 			status = 404;
 			return Error("No route " + method + " " + path);
+		}
+
+		/// <summary>
+		/// The match server that game requests send players to, with the protocol and key its
+		/// connect tokens are made with. Until one is set, game requests answer that none is available.
+		/// </summary>
+		public void SetGameServer(IPEndPoint endpoint, ulong protocolID, byte[] privateKey)
+		{
+			_gameServer = endpoint;
+			_tokenFactory = new NetcodeIO.NET.TokenFactory(protocolID, privateKey);
+		}
+
+		/// <summary>
+		/// A connect token whose user data the match server reads in this order: user ID, token
+		/// length and bytes, a game mode preference, the room ID (-1 any, -2 a new custom game
+		/// followed by its mode, map, size, privacy and spectators).
+		/// </summary>
+		private byte[] ConnectToken(BackendUser user, int roomID, JObject custom)
+		{
+			var userData = new byte[256];
+			using (var writer = NetcodeIO.NET.Utils.IO.ByteArrayReaderWriter.Get(userData))
+			{
+				byte[] token = Encoding.UTF8.GetBytes(user.Token);
+				writer.Write(user.UserID);
+				writer.Write(token.Length);
+				writer.Write(token);
+				writer.Write((ushort)0);
+				writer.Write(roomID);
+				if (custom != null)
+				{
+					writer.Write(custom.Value<int>("game_mode_id"));
+					writer.Write(custom.Value<int>("map_id"));
+					writer.Write(custom.Value<int>("max_players"));
+					writer.Write((byte)(custom.Value<bool>("is_private") ? 1 : 0));
+					writer.Write((byte)(custom.Value<bool>("allow_spectators") ? 1 : 0));
+				}
+			}
+			return _tokenFactory.GenerateConnectToken(new[] { _gameServer }, -1, 10, (ulong)user.UserID, (ulong)user.UserID, userData);
 		}
 
 		private JObject AccountAccess(JObject data, ref int status)

@@ -17,8 +17,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
 
 		public int PMOrder { get; set; } = 5000;
 
-		public bool IsShaking => _time < _duration;
-
 		protected override void Awake()
 		{
 			base.Awake();
@@ -42,7 +40,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D
 
 		public void PostMove(float deltaTime)
 		{
-			if (!enabled || ProCamera2D == null || !IsShaking)
+			if (!enabled || ProCamera2D == null || _time >= _duration)
 			{
 				return;
 			}

@@ -9,8 +9,6 @@ namespace UnityEngine
 
 		public float length { get; set; }
 
-		public AnimationEvent[] events => _events.ToArray();
-
 		public void AddEvent(AnimationEvent evt) => _events.Add(evt);
 	}
 }

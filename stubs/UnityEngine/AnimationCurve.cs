@@ -8,23 +8,13 @@ namespace UnityEngine
 	{
 		[SerializeField] private Keyframe[] m_Curve;
 
+		public AnimationCurve() : this(new Keyframe[0])
+		{
+		}
+
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			m_Curve = keys ?? new Keyframe[0];
-		}
-
-		public Keyframe[] keys
-		{
-			get => (Keyframe[])m_Curve.Clone();
-			set => m_Curve = (Keyframe[])value.Clone();
-		}
-
-		public int length => m_Curve.Length;
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
 		}
 
 		public float Evaluate(float time)

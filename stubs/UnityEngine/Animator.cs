@@ -36,18 +36,12 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) => _parameters[StringToHash(name)] = value;
 		public void SetBool(int id, bool value) => _parameters[id] = value;
-		public bool GetBool(string name) => GetBool(StringToHash(name));
 		public bool GetBool(int id) => _parameters.TryGetValue(id, out object v) && v is bool b && b;
 
 		public void SetFloat(string name, float value) => _parameters[StringToHash(name)] = value;
 		public void SetFloat(int id, float value) => _parameters[id] = value;
-		public float GetFloat(string name) => GetFloat(StringToHash(name));
-		public float GetFloat(int id) => _parameters.TryGetValue(id, out object v) && v is float f ? f : 0f;
 
-		public void SetInteger(string name, int value) => _parameters[StringToHash(name)] = value;
 		public void SetInteger(int id, int value) => _parameters[id] = value;
-		public int GetInteger(string name) => GetInteger(StringToHash(name));
-		public int GetInteger(int id) => _parameters.TryGetValue(id, out object v) && v is int i ? i : 0;
 
 		/// <summary>
 		/// A trigger is a bool that stays set until reset.
@@ -58,14 +52,9 @@ namespace UnityEngine
 		public void ResetTrigger(int id) => SetBool(id, false);
 
 		public void Play(string stateName) => Play(StringToHash(stateName));
-		public void Play(string stateName, int layer) => Play(StringToHash(stateName));
-		public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
-		public void Play(int stateNameHash) => Play(stateNameHash, 0, 0f);
-		public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, 0f);
-
-		public void Play(int stateNameHash, int layer, float normalizedTime)
+		public void Play(int stateNameHash)
 		{
-			_state = new AnimatorStateInfo { fullPathHash = stateNameHash, shortNameHash = stateNameHash, normalizedTime = normalizedTime };
+			_state = new AnimatorStateInfo { fullPathHash = stateNameHash };
 		}
 
 		public void StopPlayback()

@@ -16,6 +16,12 @@ namespace UnityEngine
 
 		public string[] GetAllAssetBundles() => _bundles.Keys.ToArray();
 
+		public string[] GetDirectDependencies(string assetBundleName)
+		{
+			AssetBundleManifestEntry entry;
+			return _bundles.TryGetValue(assetBundleName, out entry) && entry.dependencies != null ? (string[])entry.dependencies.Clone() : new string[0];
+		}
+
 		/// <summary>
 		/// Direct and indirect dependencies, each once.
 		/// </summary>

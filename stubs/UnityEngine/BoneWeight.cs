@@ -1,16 +1,7 @@
-// Stand-in for Unity's BoneWeight (the engine is not served by any registry): up to four bone indices and weights of a vertex.
-
+// Stand-in for Unity's BoneWeight (the engine is not served by any registry): the bone weights of a vertex, none held here.
 namespace UnityEngine
 {
 	public struct BoneWeight
 	{
-		public int boneIndex0 { get; set; }
-		public int boneIndex1 { get; set; }
-		public int boneIndex2 { get; set; }
-		public int boneIndex3 { get; set; }
-		public float weight0 { get; set; }
-		public float weight1 { get; set; }
-		public float weight2 { get; set; }
-		public float weight3 { get; set; }
 	}
 }

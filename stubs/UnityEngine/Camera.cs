@@ -35,13 +35,11 @@ namespace UnityEngine
 
 		public int cullingMask { get; set; } = -1;
 
-		public float depth { get; set; }
-
 		public RenderTexture targetTexture { get; set; }
 
-		public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+		private int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
 
-		public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+		private int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
 		public float aspect
 		{

@@ -7,12 +7,6 @@ namespace UnityEngine
 	{
 		private static readonly string[] _layers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
 
-		public int value { get; set; }
-
 		public static int NameToLayer(string layerName) => Array.IndexOf(_layers, layerName);
-
-		public static implicit operator int(LayerMask mask) => mask.value;
-
-		public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 	}
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
 
 		public Color[] colors { get; set; } = new Color[0];
 
-		public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
-
 		public Bounds bounds { get; set; }
 
 		public void Clear()
@@ -25,7 +23,6 @@ namespace UnityEngine
 			uv = new Vector2[0];
 			normals = new Vector3[0];
 			colors = new Color[0];
-			boneWeights = new BoneWeight[0];
 		}
 
 		public void MarkDynamic()

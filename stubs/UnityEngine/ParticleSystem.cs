@@ -16,8 +16,6 @@ namespace UnityEngine
 
 		public bool isPlaying { get; private set; }
 
-		public bool isEmitting => isPlaying && _emissionEnabled;
-
 		/// <summary>
 		/// Particles live for the start lifetime after they were emitted.
 		/// </summary>
@@ -34,29 +32,23 @@ namespace UnityEngine
 
 		public EmissionModule emission => new EmissionModule(this);
 
-		public bool IsAlive() => IsAlive(true);
-
 		/// <summary>
 		/// Playing, or with particles still living; a stopped system's own emission lingers for a
 		/// lifetime.
 		/// </summary>
-		public bool IsAlive(bool withChildren)
+		public bool IsAlive()
 		{
 			bool alive = false;
-			ForEach(withChildren, system => alive |= system.isPlaying || Time.time < system._lingerUntil || system.particleCount > 0);
+			ForEach(true, system => alive |= system.isPlaying || Time.time < system._lingerUntil || system.particleCount > 0);
 			return alive;
 		}
 
-		public void Play() => Play(true);
-
-		public void Play(bool withChildren)
+		public void Play()
 		{
-			ForEach(withChildren, system => system.isPlaying = true);
+			ForEach(true, system => system.isPlaying = true);
 		}
 
 		public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-
-		public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
 		{
@@ -74,11 +66,9 @@ namespace UnityEngine
 			});
 		}
 
-		public void Clear() => Clear(true);
-
-		public void Clear(bool withChildren)
+		public void Clear()
 		{
-			ForEach(withChildren, system => system.ClearOwn());
+			ForEach(true, system => system.ClearOwn());
 		}
 
 		public void Emit(int count) => Emit(new EmitParams { position = transform != null ? transform.position : Vector3.zero }, count);
@@ -91,7 +81,6 @@ namespace UnityEngine
 				{
 					position = emitParams.position,
 					startColor = _startColor.color,
-					startLifetime = _startLifetime.constant,
 					_deathTime = Time.time + _startLifetime.constant,
 				});
 			}
@@ -150,11 +139,7 @@ namespace UnityEngine
 
 			public Vector3 position { get; set; }
 
-			public Vector3 velocity { get; set; }
-
 			public Color32 startColor { get; set; }
-
-			public float startLifetime { get; set; }
 
 			public float remainingLifetime { get; set; }
 		}

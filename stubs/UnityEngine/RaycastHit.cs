@@ -1,17 +1,8 @@
 // Stand-in for Unity's RaycastHit (the engine is not served by any registry): what a 3D ray hit.
-
 namespace UnityEngine
 {
 	public struct RaycastHit
 	{
-		public Vector3 point { get; set; }
-
-		public Vector3 normal { get; set; }
-
-		public float distance { get; set; }
-
-		public Collider collider { get; set; }
-
-		public Transform transform => collider != null ? collider.transform : null;
+		public Transform transform { get; set; }
 	}
 }

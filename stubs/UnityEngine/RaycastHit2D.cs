@@ -1,15 +1,10 @@
 // Stand-in for Unity's RaycastHit2D (the engine is not served by any registry): what a 2D ray hit.
-
 namespace UnityEngine
 {
 	public struct RaycastHit2D
 	{
 		public Vector2 point { get; set; }
 
-		public Vector2 normal { get; set; }
-
 		public float distance { get; set; }
-
-		public Collider2D collider { get; set; }
 	}
 }

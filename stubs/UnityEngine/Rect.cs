@@ -39,6 +39,7 @@ namespace UnityEngine
 
 		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 		public bool Contains(Vector3 point) => Contains((Vector2)point);
+		public bool Contains(Vector3 point, bool allowInverse) => (allowInverse || (_width >= 0f && _height >= 0f)) && Contains(point);
 
 		public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's RenderTexture (the engine is not served by any registry): holds its size and format and a cleared pixel buffer; nothing renders into it.
+// Stand-in for Unity's RenderTexture (the engine is not served by any registry): holds its size and a cleared pixel buffer; nothing renders into it.
 
 namespace UnityEngine
 {
@@ -10,23 +10,12 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-			this.depth = depth;
-			this.format = format;
 			_pixels = new Color[width * height];
 		}
 
 		public static RenderTexture active { get; set; }
 
-		public int depth { get; }
-
-		public RenderTextureFormat format { get; }
-
 		public int antiAliasing { get; set; } = 1;
-
-		public void Release()
-		{
-			_pixels = new Color[width * height];
-		}
 
 		internal Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? _pixels[y * width + x] : default(Color);
 	}

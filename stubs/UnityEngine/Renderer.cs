@@ -11,8 +11,6 @@ namespace UnityEngine
 
 		public bool enabled { get; set; } = true;
 
-		public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
-
 		public int sortingLayerID { get; set; }
 
 		public string sortingLayerName { get; set; } = "Default";
@@ -62,12 +60,6 @@ namespace UnityEngine
 		}
 
 		public Material[] materials
-		{
-			get => sharedMaterials;
-			set => sharedMaterials = value;
-		}
-
-		public Material[] sharedMaterials
 		{
 			get => (Material[])_sharedMaterials.Clone();
 			set

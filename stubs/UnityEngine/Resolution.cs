@@ -9,7 +9,5 @@ namespace UnityEngine
 		public int height { get; set; }
 
 		public int refreshRate { get; set; }
-
-		public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
 	}
 }

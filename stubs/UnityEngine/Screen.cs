@@ -8,24 +8,14 @@ namespace UnityEngine
 
 		public static int height { get; private set; } = 1080;
 
-		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-
-		public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
-
 		public static Rect safeArea => new Rect(0f, 0f, width, height);
 
 		public static Resolution[] resolutions => new[] { new Resolution { width = width, height = height, refreshRate = 60 } };
 
-		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate) => SetResolution(width, height, fullscreenMode);
-
-		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
+		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
 		{
 			Screen.width = width;
 			Screen.height = height;
-			fullScreenMode = fullscreenMode;
 		}
-
-		public static void SetResolution(int width, int height, bool fullscreen) =>
-			SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
 	}
 }

@@ -7,11 +7,9 @@ namespace UnityEngine
 	{
 		private static string[] _names = { "Default" };
 
-		public int id { get; private set; }
-
 		public string name { get; private set; }
 
-		public static SortingLayer[] layers => Array.ConvertAll(_names, n => new SortingLayer { id = Array.IndexOf(_names, n), name = n });
+		public static SortingLayer[] layers => Array.ConvertAll(_names, n => new SortingLayer { name = n });
 
 		/// <summary>
 		/// The id of the layer of that name; 0 (the first layer) when there is none.

@@ -10,8 +10,6 @@ namespace UnityEngine
 
 		public bool flipX { get; set; }
 
-		public bool flipY { get; set; }
-
 		public Vector2 size { get; set; }
 	}
 }

@@ -7,9 +7,5 @@ namespace UnityEngine
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 		{
 		}
-
-		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-		{
-		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Texture (the engine is not served by any registry): holds its size and sampling settings.
+// Stand-in for Unity's Texture (the engine is not served by any registry): holds its size.
 
 namespace UnityEngine
 {
@@ -7,9 +7,5 @@ namespace UnityEngine
 		public virtual int width { get; set; }
 
 		public virtual int height { get; set; }
-
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
-		public TextureWrapMode wrapMode { get; set; }
 	}
 }

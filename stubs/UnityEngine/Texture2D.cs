@@ -11,27 +11,12 @@ namespace UnityEngine
 	{
 		private Color[] _pixels;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
-		{
-		}
-
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
 			this.width = width;
 			this.height = height;
-			format = textureFormat;
 			_pixels = new Color[width * height];
 		}
-
-		public TextureFormat format { get; }
-
-		public Color GetPixel(int x, int y) => _pixels[y * width + x];
-
-		public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
-
-		public Color[] GetPixels() => (Color[])_pixels.Clone();
-
-		public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
 
 		/// <summary>
 		/// Copies the given region of the active render texture into this texture at the offset.

@@ -1,4 +1,4 @@
-// Stand-in for Unity's TrailRenderer (the engine is not served by any registry): holds its colours, time and whether it emits; draws nothing.
+// Stand-in for Unity's TrailRenderer (the engine is not served by any registry): holds its colours and widths; draws nothing.
 
 namespace UnityEngine
 {
@@ -11,10 +11,6 @@ namespace UnityEngine
 		public float startWidth { get; set; } = 1f;
 
 		public float endWidth { get; set; } = 1f;
-
-		public float time { get; set; } = 5f;
-
-		public bool emitting { get; set; } = true;
 
 		public void Clear()
 		{

@@ -37,6 +37,9 @@ namespace UnityEngine
 
 		public int childCount => _children.Count;
 
+		/// <summary>Room reserved for the hierarchy below; only held here.</summary>
+		public int hierarchyCapacity { get; set; }
+
 		public Transform GetChild(int index) => _children[index];
 
 		public void SetParent(Transform parent) => SetParent(parent, true);

@@ -8,6 +8,10 @@ namespace UnityEngine.Audio
 		private readonly List<AudioMixerGroup> _groups = new List<AudioMixerGroup>();
 		private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
 
+		public AudioMixer() : this(new string[0])
+		{
+		}
+
 		/// <summary>
 		/// A mixer asset is made in the editor; here it is made with the names of its groups.
 		/// </summary>

@@ -38,6 +38,7 @@ namespace UnityEngine.Networking
 		public bool isHttpError => responseCode >= 400;
 		public bool isDone => _operation != null && _operation.isDone;
 		public float downloadProgress => isDone ? 1f : 0f;
+		public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
 
 		public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's FormerlySerializedAsAttribute (the engine is not served by any registry): the field's old serialized name.
+// Stand-in for Unity's FormerlySerializedAsAttribute (the engine is not served by any registry): marks the field's old serialized name.
 using System;
 
 namespace UnityEngine.Serialization
@@ -8,9 +8,6 @@ namespace UnityEngine.Serialization
 	{
 		public FormerlySerializedAsAttribute(string oldName)
 		{
-			this.oldName = oldName;
 		}
-
-		public string oldName { get; }
 	}
 }

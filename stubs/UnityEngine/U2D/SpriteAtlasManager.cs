@@ -1,4 +1,4 @@
-// Stand-in for Unity's SpriteAtlasManager (the engine is not served by any registry): raises atlasRequested for late-bound atlases when asked.
+// Stand-in for Unity's SpriteAtlasManager (the engine is not served by any registry): late-bound atlases are asked for through atlasRequested, which nothing raises here since nothing renders.
 using System;
 
 namespace UnityEngine.U2D
@@ -6,13 +6,5 @@ namespace UnityEngine.U2D
 	public static class SpriteAtlasManager
 	{
 		public static event Action<string, Action<SpriteAtlas>> atlasRequested;
-
-		/// <summary>
-		/// What the engine does when a sprite of a late-bound atlas is first needed.
-		/// </summary>
-		public static void RequestAtlas(string tag, Action<SpriteAtlas> action)
-		{
-			atlasRequested?.Invoke(tag, action);
-		}
 	}
 }

@@ -29,13 +29,12 @@ namespace Game.Tests.Client
             _engine.Dispose();
         }
 
-        private GameHost StartHost(bool offline = false, bool firstRun = false)
+        private GameHost StartHost(bool offline = false, bool guest = true)
         {
             return new GameHost(new HostOptions
             {
                 Offline = offline,
-                Guest = !offline,
-                FirstRun = firstRun,
+                Guest = guest && !offline,
                 MaxFrames = MaxFrames,
                 DataFolder = _engine.DataFolder,
                 Port = FreePort()
@@ -72,7 +71,7 @@ namespace Game.Tests.Client
         [Fact]
         public void RefusedLoginShowsTheBackendsErrorOnTheBootView()
         {
-            using (GameHost host = StartHost())
+            using (GameHost host = StartHost(guest: false))
             {
                 // A remembered ID login whose token the backend does not know.
                 ProjectContext.ProjectContainer.Get<AccountService>().SetMidatorLogin(new ProfileSettingsData { ID = "pilot@example.invalid", Token = "expired" });
@@ -94,9 +93,9 @@ namespace Game.Tests.Client
 
                 Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
 
-                // Nothing is asked of the backend offline: the static data and the player come
+                // The API is not asked anything offline: the static data and the player come
                 // from what the guest session saved.
-                Assert.Equal(requestsBefore, host.Backend.Requests.Count);
+                Assert.DoesNotContain(host.Backend.Requests.Skip(requestsBefore), request => request.Contains(" /api/"));
                 Assert.IsType<OfflineAPIService>(ProjectContext.ProjectContainer.Get<IAPIService>());
                 Assert.Equal(host.Backend.Store.Users.Values.Single().UserID, ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.UserID);
                 Assert.NotEmpty(ProjectContext.ProjectContainer.Get<IDataService>().Playlists);

@@ -114,6 +114,14 @@ namespace Game.Tests.NorviRio
         }
 
         /// <summary>
+        /// Deals the killer's rifle damage to the victim, enough to kill it.
+        /// </summary>
+        public void Kill(CharacterEntity victim, BasePlayerController killer)
+        {
+            victim.ReceiveMessage(new DamageMessage(victim.Health + 100, 0f, false, killer, null, Data.GetWeapon(RifleID), Vector2D.Zero));
+        }
+
+        /// <summary>
         /// Sends one input of the human's client to the server, in the form its character sends it.
         /// </summary>
         public void SendInput(BasePlayerController human, ushort sequence, PlayerInputState input)

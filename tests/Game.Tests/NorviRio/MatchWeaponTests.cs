@@ -8,12 +8,14 @@ namespace Game.Tests.NorviRio
         [Fact]
         public void ShotSpendsAmmoHitsAndDamagesAndTheWeaponReloads()
         {
-            MatchHarness match = new MatchHarness(2);
-            BasePlayerController human = match.AddHuman(GameTeam.Team1);
-            BotPlayerController bot = match.AddBot(GameTeam.Team2);
+            MatchHarness match = new MatchHarness(1);
+            BasePlayerController human = match.AddHuman();
+            BotPlayerController bot = match.AddBot();
             match.StartProgress();
             CharacterEntity shooter = match.SpawnHuman(human);
             CharacterEntity target = (CharacterEntity)bot.ControlledEntity;
+            // A new character is a ghost, neither firing nor hit, for its first moments.
+            Assert.True(match.RunUntil(() => !shooter.IsGhosted && !target.IsGhosted, 3f));
 
             // The target stands still three units to the right of the shooter.
             target.DisableInputs = true;
@@ -21,18 +23,23 @@ namespace Game.Tests.NorviRio
             target.StepDown();
             int ammoBefore = shooter.PrimaryWeaponContext.AmmoRemaining;
             ushort sequence = 1;
+
+            // The client sends an input every tick: ten with the trigger held, then idle ones.
             for (int i = 0; i < 10; i++)
             {
                 match.SendInput(human, sequence++, new PlayerInputState { Fire = true, Angle = 0f });
                 match.Run(match.Game.Timestep);
             }
-            match.SendInput(human, sequence++, new PlayerInputState { Angle = 0f });
-
             Assert.True(shooter.PrimaryWeaponContext.AmmoRemaining < ammoBefore);
-            Assert.True(match.RunUntil(() => target.Health < 100, 1f));
+            Assert.True(target.Health < 100);
             Assert.True(human.TotalHits > 0);
 
-            Assert.True(match.RunUntil(() => shooter.PrimaryWeaponContext.AmmoRemaining == ammoBefore, 10f));
+            bool reloaded = match.RunUntil(() =>
+            {
+                match.SendInput(human, sequence++, new PlayerInputState { Angle = 0f });
+                return shooter.PrimaryWeaponContext.AmmoRemaining == ammoBefore;
+            }, 5f);
+            Assert.True(reloaded);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using NorviRio.Core;
 using Xunit;
 
@@ -5,16 +6,50 @@ namespace Game.Tests.NorviRio
 {
     public class ModesTests
     {
-        [Fact]
-        public void FreeForAllRunsFromSkirmishToGameOver()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        [InlineData(4)]
+        [InlineData(5)]
+        [InlineData(6)]
+        public void EachModeRunsWithBotsToGameOverAndStartsTheVotedMode(int modeID)
         {
-            MatchHarness match = new MatchHarness(1);
-            match.AddBot();
-            match.AddBot();
-            match.Game.EnableLoadTesting = true;
+            MatchHarness match = new MatchHarness(modeID);
+            List<GameState> states = new List<GameState>();
+            match.Game.OnGameStateChanged += (previous, current) => states.Add(current);
+            BotPlayerController first = match.AddBot(GameTeam.Team1);
+            BotPlayerController second = match.AddBot(GameTeam.Team2);
 
-            Assert.True(match.RunUntil(() => match.Mode.State == GameState.Progress, 30f));
-            Assert.True(match.RunUntil(() => match.Mode.State == GameState.GameOver, 120f));
+            match.StartProgress();
+            Assert.Equal(2, match.Game.Pawns.Count);
+            if (match.Mode.IsTeamBased)
+            {
+                Assert.NotEqual(first.Team, second.Team);
+            }
+            CharacterEntity pawn = (CharacterEntity)first.ControlledEntity;
+            Vector2D spawn = pawn.Position;
+            Assert.True(match.RunUntil(() => (pawn.Position - spawn).Magnitude > 2f, 10f));
+
+            // The first bot kills the second once in every round, so each mode has a winner.
+            Assert.True(match.RunUntil(() =>
+            {
+                CharacterEntity victim = second.ControlledEntity as CharacterEntity;
+                if (match.Mode.State == GameState.Progress && second.RoundDeaths == 0 && victim != null && victim.CanTakeDamage)
+                {
+                    match.Kill(victim, first);
+                }
+                return match.Mode.State == GameState.GameOver;
+            }, 300f));
+            Assert.True(first.Kills > 0);
+            Assert.True(second.Deaths > 0);
+            Assert.Equal(new[] { GameState.Skirmish, GameState.Starting, GameState.Progress }, states.GetRange(0, 3).ToArray());
+
+            // Leaving GameOver starts the mode that the vote picked, on the shipped map.
+            IGameMode finished = match.Mode;
+            Assert.True(match.RunUntil(() => match.Mode != finished, 60f));
+            Assert.Equal(MatchHarness.MapID, match.Mode.MapID);
+            Assert.Contains(match.Mode.ModeInfo.ID, new[] { 1, 2, 3, 4, 5, 6 });
         }
     }
 }

@@ -39,5 +39,12 @@ namespace NorviRio.Core
 		void Teardown();
 
 		void SendMessage<MsgType>(MsgType message);
+
+		bool AutoSpawnBots { get; }
+		bool OverridesLoadouts { get; }
+		System.Collections.Generic.List<ItemSpawner> ItemSpawners { get; }
+		void InitLoadouts(BasePlayerController player);
+		void EndGame();
+		void AddGameTime(float seconds);
 	}
 }

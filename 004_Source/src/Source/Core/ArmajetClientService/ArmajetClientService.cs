@@ -1235,7 +1235,7 @@ namespace Source.Core.ArmajetClientService
             bool haveWon = reader.ReadBool();
             bool didTie = reader.ReadBool();
 
-            RoundStats.RoundResult = didTie ? RoundResult.Draw : haveWon ? RoundResult.Win : RoundResult.Loss;
+            RoundStats.RoundResult = didTie ? RoundResult.Tied : haveWon ? RoundResult.Won : RoundResult.Lost;
             RoundStats.Kills = reader.ReadInt32();
             RoundStats.Deaths = reader.ReadInt32();
             RoundStats.Assists = reader.ReadInt32();
@@ -1557,7 +1557,7 @@ namespace Source.Core.ArmajetClientService
 
             if (projectileObj != null)
             {
-                projectileObj.ClientExplodeProjectile(ProjectileExplodeCause.Expired, projectileObj.CalculateNormalDirection(), destroyedExternally: true);
+                projectileObj.ClientExplodeProjectile(ProjectileExplodeCause.Expired, projectileObj.CalculateNormalDirection(), predictForce: false);
             }
         }
 

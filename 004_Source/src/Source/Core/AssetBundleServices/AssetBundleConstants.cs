@@ -44,6 +44,7 @@ namespace Source.Core.AssetBundleServices
                 case AssetBundleType.arenas_tutorial: value = AssetBundleTypesStrings.ArenatTutorial; break;
                 case AssetBundleType.shaders: value = AssetBundleTypesStrings.Shaders; break;
                 case AssetBundleType.materials: value = AssetBundleTypesStrings.Materials; break;
+                case AssetBundleType.weapons: value = AssetBundleTypesStrings.Weapons; break;
                 case AssetBundleType.weapons_shared: value = AssetBundleTypesStrings.WeaponsShared; break;
                 case AssetBundleType.characters_shared: value = AssetBundleTypesStrings.CharactersShared; break;
                 default: value = AssetBundleTypesStrings.Invalid; break;

@@ -16,5 +16,6 @@ namespace Source.Core.AssetBundleServices
         materials,
     	weapons_shared,
     	characters_shared,
+    	weapons,
     }
 }

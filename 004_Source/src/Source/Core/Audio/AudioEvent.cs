@@ -10,7 +10,7 @@ namespace Source.Core.Audio
     {
         private string _name;
         [SerializeField]
-        private AudioModeType _modeType = AudioModeType.PlayRandomClips;
+        private AudioModeType _modeType = AudioModeType.Random;
 
         public AudioModeType ModeType { get { return _modeType; } }
 

@@ -694,7 +694,7 @@ namespace Source.Core.Debugging
         [DebugButton]
         public void HideGameUI()
         {
-            var cameras = FindObjectsOfType<Camera>();
+            var cameras = UnityEngine.Object.FindObjectsOfType<Camera>();
             foreach (Camera camera in cameras)
             {
                 // The camera tagged MainCamera is left on so the game view stays visible. Every

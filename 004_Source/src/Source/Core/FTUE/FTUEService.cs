@@ -915,12 +915,12 @@ namespace Source.Core.FTUE
         }
 
         /// <summary>
-        /// Loads the gameplay scene additively when the match reaches Playing. At the default step
+        /// Loads the gameplay scene additively when the match reaches Progress. At the default step
         /// index it loads whatever the state is.
         /// </summary>
         private void OnGameStateChanged(GameState state)
         {
-            if (!IsActive || (state != GameState.Playing && CurrentStepIndex != default(FTUEStepIndex)))
+            if (!IsActive || (state != GameState.Progress && CurrentStepIndex != default(FTUEStepIndex)))
             {
                 return;
             }

@@ -12,6 +12,8 @@ using Source.Core.WebServices;
 namespace Source.Core.Installers {
 	public sealed class StorageInstaller : MonoInstaller {
 		public override void InstallBindings(IContainer container) {
+			// The player cache writes inventory updates through the paths this resolves.
+			container.Bind<Pathing>().AsSingle<Pathing>();
 			container.Bind<IPlayerCache>().AsSingle<PlayerCache>();
 			// The game root folder and Unity's data path are passed to the storage service
 			// constructor.

@@ -255,11 +255,11 @@ namespace Source.Core.Overlays
         }
 
         /// <summary>
-        /// Going back to Login dismisses any open dialog.
+        /// Going back to Boot, where the player logs in, dismisses any open dialog.
         /// </summary>
         private void OnApplicationReloaded(SceneLocation sceneLocation)
         {
-            if (sceneLocation == SceneLocation.Login)
+            if (sceneLocation == SceneLocation.Boot)
             {
                 Close();
             }

@@ -21,7 +21,7 @@ namespace Source.Test.UI
         NavigationToggleSignal                _navigationToggleSignal;
         bool                                  _showOmniMenu;
         ScreenId                              _startScreen;
-        ScreenId                              _currentScreen  = ScreenId.None;
+        ScreenId                              _currentScreen  = ScreenId.Back;
 
         public TestMenuSystem(ISBMLog logger, List<MenuView> screens, RequestActiveMenuSignal setActiveMenuSignal, MenuChangedSignal menuChangeSignal, NavigationToggleSignal navigationToggleSignal)
         {
@@ -65,7 +65,7 @@ namespace Source.Test.UI
         void OnScreenDisplayed(ScreenTransitionType transition, ScreenId newScreen, bool animate, object menuContext)
         {
             // A request for None falls back to the start screen set by SetInitialScreen.
-            if (newScreen == ScreenId.None)
+            if (newScreen == ScreenId.Back)
             {
                 newScreen = _startScreen;
             }
@@ -99,7 +99,7 @@ namespace Source.Test.UI
             _currentScreen = newScreen;
 
             MenuView oldMenu = null;
-            if (menuChangedData.OldScreen != ScreenId.None)
+            if (menuChangedData.OldScreen != ScreenId.Back)
             {
                 oldMenu = GetMenuById(menuChangedData.OldScreen);
             }

@@ -253,7 +253,7 @@ namespace Source.Game.UI.Menus
                 if(requestedScreen == ScreenId.BountyBoxOpen || requestedScreen == ScreenId.Armory 
                                                              || requestedScreen == ScreenId.BlueprintComplete 
                                                              || requestedScreen == ScreenId.ArmoryWeaponList
-                                                             || requestedScreen == ScreenId.Inherit
+                                                             || requestedScreen == ScreenId.Back
                                                              || requestedScreen == ScreenId.Home)
                 {
                     // Tutorial popups are cleared now, before the delay starts, not when the
@@ -277,7 +277,7 @@ namespace Source.Game.UI.Menus
         private void HandleDisplayScreen(ScreenTransitionType transition, ScreenId requestedScreen, bool animate, object context)
         {
             ///if we are trying to pop, make sure we are not trying to push a new menu id
-            if (requestedScreen == ScreenId.Inherit && transition != ScreenTransitionType.Pop)
+            if (requestedScreen == ScreenId.Back && transition != ScreenTransitionType.Pop)
             {
                 _logger.LogError("You cannot specify back as the screen for transition type: " + transition);
                 return;
@@ -285,7 +285,7 @@ namespace Source.Game.UI.Menus
 
             ScreenId targetScreenIdOnceTransition = requestedScreen;
 
-            if (requestedScreen == ScreenId.Inherit)
+            if (requestedScreen == ScreenId.Back)
             {
                 ///if for some reason we get an inherit here, that means back was called from a menu without a previous menu.
                 ///this should never happen, but might due to animation timing.
@@ -437,7 +437,7 @@ namespace Source.Game.UI.Menus
 
             MenuView oldMenu = null;
 
-            if (MenuChangeData.OldScreen != ScreenId.Inherit)
+            if (MenuChangeData.OldScreen != ScreenId.Back)
             {
                 oldMenu = GetMenuById(MenuChangeData.OldScreen);
             }
@@ -473,7 +473,7 @@ namespace Source.Game.UI.Menus
                     {
                         _menuStack.RemoveAt(_menuStack.Count - 1);
                     }
-                    if (newScreen != ScreenId.Inherit)
+                    if (newScreen != ScreenId.Back)
                     {
                         _menuStack.Add(new ScreenStackData() { ScreenID = newScreen, Context = menuContext });
                     }
@@ -542,7 +542,7 @@ namespace Source.Game.UI.Menus
         {
             // Inherit is the starting value of _currentScreen, before any screen has been shown,
             // so there is no screen to pass the press on to.
-            if (_currentScreen != ScreenId.Inherit)
+            if (_currentScreen != ScreenId.Back)
             {
                 MenuView menu = GetMenuById(_currentScreen);
                 if (menu != null)

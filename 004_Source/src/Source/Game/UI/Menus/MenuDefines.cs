@@ -9,16 +9,6 @@ namespace Source.Game.UI.Menus
         /// Denotes special back screen
         /// </summary>
         Back = 0,
-
-        /// <summary>
-        /// Back under the name the menu controller uses: a Pop to it returns to the screen below.
-        /// </summary>
-        Inherit = Back,
-
-        /// <summary>
-        /// No screen: the value before any screen is shown.
-        /// </summary>
-        None = Back,
         
         Home = 1, 
 

@@ -239,7 +239,7 @@ namespace Source.Game.UI.Menus
             ScreenDeepLink screenContext = DeepLinkContext.ScreenDeepLink;
             GameDeepLink gameContext = DeepLinkContext.GameDeepLink;
 
-            if (screenContext != null && screenContext.ID != ScreenId.None)
+            if (screenContext != null && screenContext.ID != ScreenId.Back)
             {
                 if (screenContext.ID == ScreenId.Profile && screenContext.Context != null)
                 {

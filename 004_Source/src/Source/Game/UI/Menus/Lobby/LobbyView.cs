@@ -362,9 +362,9 @@ namespace Source.Game.UI.Menus.Lobby
         {
             // Gameplay loads only once. It needs the lobby to have been shown (_init), no load
             // already started (_loading, which is never reset here), and a state in the
-            // Choosing..Cycling range. The check relies on the declared order of the GameState
+            // Skirmish..SuddenDeath range. The check relies on the declared order of the GameState
             // enum.
-            if (_init && !_loading && (_currentState >= GameState.Choosing && _currentState <= GameState.Cycling))
+            if (_init && !_loading && (_currentState >= GameState.Skirmish && _currentState <= GameState.SuddenDeath))
             {
                 _loading = true;
                 SceneLoader.LoadScene(SceneNames.Gameplay, LoadSceneMode.Additive);
@@ -721,7 +721,7 @@ namespace Source.Game.UI.Menus.Lobby
 
             // This range matches the one in LoadGameplay. A state change that comes before the
             // first transition in is only stored, so LoadGameplay does nothing until _init is set.
-            if (_currentState >= GameState.Choosing && _currentState <= GameState.Cycling)
+            if (_currentState >= GameState.Skirmish && _currentState <= GameState.SuddenDeath)
             {
                 LoadGameplay();
             }
