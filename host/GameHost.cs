@@ -54,6 +54,7 @@ namespace Host
         private PressedButton _guestButton;
         private bool _guestPressed;
         private bool _loopbackStarted;
+        private bool _matchPrinted;
         private readonly bool _ownsBackend;
         private string _resourcesOverride;
         private string _dataFolder;
@@ -164,6 +165,19 @@ namespace Host
         /// </summary>
         private void PlayAsThePlayer()
         {
+            if (!_matchPrinted && ProjectContext.Ready)
+            {
+                // What the match does, as it happens.
+                _matchPrinted = true;
+                IContainer container = ProjectContext.ProjectContainer;
+                container.Get<ConnectingToGameSignal>().Register((mode, map) => Print($"connecting to a match: game mode {mode}, map {map}"));
+                container.Get<JoinedRoomSignal>().Register((state, reader) => Print("joined the match room"));
+                container.Get<GameStateChangedSignal>().Register(state => Print("match state: " + state));
+                container.Get<RoundStatsReceivedSignal>().Register(stats => Print($"round {stats.RoundResult}: score {stats.Score}, kills {stats.Kills}, deaths {stats.Deaths}"));
+                container.Get<LeftRoomSignal>().Register(() => Print("left the match room"));
+                container.Get<LoopbackServerShutdownSignal>().Register(_ => Print("loopback server shut down"));
+            }
+
             if (_options.Guest && !_guestPressed && _guestButton != null && _guestButton.gameObject.activeInHierarchy)
             {
                 _guestPressed = true;
@@ -247,7 +261,7 @@ namespace Host
                     root.AddComponent<PlatformInstaller>(),
                     root.AddComponent<AccountInstaller>(),
                     root.AddComponent<UserControllerInstaller>(),
-                    root.AddComponent<NeonServiceInstaller>(),
+                    Set(root.AddComponent<NeonServiceInstaller>(), "_neonSettings", LoadNeonSettings()),
                     root.AddComponent<ArmajetServiceInstaller>(),
                     root.AddComponent<AudioServiceInstaller>(),
                     root.AddComponent<TweenInstaller>(),
@@ -355,7 +369,7 @@ namespace Host
                     field.SetValue(component, created);
                     FillReferences(created.gameObject, created, depth + 1);
                 }
-                else if (!typeof(Component).IsAssignableFrom(type) && (typeof(UnityEngine.Object).IsAssignableFrom(type) || (type.IsSerializable && type.IsClass && type != typeof(string) && !type.IsArray))
+                else if (!typeof(Component).IsAssignableFrom(type) && (typeof(UnityEngine.Object).IsAssignableFrom(type) || ((type.Attributes & TypeAttributes.Serializable) != 0 && type.IsClass && type != typeof(string) && !type.IsArray))
                     && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                 {
                     // Assets (an audio mixer) and serializable values (a curve), which Unity never
@@ -368,6 +382,25 @@ namespace Host
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The netcode settings asset: its entity manifest file is the one NorviRio ships, and the
+        /// key that signs loopback connect tokens is made for this run.
+        /// </summary>
+        private static NeonSettings LoadNeonSettings()
+        {
+            NeonSettings settings = Resources.Load<NeonSettings>("Settings/NeonSettings") ?? ScriptableObject.CreateInstance<NeonSettings>();
+            if (settings.EntityManifestFile == null)
+            {
+                Set(settings, "_entityManifestFile", Resources.Load<TextAsset>("Neon/EntityManifest"));
+            }
+            if (settings.LoopbackPrivateKey == null || settings.LoopbackPrivateKey.Length == 0)
+            {
+                Set(settings, "_loopbackPrivateKey", Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32)));
+                settings.OnAfterDeserialize();
+            }
+            return settings;
         }
 
         /// <summary>

@@ -579,10 +579,16 @@ namespace Backend
 					var results = new JArray();
 					foreach (JToken entry in request["data"] as JArray ?? new JArray())
 					{
-						int userID = entry.Value<int?>("user_id") ?? -1;
-						if (Store.Users.TryGetValue(userID, out BackendUser user) && user.Token == entry.Value<string>("user_token"))
+						// Each entry carries the user's ID and token under "auth"; the answer is the user's
+						// profile with the admin flag as 0/1, its loadouts and its directive IDs.
+						JToken auth = entry["auth"] ?? entry;
+						int userID = auth.Value<int?>("user_id") ?? -1;
+						if (Store.Users.TryGetValue(userID, out BackendUser user) && user.Token == auth.Value<string>("user_token"))
 						{
-							var result = new JObject { ["user_id"] = userID, ["profile"] = user.Profile.DeepClone(), ["loadouts"] = user.Data["loadouts"].DeepClone() };
+							var result = (JObject)user.Profile.DeepClone();
+							result["is_admin"] = user.Profile.Value<bool?>("is_admin") == true ? 1 : 0;
+							result["loadout"] = user.Data["loadouts"].DeepClone();
+							result["directives"] = new JArray();
 							results.Add(result);
 						}
 					}
@@ -592,12 +598,19 @@ namespace Backend
 					return Ok();
 				case "/api/server/rooms/create":
 				{
+					// Answers the new rooms only, each with its ID and the flags as the 0/1 the server reads.
+					var created = new JArray();
 					foreach (JToken room in data["room_list"] as JArray ?? new JArray())
 					{
-						int roomID = room.Value<int?>("room_id") ?? Store.Rooms.Count + 1;
-						Store.Rooms[roomID] = (JObject)room.DeepClone();
+						var copy = (JObject)room.DeepClone();
+						int roomID = room.Value<int?>("room_id") ?? (Store.Rooms.Count == 0 ? 1 : Store.Rooms.Keys.Max() + 1);
+						copy["room_id"] = roomID;
+						copy["is_private"] = room.Value<bool?>("is_private") == true ? 1 : 0;
+						copy["is_custom"] = room.Value<bool?>("is_custom") == true ? 1 : 0;
+						Store.Rooms[roomID] = copy;
+						created.Add(copy);
 					}
-					return Ok(new JArray(Store.Rooms.Values));
+					return Ok(created);
 				}
 				case "/api/server/rooms/destroy":
 				{

@@ -10,6 +10,10 @@ namespace UnityEngine
 
 		private readonly Dictionary<int, object> _values = new Dictionary<int, object>();
 
+		private Material()
+		{
+		}
+
 		public Material(Material source)
 		{
 			shader = source.shader;

@@ -109,7 +109,12 @@ namespace Game.Tests.Client
             spinnerObject.SetActive(false);
             var spinner = spinnerObject.AddComponent<SpinnerBlocker>();
             EngineState.SetField(spinner, "_button", spinnerObject.AddComponent<PressedButton>());
-            EngineState.SetField(spinner, "_text", spinnerObject.AddComponent<TextMeshProUGUI>());
+            var warning = new GameObject("Warning");
+            warning.transform.SetParent(spinnerObject.transform);
+            EngineState.SetField(spinner, "_text", warning.AddComponent<TextMeshProUGUI>());
+            var background = new GameObject("Background");
+            background.transform.SetParent(spinnerObject.transform);
+            EngineState.SetField(spinner, "_backgroundImage", background.AddComponent<Image>());
             spinnerObject.SetActive(true);
             var topBar = new GameObject("Top Bar").AddComponent<TopBarUI>();
             EngineState.SetField(topBar, "_currencyViewCanvas", topBar.gameObject.AddComponent<Canvas>());

@@ -59,7 +59,7 @@ namespace Game.Tests.NorviRio
         public IGameMode Mode { get { return Game.GameMode; } }
 
         /// <summary>
-        /// Adds a bot with the rifle and launcher loadout and the super speed perk, as the room does
+        /// Adds a bot with a rifle in both loadout slots and the super speed perk, as the room does
         /// for a bot slot.
         /// </summary>
         public BotPlayerController AddBot(GameTeam team = GameTeam.None)

@@ -20,6 +20,10 @@ namespace Game.Tests.NorviRio
             BotPlayerController mate = match.AddBot(GameTeam.Team1);
             BotPlayerController enemy = match.AddBot(GameTeam.Team2);
             match.StartProgress();
+            // The mode balances teams on its own; the test puts them back where it needs them.
+            human.Team = GameTeam.Team1;
+            mate.Team = GameTeam.Team1;
+            enemy.Team = GameTeam.Team2;
             match.SpawnHuman(human);
             human.RoundDirectiveProgresses[0] = Directive(1, DirectiveArchetype.You);
             human.RoundDirectiveProgresses[1] = Directive(2, DirectiveArchetype.Assist);
@@ -55,19 +59,25 @@ namespace Game.Tests.NorviRio
         }
 
         [Fact]
-        public void TeammatesAndSuicidesScoreNoKill()
+        public void SuicidesScoreNoKillAndTeammatesDoNoHarm()
         {
             MatchHarness match = new MatchHarness(2);
             BotPlayerController first = match.AddBot(GameTeam.Team1);
             BotPlayerController mate = match.AddBot(GameTeam.Team1);
             match.StartProgress();
+            first.Team = GameTeam.Team1;
+            mate.Team = GameTeam.Team1;
             CharacterEntity pawn = (CharacterEntity)first.ControlledEntity;
             Assert.True(match.RunUntil(() => pawn.CanTakeDamage, 3f));
 
-            // Same-team fire is filtered before damage; a suicide is scored as one.
+            // Killing oneself is a death and a suicide but never a kill; a teammate does no harm.
             match.Kill(pawn, first);
             Assert.Equal(0, first.Kills);
             Assert.Equal(1, first.Suicides);
+            Assert.Equal(1, first.Deaths);
+            Assert.True(match.RunUntil(() => pawn.CanTakeDamage, 10f));
+            match.Kill(pawn, mate);
+            Assert.True(pawn.IsAlive);
             Assert.Equal(1, first.Deaths);
             Assert.Equal(0, mate.Kills);
         }

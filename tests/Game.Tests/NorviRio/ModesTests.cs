@@ -51,5 +51,34 @@ namespace Game.Tests.NorviRio
             Assert.Equal(MatchHarness.MapID, match.Mode.MapID);
             Assert.Contains(match.Mode.ModeInfo.ID, new[] { 1, 2, 3, 4, 5, 6 });
         }
+        [Fact]
+        public void TheTrainingModeFollowsItsStepsToTheEnd()
+        {
+            MatchHarness match = new MatchHarness(7, MatchHarness.TrainingPlaylistID);
+            List<string> roomCommands = new List<string>();
+            match.Game.OnExecuteCommand += roomCommands.Add;
+            BasePlayerController human = match.AddHuman();
+            Assert.Equal(GameTeam.Team1, human.Team);
+            Assert.Contains("/sv_set_loadout " + human.PlayerID + " 0", roomCommands);
+            Assert.True(match.RunUntil(() => match.Mode.State == GameState.Skirmish, 1f));
+
+            // The free play step starts the round and asks the room for enemies.
+            match.Game.Engine.ExecuteCommand("/sv_set_ftue_step " + (int)Source.Core.FTUE.FTUEStepIndex.SpawnFreePlayEnemiesStep);
+            Assert.Equal(GameState.Progress, match.Mode.State);
+            Assert.Contains(roomCommands, c => c.StartsWith("/sv_create_bot_at "));
+            BotPlayerController enemy = match.AddBot();
+            Assert.Equal(GameTeam.Team2, enemy.Team);
+            match.Game.RespawnAll();
+            CharacterEntity victim = (CharacterEntity)enemy.ControlledEntity;
+
+            match.Game.Engine.ExecuteCommand("/sv_set_ftue_step " + (int)Source.Core.FTUE.FTUEStepIndex.FreePlayStep);
+            Assert.Contains("/sv_bot_difficulty tutorial", roomCommands);
+            match.Kill(victim, human);
+            Assert.Equal(1, match.Mode.Team1Score);
+            Assert.True(match.RunUntil(() => victim.IsAlive, 10f));
+            match.Kill(victim, human);
+            match.Run(match.Game.Timestep);
+            Assert.Equal(GameState.GameOver, match.Mode.State);
+        }
     }
 }

@@ -37,7 +37,13 @@ namespace Game.Tests.NorviRio
         public readonly CallbackDispatcher Dispatcher = new CallbackDispatcher();
         public readonly Foundation.RecordingLog Log = new Foundation.RecordingLog();
         public readonly string Manifest;
+        public readonly string StaticDataFile;
         public ArmajetServer Server;
+
+        /// <summary>
+        /// Whether PumpUntil runs the dispatcher, the main loop's work such as scaling rooms.
+        /// </summary>
+        public bool RunDispatcher = true;
 
         private readonly List<ServerTestClient> _clients = new List<ServerTestClient>();
 
@@ -46,8 +52,9 @@ namespace Game.Tests.NorviRio
             RandomNumberGenerator.Fill(Key);
             string root = FindRoot();
             Manifest = File.ReadAllText(Path.Combine(root, "004_Source/src/NorviRio/Resources/Neon/EntityManifest.json"));
+            StaticDataFile = Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json");
             Data = new DataService(Log);
-            Data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json"))));
+            Data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(StaticDataFile)));
             string resources = Path.Combine(root, "004_Source/src/NorviRio/Resources");
             Storage = new StorageService(resources, resources);
         }
@@ -70,7 +77,7 @@ namespace Game.Tests.NorviRio
         /// <summary>
         /// A client whose connect token carries the user data the loopback service writes.
         /// </summary>
-        public ServerTestClient Connect(int userID, int roomID = NorviRioCore.AnyRoomID, string userToken = "")
+        public ServerTestClient Connect(int userID, int roomID = NorviRioCore.AnyRoomID, string userToken = "", byte[] customGame = null)
         {
             byte[] userData = new byte[256];
             using (var writer = ByteArrayReaderWriter.Get(userData))
@@ -81,6 +88,11 @@ namespace Game.Tests.NorviRio
                 writer.Write(tokenBytes);
                 writer.Write((ushort)0);
                 writer.Write(roomID);
+                // A custom room's mode, map, player count, private and spectator flags.
+                if (customGame != null)
+                {
+                    writer.Write(customGame);
+                }
             }
             var endpoints = new[] { new IPEndPoint(IPAddress.Loopback, Server.Server.Port) };
             byte[] token = new TokenFactory(ProtocolID, Key).GenerateConnectToken(endpoints, 30, 5, (ulong)userID, (ulong)userID, userData);
@@ -99,7 +111,7 @@ namespace Game.Tests.NorviRio
             var clock = Stopwatch.StartNew();
             while (clock.ElapsedMilliseconds < timeoutMs)
             {
-                Dispatcher.Update();
+                if (RunDispatcher) { Dispatcher.Update(); }
                 for (int i = 0; i < _clients.Count; i++)
                 {
                     _clients[i].Client.PumpMessageQueue();

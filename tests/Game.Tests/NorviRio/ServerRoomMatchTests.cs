@@ -23,6 +23,8 @@ namespace Game.Tests.NorviRio
         {
             ServerTestClient client = _harness.Connect(userID);
             Assert.True(_harness.PumpUntil(() => client.InRoom), "the client did not join a room");
+            // The client asks to play once the room has left its idle state, as its lobby does.
+            Assert.True(_harness.PumpUntil(() => _harness.Room().GameInstance.GameMode.State != GameState.Idle));
             client.RequestJoin();
             Assert.True(_harness.PumpUntil(() => client.JoinApproved.HasValue), "no answer to the join request");
             Assert.True(client.JoinApproved);
@@ -92,7 +94,8 @@ namespace Game.Tests.NorviRio
             _harness.Create(4).Start(1, false, true, false);
             ArmajetRoom room = _harness.Room();
             ServerTestClient client = JoinAsPlayer(7);
-            Assert.True(_harness.PumpUntil(() => room.GameInstance.Bots.Count == 6), "the match was not filled with bots");
+            // The match fills with bots as it starts its countdown.
+            Assert.True(_harness.PumpUntil(() => room.GameInstance.GameMode.State == GameState.Starting && room.GameInstance.Bots.Count == 6), "the match was not filled with bots");
 
             client.SendChat("/sv_remove_bot 2");
             Assert.True(_harness.PumpUntil(() => room.GameInstance.Bots.Count == 4));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Neon.Core;
@@ -50,7 +51,20 @@ namespace NorviRio.Server
 
         private List<ItemSpawner> _tempSpawners = new List<ItemSpawner>();
 
-        private List<IServerClient> _tempTargets = new List<IServerClient>();
+        /// <summary>
+        /// Score events of the human players in this match, for the backend.
+        /// </summary>
+        private List<ServerSubmitUserScoreInfo> _scores = new List<ServerSubmitUserScoreInfo>();
+
+        /// <summary>
+        /// User IDs of players who left a match in progress.
+        /// </summary>
+        private List<int> _quits = new List<int>();
+
+        /// <summary>
+        /// Work handed to the room's thread by backend callbacks.
+        /// </summary>
+        private ConcurrentQueue<Action> _roomActions = new ConcurrentQueue<Action>();
 
         #endregion
 
@@ -152,6 +166,7 @@ namespace NorviRio.Server
             _game.Bots = new List<BotPlayerController>();
             _game.OnGameStateChanged += OnGameStateChanged;
             _game.OnExecuteCommand += OnGameExecuteCommand;
+            _game.OnScoreAwarded += OnScoreAwarded;
         }
 
         /// <summary>
@@ -289,6 +304,12 @@ namespace NorviRio.Server
         {
             base.OnTick(dt);
 
+            Action action;
+            while (_roomActions.TryDequeue(out action))
+            {
+                action();
+            }
+
             _game.Engine.NetworkTime = RoomTime - dt;
             _game.Tick(dt);
 
@@ -302,6 +323,12 @@ namespace NorviRio.Server
                 bool empty = Clients.Count == 0;
                 if ((MarkForDelete && (empty || _game.GameMode.State == GameState.GameOver)) || (_game.IsCustom && empty && _hadClients))
                 {
+                    // Clients of a room scaled away move to another room where matchmaking
+                    // allows it.
+                    if (!empty && _gameServer != null)
+                    {
+                        _gameServer.MergeRoom(this);
+                    }
                     RequestShutdown();
                 }
             }
@@ -373,7 +400,7 @@ namespace NorviRio.Server
                     FillBots();
                     break;
                 case GameState.GameOver:
-                    SendRoundStats();
+                    FinishMatch();
                     break;
             }
 
@@ -484,6 +511,22 @@ namespace NorviRio.Server
         {
             BasePlayerController template = _game.Engine.EntityTable.FindByName<BasePlayerController>("PlayerController");
             BasePlayerController player = _game.CreatePlayer(template, data.Alias, data.AvatarID, data.AvatarSkinID, data.JetID, data.UserID, preferredTeam, client);
+            ApplyUserData(player, data);
+            _game.Spawn(player);
+
+            // A player whose loadout is already chosen (the tutorial) plays at once.
+            if (player.SelectedLoadoutIndex >= 0 && player.ControlledEntity == null && _game.GameMode.State.IsGameplay())
+            {
+                _game.CreatePawn(player);
+            }
+            return player;
+        }
+
+        /// <summary>
+        /// The user's level, badge, clan, perk, directives and loadouts, as the backend has them.
+        /// </summary>
+        private void ApplyUserData(BasePlayerController player, ServerUserData data)
+        {
             player.LevelID = data.LevelID;
             player.BadgeID = data.BadgeID;
             player.Valor = data.Valor;
@@ -501,46 +544,40 @@ namespace NorviRio.Server
                 player.InitDirectives(data);
             }
 
+            player.Loadouts.Clear();
             if (_game.GameMode.OverridesLoadouts)
             {
                 _game.GameMode.InitLoadouts(player);
+                return;
             }
-            else
+            if (!RandomizeLoadouts && data.Loadout != null)
             {
-                if (!RandomizeLoadouts && data.Loadout != null)
+                for (int i = 0; i < data.Loadout.Count; i++)
                 {
-                    for (int i = 0; i < data.Loadout.Count; i++)
+                    Weapon primary = _game.GameData.GetWeapon(data.Loadout[i].PrimaryID);
+                    Weapon secondary = _game.GameData.GetWeapon(data.Loadout[i].SecondaryID);
+                    // A loadout naming a weapon the game data does not hold is left out.
+                    if (primary != null && secondary != null)
                     {
-                        Weapon primary = _game.GameData.GetWeapon(data.Loadout[i].PrimaryID);
-                        Weapon secondary = _game.GameData.GetWeapon(data.Loadout[i].SecondaryID);
-                        // A loadout naming a weapon the game data does not hold is left out.
-                        if (primary != null && secondary != null)
-                        {
-                            player.Loadouts.Add(new LoadoutInfo(primary, secondary));
-                        }
-                    }
-                }
-                if (player.Loadouts.Count == 0)
-                {
-                    for (int i = 0; i < 3; i++)
-                    {
-                        player.Loadouts.Add(RandomLoadout());
+                        player.Loadouts.Add(new LoadoutInfo(primary, secondary));
                     }
                 }
             }
-
-            _game.Spawn(player);
-
-            // A player whose loadout is already chosen (the tutorial) plays at once.
-            if (player.SelectedLoadoutIndex >= 0 && player.ControlledEntity == null && _game.GameMode.State.IsGameplay())
+            if (player.Loadouts.Count == 0)
             {
-                _game.CreatePawn(player);
+                for (int i = 0; i < 3; i++)
+                {
+                    player.Loadouts.Add(RandomLoadout());
+                }
             }
-            return player;
         }
 
         private void RemoveHuman(BasePlayerController player)
         {
+            if (_game.GameMode.State.IsInProgress())
+            {
+                _quits.Add(player.UserID);
+            }
             _game.RemovePlayer(player);
         }
 
@@ -907,9 +944,11 @@ namespace NorviRio.Server
         }
 
         /// <summary>
-        /// Tells each human player how the match went for them.
+        /// Each human player learns how the match went for them. An authenticated server first
+        /// sends the scores to the backend and hands on what the backend gave each player, then
+        /// refreshes the players' data for the next match.
         /// </summary>
-        private void SendRoundStats()
+        private void FinishMatch()
         {
             IGameMode mode = _game.GameMode;
             GameTeam winningTeam = GameTeam.None;
@@ -925,6 +964,8 @@ namespace NorviRio.Server
                 winningPlayer = mode.GetWinningPlayer(out isTie);
             }
 
+            List<BasePlayerController> humans = new List<BasePlayerController>();
+            List<ServerSubmitUserStatsInfo> stats = new List<ServerSubmitUserStatsInfo>();
             for (int i = 0; i < _game.Players.Count; i++)
             {
                 BasePlayerController player = _game.Players[i];
@@ -935,24 +976,159 @@ namespace NorviRio.Server
 
                 bool won = mode.IsTeamBased ? (!isTie && player.Team == winningTeam) : (winningPlayer == player);
                 BountyResult? bounty = player.BountyResult;
-
-                DataWriter msg = BeginMessage((ushort)ArmajetNetworkMessages.MsgRoundStats);
-                msg.WriteBool(won);
-                msg.WriteBool(isTie);
-                msg.WriteInt32(player.Kills);
-                msg.WriteInt32(player.Deaths);
-                msg.WriteInt32(player.Assists);
-                msg.WriteInt32(player.Suicides);
-                msg.WriteInt32(player.MedalsEarned);
-                msg.WriteInt32(player.Score);
-                msg.WriteInt32((int)(player.Accuracy * 100f));
-                msg.WriteInt32(player.BestKillSpree);
-                msg.WriteInt32(player.ValorDelta);
-                msg.WriteBool(bounty.HasValue);
-                msg.WriteBool(bounty.HasValue && bounty.Value.WonBounty);
-                msg.WriteByte(0); // inventory updates come from the backend's score response
-                EndMessage(player.OwnerClient, msg, QoSChannel.Reliable);
+                float gold = player.Kills * _game.Config.GoldKill + (isTie ? _game.Config.GoldTie : (won ? _game.Config.GoldWin : _game.Config.GoldLoss));
+                humans.Add(player);
+                stats.Add(new ServerSubmitUserStatsInfo()
+                {
+                    UserID = player.UserID,
+                    TimePlayed = (int)player.TimePlaying,
+                    Tied = isTie,
+                    Won = won,
+                    Gold = (int)gold,
+                    Score = player.Score,
+                    Kills = player.Kills,
+                    Assists = player.Assists,
+                    Deaths = player.Deaths,
+                    Suicides = player.Suicides,
+                    Killstreak = player.BestKillSpree,
+                    Medals = player.MedalsEarned,
+                    Accuracy = (int)(player.Accuracy * 100f),
+                    Valor = player.Valor,
+                    ValorDelta = player.ValorDelta,
+                    HasBounty = bounty.HasValue,
+                    BountyComplete = bounty.HasValue && bounty.Value.WonBounty
+                });
             }
+
+            List<ServerSubmitUserScoreInfo> scores = _scores;
+            List<int> quits = _quits;
+            _scores = new List<ServerSubmitUserScoreInfo>();
+            _quits = new List<int>();
+
+            if (_gameServer == null || !_gameServer.Authenticated || APIService == null || (stats.Count == 0 && quits.Count == 0))
+            {
+                for (int i = 0; i < humans.Count; i++)
+                {
+                    SendRoundStats(humans[i], stats[i], null);
+                }
+                return;
+            }
+
+            APIService.SubmitScores(scores, stats, quits, ServerID, _gameServer.Region, RoomID, MapID, GameModeID, _game.IsCustom, _gameServer.GameVersion, response =>
+            {
+                _roomActions.Enqueue(() =>
+                {
+                    if (response == null || !response.Success)
+                    {
+                        DebugLogger.LogError("[ROOM {0}] Failed to submit scores: {1}", RoomID, response != null ? response.StatusCode.ToString() : "null response");
+                    }
+                    for (int i = 0; i < humans.Count; i++)
+                    {
+                        List<InventoryUpdate> updates = null;
+                        if (response != null && response.Success && response.Data != null)
+                        {
+                            for (int j = 0; j < response.Data.Count; j++)
+                            {
+                                if (response.Data[j].UserID == stats[i].UserID)
+                                {
+                                    updates = response.Data[j].InventoryUpdates;
+                                }
+                            }
+                        }
+                        // A player who left while the scores were sent gets no results.
+                        if (!humans[i].IsDestroyed)
+                        {
+                            SendRoundStats(humans[i], stats[i], updates);
+                        }
+                    }
+                    _gameServer.RefreshUserData(this, OnUserDataRefreshed);
+                });
+            });
+        }
+
+        private void OnScoreAwarded(BasePlayerController player, BasePlayerController victim, ScoreType scoreType, ScoreActionType actionType, int itemID)
+        {
+            if (!player.IsHuman)
+            {
+                return;
+            }
+            _scores.Add(new ServerSubmitUserScoreInfo()
+            {
+                Type = (int)scoreType,
+                Action = (int)actionType,
+                ItemID = itemID,
+                Amount = 1,
+                UserID = player.UserID
+            });
+        }
+
+        /// <summary>
+        /// Refreshed data takes effect on the room's thread, for the players still there.
+        /// </summary>
+        private void OnUserDataRefreshed(bool success)
+        {
+            if (!success)
+            {
+                return;
+            }
+            _roomActions.Enqueue(() =>
+            {
+                for (int i = 0; i < _game.Players.Count; i++)
+                {
+                    BasePlayerController player = _game.Players[i];
+                    ServerUser user = player.OwnerClient != null ? _gameServer.GetUserData(player.OwnerClient) : null;
+                    if (user != null)
+                    {
+                        ApplyUserData(player, user.Data);
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// The player's result, its match statistics and what the backend changed in its
+        /// inventory: each change is a path and a value tagged 0 (integer), 1 (number) or 2 (text).
+        /// </summary>
+        private void SendRoundStats(BasePlayerController player, ServerSubmitUserStatsInfo stats, List<InventoryUpdate> updates)
+        {
+            int updateCount = updates != null ? Math.Min(updates.Count, byte.MaxValue) : 0;
+
+            DataWriter msg = BeginMessage((ushort)ArmajetNetworkMessages.MsgRoundStats);
+            msg.WriteBool(stats.Won);
+            msg.WriteBool(stats.Tied);
+            msg.WriteInt32(stats.Kills);
+            msg.WriteInt32(stats.Deaths);
+            msg.WriteInt32(stats.Assists);
+            msg.WriteInt32(stats.Suicides);
+            msg.WriteInt32(stats.Medals);
+            msg.WriteInt32(stats.Score);
+            msg.WriteInt32(stats.Accuracy);
+            msg.WriteInt32(stats.Killstreak);
+            msg.WriteInt32(stats.ValorDelta);
+            msg.WriteBool(stats.HasBounty);
+            msg.WriteBool(stats.BountyComplete);
+            msg.WriteByte((byte)updateCount);
+            for (int i = 0; i < updateCount; i++)
+            {
+                object amount = updates[i].Amount;
+                msg.WriteString(updates[i].Path ?? string.Empty);
+                if (amount is string)
+                {
+                    msg.WriteBits(2, 2);
+                    msg.WriteString((string)amount);
+                }
+                else if (amount is double || amount is float || amount is decimal)
+                {
+                    msg.WriteBits(1, 2);
+                    msg.WriteDouble(Convert.ToDouble(amount));
+                }
+                else
+                {
+                    msg.WriteBits(0, 2);
+                    msg.WriteInt32(amount != null ? Convert.ToInt32(amount) : 0);
+                }
+            }
+            EndMessage(player.OwnerClient, msg, QoSChannel.Reliable);
         }
 
         #endregion

@@ -54,6 +54,7 @@ namespace Source.Core.ArmajetClientService
             container.BindSelf<LocalPawnHitSignal>();
 
             container.BindSelf<GameStateChangedSignal>();
+            container.BindSelf<Source.Game.UI.CozyBar.CozyBarPressedSignal>();
             container.BindSelf<RoundChangedSignal>();
             container.BindSelf<TeamScoreChangedSignal>();
             container.BindSelf<GameTimerChangedSignal>();

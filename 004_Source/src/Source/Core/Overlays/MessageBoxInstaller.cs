@@ -1,5 +1,6 @@
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Installers;
+using Source.Game.UI.OtherMenus;
 using UnityEngine;
 
 namespace Source.Core.Overlays
@@ -12,6 +13,8 @@ namespace Source.Core.Overlays
         #region Serialized Fields
         [SerializeField]
         private MessageBox _messageBoxPrefab;
+        [SerializeField]
+        private OtherMenuSystem _otherMenuSystemPrefab;
         #endregion
 
         #region MonoInstaller
@@ -19,6 +22,11 @@ namespace Source.Core.Overlays
         {
             // Services
             container.Bind<IMessageBox>().AsPrefab(_messageBoxPrefab);
+            // The overlay menus (alias, ID login) open over every scene, so project services such
+            // as the tutorial and the boot can open them.
+            container.BindSelf<OtherMenuOpenedSignal>();
+            container.BindSelf<OtherMenuClosedSignal>();
+            container.Bind<OtherMenuSystem>().AsPrefab(_otherMenuSystemPrefab, true);
         }
         #endregion
     }

@@ -1,14 +1,17 @@
+using SYBEVAN.WebServices.Data;
+
 namespace Source.Core.WebServices.Data
 {
     /// <summary>
-    /// The store bundle categories the store treats apart, by their category ID.
+    /// The store bundle categories the store treats apart, by their category ID; the first three
+    /// are the IDs StoreBundleData names.
     /// </summary>
     public enum StoreBundleCategoryType
     {
-        Gold = 1,
-        Paragon = 2,
-        Setups = 3,
+        Paragon = StoreBundleData.ParagonCategoryID,
+        Gold = StoreBundleData.GoldCategoryID,
+        DynamicStore = StoreBundleData.DynamicCategoryID,
         Promotions = 4,
-        DynamicStore = 5,
+        Setups = 5,
     }
 }

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Game.Tests.Foundation;
+using Neon.Core.Client;
+using NeonUnityClient;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using NorviRio.Core;
+using Source.Core.ArmajetClientService;
+using Source.Core.Caches;
+using Source.Core.NeonService;
+using Source.Core.Scenes;
+using Source.Core.Settings;
+using Source.Core.StorageServices;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Authentication;
+using Source.Game.Objects.GameMode;
+using Source.Game.Objects.Players.Client;
+using Source.Game.Signals;
+using Source.Game.UI.Menus.Settings;
+using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.Dispatching;
+using SYBEVAN.Logging;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Client
+{
+    /// <summary>
+    /// A loopback match whose manifest shows the player controllers through the game's own
+    /// player facade, as the gameplay scene does.
+    /// </summary>
+    [Collection("Engine")]
+    public sealed class GameplayLoopbackTests : IDisposable
+    {
+        private readonly EngineState _engine = new EngineState();
+        private readonly Container _container = new Container();
+        private readonly CallbackDispatcher _dispatcher = new CallbackDispatcher();
+        private ArmajetLoopbackService _loopback;
+        private NeonService _neon;
+        private IArmajetClientService _client;
+
+        public void Dispose()
+        {
+            if (_loopback != null && _loopback.IsRunning)
+            {
+                _loopback.Stop();
+            }
+            _neon?.Dispose();
+            (_client as IDisposable)?.Dispose();
+            _engine.Dispose();
+        }
+
+        private static string Root()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.csproj")))
+            {
+                dir = dir.Parent;
+            }
+            return dir.FullName;
+        }
+
+        private static NeonSettings Settings(string manifest)
+        {
+            NeonSettings settings = ScriptableObject.CreateInstance<NeonSettings>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Root(), "004_Source/src/Source/Core/NeonService/Resources/Settings/NeonSettings.json")), settings);
+            GameObject playerFacade = FrameLoop.CreatePrefab("PlayerFacade", typeof(PlayerFacade));
+            EntityManifest assets = ScriptableObject.CreateInstance<EntityManifest>();
+            assets.Entities = JArray.Parse(manifest).Select(entry =>
+            {
+                EntityAsset asset = ScriptableObject.CreateInstance<EntityAsset>();
+                asset.TypeName = (string)entry["$type"];
+                asset.Facade = asset.TypeName.StartsWith("NorviRio.Core.BasePlayerController,") ? playerFacade : null;
+                return asset;
+            }).ToArray();
+            EngineState.SetField(settings, "_entityManifestFile", new TextAsset(manifest));
+            EngineState.SetField(settings, "_entityManifestAsset", assets);
+            return settings;
+        }
+
+        private void BindSignals(Type type)
+        {
+            var types = new List<Type>();
+            foreach (var constructor in type.GetConstructors())
+            {
+                types.AddRange(constructor.GetParameters().Select(p => p.ParameterType));
+            }
+            foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                types.Add(property.PropertyType);
+            }
+            foreach (Type signal in types.Distinct())
+            {
+                if (!signal.IsAbstract && IsSignal(signal) && _container.Get(signal) == null)
+                {
+                    typeof(IContainer).GetMethod("BindSelf").MakeGenericMethod(signal).Invoke(_container, null);
+                }
+            }
+        }
+
+        private static bool IsSignal(Type type)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SYBEVAN.DependencyInjection.Signals.SignalBase<>))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private void Build()
+        {
+            string root = Root();
+            string manifest = File.ReadAllText(Path.Combine(root, "004_Source/src/NorviRio/Resources/Neon/EntityManifest.json"));
+            var log = new RecordingLog();
+            var data = new DataService(log);
+            data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json"))));
+            string resources = Path.Combine(root, "004_Source/src/NorviRio/Resources");
+
+            var userData = new UserData { Profile = new ProfileData { UserID = 42, Alias = "Pilot" } };
+            var userSettings = (UserSettingsData)RuntimeHelpers.GetUninitializedObject(typeof(UserSettingsData));
+            userSettings.OfflineMode = true;
+            var apiSettings = new APISettings("http://127.0.0.1:9/", "StaticData", "http://127.0.0.1:9/", "http://127.0.0.1:9/", "1", 1, AuthenticationType.Standard);
+
+            _container.Bind<ISBMLog>().AsSingle<ISBMLog>(log);
+            _container.Bind<CallbackDispatcher>().AsSingle(_dispatcher);
+            _container.Bind<GameCache>().AsSingle(new GameCache());
+            _container.Bind<APISettings>().AsSingle(apiSettings);
+            _container.Bind<BuildSettings>().AsSingle(new BuildSettings(new RealTimeServerSettings(), null, apiSettings, null, null, null, null));
+            _container.Bind<UserSettingsData>().AsSingle(userSettings);
+            _container.Bind<IDataService>().AsSingle<IDataService>(data);
+            _container.Bind<IStorageService>().AsSingle<IStorageService>(new StorageService(resources, resources));
+            _container.Bind<IPlayerCache>().AsSingle(FakeService<IPlayerCache>.Create(new Dictionary<string, object> { { "UserData", userData }, { "UserToken", string.Empty } }));
+            _container.Bind<IClientAPIService>().AsSingle(FakeService<IClientAPIService>.Create(new Dictionary<string, object>()));
+            _container.Bind<ISceneLoader>().AsSingle(FakeService<ISceneLoader>.Create(new Dictionary<string, object>()));
+            _container.Bind<GameClient>().AsSingle(new GameClient(false));
+            _container.Bind<NeonSettings>().AsSingle(Settings(manifest));
+            _container.Bind<RoundEndStats>().AsSingle<RoundEndStats>();
+            foreach (Type type in new[] { typeof(NeonService), typeof(ArmajetLoopbackService), typeof(ArmajetClientService), typeof(MatchmakingService), typeof(GameModeFacade) })
+            {
+                BindSignals(type);
+            }
+            _container.Bind<MatchmakingService>().AsSingle<MatchmakingService>();
+            _container.Bind<GameModeFacade>().AsSingle<GameModeFacade>();
+            _container.Bind<IArmajetLoopbackService>().AsSingle<ArmajetLoopbackService>();
+            _container.Bind<INeonService>().AsSingle<NeonService>();
+            _container.Bind<IArmajetClientService>().AsSingle<ArmajetClientService>();
+
+            _client = _container.Get<IArmajetClientService>();
+            _loopback = (ArmajetLoopbackService)_container.Get<IArmajetLoopbackService>();
+            _neon = (NeonService)_container.Get<INeonService>();
+        }
+
+        private bool PumpUntil(Func<bool> done, int timeoutMs = 10000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < timeoutMs)
+            {
+                _dispatcher.Update();
+                FrameLoop.RunFrame();
+                if (done())
+                {
+                    return true;
+                }
+                Thread.Sleep(5);
+            }
+            return false;
+        }
+
+        [Fact]
+        public void TheLocalPlayersControllerShowsThroughAnOwnedPlayerFacade()
+        {
+            Build();
+            bool joined = false;
+            _container.Get<JoinedRoomSignal>().Register((state, reader) => joined = true);
+            var created = new List<PlayerFacade>();
+            _container.Get<PlayerCreatedSignal>().Register(created.Add);
+
+            _neon.ConnectToLoopback();
+            Assert.True(PumpUntil(() => joined), "the client did not join a room on the loopback server");
+            _neon.SpawnFacades = true;
+            _container.Get<RequestJoinSignal>().Fire(GameTeam.None);
+
+            Assert.True(PumpUntil(() => created.Any(p => p.IsOwner)), "no owned player facade was shown");
+            PlayerFacade local = created.First(p => p.IsOwner);
+            Assert.Contains(local, _client.PlayerFacades);
+            Assert.All(created.Where(p => p != local), p => Assert.False(p.IsOwner));
+
+            _loopback.Stop();
+            Assert.True(PumpUntil(() => local == null), "the player facade outlived the match");
+        }
+    }
+}

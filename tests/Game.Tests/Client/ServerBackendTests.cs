@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using Backend;
+using Game.Tests.NorviRio;
+using Newtonsoft.Json.Linq;
+using NorviRio.Core;
+using NorviRio.Server;
+using Source.Core.Caches;
+using Source.Core.Settings;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Payloads.Authentication;
+using Xunit;
+
+namespace Game.Tests.Client
+{
+    /// <summary>
+    /// The match server with authentication: it registers with the backend stand-in on 127.0.0.1
+    /// through the game's APIService, and creates, updates and destroys its rooms there.
+    /// </summary>
+    public sealed class ServerBackendTests : IDisposable
+    {
+        private readonly ServerHarness _harness = new ServerHarness();
+        private readonly BackendServer _backend;
+        private readonly JObject _staticData;
+
+        public ServerBackendTests()
+        {
+            _staticData = JObject.Parse(File.ReadAllText(_harness.StaticDataFile));
+            _backend = new BackendServer(0, _harness.StaticDataFile);
+            _backend.Start();
+        }
+
+        public void Dispose()
+        {
+            _harness.Dispose();
+            _backend.Dispose();
+        }
+
+        private JObject BackendRoom(int roomID)
+        {
+            lock (_backend.Store.Lock)
+            {
+                return _backend.Store.Rooms.TryGetValue(roomID, out JObject room) ? (JObject)room.DeepClone() : null;
+            }
+        }
+
+        [Fact]
+        public void AuthenticatedServerKeepsItsRoomsOnTheBackend()
+        {
+            var settings = new APISettings(_backend.URL, "StaticData", _backend.URL, _backend.URL, "1", 1, AuthenticationType.Standard);
+            var api = new APIService(_harness.Log, _harness.Storage, new GameCache(), _harness.Data, settings, _harness.Dispatcher);
+            _harness.Create(4, api, false).Start(1, true, false, false);
+
+            // The server registers, then its public room is made by the backend.
+            Assert.True(_harness.PumpUntil(() => _harness.Server.Authenticated && _harness.Server.Server.Rooms.Count == 1), "no authenticated room");
+            ArmajetRoom room = _harness.Room();
+            Assert.Equal(_harness.Server.ServerID, room.ServerID);
+            Assert.NotNull(BackendRoom(room.RoomID));
+
+            // A user the backend knows is approved with the backend's data, and the room reports it.
+            BackendUser user;
+            lock (_backend.Store.Lock)
+            {
+                user = _backend.Store.CreateUser("device-1", null, _staticData);
+            }
+            ServerTestClient client = _harness.Connect(user.UserID, NorviRioCore.AnyRoomID, user.Token);
+            Assert.True(_harness.PumpUntil(() => client.InRoom), "the user was not approved");
+            Assert.True(_harness.Server.GetUserData(room.Clients[0]).IsAuthenticated);
+            Assert.True(_harness.PumpUntil(() => BackendRoom(room.RoomID)?.Value<int?>("current_spectators") == 1), "the room did not report its client");
+
+            // A wrong token is denied.
+            ServerTestClient impostor = _harness.Connect(user.UserID + 100, NorviRioCore.AnyRoomID, "wrong");
+            Assert.True(_harness.PumpUntil(() => impostor.Failed));
+
+            // A custom room is made on request, and destroyed once its last client has left.
+            BackendUser host;
+            lock (_backend.Store.Lock)
+            {
+                host = _backend.Store.CreateUser("device-2", null, _staticData);
+            }
+            ServerTestClient hostClient = _harness.Connect(host.UserID, NorviRioCore.CreateCustomGameRoomID, host.Token, new byte[] { 1, (byte)MatchHarness.MapID, 2, 0, 1 });
+            Assert.True(_harness.PumpUntil(() => hostClient.InRoom), "no custom room");
+            ArmajetRoom custom = _harness.Room(1);
+            Assert.True(custom.IsCustom);
+            Assert.Equal(host.UserID, custom.HostID);
+            Assert.Equal(custom.RoomID, hostClient.RoomID);
+            Assert.NotNull(BackendRoom(custom.RoomID));
+
+            hostClient.Client.Disconnect();
+            Assert.True(_harness.PumpUntil(() => _harness.Server.Server.Rooms.Count == 1 && BackendRoom(custom.RoomID) == null), "the custom room was not destroyed");
+            Assert.True(custom.IsDestroyed);
+        }
+    }
+}
