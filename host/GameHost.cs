@@ -71,7 +71,8 @@ namespace Host
             _root = FindRoot();
 
             ResetEngine();
-            string dataFolder = options.DataFolder ?? Path.Combine(Directory.GetCurrentDirectory(), "AppData");
+            // The player's saved data stays out of the project tree, and from run to run.
+            string dataFolder = options.DataFolder ?? Path.Combine(Path.GetTempPath(), "game-host-data");
             if (options.FirstRun)
             {
                 // A new device: nothing saved, so the backend makes a new player.
@@ -156,6 +157,10 @@ namespace Host
             if (_ownsBackend)
             {
                 Backend.Dispose();
+            }
+            if (_options.FirstRun)
+            {
+                Directory.Delete(_dataFolder, true);
             }
         }
 

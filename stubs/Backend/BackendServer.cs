@@ -518,9 +518,9 @@ namespace Backend
 				writer.Write(roomID);
 				if (custom != null)
 				{
-					writer.Write(custom.Value<int>("game_mode_id"));
-					writer.Write(custom.Value<int>("map_id"));
-					writer.Write(custom.Value<int>("max_players"));
+					writer.Write((byte)custom.Value<int>("game_mode_id"));
+					writer.Write((byte)custom.Value<int>("map_id"));
+					writer.Write((byte)custom.Value<int>("max_players"));
 					writer.Write((byte)(custom.Value<bool>("is_private") ? 1 : 0));
 					writer.Write((byte)(custom.Value<bool>("allow_spectators") ? 1 : 0));
 				}

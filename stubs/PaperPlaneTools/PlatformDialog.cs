@@ -5,36 +5,30 @@ public static class PlatformDialog
 {
 	public enum Type
 	{
-		SubmitOnly,
-		OKCancel,
-		YesNo
+		OKCancel
 	}
 
-	public static string Title { get; private set; }
-
-	public static string Message { get; private set; }
-
-	public static bool IsShowing { get; private set; }
-
-	public static string PositiveLabel { get; private set; }
-
-	public static string NegativeLabel { get; private set; }
+	private static string _title;
+	private static string _message;
+	private static bool _isShowing;
+	private static string _positiveLabel;
+	private static string _negativeLabel;
 
 	public static void SetButtonLabel(string positive, string negative)
 	{
-		PositiveLabel = positive;
-		NegativeLabel = negative;
+		_positiveLabel = positive;
+		_negativeLabel = negative;
 	}
 
 	public static void Show(string title, string message, Type buttonType, Action onPositive, Action onNegative)
 	{
-		Title = title;
-		Message = message;
-		IsShowing = true;
+		_title = title;
+		_message = message;
+		_isShowing = true;
 	}
 
 	public static void Dismiss()
 	{
-		IsShowing = false;
+		_isShowing = false;
 	}
 }

@@ -7,11 +7,11 @@ namespace PaperPlaneTools
 
 		public static RateBox Instance => _instance ?? (_instance = new RateBox());
 
-		public int ShownCount { get; private set; }
+		private int _shownCount;
 
 		public void Show()
 		{
-			ShownCount++;
+			_shownCount++;
 		}
 	}
 }

@@ -39,10 +39,6 @@ namespace TMPro
 
 		public bool shouldHideMobileInput { get; set; }
 
-		public bool isFocused => _isFocused;
-
-		public int caretPosition => _caretPosition;
-
 		public string text
 		{
 			get => m_Text;

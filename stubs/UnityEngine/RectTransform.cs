@@ -45,17 +45,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector2 offsetMin
-		{
-			get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-			set
-			{
-				Vector2 offset = value - offsetMin;
-				sizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
-			}
-		}
-
 		public Vector2 offsetMax
 		{
 			get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
@@ -80,18 +69,13 @@ namespace UnityEngine
 			}
 		}
 
-		public void GetLocalCorners(Vector3[] fourCornersArray)
+		public void GetWorldCorners(Vector3[] fourCornersArray)
 		{
 			Rect r = rect;
 			fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
 			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
 			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
 			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-		}
-
-		public void GetWorldCorners(Vector3[] fourCornersArray)
-		{
-			GetLocalCorners(fourCornersArray);
 			for (int i = 0; i < 4; i++)
 			{
 				fourCornersArray[i] = TransformPoint(fourCornersArray[i]);

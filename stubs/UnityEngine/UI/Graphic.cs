@@ -21,29 +21,13 @@ namespace UnityEngine.UI
 
 		public RectTransform rectTransform => transform as RectTransform;
 
-		public Canvas canvas => GetComponentInParent<Canvas>();
-
+		/// <summary>
+		/// Rebuilds the graphic's mesh from OnPopulateMesh.
+		/// </summary>
 		public virtual void SetAllDirty()
-		{
-			SetVerticesDirty();
-			SetMaterialDirty();
-		}
-
-		public virtual void SetVerticesDirty()
 		{
 			_vertexHelper.Clear();
 			OnPopulateMesh(_vertexHelper);
-		}
-
-		public virtual void SetMaterialDirty()
-		{
-		}
-
-		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-		{
-			Color c = color;
-			c.a = alpha;
-			color = c;
 		}
 
 		protected virtual void OnPopulateMesh(VertexHelper vh)

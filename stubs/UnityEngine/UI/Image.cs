@@ -24,18 +24,13 @@ namespace UnityEngine.UI
 		[SerializeField] private Type m_Type;
 		[SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
 		[SerializeField] private float m_FillAmount = 1f;
-		[SerializeField] private bool m_PreserveAspect;
 
 		public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-
-		public Sprite overrideSprite { get => m_Sprite; set => m_Sprite = value; }
 
 		public Type type { get => m_Type; set => m_Type = value; }
 
 		public FillMethod fillMethod { get => m_FillMethod; set => m_FillMethod = value; }
 
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-
-		public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
 	}
 }

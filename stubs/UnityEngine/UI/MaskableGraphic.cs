@@ -3,8 +3,6 @@ namespace UnityEngine.UI
 {
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
-
 		public virtual void Cull(Rect clipRect, bool validRect)
 		{
 		}

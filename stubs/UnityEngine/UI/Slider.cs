@@ -13,7 +13,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] private float m_MinValue;
 		[SerializeField] private float m_MaxValue = 1f;
-		[SerializeField] private bool m_WholeNumbers;
 		[SerializeField] protected float m_Value;
 		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
@@ -23,28 +22,11 @@ namespace UnityEngine.UI
 
 		public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, false); } }
 
-		public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, false); } }
-
 		public virtual float value { get => m_Value; set => Set(value, true); }
-
-		public float normalizedValue
-		{
-			get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value);
-			set => this.value = Mathf.Lerp(minValue, maxValue, value);
-		}
-
-		public virtual void SetValueWithoutNotify(float input)
-		{
-			Set(input, false);
-		}
 
 		protected virtual void Set(float input, bool sendCallback)
 		{
 			float newValue = Mathf.Clamp(input, minValue, maxValue);
-			if (wholeNumbers)
-			{
-				newValue = Mathf.Round(newValue);
-			}
 
 			if (m_Value == newValue)
 			{

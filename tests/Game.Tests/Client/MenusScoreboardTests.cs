@@ -1,14 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Game.Tests.Foundation;
 using Game.Tests.NorviRio;
 using NorviRio.Core;
 using Source.Core.ArmajetClientService;
 using Source.Core.Settings;
+using Source.Core.FTUE;
 using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Game.Atlases;
 using Source.Game.Gameplay;
+using Source.Game.Objects.GameMode;
+using Source.Game.UI.CozyBar;
+using Source.Game.UI.Gameplay;
+using Source.Game.UI.RoundStateBar;
+using Source.Game.UI.Signals;
 using Source.Game.UI.Scoreboard;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
@@ -134,6 +141,67 @@ namespace Game.Tests.Client
             Assert.Equal(ScoreboardViewLayout.TwoTeam, stats.Layout);
             Assert.Equal("1", stats.Teams[1].Score);
             Assert.Equal(3, Assert.Single(stats.Teams[1].Players).Score);
+        }
+
+        [Fact]
+        public void TheRoundStateBarShowsTheTeamScoresTheModeReports()
+        {
+            var match = new MatchHarness(TeamDeathmatchID);
+            match.Mode.Team1Score = 2;
+            match.Mode.Team2Score = 4;
+
+            var container = new Container();
+            container.Bind<ISBMLog>().AsSingle<ISBMLog>(new RecordingLog());
+            IArmajetClientService client = FakeService<IArmajetClientService>.Create(new Dictionary<string, object> { { nameof(IArmajetClientService.GameInstance), match.Game } });
+            foreach (Type signal in new[] { typeof(GameStateChangedSignal), typeof(RoundChangedSignal), typeof(TeamScoreChangedSignal), typeof(GameTimerChangedSignal), typeof(GameModeChangedSignal), typeof(MapChangedSignal), typeof(CustomGameHostChangedSignal), typeof(PostGameTickSignal) })
+            {
+                typeof(IContainer).GetMethod(nameof(IContainer.BindSelf)).MakeGenericMethod(signal).Invoke(container, null);
+            }
+
+            // The mode's facade, as the match's entity spawns it.
+            var facade = new GameModeFacade();
+            container.Inject(facade);
+            facade.SetEntity((Neon.Core.Entities.INetworkedEntity)match.Mode);
+
+            // The bar, with the services its scene gives it.
+            var root = new GameObject("Round State Bar");
+            RoundStateBarView bar = root.AddComponent<RoundStateBarView>();
+            TMP_Text friendly = Child<TextMeshProUGUI>(root, "Friendly");
+            TMP_Text enemy = Child<TextMeshProUGUI>(root, "Enemy");
+            EngineState.SetField(bar, "_friendlyScore", friendly);
+            EngineState.SetField(bar, "_enemyScore", enemy);
+            EngineState.SetField(bar, "_clockText", Child<TextMeshProUGUI>(root, "Clock"));
+            var properties = new Dictionary<string, object>
+            {
+                { "SetScoreDisplaySignal", new SetScoreDisplaySignal() },
+                { "GameStateChangedSignal", container.Get<GameStateChangedSignal>() },
+                { "TeamScoreChangedSignal", container.Get<TeamScoreChangedSignal>() },
+                { "ClientService", client },
+                { "GameModeFacade", facade },
+                { "PlayerCreatedSignal", new PlayerCreatedSignal() },
+                { "GameplayUIStateChangeSignal", new GameplayUIStateChangeSignal() },
+                { "FTUEService", new FTUEService() },
+                { "FTUEStepChangedSignal", new FTUEStepChangedSignal() },
+                { "GameTimerChangedSignal", container.Get<GameTimerChangedSignal>() },
+                { "CozyBarActiveSignal", new CozyBarActiveSignal() }
+            };
+            foreach (KeyValuePair<string, object> property in properties)
+            {
+                typeof(RoundStateBarView).GetProperty(property.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bar, property.Value);
+            }
+            bar.Initialize();
+
+            Assert.Equal("2", friendly.text);
+            Assert.Equal("4", enemy.text);
+
+            // A goal for the local side arrives as the mode's spawn or snapshot reports it.
+            match.Mode.Team1Score = 3;
+            facade.OnEntitySpawned();
+            Assert.Equal("3", friendly.text);
+
+            // The clock counts down whole seconds from the mode's timer.
+            container.Get<GameTimerChangedSignal>().Fire(61.2);
+            Assert.Equal("1:02", MenusLoginTests.Field<TextMeshProUGUI>(bar, "_clockText").text);
         }
     }
 }

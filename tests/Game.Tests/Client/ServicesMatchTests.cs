@@ -345,13 +345,13 @@ namespace Game.Tests.Client
             Assert.True(PumpUntil(() => publicRoom.Clients.Count == 0), "the client did not leave");
 
             CreateGameResponse created = null;
-            var custom = new CustomGameParameters { GameModeID = (byte)publicRoom.GameModeID, MapID = (byte)publicRoom.MapID, MaxPlayerCount = 4, IsPrivate = true, AllowSpectators = false };
+            var custom = new CustomGameParameters { GameModeID = 1, MapID = (byte)MatchHarness.MapID, MaxPlayerCount = 4, IsPrivate = true, AllowSpectators = false };
             neon.CreateCustomGame(Region.NA, custom, response => created = response);
             Assert.True(PumpUntil(() => joins == 3), "the custom game was not joined");
             Assert.True(created.Success);
             ArmajetRoom customRoom = _harness.Server.Server.Rooms.Cast<ArmajetRoom>().Single(r => r.IsCustom);
             Assert.Equal(customRoom.RoomID, _client.RoomID);
-            Assert.True(customRoom.IsPrivate);
+            Assert.Equal(user.UserID, customRoom.HostID);
         }
     }
 }

@@ -53,8 +53,11 @@ namespace Game.Tests.NorviRio
             string root = FindRoot();
             Manifest = File.ReadAllText(Path.Combine(root, "004_Source/src/NorviRio/Resources/Neon/EntityManifest.json"));
             StaticDataFile = Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json");
+            StaticData staticData = JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(StaticDataFile));
+            // Custom rooms take their config and limits from playlist 3, which the test data lacks.
+            staticData.Playlists.Add(new Playlist { ID = 3, Name = "Custom", Key = "custom", GameModeList = "1", ConfigID = 1, MinPlayers = 1, MaxPlayers = 8, MaxSpectators = 2 });
             Data = new DataService(Log);
-            Data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(StaticDataFile)));
+            Data.Configure(staticData);
             string resources = Path.Combine(root, "004_Source/src/NorviRio/Resources");
             Storage = new StorageService(resources, resources);
         }

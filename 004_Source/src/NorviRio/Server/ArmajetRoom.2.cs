@@ -198,7 +198,7 @@ namespace NorviRio.Server
                 character.SetLoadout(loadout);
             }
 
-            SendLoadouts(player);
+            SendLoadouts(null, new List<BasePlayerController>() { player });
         }
 
         /// <summary>
@@ -278,24 +278,6 @@ namespace NorviRio.Server
                 msg.WriteVarInt16(0); // balance
                 EndMessage(hunter.OwnerClient, msg, QoSChannel.Reliable);
             }
-        }
-
-        /// <summary>
-        /// Tells every client the player's loadouts: a count of players, then for each its ID, its
-        /// loadout count and the weapon IDs of each loadout.
-        /// </summary>
-        private void SendLoadouts(BasePlayerController player)
-        {
-            DataWriter msg = BeginMessage((ushort)ArmajetNetworkMessages.MsgLoadout);
-            msg.WriteUInt16(1);
-            msg.WriteUInt16(player.PlayerID);
-            msg.WriteVarInt16((short)player.Loadouts.Count);
-            for (int i = 0; i < player.Loadouts.Count; i++)
-            {
-                msg.WriteInt32(player.Loadouts[i].PrimaryWeapon != null ? player.Loadouts[i].PrimaryWeapon.ID : 0);
-                msg.WriteInt32(player.Loadouts[i].SecondaryWeapon != null ? player.Loadouts[i].SecondaryWeapon.ID : 0);
-            }
-            EndMessage(msg, QoSChannel.Reliable);
         }
 
         #region Arguments

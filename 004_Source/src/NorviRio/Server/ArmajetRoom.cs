@@ -62,6 +62,11 @@ namespace NorviRio.Server
         private List<int> _quits = new List<int>();
 
         /// <summary>
+        /// The teams of users who left this custom game, by user ID.
+        /// </summary>
+        private Dictionary<int, GameTeam> _customGameTeams = new Dictionary<int, GameTeam>();
+
+        /// <summary>
         /// Work handed to the room's thread by backend callbacks.
         /// </summary>
         private ConcurrentQueue<Action> _roomActions = new ConcurrentQueue<Action>();
@@ -183,6 +188,11 @@ namespace NorviRio.Server
             IsDestroyed = true;
         }
 
+        public override void DrawDebugOverlay()
+        {
+            _game.DrawDebugOverlay();
+        }
+
         public override void OnUnhandledRoomException(Exception e)
         {
             // The work thread has ended and every client was disconnected, so the room is of no
@@ -258,16 +268,20 @@ namespace NorviRio.Server
             writer.WriteBool(_game.IsCustom);
             if (_game.IsCustom)
             {
-                // A client rejoins a custom game when its user still has a player there.
-                BasePlayerController previous = FindPlayerByUserID(_gameServer.GetUserID(client));
-                writer.WriteBool(previous != null);
-                if (previous != null)
+                // A user who played in this custom game before comes back to the same team.
+                GameTeam rejoinTeam;
+                bool isRejoining = _customGameTeams.TryGetValue(GetUserID(client), out rejoinTeam);
+                writer.WriteBool(isRejoining);
+                if (isRejoining)
                 {
-                    writer.WriteBits((byte)previous.Team, 4);
+                    writer.WriteBits((byte)rejoinTeam, 4);
                 }
             }
             writer.WriteBool(_game.AllowSpectatorsPastSkirmish);
             writer.WriteByte((byte)MaxPlayers);
+
+            // The client knows every player's loadouts before it learns its own player.
+            SendLoadouts(client, _game.Players);
 
             DebugLogger.Log("[ROOM {0}] Client {1} joined", RoomID, client.ClientID);
             SendSpectatorList();
@@ -504,6 +518,7 @@ namespace NorviRio.Server
             }
             _game.Bots.Add(bot);
             _game.Spawn(bot);
+            SendLoadouts(null, new List<BasePlayerController>() { bot });
             return bot;
         }
 
@@ -513,6 +528,7 @@ namespace NorviRio.Server
             BasePlayerController player = _game.CreatePlayer(template, data.Alias, data.AvatarID, data.AvatarSkinID, data.JetID, data.UserID, preferredTeam, client);
             ApplyUserData(player, data);
             _game.Spawn(player);
+            SendLoadouts(null, new List<BasePlayerController>() { player });
 
             // A player whose loadout is already chosen (the tutorial) plays at once.
             if (player.SelectedLoadoutIndex >= 0 && player.ControlledEntity == null && _game.GameMode.State.IsGameplay())
@@ -578,6 +594,10 @@ namespace NorviRio.Server
             {
                 _quits.Add(player.UserID);
             }
+            if (_game.IsCustom)
+            {
+                _customGameTeams[player.UserID] = player.Team;
+            }
             _game.RemovePlayer(player);
         }
 
@@ -635,16 +655,23 @@ namespace NorviRio.Server
             return null;
         }
 
-        private BasePlayerController FindPlayerByUserID(int userID)
+        /// <summary>
+        /// The server's record of the client's user, read under the lock the server changes it in.
+        /// </summary>
+        private ServerUser GetUser(IServerClient client)
         {
-            for (int i = 0; i < _game.Players.Count; i++)
+            lock (_gameServer.UserDataLock)
             {
-                if (_game.Players[i].IsHuman && _game.Players[i].UserID == userID)
-                {
-                    return _game.Players[i];
-                }
+                return _gameServer.GetUserData(client);
             }
-            return null;
+        }
+
+        private int GetUserID(IServerClient client)
+        {
+            lock (_gameServer.UserDataLock)
+            {
+                return _gameServer.GetUserID(client);
+            }
         }
 
         /// <summary>
@@ -699,7 +726,7 @@ namespace NorviRio.Server
                 }
                 else
                 {
-                    ServerUser user = _gameServer.GetUserData(sender);
+                    ServerUser user = GetUser(sender);
                     if (user == null)
                     {
                         status = JoinGameStatus.RoomFull;
@@ -829,7 +856,7 @@ namespace NorviRio.Server
             reader.ReadUInt16(); // the client's player ID; the sender's own player is used
             string content = reader.ReadString();
 
-            ServerUser user = _gameServer.GetUserData(sender);
+            ServerUser user = GetUser(sender);
             BasePlayerController player = FindPlayerByClient(sender);
             if (player != null)
             {
@@ -892,7 +919,7 @@ namespace NorviRio.Server
             {
                 if (FindPlayerByClient(Clients[i]) == null)
                 {
-                    ServerUser user = _gameServer.GetUserData(Clients[i]);
+                    ServerUser user = GetUser(Clients[i]);
                     names.Add(user != null ? user.Data.Alias : string.Empty);
                 }
             }
@@ -904,6 +931,35 @@ namespace NorviRio.Server
                 msg.WriteString(names[i]);
             }
             EndMessage(msg, QoSChannel.Reliable);
+        }
+
+        /// <summary>
+        /// The players' loadouts, to one client or (target null) to all: a count of players, then
+        /// for each its ID, its loadout count and the weapon IDs of each loadout.
+        /// </summary>
+        private void SendLoadouts(IServerClient target, List<BasePlayerController> players)
+        {
+            DataWriter msg = BeginMessage((ushort)ArmajetNetworkMessages.MsgLoadout);
+            msg.WriteUInt16((ushort)players.Count);
+            for (int i = 0; i < players.Count; i++)
+            {
+                List<LoadoutInfo> loadouts = players[i].Loadouts;
+                msg.WriteUInt16(players[i].PlayerID);
+                msg.WriteVarInt16((short)loadouts.Count);
+                for (int j = 0; j < loadouts.Count; j++)
+                {
+                    msg.WriteInt32(loadouts[j].PrimaryWeapon != null ? loadouts[j].PrimaryWeapon.ID : 0);
+                    msg.WriteInt32(loadouts[j].SecondaryWeapon != null ? loadouts[j].SecondaryWeapon.ID : 0);
+                }
+            }
+            if (target == null)
+            {
+                EndMessage(msg, QoSChannel.Reliable);
+            }
+            else
+            {
+                EndMessage(target, msg, QoSChannel.Reliable);
+            }
         }
 
         private void BroadcastPickupSchedules()
@@ -1076,10 +1132,11 @@ namespace NorviRio.Server
                 for (int i = 0; i < _game.Players.Count; i++)
                 {
                     BasePlayerController player = _game.Players[i];
-                    ServerUser user = player.OwnerClient != null ? _gameServer.GetUserData(player.OwnerClient) : null;
+                    ServerUser user = player.OwnerClient != null ? GetUser(player.OwnerClient) : null;
                     if (user != null)
                     {
                         ApplyUserData(player, user.Data);
+                        SendLoadouts(null, new List<BasePlayerController>() { player });
                     }
                 }
             });

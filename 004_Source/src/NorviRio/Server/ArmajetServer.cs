@@ -820,6 +820,8 @@ namespace NorviRio.Server
                 room.RoomID = roomInfo.RoomID;
                 room.RandomizeLoadouts = _randomizeLoadouts;
                 room.RoomCode = roomInfo.RoomCode;
+                room.RoomName = roomInfo.RoomName;
+                room.IsPrivate = roomInfo.IsPrivate == 1;
 
                 if (_offlineMode)
                 {

@@ -35,6 +35,18 @@ namespace Source.Core.AssetBundleServices
             var hasCompletedDownload = false;
 #if !UNITY_EDITOR && (UNITY_ANDROID || UNITY_IOS)
             hasCompletedDownload = true;
+#else
+            // Elsewhere the download is simulated: DownloadSize comes in at DownloadRate per
+            // second of frame time, and without a simulated download it is complete at once.
+            if (IsDownloading)
+            {
+                _currentSize += DownloadRate * UnityEngine.Time.deltaTime;
+                hasCompletedDownload = _currentSize >= DownloadSize;
+            }
+            else
+            {
+                hasCompletedDownload = true;
+            }
 #endif
             return hasCompletedDownload;
         }

@@ -48,7 +48,7 @@ namespace Source.Core.AssetBundleServices
 
         public override bool IsDone()
         {
-            // Needs the mobile-player build condition and a finished request.
+            // Needs the download, real or simulated, to be complete and a finished request.
             var isDone = IsSimulatedDownloadComplete() && _request != null && _request.isDone;
             if (isDone)
             {

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using Game.Tests.Foundation;
+using Source.Core.Caches;
+using Source.Core.Util;
+using Source.Core.WebServices.Data;
+using Source.Game.UI.Menus.Leaderboard;
+using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.Logging;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Client
+{
+    [Collection("Engine")]
+    public sealed class MenusLeaderboardTests : IDisposable
+    {
+        private readonly EngineState _engine = new EngineState();
+
+        public void Dispose() => _engine.Dispose();
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child.AddComponent<T>();
+        }
+
+        private static LeaderboardClanEntry RowPrefab(CustomColors colors)
+        {
+            using (FrameLoop.PrefabScope())
+            {
+                var row = new GameObject("Clan Row");
+                LeaderboardClanEntry entry = row.AddComponent<LeaderboardClanEntry>();
+                EngineState.SetField(entry, "_leaderboardPlaceText", Child<TextMeshProUGUI>(row, "Place"));
+                EngineState.SetField(entry, "_nameText", Child<TextMeshProUGUI>(row, "Name"));
+                EngineState.SetField(entry, "_membersText", Child<TextMeshProUGUI>(row, "Members"));
+                EngineState.SetField(entry, "_valorText", Child<TextMeshProUGUI>(row, "Valor"));
+                EngineState.SetField(entry, "_backgroundImage", Child<Image>(row, "Background"));
+                EngineState.SetField(entry, "_gradients", new Image[0]);
+                EngineState.SetField(entry, "_customColors", colors);
+                return entry;
+            }
+        }
+
+        [Fact]
+        public void TheClanTabListsTheFetchedClansInRankOrderAndMarksThePlayersClan()
+        {
+            var colors = ScriptableObject.CreateInstance<CustomColors>();
+            EngineState.SetField(colors, "_leaderboardHighlightColor", Color.yellow);
+            var profile = new ProfileData { UserID = 9, ClanID = 22 };
+
+            var container = new Container();
+            container.Bind<ISBMLog>().AsSingle<ISBMLog>(new RecordingLog());
+            container.Bind<LeaderboardClanEntryFactory>().AsSingle(new LeaderboardClanEntryFactory(RowPrefab(colors), 0));
+            container.Bind<IPlayerCache>().AsSingle(FakeService<IPlayerCache>.Create(new Dictionary<string, object> { { nameof(IPlayerCache.UserData), new UserData { Profile = profile } } }));
+
+            var root = new GameObject("Clan List");
+            ClanList list = root.AddComponent<ClanList>();
+            Transform content = Child<RectTransform>(root, "Content");
+            EngineState.SetField(list, "_contentRoot", content);
+            container.Inject(list);
+
+            list.Populate(new[]
+            {
+                new ClanData { ClanID = 21, Name = "Apex", MemberAmount = 12, Valor = 900 },
+                new ClanData { ClanID = 22, Name = "Comets", MemberAmount = 7, Valor = 650 }
+            });
+
+            Assert.Equal(2, content.childCount);
+            LeaderboardClanEntry first = content.GetChild(0).GetComponent<LeaderboardClanEntry>();
+            LeaderboardClanEntry second = content.GetChild(1).GetComponent<LeaderboardClanEntry>();
+            Assert.Equal("1", MenusLoginTests.Field<TMP_Text>(first, "_leaderboardPlaceText").text);
+            Assert.Equal("Apex", MenusLoginTests.Field<TMP_Text>(first, "_nameText").text);
+            Assert.Equal("2", MenusLoginTests.Field<TMP_Text>(second, "_leaderboardPlaceText").text);
+            Assert.Equal("7/20", MenusLoginTests.Field<TMP_Text>(second, "_membersText").text);
+            Assert.Equal(Color.white, MenusLoginTests.Field<TMP_Text>(first, "_nameText").color);
+            Assert.Equal(Color.yellow, MenusLoginTests.Field<TMP_Text>(second, "_nameText").color);
+
+            // A refresh replaces the rows rather than adding to them.
+            list.Populate(new[] { new ClanData { ClanID = 23, Name = "Drift", MemberAmount = 3, Valor = 100 } });
+            Assert.Equal(1, list.Count);
+            Assert.Equal("Drift", MenusLoginTests.Field<TMP_Text>(content.GetChild(0).GetComponent<LeaderboardClanEntry>(), "_nameText").text);
+        }
+    }
+}
