@@ -80,6 +80,14 @@ namespace Host
             }
             FrameLoop.SetDataFolder(dataFolder);
             _dataFolder = dataFolder;
+            // The installed game's content (the arena maps) in the player's folder, where StorageService reads Content.
+            string content = Path.Combine(_root, "004_Source/src/NorviRio/Resources/Content");
+            foreach (string file in Directory.GetFiles(content, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(Application.persistentDataPath, "Content", Path.GetRelativePath(content, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
 
             var buildSettings = JObject.Parse(File.ReadAllText(Path.Combine(_root, "004_Source/src/Resources/Settings/BuildSettings.json")));
             int port = new Uri((string)buildSettings["APISettings"]["APIURL"]).Port;
@@ -287,7 +295,13 @@ namespace Host
                     FillReferences(root, installer);
                 }
                 Set(context, "_installers", installers);
-                Set(context, "_components", new List<MonoBehaviour>());
+                // The prefab's own component: the watcher of pauses, reachability and server
+                // signals, on the verifier that its installer binds.
+                var application = root.AddComponent<ApplicationService>();
+                var applicationState = installers.Find(installer => installer is ApplicationStateInstaller);
+                Set(application, "_verifier", typeof(ApplicationStateInstaller).GetField("_verifier", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(applicationState));
+                FillReferences(root, application);
+                Set(context, "_components", new List<MonoBehaviour> { application });
                 FrameLoop.RegisterResource("Context/ProjectContext", root);
             }
         }
@@ -399,6 +413,20 @@ namespace Host
             if (settings.EntityManifestFile == null)
             {
                 Set(settings, "_entityManifestFile", Resources.Load<TextAsset>("Neon/EntityManifest"));
+            }
+            if (settings.EntityManifestAsset == null && settings.EntityManifestFile != null)
+            {
+                // One entity asset per manifest entry, by spawn ID; no facade prefab is registered
+                // for them here, so the entities play without a facade.
+                var manifest = ScriptableObject.CreateInstance<NeonUnityClient.EntityManifest>();
+                manifest.Entities = Array.ConvertAll(JArray.Parse(settings.EntityManifestFile.text).ToObject<JObject[]>(), entry =>
+                {
+                    var asset = ScriptableObject.CreateInstance<NeonUnityClient.EntityAsset>();
+                    asset.TypeName = entry.Value<string>("$type");
+                    asset.EntityGUID = entry.Value<string>("GUID");
+                    return asset;
+                });
+                Set(settings, "_entityManifestAsset", manifest);
             }
             if (settings.LoopbackPrivateKey == null || settings.LoopbackPrivateKey.Length == 0)
             {

@@ -79,10 +79,18 @@ namespace Game.Tests.Client
             Assert.Equal(Color.white, MenusLoginTests.Field<TMP_Text>(first, "_nameText").color);
             Assert.Equal(Color.yellow, MenusLoginTests.Field<TMP_Text>(second, "_nameText").color);
 
-            // A refresh replaces the rows rather than adding to them.
+            // A refresh replaces the rows rather than adding to them; the old rows go back to the pool.
             list.Populate(new[] { new ClanData { ClanID = 23, Name = "Drift", MemberAmount = 3, Valor = 100 } });
             Assert.Equal(1, list.Count);
-            Assert.Equal("Drift", MenusLoginTests.Field<TMP_Text>(content.GetChild(0).GetComponent<LeaderboardClanEntry>(), "_nameText").text);
+            var shown = new List<string>();
+            foreach (Transform row in content)
+            {
+                if (row.gameObject.activeSelf)
+                {
+                    shown.Add(MenusLoginTests.Field<TMP_Text>(row.GetComponent<LeaderboardClanEntry>(), "_nameText").text);
+                }
+            }
+            Assert.Equal(new[] { "Drift" }, shown);
         }
     }
 }

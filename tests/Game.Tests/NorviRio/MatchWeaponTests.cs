@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using NorviRio.Core;
 using Xunit;
 
@@ -40,6 +41,32 @@ namespace Game.Tests.NorviRio
                 return shooter.PrimaryWeaponContext.AmmoRemaining == ammoBefore;
             }, 5f);
             Assert.True(reloaded);
+        }
+
+        [Fact]
+        public void ABotFiresAtAnEnemyAndItsShotsDamageIt()
+        {
+            MatchHarness match = new MatchHarness(2);
+            BasePlayerController human = match.AddHuman(GameTeam.Team2);
+            BotPlayerController bot = match.AddBot(GameTeam.Team1);
+            match.StartProgress();
+            Assert.NotEqual(bot.Team, human.Team);
+            CharacterEntity target = match.SpawnHuman(human);
+            CharacterEntity shooter = (CharacterEntity)bot.ControlledEntity;
+            Assert.True(match.RunUntil(() => !shooter.IsGhosted && !target.IsGhosted, 3f));
+            List<DamageMessage> hits = new List<DamageMessage>();
+            target.OnTookDamage += hits.Add;
+
+            // The enemy stands still on the left floor, eight units from the bot, which picks it
+            // as its target, aims and fires on its own.
+            shooter.SetPosition(new Vector2D(10f, 6f));
+            shooter.StepDown();
+            target.DisableInputs = true;
+            target.SetPosition(new Vector2D(18f, 6f));
+            Assert.True(match.RunUntil(() => hits.Count > 0, 30f));
+            Assert.Same(bot, hits[0].Instigator);
+            Assert.True(target.Health < 100);
+            Assert.True(bot.TotalHits > 0);
         }
     }
 }

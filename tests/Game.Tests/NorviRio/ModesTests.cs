@@ -20,6 +20,9 @@ namespace Game.Tests.NorviRio
             match.Game.OnGameStateChanged += (previous, current) => states.Add(current);
             BotPlayerController first = match.AddBot(GameTeam.Team1);
             BotPlayerController second = match.AddBot(GameTeam.Team2);
+            // The bots' play is random (the game seeds it from the clock). The first bot cannot
+            // die, so neither the pit nor the second bot's shots can turn a round against it.
+            match.Game.Engine.ExecuteCommand("/sv_god " + first.PlayerID + " true");
 
             match.StartProgress();
             Assert.Equal(2, match.Game.Pawns.Count);
@@ -31,13 +34,20 @@ namespace Game.Tests.NorviRio
             Vector2D spawn = pawn.Position;
             Assert.True(match.RunUntil(() => (pawn.Position - spawn).Magnitude > 2f, 10f));
 
-            // The first bot kills the second once in every round, so each mode has a winner.
+            // The first bot kills the second once in every round, so each mode has a winner. Fuel
+            // Frenzy scores the fuel cells a team carries: there the first bot's character picks
+            // them up.
             Assert.True(match.RunUntil(() =>
             {
                 CharacterEntity victim = second.ControlledEntity as CharacterEntity;
                 if (match.Mode.State == GameState.Progress && second.RoundDeaths == 0 && victim != null && victim.CanTakeDamage)
                 {
                     match.Kill(victim, first);
+                }
+                CharacterEntity carrier = first.ControlledEntity as CharacterEntity;
+                if (match.Mode is GameModeFuelFrenzy && match.Mode.State == GameState.Progress && carrier != null && carrier.IsAlive)
+                {
+                    carrier.ReceiveMessage(new GrabFuelCellMessage());
                 }
                 return match.Mode.State == GameState.GameOver;
             }, 300f));

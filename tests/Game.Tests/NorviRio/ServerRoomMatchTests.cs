@@ -82,6 +82,10 @@ namespace Game.Tests.NorviRio
             Assert.True(_harness.PumpUntil(() => room.GameInstance.Players.Count == 7), "the match was not filled with bots");
             Assert.Equal(6, room.GameInstance.Bots.Count);
 
+            // The client knows its player's loadouts, then picks one, and its character comes.
+            int loadouts = room.GameInstance.FindPlayerByID(client.PlayerID).Loadouts.Count;
+            Assert.True(loadouts > 0);
+            Assert.Equal(loadouts, client.LoadoutCounts[client.PlayerID]);
             client.SelectLoadout(0);
             Assert.True(_harness.PumpUntil(() => client.Player != null && client.Player.ControlledEntity != null), "no character for the player");
             Assert.Equal("Player42", client.Player.Name);

@@ -39,6 +39,7 @@ namespace Game.Tests.NorviRio
         public int RoundStats;
         public bool Failed;
         public List<string> Chat = new List<string>();
+        public Dictionary<ushort, int> LoadoutCounts = new Dictionary<ushort, int>();
 
         private readonly ServerHarness _harness;
         private ushort _inputSequence;
@@ -62,6 +63,17 @@ namespace Game.Tests.NorviRio
                 else { DenyReason = (JoinGameStatus)reader.ReadByte(); }
             });
             Client.AddMessageListener((ushort)ArmajetNetworkMessages.MsgRoundStats, reader => RoundStats++);
+            Client.AddMessageListener((ushort)ArmajetNetworkMessages.MsgLoadout, reader =>
+            {
+                int players = reader.ReadUInt16();
+                for (int i = 0; i < players; i++)
+                {
+                    ushort playerID = reader.ReadUInt16();
+                    int count = reader.ReadVarInt16();
+                    for (int j = 0; j < count * 2; j++) { reader.ReadInt32(); }
+                    LoadoutCounts[playerID] = count;
+                }
+            });
             Client.AddMessageListener((ushort)ArmajetNetworkMessages.MsgPlayerChat, reader =>
             {
                 reader.ReadBool();

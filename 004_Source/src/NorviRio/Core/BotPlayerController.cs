@@ -1510,6 +1510,9 @@ namespace NorviRio.Core
 
         private void UpdateAggro(IMoveableEntity entity, float aggro)
         {
+            // The bot's own character is no target; in FFA every team is None, so no team test excludes it.
+            if (entity == ControlledEntity) return;
+
             for (int i = 0; i < _aggro.Count; ++i)
             {
                 if (_aggro[i].Target == entity)
@@ -1552,7 +1555,8 @@ namespace NorviRio.Core
 
         private bool CheckLOS(Vector2D startPos, Vector2D targetPos, out Vector2D hitPos)
         {
-            var canFire = GameInstance.ProjectileScan(startPos, targetPos, out RayHit2D hit);
+            // Only the arena's geometry blocks: the scan also meets characters, the target's own body too.
+            var canFire = GameInstance.ProjectileScan(startPos, targetPos, out RayHit2D hit) && hit.HitCollider is IStaticCollider;
             // The hit point is pushed 0.5 along the surface normal so a continued simulation
             // starts off the wall.
             hitPos = hit.Point + hit.Normal * 0.5f;

@@ -17,7 +17,6 @@ namespace NorviRio.Server
     {
         private void BindCommands()
         {
-            AddCommandListener("sv_idle_time", args => CmdIdleTime(ParseInt(args, 0)));
             AddCommandListener("sv_add_bot", CmdAddBot);
             AddCommandListener("sv_remove_bot", CmdRemoveBot);
             AddCommandListener("sv_create_bot_at", CmdCreateBotAt);

@@ -1,0 +1,80 @@
+using System;
+using Game.Tests.Foundation;
+using Host;
+using Source.Core.Caches;
+using Source.Core.ArmajetClientService;
+using Source.Core.Debugging;
+using Source.Core.FTUE;
+using SYBEVAN.DependencyInjection.Context;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Client
+{
+    /// <summary>
+    /// The project-wide services in the running program, as the host starts it and a guest logs
+    /// in: the debug menu and the tutorial.
+    /// </summary>
+    [Collection("Engine")]
+    public sealed class ServicesRunningTests : IDisposable
+    {
+        private readonly EngineState _engine = new EngineState();
+        private readonly GameHost _host;
+
+        public ServicesRunningTests()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _host = new GameHost(new HostOptions { Guest = true, MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = port });
+            Assert.True(_host.Run(() => _host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + _host.BootDescription);
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+            _engine.Dispose();
+        }
+
+        [Fact]
+        public void DebugMenuOpensOnlyForAnAdminProfile()
+        {
+            var debug = ProjectContext.ProjectContainer.Get<IDebugService>();
+
+            // The guest is no admin: the boot validated that, so the menu stays shut.
+            debug.Display(true);
+            Assert.False(debug.Visible);
+
+            ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.IsAdmin = true;
+            debug.ValidateAccess();
+            debug.Display(true);
+
+            Assert.True(debug.Visible);
+        }
+
+        [Fact]
+        public void TutorialResumesItsCheckpointUntilItExpiresAndThenPlaysOnTheLoopback()
+        {
+            var ftue = ProjectContext.ProjectContainer.Get<FTUEService>();
+            Assert.True(ProjectContext.ProjectContainer.Get<ServerTime>().TryGetServerTime(out long now));
+
+            // A fresh checkpoint at a menu step resumes there, in the menus.
+            PlayerPrefs.SetString("FTUECheckpointSaveTime", now.ToString());
+            PlayerPrefs.SetInt("FTUECheckpointStep", (int)FTUEStepIndex.GoToArmoryStep);
+            ftue.Start();
+            Assert.True(ftue.IsActive);
+            Assert.Equal(FTUEStepIndex.GoToArmoryStep, ftue.BaseStepIndex);
+
+            // Three days and a second later it has expired: the tutorial starts over in its
+            // offline practice match on the loopback server.
+            PlayerPrefs.SetString("FTUECheckpointSaveTime", (now - 259201).ToString());
+            ftue.Start();
+            Assert.Equal(FTUEStepIndex.FirstStep, ftue.BaseStepIndex);
+            var loopback = ProjectContext.ProjectContainer.Get<IArmajetLoopbackService>();
+            Assert.True(loopback.IsRunning);
+
+            loopback.Stop();
+        }
+    }
+}
