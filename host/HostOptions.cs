@@ -43,8 +43,11 @@ namespace Host
                     case "data":
                         options.DataFolder = args[++i];
                         break;
+                    case "port":
+                        options.Port = int.Parse(args[++i]);
+                        break;
                     default:
-                        throw new ArgumentException("Unknown argument " + args[i] + ". Use: [offline|guest] [first-run] [loopback] [frames N] [data DIR]");
+                        throw new ArgumentException("Unknown argument " + args[i] + ". Use: [offline|guest] [first-run] [loopback] [frames N] [data DIR] [port N]");
                 }
             }
             return options;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Game.Tests.Foundation;
 using Host;
 using Source.Game.UI.Menus;
@@ -62,10 +61,7 @@ namespace Game.Tests.Client
                 // Until the API answers and the services load, every screen stays hidden.
                 Assert.All(screens, screen => Assert.False(screen.gameObject.activeSelf));
 
-                bool requested = host.Run(() => changes.Count > 0);
-                var loader = UnityEngine.Object.FindObjectOfType<TestMenuBootLoader>();
-                string state = string.Join(",", new[] { "_visualDataLoaded", "_apiConnected", "_servicesLoaded", "_navigated" }.Select(n => n + "=" + typeof(TestMenuBootLoader).GetField(n, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(loader)));
-                Assert.True(requested, "the start screen was not requested " + state);
+                Assert.True(host.Run(() => changes.Count > 0), "the start screen was not requested");
 
                 Assert.Equal(ScreenId.Clan, changes[0].NewScreen);
                 Assert.True(screens.Find(s => s.Id == ScreenId.Clan).gameObject.activeSelf);

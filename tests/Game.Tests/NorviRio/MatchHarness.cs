@@ -20,7 +20,7 @@ namespace Game.Tests.NorviRio
     {
         public const int TrainingPlaylistID = 0;
         public const int QuickPlayPlaylistID = 1;
-        public const int MapID = 1;
+        public const int MapID = 2;
         public const int RifleID = 1;
         public const int LauncherID = 2;
 

@@ -20,11 +20,11 @@ namespace Game.Tests.NorviRio
             match.Game.OnGameStateChanged += (previous, current) => states.Add(current);
             BotPlayerController first = match.AddBot(GameTeam.Team1);
             BotPlayerController second = match.AddBot(GameTeam.Team2);
+
+            match.StartProgress();
             // The bots' play is random (the game seeds it from the clock). The first bot cannot
             // die, so neither the pit nor the second bot's shots can turn a round against it.
             match.Game.Engine.ExecuteCommand("/sv_god " + first.PlayerID + " true");
-
-            match.StartProgress();
             Assert.Equal(2, match.Game.Pawns.Count);
             if (match.Mode.IsTeamBased)
             {

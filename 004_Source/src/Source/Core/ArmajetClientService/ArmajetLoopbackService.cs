@@ -429,7 +429,8 @@ namespace Source.Core.ArmajetClientService
                 return null;
             }
            
-            return GetConnectToken(_listenAddressv4, _listenAddressv6, offline, _listenPort, -1, roomID);
+            // The server runs offline in offline mode too (see Start), so its token is offline then.
+            return GetConnectToken(_listenAddressv4, _listenAddressv6, offline || _userSettingsData.OfflineMode, _listenPort, -1, roomID);
         }
 
         public byte[] GetConnectToken(string addressv4, string addressv6, int port, int timeout = 10, int roomID = -1)

@@ -64,7 +64,7 @@ namespace Source.Test.UI
 
         void OnScreenDisplayed(ScreenTransitionType transition, ScreenId newScreen, bool animate, object menuContext)
         {
-            // A request for None falls back to the start screen set by SetInitialScreen.
+            // A request for Back (no screen) falls back to the start screen set by SetInitialScreen.
             if (newScreen == ScreenId.Back)
             {
                 newScreen = _startScreen;
