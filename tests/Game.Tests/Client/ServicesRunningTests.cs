@@ -3,6 +3,8 @@ using Game.Tests.Foundation;
 using Host;
 using Source.Core.Caches;
 using Source.Core.ArmajetClientService;
+using Source.Core.Connectivity;
+using Source.Core.Overlays;
 using Source.Core.Debugging;
 using Source.Core.FTUE;
 using SYBEVAN.DependencyInjection.Context;
@@ -13,7 +15,7 @@ namespace Game.Tests.Client
 {
     /// <summary>
     /// The project-wide services in the running program, as the host starts it and a guest logs
-    /// in: the debug menu and the tutorial.
+    /// in: the debug menu, the application's state and the tutorial.
     /// </summary>
     [Collection("Engine")]
     public sealed class ServicesRunningTests : IDisposable
@@ -75,6 +77,27 @@ namespace Game.Tests.Client
             Assert.True(loopback.IsRunning);
 
             loopback.Stop();
+        }
+
+        [Fact]
+        public void ApplicationPauseResumeAndLostInternetReachTheGame()
+        {
+            var paused = new System.Collections.Generic.List<bool>();
+            ProjectContext.ProjectContainer.Get<ApplicationPausedSignal>().Register(paused.Add);
+            var application = UnityEngine.Object.FindObjectOfType<ApplicationService>();
+            Assert.NotNull(application);
+            System.Reflection.MethodInfo pause = typeof(ApplicationService).GetMethod("OnApplicationPause", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+            // The engine tells of a pause and the resume that follows it.
+            pause.Invoke(application, new object[] { true });
+            pause.Invoke(application, new object[] { false });
+            Assert.Equal(new[] { true, false }, paused);
+
+            // Losing the internet outside a match asks the player to check the connection.
+            var messageBox = ProjectContext.ProjectContainer.Get<IMessageBox>();
+            Assert.False(messageBox.Visible);
+            InternetReachabilityVerifier.Instance.status = InternetReachabilityVerifier.Status.Offline;
+            Assert.True(messageBox.Visible);
         }
     }
 }
