@@ -28,6 +28,11 @@ using Source.Core.ArmajetClientService;
 using Source.Core.BitMasking;
 using Source.Core.Users;
 using Source.Core.Util;
+using NorviRio.Core;
+using Source.Game.Objects.Other.Client;
+using Source.Game.Objects.Pawns.Client;
+using Source.Game.Objects.Players.Client;
+using Source.Game.Objects.Robots.Client;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using TMPro;
@@ -55,6 +60,7 @@ namespace Host
         private bool _guestPressed;
         private bool _loopbackStarted;
         private bool _matchPrinted;
+        private int _facadesShown;
         private readonly bool _ownsBackend;
         private string _resourcesOverride;
         private string _dataFolder;
@@ -143,6 +149,8 @@ namespace Host
         /// </summary>
         public bool Run(Func<bool> until = null)
         {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            int first = Frame;
             for (; Frame < _options.MaxFrames; Frame++)
             {
                 if (FrameLoop.QuitRequested || (until != null && until()))
@@ -152,8 +160,9 @@ namespace Host
 
                 FrameLoop.RunFrame();
                 PlayAsThePlayer();
-                // Frames wait a little for the backend's answers, which come in real time.
-                Thread.Sleep(1);
+                // Frames keep to the clock, as the engine's do: the backend's answers and the
+                // match server come in real time.
+                Thread.Sleep(Math.Max(1, (int)((Frame + 1 - first) * FrameLoop.DefaultDeltaTime * 1000 - clock.ElapsedMilliseconds)));
             }
             return until == null;
         }
@@ -184,8 +193,29 @@ namespace Host
                 _matchPrinted = true;
                 IContainer container = ProjectContext.ProjectContainer;
                 container.Get<ConnectingToGameSignal>().Register((mode, map) => Print($"connecting to a match: game mode {mode}, map {map}"));
-                container.Get<JoinedRoomSignal>().Register((state, reader) => Print("joined the match room"));
-                container.Get<GameStateChangedSignal>().Register(state => Print("match state: " + state));
+                container.Get<JoinedRoomSignal>().Register((state, reader) =>
+                {
+                    Print("joined the match room");
+                    // The lobby's join button; the tutorial joins by itself.
+                    if (!_options.FirstRun)
+                    {
+                        container.Get<RequestJoinSignal>().Fire(GameTeam.None);
+                    }
+                });
+                // What the Gameplay scene does once the arena is up: the entities get their facades.
+                container.Get<ArenaLoadedSignal>().Register(() => container.Get<INeonService>().SpawnFacades = true);
+                container.Get<PostFacadeSpawnedSignal>().Register(facade => _facadesShown++);
+                container.Get<GameStateChangedSignal>().Register(state =>
+                {
+                    Print($"match state: {state} ({_facadesShown} entity facades shown so far)");
+                    if (state == GameState.GameOver)
+                    {
+                        foreach (BasePlayerController player in container.Get<IArmajetClientService>().Players)
+                        {
+                            Print($"  {player.Name}: score {player.Score}, kills {player.Kills}, deaths {player.Deaths}");
+                        }
+                    }
+                });
                 container.Get<RoundStatsReceivedSignal>().Register(stats => Print($"round {stats.RoundResult}: score {stats.Score}, kills {stats.Kills}, deaths {stats.Deaths}"));
                 container.Get<LeftRoomSignal>().Register(() => Print("left the match room"));
                 container.Get<LoopbackServerShutdownSignal>().Register(_ => Print("loopback server shut down"));
@@ -209,7 +239,7 @@ namespace Host
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             LoadedScenes.Add(scene.name);
-            Print("scene loaded: " + scene.name);
+            Print($"scene loaded: {scene.name} (frame {Frame})");
             if (scene.name == "Menus")
             {
                 var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
@@ -407,6 +437,19 @@ namespace Host
         /// The netcode settings asset: its entity manifest file is the one NorviRio ships, and the
         /// key that signs loopback connect tokens is made for this run.
         /// </summary>
+        private static readonly Dictionary<string, Type> FacadeKinds = new Dictionary<string, Type>
+        {
+            { "CharacterEntity", typeof(PawnFacade) },
+            { "BasePlayerController", typeof(PlayerFacade) },
+            { "BotPlayerController", typeof(PlayerFacade) },
+            { "FlameEntity", typeof(NeonFlameFacade) },
+            { "BombPickup", typeof(BombPickupFacade) },
+            { "BombCapturePointEntity", typeof(BombCapturePointFacade) },
+            { "FuelCellSpawnerEntity", typeof(FuelCellSpawnerFacade) },
+            { "SentryRobot", typeof(NeonRobotFacade) },
+            { "DroneRobot", typeof(NeonRobotFacade) },
+        };
+
         private static NeonSettings LoadNeonSettings()
         {
             NeonSettings settings = Resources.Load<NeonSettings>("Settings/NeonSettings") ?? ScriptableObject.CreateInstance<NeonSettings>();
@@ -416,14 +459,25 @@ namespace Host
             }
             if (settings.EntityManifestAsset == null && settings.EntityManifestFile != null)
             {
-                // One entity asset per manifest entry, by spawn ID; no facade prefab is registered
-                // for them here, so the entities play without a facade.
+                // One entity asset per manifest entry, by spawn ID, with its facade prefab: a plain
+                // GameObject with the facade component of its kind. Projectiles come from the
+                // projectile pool and the game mode has its bound facade, so they have no prefab.
                 var manifest = ScriptableObject.CreateInstance<NeonUnityClient.EntityManifest>();
                 manifest.Entities = Array.ConvertAll(JArray.Parse(settings.EntityManifestFile.text).ToObject<JObject[]>(), entry =>
                 {
                     var asset = ScriptableObject.CreateInstance<NeonUnityClient.EntityAsset>();
                     asset.TypeName = entry.Value<string>("$type");
                     asset.EntityGUID = entry.Value<string>("GUID");
+                    string kind = asset.TypeName.Split(',')[0].Substring("NorviRio.Core.".Length);
+                    Type facade = FacadeKinds.TryGetValue(kind, out Type type) ? type : kind.EndsWith("Pickup") ? typeof(NeonPickupFacade) : null;
+                    if (facade != null)
+                    {
+                        using (FrameLoop.PrefabScope())
+                        {
+                            asset.Facade = new GameObject(entry.Value<string>("Name"));
+                            FillReferences(asset.Facade, asset.Facade.AddComponent(facade));
+                        }
+                    }
                     return asset;
                 });
                 Set(settings, "_entityManifestAsset", manifest);

@@ -3,8 +3,10 @@ using Game.Tests.Foundation;
 using Host;
 using Source.Core.Caches;
 using Source.Core.ArmajetClientService;
+using Source.Core.Audio;
 using Source.Core.Connectivity;
 using Source.Core.Overlays;
+using Source.Core.Scenes;
 using Source.Core.Debugging;
 using Source.Core.FTUE;
 using SYBEVAN.DependencyInjection.Context;
@@ -15,7 +17,7 @@ namespace Game.Tests.Client
 {
     /// <summary>
     /// The project-wide services in the running program, as the host starts it and a guest logs
-    /// in: the debug menu, the application's state and the tutorial.
+    /// in: the debug menu, scene loading, the application's state, audio volumes and the tutorial.
     /// </summary>
     [Collection("Engine")]
     public sealed class ServicesRunningTests : IDisposable
@@ -98,6 +100,40 @@ namespace Game.Tests.Client
             Assert.False(messageBox.Visible);
             InternetReachabilityVerifier.Instance.status = InternetReachabilityVerifier.Status.Offline;
             Assert.True(messageBox.Visible);
+        }
+
+        [Fact]
+        public void VolumesGoToTheMixerAndTheSettings()
+        {
+            var audio = ProjectContext.ProjectContainer.Get<IAudioService>();
+            var mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioService).GetField("_audioMixer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(audio);
+
+            audio.SetMusicVolume(40f);
+            audio.SetSoundEffectVolume(0f);
+
+            Assert.Equal(40f, audio.AudioVolumes.MusicVolume);
+            Assert.Equal(0f, audio.AudioVolumes.SFXVolume);
+            Assert.True(mixer.GetFloat(AudioConstants.MusicVolumeParam, out float _));
+            Assert.True(mixer.GetFloat(AudioConstants.SFXVolumeParam, out float sfx));
+            // A volume of zero is the mute level.
+            Assert.Equal(-80f, sfx);
+        }
+
+        [Fact]
+        public void SceneLoaderRunsOneLoadAtATime()
+        {
+            var loader = ProjectContext.ProjectContainer.Get<ISceneLoader>();
+            Assert.True(_host.Run(() => !loader.IsLoading), "the boot's load did not finish");
+            var changes = new System.Collections.Generic.List<string>();
+            loader.SceneChanged += (oldScene, newScene) => changes.Add(oldScene + ">" + newScene);
+
+            loader.LoadScene(SceneNames.Menus);
+            // Asked again while the first load runs: dropped, not queued.
+            loader.LoadScene(SceneNames.Menus);
+            Assert.True(loader.IsLoading);
+
+            Assert.True(_host.Run(() => !loader.IsLoading), "the load did not finish");
+            Assert.Equal(new[] { "Menus>Menus" }, changes);
         }
     }
 }
