@@ -34,7 +34,7 @@ namespace Source.Game.Cameras
     [RequireComponent(typeof(ProCamera2D))]
     [RequireComponent(typeof(ProCamera2DNumericBoundaries))]
     [RequireComponent(typeof(ProCamera2DShake))]
-    public sealed class CameraController : SYBEVANBehaviour, ICameraController
+    public sealed class CameraController : SYBEVANBehaviour, ICameraController, IInitialize, IDelayedInitialize, ILateTickable
     {
         #region Constants
 
