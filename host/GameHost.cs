@@ -131,7 +131,18 @@ namespace Host
 
             RegisterProjectContext();
             FrameLoop.RegisterScene("Boot", BuildBootScene);
-            foreach (string scene in new[] { "Menus", "Gameplay", "Tutorial", "Transition" })
+            // The Menus scene holds only its SceneContext (no installers here): objects made
+            // later, such as the entity facades, are injected from it, not from Boot's old one.
+            FrameLoop.RegisterScene("Menus", _ =>
+            {
+                var contextObject = new GameObject("SceneContext");
+                contextObject.SetActive(false);
+                var sceneContext = contextObject.AddComponent<SceneContext>();
+                Set(sceneContext, "_installers", new List<MonoInstaller>());
+                Set(sceneContext, "_components", new List<MonoBehaviour>());
+                contextObject.SetActive(true);
+            });
+            foreach (string scene in new[] { "Gameplay", "Tutorial", "Transition" })
             {
                 FrameLoop.RegisterScene(scene, _ => { });
             }
@@ -320,9 +331,12 @@ namespace Host
                     root.AddComponent<MenuContextInstaller>(),
                     root.AddComponent<SBIDLoginControllerInstaller>(),
                 };
+                // The prefabs that the installers bind stand apart from the context, as project
+                // assets do; only the verifier and the atlas loader are objects of the context itself.
+                var assets = new GameObject("Prefabs");
                 foreach (MonoInstaller installer in installers)
                 {
-                    FillReferences(root, installer);
+                    FillReferences(installer is ApplicationStateInstaller || installer is ResourceInstaller ? root : assets, installer);
                 }
                 Set(context, "_installers", installers);
                 // The prefab's own component: the watcher of pauses, reachability and server
@@ -412,6 +426,10 @@ namespace Host
                 {
                     field.SetValue(component, Child(owner, field.Name));
                 }
+                else if (type == typeof(Transform))
+                {
+                    field.SetValue(component, Child(owner, field.Name).transform);
+                }
                 else if (typeof(Component).IsAssignableFrom(type) && type != typeof(Transform) && depth < 2)
                 {
                     Component created = Child(owner, type.Name).AddComponent(type);
@@ -460,8 +478,9 @@ namespace Host
             if (settings.EntityManifestAsset == null && settings.EntityManifestFile != null)
             {
                 // One entity asset per manifest entry, by spawn ID, with its facade prefab: a plain
-                // GameObject with the facade component of its kind. Projectiles come from the
-                // projectile pool and the game mode has its bound facade, so they have no prefab.
+                // GameObject with the facade component of its kind and the GameObjectContext that
+                // injects it (with the facade's installer where it has one). Projectiles come from
+                // the projectile pool and the game mode has its bound facade, so they have no prefab.
                 var manifest = ScriptableObject.CreateInstance<NeonUnityClient.EntityManifest>();
                 manifest.Entities = Array.ConvertAll(JArray.Parse(settings.EntityManifestFile.text).ToObject<JObject[]>(), entry =>
                 {
@@ -475,7 +494,12 @@ namespace Host
                         using (FrameLoop.PrefabScope())
                         {
                             asset.Facade = new GameObject(entry.Value<string>("Name"));
-                            FillReferences(asset.Facade, asset.Facade.AddComponent(facade));
+                            var component = (MonoBehaviour)asset.Facade.AddComponent(facade);
+                            FillReferences(asset.Facade, component);
+                            var context = asset.Facade.AddComponent<GameObjectContext>();
+                            Type installer = facade == typeof(PawnFacade) ? typeof(PawnFacadeInstaller) : facade == typeof(NeonRobotFacade) ? typeof(RobotFacadeInstaller) : null;
+                            Set(context, "_installers", installer == null ? new List<MonoInstaller>() : new List<MonoInstaller> { (MonoInstaller)asset.Facade.AddComponent(installer) });
+                            Set(context, "_components", new List<MonoBehaviour> { component });
                         }
                     }
                     return asset;

@@ -65,7 +65,7 @@ namespace Backend
 			{
 				["profile"] = profile,
 				["avatars"] = new JArray(avatars.Select(a => new JObject { ["id"] = a["id"], ["is_owned"] = true })),
-				["weapons"] = new JArray(weapons.Select(w => new JObject { ["id"] = w["id"], ["amount"] = 1, ["weapon_kills"] = 0 })),
+				["weapons"] = new JArray(weapons.Where(w => w.Value<bool?>("is_equippable") != false).Select(w => new JObject { ["id"] = w["id"], ["amount"] = 1, ["weapon_kills"] = 0 })),
 				["perks"] = new JArray(perks.Select(p => new JObject { ["id"] = p["id"], ["is_owned"] = true, ["blueprints_collected"] = 0 })),
 				["loadouts"] = loadouts,
 				["badges"] = new JArray(), ["challenges"] = new JArray(), ["directives"] = new JArray(), ["store_slots"] = new JArray(),

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Com.LuisPedroFonseca.ProCamera2D;
@@ -66,20 +65,6 @@ namespace Game.Tests.Client
             ((Dictionary<Type, object>)typeof(Container).GetField("_instances", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_container))[typeof(T)] = instance;
         }
 
-        private static GameSettings Settings()
-        {
-            GameSettings settings = ScriptableObject.CreateInstance<GameSettings>();
-            JsonUtility.FromJsonOverwrite(@"{ ""_cameraSettings"": {
-                ""_playerZoomCameraSize"": 5, ""_playerMaxZoomCameraSize"": 8, ""_playerZoomTransitionTime"": 0.5,
-                ""_playerMovementInfluence"": { ""MaxHorizontalInfluence"": 1, ""MaxVerticalInfluence"": 1, ""InfluenceSmoothnessZoomIn"": 0.2, ""InfluenceSmoothnessZoomOut"": 0.2 },
-                ""_playerAimInfluence"": { ""MaxHorizontalInfluence"": 1, ""MaxVerticalInfluence"": 1, ""InfluenceSmoothnessZoomIn"": 0.2, ""InfluenceSmoothnessZoomOut"": 0.2 },
-                ""_playerGunfireInfluence"": { ""MaxHorizontalInfluence"": 1, ""MaxVerticalInfluence"": 1, ""InfluenceSmoothnessZoomIn"": 0.2, ""InfluenceSmoothnessZoomOut"": 0.2 },
-                ""_enemyScanInfluence"": { ""MaxHorizontalInfluence"": 1, ""MaxVerticalInfluence"": 1, ""InfluenceSmoothnessZoomIn"": 0.2, ""InfluenceSmoothnessZoomOut"": 0.2 },
-                ""_maxEnemyScanDistance"": 20, ""_playerSmoothnessZoomIn"": 0.3, ""_playerSmoothnessZoomOut"": 0.3,
-                ""_killerFollowDelay"": 2, ""_killerFocusTime"": 1, ""_shakeFeltDistanceModifier"": 2, ""_shakeIntensity"": 1, ""_ratioToSpectateAudioSettings"": [] } }", settings);
-            return settings;
-        }
-
         private static Vector2 Settle(Camera camera, int frames = 180)
         {
             FrameLoop.RunFrames(frames);
@@ -122,7 +107,7 @@ namespace Game.Tests.Client
             _container.Bind<ITouchInputService>().AsSingle(FakeService<ITouchInputService>.Create(new Dictionary<string, object>()));
             _container.Bind<INeonService>().AsSingle(FakeService<INeonService>.Create(new Dictionary<string, object>()));
             _container.Bind<ArenaLoader>().AsSingle(new ArenaLoader(log, null, null, null, null, null, null));
-            _container.Bind<GameSettings>().AsSingle(Settings());
+            _container.Bind<GameSettings>().AsSingle(Resources.Load<GameSettings>("Settings/GameSettings"));
             _container.Bind<IArmajetClientService>().AsSingle(FakeService<IArmajetClientService>.Create(new Dictionary<string, object>
             {
                 ["GameInstance"] = RuntimeHelpers.GetUninitializedObject(typeof(NorviRioCore)),
@@ -180,6 +165,7 @@ namespace Game.Tests.Client
             Vector2 after = Settle(camera, 60);
             Assert.Equal(10f, after.x, 2);
             Assert.Equal(5f, after.y, 2);
+            EngineState.SetField(rocket, "_entity", null);
         }
     }
 }

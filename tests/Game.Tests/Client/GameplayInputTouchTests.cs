@@ -6,6 +6,7 @@ using Game.Tests.Foundation;
 using NorviRio.Core;
 using Source.Core.ArmajetClientService;
 using Source.Core.FTUE;
+using Source.Core.WebServices.Data;
 using Source.Core.Tweens;
 using Source.Game.Cameras;
 using Source.Game.InputDevices;
@@ -62,6 +63,9 @@ namespace Game.Tests.Client
             Joystick joystick = stick.AddComponent<Joystick>();
             EngineState.SetField(joystick, "_touchPadAreaImage", image);
             EngineState.SetField(joystick, "_areaSprite", area);
+            var nob = new GameObject("Nob");
+            nob.transform.SetParent(pad.transform);
+            EngineState.SetField(joystick, "_touchPadNobImage", nob.AddComponent<Image>());
             EngineState.SetField(joystick, "_title", new GameObject("Title").AddComponent<TextMeshProUGUI>());
             EngineState.SetField(joystick, "_canvasGroup", stick.AddComponent<CanvasGroup>());
             EngineState.SetField(joystick, "_movementRange", 100f);
@@ -75,9 +79,10 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void TheVirtualSticksMoveAndAimThePawn()
+        public void TheVirtualSticksMoveAimAndFireThePawn()
         {
             var uiCamera = new GameObject("UICamera");
+            uiCamera.SetActive(false);
             uiCamera.transform.position = new Vector3(0f, 0f, -10f);
             Camera camera = uiCamera.AddComponent<Camera>();
             camera.orthographic = true;
@@ -85,6 +90,7 @@ namespace Game.Tests.Client
             SceneCameras sceneCameras = uiCamera.AddComponent<SceneCameras>();
             EngineState.SetField(sceneCameras, "_uiCamera", camera);
             EngineState.SetField(sceneCameras, "_sceneCamera", camera);
+            uiCamera.SetActive(true);
 
             var hudObject = new GameObject("TouchHUD");
             TouchHUDPackage hud = hudObject.AddComponent<TouchHUDPackage>();
@@ -136,7 +142,15 @@ namespace Game.Tests.Client
 
             var pawn = new GameObject("Pawn").AddComponent<PawnFacade>();
             pawn.enabled = false;
-            pawn.SetEntity(new CharacterEntity { Health = 100 });
+            // A live pawn of a match whose jetpack holds 100 fuel, holding a ten-round gun.
+            var match = (NorviRioCore)RuntimeHelpers.GetUninitializedObject(typeof(NorviRioCore));
+            EngineState.SetField(match, "_config", new RoomConfig { FuelMax = 100f });
+            var character = new CharacterEntity { Health = 100 };
+            EngineState.SetField(character, "_game", match);
+            var gun = new WeaponContext(match, character, null);
+            EngineState.SetField(gun, "_weaponInfo", new Weapon { Ammo = 10 });
+            EngineState.SetField(character, "_primaryWeaponContext", gun);
+            pawn.SetEntity(character);
             _container.Get<LocalPawnCreatedSignal>().Fire(pawn);
 
             // A finger on the move stick dragged to the left and up.
@@ -153,13 +167,15 @@ namespace Game.Tests.Client
             device.ProcessPawnInput(true, ref state);
             Assert.False(state.MoveLeft);
 
-            // A finger held on the aim stick aims the pawn until it lifts.
+            // A finger held on the aim stick aims and fires until it lifts.
             Finger(1, 1600f, 300f, TouchPhase.Began);
             device.ProcessPawnInput(true, ref state);
             Assert.True(pawn.IsAiming);
+            Assert.True(state.Fire);
             Finger(1, 1600f, 300f, TouchPhase.Ended);
             device.ProcessPawnInput(true, ref state);
             Assert.False(pawn.IsAiming);
+            Assert.False(state.Fire);
         }
     }
 }

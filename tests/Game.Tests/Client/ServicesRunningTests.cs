@@ -9,6 +9,9 @@ using Source.Core.Overlays;
 using Source.Core.Scenes;
 using Source.Core.Debugging;
 using Source.Core.FTUE;
+using Source.Core.AssetBundleServices;
+using Source.Core.ResourceServices;
+using Source.Game.Data;
 using SYBEVAN.DependencyInjection.Context;
 using UnityEngine;
 using Xunit;
@@ -134,6 +137,89 @@ namespace Game.Tests.Client
 
             Assert.True(_host.Run(() => !loader.IsLoading), "the load did not finish");
             Assert.Equal(new[] { "Menus>Menus" }, changes);
+        }
+
+        [Fact]
+        public void CompletingATutorialStepMovesToTheNextAndShowsItAtItsAnchor()
+        {
+            var ftue = ProjectContext.ProjectContainer.Get<FTUEService>();
+            var loader = ProjectContext.ProjectContainer.Get<ISceneLoader>();
+            Assert.True(_host.Run(() => !loader.IsLoading), "the boot's load did not finish");
+            Assert.True(ProjectContext.ProjectContainer.Get<ServerTime>().TryGetServerTime(out long now));
+            PlayerPrefs.SetString("FTUECheckpointSaveTime", now.ToString());
+            PlayerPrefs.SetInt("FTUECheckpointStep", (int)FTUEStepIndex.GoToArmoryStep);
+            ftue.Start();
+            Assert.True(_host.Run(() => !loader.IsLoading), "the menus did not load");
+            // The armory's anchors, as the Menus scene holds them.
+            var textAnchor = new GameObject("SelectPrimaryTextAnchor");
+            new GameObject("SelectPrimaryArrowAnchor");
+
+            ftue.CompleteStep();
+            // The step's out-transition runs first.
+            Assert.Equal(FTUEStepIndex.GoToArmoryStep, ftue.CurrentStepIndex);
+
+            var overlay = ProjectContext.ProjectContainer.Get<FTUEOverlay>();
+            var body = (TMPro.TMP_Text)typeof(FTUEOverlay).GetField("_textBoxBodyText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);
+            var textBox = (Transform)typeof(FTUEOverlay).GetField("_textBoxTransform", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(overlay);
+            Assert.True(_host.Run(() => body.text == "Select your primary weapon to equip a new one!"), "the next step's text was not shown");
+            Assert.Equal(FTUEStepIndex.SelectPrimaryWeaponInArmoryStep, ftue.CurrentStepIndex);
+            Assert.Same(textAnchor.transform, textBox.parent);
+            Assert.True(textBox.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ApplicationReloadLoadsTheMenusAgain()
+        {
+            var loader = ProjectContext.ProjectContainer.Get<ISceneLoader>();
+            Assert.True(_host.Run(() => !loader.IsLoading), "the boot's load did not finish");
+            int loads = _host.LoadedScenes.FindAll(scene => scene == SceneNames.Menus).Count;
+
+            ProjectContext.ProjectContainer.Get<ApplicationReloadSignal>().Fire(SceneLocation.Home);
+
+            Assert.True(_host.Run(() => _host.LoadedScenes.FindAll(scene => scene == SceneNames.Menus).Count > loads && !loader.IsLoading), "the menus were not loaded again");
+        }
+
+        [Fact]
+        public void AudioPlaysOnAPooledSourceUpToItsLimitAndStops()
+        {
+            var audio = ProjectContext.ProjectContainer.Get<IAudioService>();
+            // A clip of the audio bundle, as the resource cache holds it once loaded.
+            ProjectContext.ProjectContainer.Get<IResourceService>().CacheAsset("Blank", AudioClip.Create("Blank", 44100, 1, 44100, false));
+            var audioEvent = ScriptableObject.CreateInstance<AudioEvent>();
+            audioEvent.name = "BlankEvent";
+            audioEvent.AudioClips = new System.Collections.Generic.List<AssetReference> { new AssetReference("Blank", AssetBundleTypesStrings.Audio) };
+            int sources = UnityEngine.Object.FindObjectsOfType<PoolableAudioSource>(true).Length;
+
+            int id = audio.Play(audioEvent);
+            Assert.True(id >= 0);
+            // One source at a time for this event.
+            Assert.Equal(-3, audio.Play(audioEvent));
+            Assert.True(_host.Run(() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<AudioSource>(), source => source.clip != null && source.clip.name == "Blank" && source.isPlaying)), "the clip was not played");
+            Assert.True(audio.IsPlaying("BlankEvent"));
+
+            audio.Stop(id);
+            Assert.False(audio.IsPlaying("BlankEvent"));
+            // The next play takes the released source from the pool.
+            Assert.True(audio.Play(audioEvent) >= 0);
+            Assert.Equal(sources, UnityEngine.Object.FindObjectsOfType<PoolableAudioSource>(true).Length);
+        }
+
+        [Fact]
+        public void TheOnlyDebugOverlayIsTheInjectedOneAndItIsDestroyedCleanly()
+        {
+            var overlay = ProjectContext.ProjectContainer.Get<Overlay>();
+            // The prefab the installer binds is no part of the context: its one live copy is the bound one.
+            Assert.Same(overlay, Assert.Single(UnityEngine.Object.FindObjectsOfType<Overlay>(true)));
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if (type == LogType.Exception) exceptions.Add(message);
+            };
+
+            UnityEngine.Object.Destroy(overlay.gameObject);
+            FrameLoop.RunFrame();
+
+            Assert.Empty(exceptions);
         }
     }
 }

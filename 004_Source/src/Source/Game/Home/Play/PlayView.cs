@@ -27,7 +27,7 @@ namespace Source.Game.Home.Play
     /// Play panel: routes play, custom games and loopback presses and loads the match scene on
     /// state changes.
     /// </summary>
-    public sealed class PlayView : SYBEVAN.SYBEVANBehaviour, IPlayView
+    public sealed class PlayView : SYBEVAN.SYBEVANBehaviour, IPlayView, IInitialize
     {
         [SerializeField]
         private CanvasGroup _canvasGroup;

@@ -4,6 +4,7 @@ using SYBEVAN.DependencyInjection.Installers;
 using Source.Core.Audio;
 using Source.Game.Atlases;
 using Source.Game.UI.Menus.Armory;
+using Source.Game.UI.Menus.Badges;
 using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.Menus.Lobby;
 using Source.Game.UI.OtherMenus;
@@ -60,6 +61,7 @@ namespace Source.Game.UI.Menus
         [SerializeField] private ArmoryWeaponEntry _skinEntryPrefab;
         [SerializeField] private LeaderboardPlayerEntry _leaderboardPlayerEntryPrefab;
         [SerializeField] private LeaderboardClanEntry _leaderboardClanEntryPrefab;
+        [SerializeField] private BadgeEntry _badgeEntryPrefab;
 
         [Header("Lobby")]
         [SerializeField] private ScoreboardView _lobbyScoreboardView;
@@ -107,6 +109,7 @@ namespace Source.Game.UI.Menus
             container.Bind<ArmorySkinEntryFactory>().AsSingle(new ArmorySkinEntryFactory(_skinEntryPrefab, 0));
             container.Bind<LeaderboardPlayerEntryFactory>().AsSingle(new LeaderboardPlayerEntryFactory(_leaderboardPlayerEntryPrefab, 0));
             container.Bind<LeaderboardClanEntryFactory>().AsSingle(new LeaderboardClanEntryFactory(_leaderboardClanEntryPrefab, 0));
+            container.Bind<BadgeEntryFactory>().AsSingle(new BadgeEntryFactory(_badgeEntryPrefab, 0));
 
             // The screens are instantiated here; a null slot stays null so the list keeps the
             // serialized order, and MenuController skips it.
