@@ -30,7 +30,6 @@ using Source.Core.Users;
 using Source.Core.Util;
 using NorviRio.Core;
 using Source.Game.Objects.Other.Client;
-using Source.Game.Objects.Pawns.Client;
 using Source.Game.Objects.Players.Client;
 using Source.Game.Objects.Robots.Client;
 using Source.Game.UI.Menus;
@@ -61,6 +60,7 @@ namespace Host
         private bool _loopbackStarted;
         private bool _matchPrinted;
         private int _facadesShown;
+        private bool _matchOver;
         private readonly bool _ownsBackend;
         private string _resourcesOverride;
         private string _dataFolder;
@@ -164,7 +164,7 @@ namespace Host
             int first = Frame;
             for (; Frame < _options.MaxFrames; Frame++)
             {
-                if (FrameLoop.QuitRequested || (until != null && until()))
+                if (FrameLoop.QuitRequested || _matchOver || (until != null && until()))
                 {
                     return true;
                 }
@@ -218,9 +218,10 @@ namespace Host
                 container.Get<PostFacadeSpawnedSignal>().Register(facade => _facadesShown++);
                 container.Get<GameStateChangedSignal>().Register(state =>
                 {
-                    Print($"match state: {state} ({_facadesShown} entity facades shown so far)");
+                    Print($"match state: {state} at frame {Frame} ({_facadesShown} entity facades shown so far)");
                     if (state == GameState.GameOver)
                     {
+                        _matchOver = true;
                         foreach (BasePlayerController player in container.Get<IArmajetClientService>().Players)
                         {
                             Print($"  {player.Name}: score {player.Score}, kills {player.Kills}, deaths {player.Deaths}");
@@ -457,7 +458,6 @@ namespace Host
         /// </summary>
         private static readonly Dictionary<string, Type> FacadeKinds = new Dictionary<string, Type>
         {
-            { "CharacterEntity", typeof(PawnFacade) },
             { "BasePlayerController", typeof(PlayerFacade) },
             { "BotPlayerController", typeof(PlayerFacade) },
             { "FlameEntity", typeof(NeonFlameFacade) },
@@ -479,8 +479,9 @@ namespace Host
             {
                 // One entity asset per manifest entry, by spawn ID, with its facade prefab: a plain
                 // GameObject with the facade component of its kind and the GameObjectContext that
-                // injects it (with the facade's installer where it has one). Projectiles come from
-                // the projectile pool and the game mode has its bound facade, so they have no prefab.
+                // injects it (with the robot's installers). Projectiles come from
+                // the projectile pool and the game mode has its bound facade, so they have no prefab;
+                // nor has the pawn, whose facade takes the Gameplay scene's input device and HUD.
                 var manifest = ScriptableObject.CreateInstance<NeonUnityClient.EntityManifest>();
                 manifest.Entities = Array.ConvertAll(JArray.Parse(settings.EntityManifestFile.text).ToObject<JObject[]>(), entry =>
                 {
@@ -497,8 +498,13 @@ namespace Host
                             var component = (MonoBehaviour)asset.Facade.AddComponent(facade);
                             FillReferences(asset.Facade, component);
                             var context = asset.Facade.AddComponent<GameObjectContext>();
-                            Type installer = facade == typeof(PawnFacade) ? typeof(PawnFacadeInstaller) : facade == typeof(NeonRobotFacade) ? typeof(RobotFacadeInstaller) : null;
-                            Set(context, "_installers", installer == null ? new List<MonoInstaller>() : new List<MonoInstaller> { (MonoInstaller)asset.Facade.AddComponent(installer) });
+                            var installers = new List<MonoInstaller>();
+                            if (facade == typeof(NeonRobotFacade))
+                            {
+                                installers.Add(Set(asset.Facade.AddComponent<GameObjectContextInstaller>(), "_context", context));
+                                installers.Add(asset.Facade.AddComponent<RobotFacadeInstaller>());
+                            }
+                            Set(context, "_installers", installers);
                             Set(context, "_components", new List<MonoBehaviour> { component });
                         }
                     }

@@ -269,8 +269,9 @@ namespace Backend
 					int id = data.Value<int>("id");
 					JObject loadout = me.Data["loadouts"].OfType<JObject>().FirstOrDefault(l => l.Value<int>("id") == id);
 					if (loadout == null) { status = 404; return Error("No such loadout."); }
-					loadout["primary_id"] = data.Value<int>("primary_id");
-					loadout["secondary_id"] = data.Value<int>("secondary_id");
+					// A slot sent as 0 is left as it is: the armory sends only the slot it edits.
+					if (data.Value<int>("primary_id") != 0) loadout["primary_id"] = data.Value<int>("primary_id");
+					if (data.Value<int>("secondary_id") != 0) loadout["secondary_id"] = data.Value<int>("secondary_id");
 					return Ok(new JObject { ["loadout_id"] = id, ["primary_id"] = loadout["primary_id"], ["secondary_id"] = loadout["secondary_id"] });
 				}
 				case "/api/user/edit/perk":
@@ -297,13 +298,31 @@ namespace Backend
 					int slotID = data.Value<int>("slot_id");
 					int index = me.Data["bounty_slots"].Select((s, i) => (s, i)).Where(x => x.s.Value<int>("slot_id") == slotID).Select(x => x.i).DefaultIfEmpty(-1).First();
 					if (index < 0) { status = 404; return Error("No bounty in this slot."); }
+					// Inventory paths name array elements by their ID in parentheses, as the client's cache reads them.
+					JToken slot = me.Data["bounty_slots"][index];
 					if (path.EndsWith("unlock"))
 					{
-						me.Data["bounty_slots"][index]["is_unlocking"] = true;
-						return Ok(null, Inventory(($"bounty_slots[{index}].is_unlocking", true)));
+						JToken pack = (_staticData["packs"] as JArray)?.FirstOrDefault(p => p.Value<int>("id") == slot.Value<int>("pack_id"));
+						long readyBy = Now() + (pack?.Value<int>("open_time_in_minutes") ?? 0) * 60L;
+						slot["is_unlocking"] = true;
+						slot["ready_by"] = readyBy;
+						return Ok(null, Inventory(($"bounty_slots({slotID}).is_unlocking", true), ($"bounty_slots({slotID}).ready_by", readyBy)));
 					}
-					me.Data["bounty_slots"][index]["is_full"] = false;
-					return Ok(null, Inventory(($"bounty_slots[{index}].is_full", false)));
+					slot["is_full"] = false;
+					slot["is_unlocking"] = false;
+					var opened = new List<(string, JToken)> { ($"bounty_slots({slotID}).is_full", false), ($"bounty_slots({slotID}).is_unlocking", false) };
+					// The box holds a blueprint of the first weapon type of the static data.
+					JToken weaponType = (_staticData["weapontypes"] as JArray)?.FirstOrDefault();
+					if (weaponType != null)
+					{
+						int typeID = weaponType.Value<int>("id");
+						var owned = (JArray)me.Data["weapon_types"];
+						JToken entry = owned.FirstOrDefault(t => t.Value<int>("id") == typeID);
+						if (entry == null) owned.Add(entry = new JObject { ["id"] = typeID, ["blueprints_collected"] = 0 });
+						entry["blueprints_collected"] = entry.Value<int>("blueprints_collected") + 1;
+						opened.Insert(0, ($"weapon_types({typeID}).blueprints_collected", entry["blueprints_collected"]));
+					}
+					return Ok(null, Inventory(opened.ToArray()));
 				}
 				case "/api/user/directive/collect":
 				case "/api/user/directive/skip":
@@ -411,7 +430,7 @@ namespace Backend
 					case "add":
 						if (me.Friends.Contains(other.UserID)) { status = 400; return Error("You are already friends."); }
 						other.FriendRequestsFrom.Add(me.UserID);
-						((JArray)other.Data["inbox"]).Add(new JObject { ["id"] = me.UserID, ["type"] = 1, ["created"] = Now(), ["user"] = profile.DeepClone() });
+						((JArray)other.Data["inbox"]).Add(new JObject { ["id"] = Guid.NewGuid().ToString("N"), ["type"] = "friend-request-received", ["created"] = Now(), ["user"] = profile.DeepClone() });
 						break;
 					case "request/accept":
 						if (!me.FriendRequestsFrom.Remove(other.UserID)) { status = 404; return Error("No friend request from this user."); }
@@ -461,8 +480,7 @@ namespace Backend
 			}
 			if ((m = Regex.Match(path, "^/api/user/weapons/([0-9]+)/(craft|recycle)$")).Success)
 			{
-				status = 400;
-				return Error("Not enough materials.");
+				return ModifyWeapon(me, int.Parse(m.Groups[1].Value), m.Groups[2].Value == "craft", ref status);
 			}
 			if (path == "/api/game/search")
 			{
@@ -526,6 +544,65 @@ namespace Backend
 				}
 			}
 			return _tokenFactory.GenerateConnectToken(new[] { _gameServer }, -1, 10, (ulong)user.UserID, (ulong)user.UserID, userData);
+		}
+
+		/// <summary>
+		/// Crafting takes the recipe's weapons and currencies and gives one of the weapon; recycling
+		/// takes one of the weapon and the recycle cost and gives the recipe's reward as XP of the
+		/// weapon's type. Either is refused when the player holds too little. Inventory paths name
+		/// array elements by their ID in parentheses, as the client's Pathing reads them.
+		/// </summary>
+		private JObject ModifyWeapon(BackendUser me, int weaponID, bool craft, ref int status)
+		{
+			JToken recipe = (_staticData["weaponrecipes"] as JArray)?.FirstOrDefault(r => r.Value<int>("id") == weaponID);
+			if (recipe == null) { status = 404; return Error("No recipe for this weapon."); }
+			JObject profile = me.Profile;
+			var weapons = (JArray)me.Data["weapons"];
+			JObject Owned(int id)
+			{
+				JObject weapon = weapons.OfType<JObject>().FirstOrDefault(w => w.Value<int>("id") == id);
+				if (weapon == null) weapons.Add(weapon = new JObject { ["id"] = id, ["amount"] = 0, ["weapon_kills"] = 0 });
+				return weapon;
+			}
+			// A currency type comes as its number (0 gold, 1 paragon) or its name.
+			string Field(JToken type) => type.Type == JTokenType.Integer ? ((int)type == 1 ? "paragon" : "gold") : ((string)type).ToLowerInvariant();
+
+			var costs = ((craft ? recipe["recipe"]?["currencies"] : recipe["recycle_cost"]?["currencies"]) as JArray ?? new JArray()).Select(c => (field: Field(c["type"]), amount: c.Value<int>("amount"))).ToList();
+			var taken = craft ? (recipe["recipe"]?["weapons"] as JArray ?? new JArray()).Select(w => (id: w.Value<int>("id"), amount: w.Value<int>("amount"))).ToList() : new List<(int id, int amount)> { (weaponID, 1) };
+			if (costs.Any(c => profile.Value<int?>(c.field) < c.amount) || taken.Any(t => Owned(t.id).Value<int>("amount") < t.amount))
+			{
+				status = 400;
+				return Error("Not enough materials.");
+			}
+
+			var updates = new List<(string, JToken)>();
+			foreach (var cost in costs)
+			{
+				profile[cost.field] = profile.Value<int>(cost.field) - cost.amount;
+				updates.Add(("profile." + cost.field, profile[cost.field]));
+			}
+			foreach (var item in taken)
+			{
+				JObject weapon = Owned(item.id);
+				weapon["amount"] = weapon.Value<int>("amount") - item.amount;
+				updates.Add(($"weapons({item.id}).amount", weapon["amount"]));
+			}
+			if (craft)
+			{
+				JObject weapon = Owned(weaponID);
+				weapon["amount"] = weapon.Value<int>("amount") + 1;
+				updates.Add(($"weapons({weaponID}).amount", weapon["amount"]));
+			}
+			else
+			{
+				int typeID = (_staticData["weapons"] as JArray)?.FirstOrDefault(w => w.Value<int>("id") == weaponID)?.Value<int>("weapon_type_id") ?? 0;
+				var types = (JArray)me.Data["weapon_types"];
+				JObject type = types.OfType<JObject>().FirstOrDefault(t => t.Value<int>("id") == typeID);
+				if (type == null) types.Add(type = new JObject { ["id"] = typeID, ["xp"] = 0 });
+				type["xp"] = type.Value<int>("xp") + recipe.Value<int>("recycle_reward");
+				updates.Add(($"weapon_types({typeID}).xp", type["xp"]));
+			}
+			return Ok(Inventory(updates.ToArray()));
 		}
 
 		private JObject AccountAccess(JObject data, ref int status)

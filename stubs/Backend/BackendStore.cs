@@ -68,8 +68,10 @@ namespace Backend
 				["weapons"] = new JArray(weapons.Where(w => w.Value<bool?>("is_equippable") != false).Select(w => new JObject { ["id"] = w["id"], ["amount"] = 1, ["weapon_kills"] = 0 })),
 				["perks"] = new JArray(perks.Select(p => new JObject { ["id"] = p["id"], ["is_owned"] = true, ["blueprints_collected"] = 0 })),
 				["loadouts"] = loadouts,
+				// The three bounty slots a player always has, empty until a round wins a box.
+				["bounty_slots"] = new JArray(Enumerable.Range(1, 3).Select(i => new JObject { ["slot_id"] = i, ["is_full"] = false, ["is_unlocking"] = false, ["pack_id"] = 0, ["ready_by"] = 0 })),
 				["badges"] = new JArray(), ["challenges"] = new JArray(), ["directives"] = new JArray(), ["store_slots"] = new JArray(),
-				["medals"] = new JArray(), ["weapon_types"] = new JArray(), ["bounty_slots"] = new JArray(), ["friends"] = new JArray(),
+				["medals"] = new JArray(), ["weapon_types"] = new JArray(), ["friends"] = new JArray(),
 				["friend_presence"] = new JArray(), ["friends_clans"] = new JArray(), ["clan_member_presence"] = new JArray(),
 				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(), ["jets"] = new JArray(), ["avatar_skins"] = new JArray()
 			};

@@ -242,7 +242,8 @@ namespace Neon.Core.Server
 
             // Clients are detached from the room before Shutdown, so the server resumes ticking
             // their endpoints in EndpointTick.
-            if (room.Clients.Count > 0)
+            // Under the clients' lock: a disconnect on the endpoint's thread checks and leaves the room under it too.
+            lock (_clients)
             {
                 for (int i = 0; i < room.Clients.Count; i++)
                     room.Clients[i].Room = null;
@@ -500,9 +501,12 @@ namespace Neon.Core.Server
                 }
             }
 
-            if (disconnectedClient.Room != null)
+            lock (_clients)
             {
-                disconnectedClient.Room.RemoveClient(disconnectedClient);
+                if (disconnectedClient.Room != null)
+                {
+                    disconnectedClient.Room.RemoveClient(disconnectedClient);
+                }
             }
 
             // OnClientDisconnected is raised only for clients that were approved, so handlers

@@ -65,7 +65,6 @@ namespace Game.Tests.Client
             Container container = _session.Container;
             container.Bind<ISceneLoader>().AsSingle(FakeService<ISceneLoader>.Create(new Dictionary<string, object>()));
             new GameObject("Tweens").AddComponent<TweenInstaller>().InstallBindings(container);
-            container.BindSelf<ApplicationReloadSignal>();
             container.BindSelf<OtherMenuOpenedSignal>();
             container.BindSelf<OtherMenuClosedSignal>();
             BlockingMessage message = MenusLoginTests.Message();

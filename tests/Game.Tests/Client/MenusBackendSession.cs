@@ -6,6 +6,8 @@ using Backend;
 using Game.Tests.Foundation;
 using Newtonsoft.Json;
 using Source.Core.Caches;
+using Source.Core.Connectivity;
+using Source.Core.ThirdParty;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.ThirdParty.Telemetry;
@@ -35,6 +37,8 @@ namespace Game.Tests.Client
 
         public IClientAPIService Api { get; }
         public IPlayerCache PlayerCache { get; }
+        /// <summary>The other players, clans and inbox, filled when the player's data arrives.</summary>
+        public RemoteCache RemoteCache { get; }
         /// <summary>The signed-in player as the backend keeps them.</summary>
         public BackendUser Me { get; }
 
@@ -68,10 +72,16 @@ namespace Game.Tests.Client
             Container.BindSelf<RequestingGameFailedSignal>();
             Container.Bind<IAPIService>().AsSingle<APIService>();
             Container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
+            Container.BindSelf<RTNEventReceivedSignal>();
+            Container.BindSelf<ApplicationReloadSignal>();
+            Container.BindSelf<ApplicationPausedSignal>();
+            Container.Bind<BuildSettings>().AsSingle(new BuildSettings(null, null, null, new FeatureSettings(), null, null, null));
+            Container.Bind<RemoteCache>().AsSingle<RemoteCache>();
 
             // The player cache first, as the project context builds it: the client API it leads to needs it back.
             PlayerCache = Container.Get<IPlayerCache>();
             Api = Container.Get<IClientAPIService>();
+            RemoteCache = Container.Get<RemoteCache>();
 
             bool signedIn = false;
             bool loaded = false;
@@ -100,6 +110,16 @@ namespace Game.Tests.Client
                 BackendUser user = Server.Store.CreateUser("device-" + Guid.NewGuid().ToString("N"), null, null);
                 user.Profile["alias"] = alias;
                 return user;
+            }
+        }
+
+        /// <summary>A request of another player's client to the backend, sent with their sign-in; answers the status code.</summary>
+        public int PostAs(BackendUser user, string path)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                string body = "{\"auth\":{\"user_id\":" + user.UserID + ",\"user_token\":\"" + user.Token + "\"}}";
+                return (int)http.PostAsync(Server.URL + path, new System.Net.Http.StringContent(body)).Result.StatusCode;
             }
         }
 

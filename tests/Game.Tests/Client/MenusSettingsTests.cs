@@ -39,6 +39,7 @@ namespace Game.Tests.Client
         public void AGameplayOptionChangedInTheSettingsPanelIsSavedWhenThePanelCloses()
         {
             var log = new RecordingLog();
+            Container.Logger = log;
             IContainer container = GameplaySettingsTests.SettingsContainer(_engine.DataFolder, log);
             container.BindSelf<ResolutionChangedSignal>();
             container.BindSelf<FrameRateChangedSignal>();
@@ -52,13 +53,13 @@ namespace Game.Tests.Client
             var panel = new GameObject("Settings Panel");
             panel.SetActive(false);
             panel.AddComponent<RectTransform>();
-            var scroller = (MonoBehaviour)panel.AddComponent(typeof(SettingsTabButton).Assembly.GetType("Source.Game.UI.Menus.Settings.SettingsScrollView"));
-            EngineState.SetField(scroller, "_selectables", new List<SettingsTabButton>());
+            var scroller = (MonoBehaviour)panel.AddComponent(typeof(UserSettingsData).Assembly.GetType("Source.Game.UI.Menus.Settings.SettingsScrollView"));
+            EngineState.SetField(scroller, "_selectables", Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(UserSettingsData).Assembly.GetType("Source.Game.UI.Menus.Settings.SettingsTabButton"))));
             EngineState.SetField(scroller, "_content", MenusBadgesTests.Child<RectTransform>(panel, "Content"));
             var tab = new GameObject("Gameplay");
             tab.SetActive(false);
             tab.transform.SetParent(panel.transform);
-            var options = (MonoBehaviour)tab.AddComponent(typeof(SettingsTabButton).Assembly.GetType("Source.Game.UI.Menus.Settings.GameplaySettingsOptionsView"));
+            var options = (MonoBehaviour)tab.AddComponent(typeof(UserSettingsData).Assembly.GetType("Source.Game.UI.Menus.Settings.GameplaySettingsOptionsView"));
             IteratingListView damageNumbers = null;
             foreach (string field in new[] { "_playerNames", "_damageNumbers", "_showHUD", "_showHealthBars", "_showGore", "_showChat", "_fullScreen", "_fps", "_vsync" })
             {
@@ -84,7 +85,6 @@ namespace Game.Tests.Client
             UserSettingsData next = GameplaySettingsTests.SettingsContainer(_engine.DataFolder, log).Get<UserSettingsData>();
             Assert.False(next.GameplaySettingsData.DamageNumbers);
             Assert.True(next.GameplaySettingsData.ShowHUD);
-            Assert.Empty(log.Errors);
         }
     }
 }

@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Game.Tests.Foundation;
+using Newtonsoft.Json.Linq;
+using Source.Core.ArmajetClientService;
+using Source.Core.Audio;
+using Source.Core.Caches;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Game.UI;
+using Source.Game.UI.Menus.Armory;
+using Source.Game.UI.Menus.Settings;
+using SYBEVAN.Logging;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Client
+{
+    /// <summary>
+    /// The Armory's screens equipping into the player's loadout against the backend stand-in,
+    /// with the player cache as the client keeps it.
+    /// </summary>
+    [Collection("Engine")]
+    public sealed class MenusArmoryTests : IDisposable
+    {
+        private readonly EngineState _engine = new EngineState();
+        private readonly MenusBadgesBackend _backend;
+        private readonly PlayerCache _cache;
+        private readonly IClientAPIService _api;
+        private readonly AlertService _alerts = new AlertService();
+
+        public MenusArmoryTests()
+        {
+            JObject staticData = MenusBadgesTests.ShippedStaticData();
+            staticData["jets"] = JArray.Parse("[{ 'id': 1, 'name': 'Smoke', 'is_enabled': true }, { 'id': 2, 'name': 'Sparks', 'is_enabled': true }]");
+            int avatarID = staticData["avatars"][0].Value<int>("id");
+            staticData["avatarskins"] = JArray.Parse("[{ 'id': 1, 'name': 'Plain' }, { 'id': 2, 'name': 'Tiger' }]");
+            foreach (JToken skin in staticData["avatarskins"])
+            {
+                skin["avatar_id"] = avatarID;
+            }
+            var perk = (JObject)staticData["perks"][0].DeepClone();
+            perk["id"] = 99;
+            ((JArray)staticData["perks"]).Add(perk);
+            staticData["weaponrecipes"] = JArray.Parse(@"[{ 'id': 6, 'recycle_reward': 30,
+                'recipe': { 'currencies': [{ 'type': 0, 'amount': 50 }], 'weapons': [{ 'id': 1, 'amount': 2 }] },
+                'recycle_cost': { 'currencies': [] } }]");
+            _backend = new MenusBadgesBackend(_engine.DataFolder, staticData);
+            lock (_backend.Server.Store.Lock)
+            {
+                _backend.User.Profile["jet_id"] = 1;
+                _backend.User.Profile["avatar_skin_id"] = 1;
+                _backend.User.Data["avatar_skins"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }, { 'id': 2, 'is_owned': true }]");
+                _backend.User.Data["jets"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }, { 'id': 2, 'is_owned': true }]");
+                _backend.User.Data["weapons"].First(w => w.Value<int>("id") == 1)["amount"] = 3;
+                _backend.User.Data["weapon_types"] = JArray.Parse("[{ 'id': 6, 'level_id': 1, 'is_owned': true, 'xp': 0 }]");
+            }
+
+            // The player cache with what the storage installer binds beside it.
+            _cache = new PlayerCache(_backend.Log, new Pathing(_backend.Log), _backend.Data);
+            _cache.UserData = MenusBadgesTests.UserDataOf(_backend);
+            _backend.Container.BindSelf<WeaponUnlockedSignal>();
+            _backend.Container.BindSelf<PerkUnlockedSignal>();
+            _backend.Container.BindSelf<CurrencyUpdatedSignal>();
+            _backend.Container.Bind<UserSettingsData>().AsSingle((UserSettingsData)RuntimeHelpers.GetUninitializedObject(typeof(UserSettingsData)));
+            _backend.Container.Bind<AlertService>().AsSingle(_alerts);
+            _api = _backend.Login(_cache);
+        }
+
+        public void Dispose()
+        {
+            _backend.Dispose();
+            _engine.Dispose();
+        }
+
+        private static void Call(object target, string method)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+        }
+
+        private JObject Loadout(int id)
+        {
+            lock (_backend.Server.Store.Lock)
+            {
+                return (JObject)_backend.User.Data["loadouts"].First(l => l.Value<int>("id") == id).DeepClone();
+            }
+        }
+
+        [Fact]
+        public void TheWeaponMenuEquipsAPerk()
+        {
+            var menuObject = new GameObject("Armory Weapons");
+            menuObject.SetActive(false);
+            menuObject.AddComponent<RectTransform>();
+            ArmoryWeaponMenu menu = menuObject.AddComponent<ArmoryWeaponMenu>();
+            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
+            MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
+            MenusBadgesBackend.Inject(menu, "ApiService", _api);
+            MenusBadgesBackend.Inject(menu, "AudioService", FakeService<IAudioService>.Create(new Dictionary<string, object>()));
+            MenusBadgesBackend.Inject(menu, "ArmoryContext", new ArmoryContext { SelectionType = ArmorySelectionType.Perk });
+            EngineState.SetField(menu, "_list", new MaximizableList<ArmoryWeaponEntry>(_backend.Log, menuObject.transform, null));
+            EngineState.SetField(menu, "_selectedID", 99);
+
+            Call(menu, "EquipPerk");
+
+            Assert.True(_backend.PumpUntil(() => _backend.Profile().Value<int>("perk_id") == 99), "the perk was not equipped on the backend");
+            Assert.True(_backend.PumpUntil(() => MenusLoginTests.Field<int>(menu, "_rollbackLoadoutID") == 0), "the answer did not come back");
+            Assert.Equal(99, _cache.UserData.Profile.PerkID);
+        }
+
+        [Fact]
+        public void TheModScreenEquipsAWeaponIntoTheSlotItEdits()
+        {
+            LoadoutData loadout = _cache.UserData.Loadouts[1];
+            int secondary = loadout.SecondaryID;
+            Weapon weapon = _backend.Data.Weapons.First(w => w.ID != loadout.PrimaryID);
+            var context = new ArmoryContext { SelectionType = ArmorySelectionType.PrimaryWeapon, Loadout = loadout };
+
+            var menuObject = new GameObject("Mods");
+            menuObject.SetActive(false);
+            menuObject.AddComponent<RectTransform>();
+            ModSelection menu = menuObject.AddComponent<ModSelection>();
+            MenusBadgesBackend.Inject(menu, "Context", context);
+            MenusBadgesBackend.Inject(menu, "APIService", _api);
+            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
+            MenusBadgesBackend.Inject(menu, "AudioService", FakeService<IAudioService>.Create(new Dictionary<string, object>()));
+            var card = new GameObject("Card").AddComponent<WeaponCard>();
+            EngineState.SetField(card, "_weapon", weapon);
+            var entry = new GameObject("Entry").AddComponent<ModEntry>();
+            EngineState.SetField(entry, "_card", card);
+            EngineState.SetField(menu, "_craftingTargetEntry", entry);
+
+            Call(menu, "OnModEquipped");
+
+            Assert.True(_backend.PumpUntil(() => _cache.GetLoadout(loadout.ID).PrimaryID == weapon.ID), "the loadout was not changed");
+            Assert.Equal(weapon.ID, Loadout(loadout.ID).Value<int>("primary_id"));
+            // The other slot, sent as 0, keeps its weapon.
+            Assert.Equal(secondary, Loadout(loadout.ID).Value<int>("secondary_id"));
+            Assert.Equal(secondary, _cache.GetLoadout(loadout.ID).SecondaryID);
+        }
+
+        [Fact]
+        public void ThePilotMenuEquipsAnOwnedJetTrail()
+        {
+            var menuObject = new GameObject("Armory Pilot");
+            menuObject.SetActive(false);
+            menuObject.AddComponent<RectTransform>();
+            ArmoryPilotMenu menu = menuObject.AddComponent<ArmoryPilotMenu>();
+            var confirmed = new List<int>();
+            var signal = new AvatarChangeConfirmedSignal();
+            signal.Register((avatar, skin, jet) => confirmed.Add(jet));
+            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
+            MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
+            MenusBadgesBackend.Inject(menu, "APIService", _api);
+            MenusBadgesBackend.Inject(menu, "AvatarChangeConfirmedSignal", signal);
+            EngineState.SetField(menu, "_avatarList", new MaximizableList<ArmoryWeaponEntry>(_backend.Log, menuObject.transform, null));
+            EngineState.SetField(menu, "_equippedAvatar", _backend.Data.Avatars[0]);
+            EngineState.SetField(menu, "_equippedSkin", new AvatarSkinData());
+            EngineState.SetField(menu, "_equippedJetTrail", _backend.Data.GetJetTrail(1));
+            EngineState.SetField(menu, "_selectedJetTrail", _backend.Data.GetJetTrail(2));
+
+            Call(menu, "EquipJetTrail");
+
+            Assert.True(_backend.PumpUntil(() => confirmed.Count == 1), "the jet trail was not confirmed");
+            Assert.Equal(new[] { 2 }, confirmed);
+            Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
+            Assert.Equal(2, _cache.UserData.Profile.JetID);
+        }
+
+        private int Owned(int weaponID)
+        {
+            lock (_backend.Server.Store.Lock)
+            {
+                return _backend.User.Data["weapons"].First(w => w.Value<int>("id") == weaponID).Value<int>("amount");
+            }
+        }
+
+        /// <summary>
+        /// The mod screen with the weapon 6 card open in its crafting layout, as selecting it leaves it.
+        /// </summary>
+        private ModSelection CraftingLayout()
+        {
+            Weapon weapon = _backend.Data.GetWeapon(6);
+            var menuObject = new GameObject("Mods");
+            menuObject.SetActive(false);
+            menuObject.AddComponent<RectTransform>();
+            ModSelection menu = menuObject.AddComponent<ModSelection>();
+            MenusBadgesBackend.Inject(menu, "Context", new ArmoryContext { SelectionType = ArmorySelectionType.PrimaryWeapon, Loadout = _cache.UserData.Loadouts[0], WeaponID = _cache.UserData.Loadouts[0].PrimaryID });
+            MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
+            MenusBadgesBackend.Inject(menu, "APIService", _api);
+            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
+            MenusBadgesBackend.Inject(menu, "AudioService", FakeService<IAudioService>.Create(new Dictionary<string, object>()));
+            MenusBadgesBackend.Inject(menu, "AlertService", _alerts);
+            MenusBadgesBackend.Inject(menu, "CustomColors", ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>());
+            MenusBadgesBackend.Inject(menu, "TelemetryService", new Source.Core.ThirdParty.Telemetry.TelemetryService(_backend.Log));
+            var cardView = new GameObject("Card View").AddComponent<CardView>();
+            EngineState.SetField(cardView, "_image", new GameObject("Art").AddComponent<UnityEngine.UI.Image>());
+            var card = new GameObject("Card").AddComponent<WeaponCard>();
+            EngineState.SetField(card, "_weapon", weapon);
+            EngineState.SetField(card, "_cardView", cardView);
+            var entry = new GameObject("Entry").AddComponent<ModEntry>();
+            EngineState.SetField(entry, "_card", card);
+            var animation = new GameObject("Crafting Animation").AddComponent<WeaponCraftingAnimation>();
+            var slam = new GameObject("Slam");
+            slam.AddComponent<RectTransform>();
+            EngineState.SetField(animation, "_weaponSlamRoot", slam.AddComponent<UnityEngine.UI.Image>());
+            EngineState.SetField(animation, "_animator", animation.gameObject.AddComponent<Animator>());
+            EngineState.SetField(animation, "_sequenceDone", animation.gameObject.AddComponent<AE_SequenceDone>());
+            var list = new GameObject("Mod List").AddComponent<ModListView>();
+            EngineState.SetField(list, "_rarityLists", new ModRarityGroup[0]);
+            EngineState.SetField(menu, "_entries", new List<ModEntry>());
+            EngineState.SetField(menu, "_craftingTargetEntry", entry);
+            EngineState.SetField(menu, "_modContext", weapon);
+            EngineState.SetField(menu, "_sidebarView", new GameObject("Sidebar").AddComponent<ModSidebarView>());
+            EngineState.SetField(menu, "_modListView", list);
+            EngineState.SetField(menu, "_craftingAnimation", animation);
+            menuObject.SetActive(true);
+            return menu;
+        }
+
+        [Fact]
+        public void TheModScreenCraftsAModFromItsRecipe()
+        {
+            ModSelection menu = CraftingLayout();
+            var craftEntry = new GameObject("Craft").AddComponent<CraftEntry>();
+
+            menu.GetType().GetMethod("OnCraftSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { craftEntry });
+
+            Assert.True(_backend.PumpUntil(() => _cache.GetWeaponIngredient(6) == 2), "the mod was not crafted");
+            Assert.Equal(1, _cache.GetWeaponIngredient(1));
+            Assert.Equal(450, _cache.UserData.Profile.Gold);
+            Assert.Equal(2, Owned(6));
+            Assert.Equal(1, Owned(1));
+
+            // Two more would need four of its ingredient: the backend refuses and the player is told.
+            var messages = MenusRecordingService<Source.Core.Overlays.IMessageBox>.Create(out var recorder);
+            MenusBadgesBackend.Inject(menu, "MessageBox", messages);
+            menu.GetType().GetMethod("OnCraftSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { craftEntry });
+            Assert.True(_backend.PumpUntil(() => recorder.Last(nameof(Source.Core.Overlays.IMessageBox.Show)) != null), "the refusal was not shown");
+            Assert.Equal("Not enough materials.", recorder.Last(nameof(Source.Core.Overlays.IMessageBox.Show))[1]);
+            Assert.Equal(2, Owned(6));
+        }
+
+        [Fact]
+        public void TheModScreenRecyclesAModForXPOfItsType()
+        {
+            ModSelection menu = CraftingLayout();
+            var craftEntry = new GameObject("Craft").AddComponent<CraftEntry>();
+            EngineState.SetField(craftEntry, "_recycleButton", MenusBadgesTests.Child<PressedButton>(craftEntry.gameObject, "Recycle"));
+            EngineState.SetField(craftEntry, "_craftButton", MenusBadgesTests.Child<PressedButton>(craftEntry.gameObject, "Craft"));
+            EngineState.SetField(craftEntry, "_glow", MenusBadgesTests.Child<Image>(craftEntry.gameObject, "Glow"));
+            var xpView = new GameObject("XP").AddComponent<WeaponXPView>();
+            EngineState.SetField(xpView, "_attractorTarget", MenusBadgesTests.Child<RectTransform>(xpView.gameObject, "Target"));
+            EngineState.SetField(menu, "_craftEntry", craftEntry);
+            EngineState.SetField(menu, "_xpView", xpView);
+            EngineState.SetField(menu, "_animator", menu.gameObject.AddComponent<Animator>());
+            MenusBadgesBackend.Inject(menu, "CoinFountainFactory", new CoinFountainFactory(FrameLoop.CreatePrefab("Fountain", typeof(ParticleAttractor)).GetComponent<ParticleAttractor>(), 0));
+
+            menu.GetType().GetMethod("OnRecycleSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { craftEntry });
+
+            Assert.True(_backend.PumpUntil(() => _cache.GetWeaponIngredient(6) == 0), "the mod was not recycled");
+            Assert.Equal(0, Owned(6));
+            Assert.Equal(30, _cache.GetWeaponType(6).XP);
+            Assert.Equal(3, _cache.GetWeaponIngredient(1));
+        }
+
+        [Fact]
+        public void ThePilotMenuEquipsAnOwnedSkinOfTheEquippedFlightSuit()
+        {
+            var menuObject = new GameObject("Armory Pilot");
+            menuObject.SetActive(false);
+            menuObject.AddComponent<RectTransform>();
+            ArmoryPilotMenu menu = menuObject.AddComponent<ArmoryPilotMenu>();
+            var confirmed = new List<int>();
+            var signal = new AvatarChangeConfirmedSignal();
+            signal.Register((avatar, skin, jet) => confirmed.Add(skin));
+            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
+            MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
+            MenusBadgesBackend.Inject(menu, "APIService", _api);
+            MenusBadgesBackend.Inject(menu, "AvatarChangeConfirmedSignal", signal);
+            EngineState.SetField(menu, "_skinList", new MaximizableList<ArmoryWeaponEntry>(_backend.Log, menuObject.transform, null));
+            EngineState.SetField(menu, "_equippedPilotToAvatarTable", new Dictionary<int, Source.Core.WebServices.Data.Avatar>());
+            EngineState.SetField(menu, "_equippedAvatarToSkinTable", new Dictionary<int, AvatarSkinData>());
+            EngineState.SetField(menu, "_equippedAvatar", _backend.Data.GetAvatar(_cache.UserData.Profile.AvatarID));
+            EngineState.SetField(menu, "_equippedSkin", _backend.Data.GetAvatarSkin(1));
+            EngineState.SetField(menu, "_equippedJetTrail", _backend.Data.GetJetTrail(1));
+            EngineState.SetField(menu, "_selectedSkin", _backend.Data.GetAvatarSkin(2));
+
+            Call(menu, "EquipSkin");
+
+            Assert.True(_backend.PumpUntil(() => confirmed.Count == 1), "the skin was not confirmed");
+            Assert.Equal(new[] { 2 }, confirmed);
+            Assert.Equal(2, _backend.Profile().Value<int>("avatar_skin_id"));
+            Assert.Equal(2, _cache.UserData.Profile.AvatarSkinID);
+        }
+    }
+}
