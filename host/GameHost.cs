@@ -218,7 +218,7 @@ namespace Host
                 container.Get<PostFacadeSpawnedSignal>().Register(facade => _facadesShown++);
                 container.Get<GameStateChangedSignal>().Register(state =>
                 {
-                    Print($"match state: {state} at frame {Frame} ({_facadesShown} entity facades shown so far)");
+                    Print($"match state: {state} in {container.Get<IArmajetClientService>().GameInstance?.GameMode?.GetType().Name} at frame {Frame} ({_facadesShown} entity facades shown so far)");
                     if (state == GameState.GameOver)
                     {
                         _matchOver = true;
