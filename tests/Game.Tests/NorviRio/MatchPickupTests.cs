@@ -61,6 +61,7 @@ namespace Game.Tests.NorviRio
             {
                 bombs.Clear();
                 match.Game.GetEntitiesOfType(bombs);
+                bombs.RemoveAll(b => !b.CanPickUp(carrier));
                 return bombs.Count > 0;
             }, 15f));
             carrier.SetPosition(bombs[0].Position);

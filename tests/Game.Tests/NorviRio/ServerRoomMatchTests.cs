@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using NorviRio.Core;
 using NorviRio.Server;
 using Source.Core.FTUE;
@@ -50,7 +51,8 @@ namespace Game.Tests.NorviRio
             // The tutorial client drives its steps with commands; the free play step makes the
             // mode ask the room for two still bots.
             client.SendChat("/sv_set_ftue_step " + (int)FTUEStepIndex.SpawnFreePlayEnemiesStep);
-            Assert.True(_harness.PumpUntil(() => room.GameInstance.Bots.Count == 2), "the room made no bots");
+            // The room runs the mode's commands on its own thread: the difficulty follows the bots.
+            Assert.True(_harness.PumpUntil(() => room.GameInstance.Bots.Count == 2 && room.GameInstance.Bots.ToArray().All(bot => bot.Behavior == BotBehavior.Still)), "the room made no still bots");
             Assert.Equal(GameState.Progress, room.GameInstance.GameMode.State);
             Assert.All(room.GameInstance.Bots.ToArray(), bot => Assert.Equal(BotBehavior.Still, bot.Behavior));
             Assert.All(room.GameInstance.Bots.ToArray(), bot => Assert.NotNull(bot.ControlledEntity));
