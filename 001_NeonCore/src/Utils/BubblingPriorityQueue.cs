@@ -4,8 +4,8 @@ namespace Neon.Core.Utils
 {
     /// <summary>
     /// Priority queue for entity updates. Dequeue drains the current order; items enqueued meanwhile
-    /// wait until UpdateQueue, which merges them in. Items still waiting at UpdateQueue gain
-    /// priority, so nothing waits forever behind busier items.
+    /// wait until UpdateQueue, which merges them in, but items at the top come next at once. Items
+    /// still waiting at UpdateQueue gain priority, so nothing waits forever behind busier items.
     /// </summary>
     public sealed class BubblingPriorityQueue<T>
     {
@@ -24,12 +24,19 @@ namespace Neon.Core.Utils
         public int Count { get { return (_queue.Count - _head) + _pending.Count; } }
 
         /// <summary>
-        /// Adds an item for the next UpdateQueue. Items at the top come before all others. An item
-        /// already queued is moved, not added twice.
+        /// Adds an item for the next UpdateQueue, or one at the top straight after the top items
+        /// still to be dequeued. An item already queued is moved, not added twice.
         /// </summary>
         public void Enqueue(T item, int priority, bool atTop)
         {
             Remove(item);
+            if (atTop)
+            {
+                int at = _head;
+                while (at < _queue.Count && _queue[at].AtTop) { at++; }
+                _queue.Insert(at, new Entry { Item = item, Priority = priority, AtTop = true });
+                return;
+            }
             _pending.Add(new Entry { Item = item, Priority = priority, AtTop = atTop });
         }
 

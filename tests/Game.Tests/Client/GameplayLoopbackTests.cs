@@ -194,6 +194,10 @@ namespace Game.Tests.Client
             PlayerFacade local = created.First(p => p.IsOwner);
             Assert.Contains(local, _client.PlayerFacades);
             Assert.All(created.Where(p => p != local), p => Assert.False(p.IsOwner));
+            var owned = new List<CharacterEntity>();
+            _container.Get<GameClient>().OnPostEntitySpawned += e => { if (e is CharacterEntity c && c.IsOwner) owned.Add(c); };
+            _container.Get<RequestLoadoutSignal>().Fire(0);
+            Assert.True(PumpUntil(() => owned.Count == 1 && owned[0].Owner == _client.LocalPlayer, 30000), "the local player's character did not arrive owned by it");
 
             _loopback.Stop();
             Assert.True(PumpUntil(() => local == null), "the player facade outlived the match");
