@@ -396,7 +396,7 @@ namespace Host
         /// on an object of its own (with its own references filled in the same way, two levels
         /// deep), a child object, or an asset from Resources.
         /// </summary>
-        private static void FillReferences(GameObject owner, object component, int depth = 0)
+        internal static void FillReferences(GameObject owner, object component, int depth = 0)
         {
             foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
             {
@@ -409,7 +409,12 @@ namespace Host
                     type = Array.Find(type.Assembly.GetTypes(), t => type.IsAssignableFrom(t) && !t.IsAbstract);
                 }
                 if (type == null || type.IsAbstract) continue;
-                if (typeof(ScriptableObject).IsAssignableFrom(type))
+                if (type.IsArray)
+                {
+                    // An array that the scene left empty.
+                    field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
+                }
+                else if (typeof(ScriptableObject).IsAssignableFrom(type))
                 {
                     Object asset = Resources.Load("Settings/" + type.Name, type);
                     if (asset == null)

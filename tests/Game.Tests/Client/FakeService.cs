@@ -5,8 +5,9 @@ using System.Reflection;
 namespace Game.Tests.Client
 {
     /// <summary>
-    /// An implementation of a service interface that answers the properties a test gives and the
-    /// type's default for everything else.
+    /// An implementation of a service interface that answers the properties a test gives (a
+    /// delegate given for a method is called with its arguments) and the type's default for
+    /// everything else.
     /// </summary>
     public class FakeService<T> : DispatchProxy where T : class
     {
@@ -24,7 +25,7 @@ namespace Game.Tests.Client
             string name = targetMethod.Name.StartsWith("get_") ? targetMethod.Name.Substring(4) : targetMethod.Name;
             if (_values.TryGetValue(name, out object value))
             {
-                return value;
+                return value is Delegate call ? call.DynamicInvoke(args) : value;
             }
             return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
         }

@@ -1,32 +1,54 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System;
 using Game.Tests.Foundation;
 using Neon.Core.Client;
 using NeonUnityClient;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using NorviRio.Core.Input;
 using NorviRio.Core;
+using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.DependencyInjection;
+using SYBEVAN.DependencyInjection.Context;
+using SYBEVAN.DependencyInjection.Installers;
+using SYBEVAN.Dispatching;
+using SYBEVAN.Logging;
 using Source.Core.ArmajetClientService;
 using Source.Core.Caches;
 using Source.Core.NeonService;
+using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
-using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
+using Source.Core.WebServices;
+using Source.Core.Audio;
+using Source.Core.Installers;
+using Source.Core.Util;
+using Source.Game.Menus;
+using Source.Core.FTUE;
+using Source.Core.Tweens;
+using Source.Game.Cameras;
+using Source.Game.Data;
+using Source.Game.InputDevices;
 using Source.Game.Objects.GameMode;
+using Source.Game.Objects.Pawns.Client;
+using Source.Game.Objects.Projectiles;
+using Source.Game.Settings;
+using Source.Game.Objects.Pawns.View;
+using Source.Game.UI.Gameplay;
+using Source.Game.UI.Gameplay.BountyIndicator;
+using Source.Game.UI.Gameplay.HUD;
+using Source.Game.UI.Gameplay.XPCoin;
 using Source.Game.Objects.Players.Client;
 using Source.Game.Signals;
 using Source.Game.UI.Menus.Settings;
-using SYBEVAN.DependencyInjection.Containers;
-using SYBEVAN.Dispatching;
-using SYBEVAN.Logging;
 using UnityEngine;
 using Xunit;
 
@@ -67,7 +89,7 @@ namespace Game.Tests.Client
             return dir.FullName;
         }
 
-        private static NeonSettings Settings(string manifest)
+        private static NeonSettings Settings(string manifest, Func<string, GameObject> facadeFor)
         {
             NeonSettings settings = ScriptableObject.CreateInstance<NeonSettings>();
             JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Root(), "004_Source/src/Source/Core/NeonService/Resources/Settings/NeonSettings.json")), settings);
@@ -77,7 +99,7 @@ namespace Game.Tests.Client
             {
                 EntityAsset asset = ScriptableObject.CreateInstance<EntityAsset>();
                 asset.TypeName = (string)entry["$type"];
-                asset.Facade = asset.TypeName.StartsWith("NorviRio.Core.BasePlayerController,") ? playerFacade : null;
+                asset.Facade = asset.TypeName.StartsWith("NorviRio.Core.BasePlayerController,") ? playerFacade : facadeFor?.Invoke(asset.TypeName);
                 return asset;
             }).ToArray();
             EngineState.SetField(settings, "_entityManifestFile", new TextAsset(manifest));
@@ -117,7 +139,7 @@ namespace Game.Tests.Client
             return false;
         }
 
-        private void Build()
+        private void Build(Func<string, GameObject> facadeFor = null)
         {
             string root = Root();
             string manifest = File.ReadAllText(Path.Combine(root, "004_Source/src/NorviRio/Resources/Neon/EntityManifest.json"));
@@ -143,7 +165,7 @@ namespace Game.Tests.Client
             _container.Bind<IClientAPIService>().AsSingle(FakeService<IClientAPIService>.Create(new Dictionary<string, object>()));
             _container.Bind<ISceneLoader>().AsSingle(FakeService<ISceneLoader>.Create(new Dictionary<string, object>()));
             _container.Bind<GameClient>().AsSingle(new GameClient(false));
-            _container.Bind<NeonSettings>().AsSingle(Settings(manifest));
+            _container.Bind<NeonSettings>().AsSingle(Settings(manifest, facadeFor));
             _container.Bind<RoundEndStats>().AsSingle<RoundEndStats>();
             foreach (Type type in new[] { typeof(NeonService), typeof(ArmajetLoopbackService), typeof(ArmajetClientService), typeof(MatchmakingService), typeof(GameModeFacade) })
             {
@@ -201,6 +223,135 @@ namespace Game.Tests.Client
 
             _loopback.Stop();
             Assert.True(PumpUntil(() => local == null), "the player facade outlived the match");
+        }
+
+        /// <summary>
+        /// The pawn prefab: the facade with the GameObjectContext that installs its signals; and
+        /// the in-game avatar view, which the visual data service hands on when it has loaded.
+        /// </summary>
+        private static GameObject PawnPrefab(string typeName)
+        {
+            if (!typeName.StartsWith("NorviRio.Core.CharacterEntity,"))
+            {
+                return null;
+            }
+            using (FrameLoop.PrefabScope())
+            {
+                var pawn = new GameObject("Pawn");
+                var facade = pawn.AddComponent<PawnFacade>();
+                var context = pawn.AddComponent<GameObjectContext>();
+                var contextInstaller = pawn.AddComponent<GameObjectContextInstaller>();
+                EngineState.SetField(contextInstaller, "_context", context);
+                EngineState.SetField(context, "_installers", new List<MonoInstaller> { contextInstaller, pawn.AddComponent<PawnFacadeInstaller>() });
+                EngineState.SetField(context, "_components", new List<MonoBehaviour> { facade });
+                return pawn;
+            }
+        }
+
+        /// <summary>
+        /// Binds an object of another scene as already made, so the container does not inject it.
+        /// </summary>
+        private void BindIdle<T>(T instance) where T : class
+        {
+            _container.Bind<T>().AsSingle(instance);
+            var made = (System.Collections.IDictionary)typeof(Container).GetField("_instances", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_container);
+            made[typeof(T)] = instance;
+        }
+
+        /// <summary>
+        /// A Gameplay scene installer on its object, its references filled as the scene holds them.
+        /// </summary>
+        private void Install<T>() where T : MonoInstaller
+        {
+            var owner = new GameObject(typeof(T).Name);
+            owner.SetActive(false);
+            T installer = owner.AddComponent<T>();
+            Host.GameHost.FillReferences(owner, installer);
+            installer.InstallBindings(_container);
+            owner.SetActive(true);
+        }
+
+        private static System.Collections.IEnumerator LoadLater(Action loaded)
+        {
+            yield return null;
+            loaded();
+        }
+
+        private static PawnView PawnViewInstance()
+        {
+            var view = new GameObject("PawnView");
+            view.SetActive(false);
+            var pawnView = view.AddComponent<PawnView>();
+            var context = view.AddComponent<GameObjectContext>();
+            var installer = view.AddComponent<PawnViewInstaller>();
+            // The avatar's parts as its prefab holds them.
+            Host.GameHost.FillReferences(view, pawnView);
+            Host.GameHost.FillReferences(view, installer);
+            EngineState.SetField(context, "_installers", new List<MonoInstaller> { installer });
+            EngineState.SetField(context, "_manualInjection", true);
+            EngineState.SetField(context, "_components", new List<MonoBehaviour> { pawnView });
+            view.SetActive(true);
+            return pawnView;
+        }
+
+        [Fact]
+        public void TheLocalPawnFacadeFollowsItsCharacter()
+        {
+            // The pawn's context installs under the Gameplay scene's container.
+            FrameLoop.RegisterResource("Context/ProjectContext", FrameLoop.CreatePrefab("ProjectContext", typeof(ProjectContext)));
+            Assert.NotNull(ProjectContext.ProjectContainer);
+            Build(PawnPrefab);
+            ProjectContext.SceneContainer = _container;
+            bool joined = false;
+            _container.Get<JoinedRoomSignal>().Register((state, reader) => joined = true);
+            PawnFacade local = null;
+            _container.Get<LocalPawnCreatedSignal>().Register(pawn => local = pawn);
+            _neon.ConnectToLoopback();
+            Assert.True(PumpUntil(() => joined), "the client did not join a room on the loopback server");
+
+            // Once in the room, the Gameplay scene comes in with its cameras and input devices.
+            _container.Bind<ISceneCameras>().AsSingle(FakeService<ISceneCameras>.Create(new Dictionary<string, object>()));
+            _container.Bind<ICameraController>().AsSingle(FakeService<ICameraController>.Create(new Dictionary<string, object>()));
+            // The player's key bindings, which the desktop input device reads.
+            var settingsContainer = GameplaySettingsTests.SettingsContainer(_engine.DataFolder, new RecordingLog());
+            _container.Get<UserSettingsData>().ControllerSetttings = settingsContainer.Get<UserSettingsData>().ControllerSetttings;
+            _container.Bind<InputDeviceSettings>().AsSingle(settingsContainer.Get<InputDeviceSettings>());
+            // The in-game avatar loads as a later step of a coroutine, as the visual data service
+            // loads it.
+            var loader = new GameObject("Loader").AddComponent<CoroutineStarter>();
+            _container.Bind<IVisualDataService>().AsSingle(FakeService<IVisualDataService>.Create(new Dictionary<string, object>
+            {
+                { "LoadAvatarInGame", (Action<AvatarVisualData, AssetLoadedHandler<PawnView>, AssetLoadedHandler<Texture2D>, AvatarSkinVisualData>)((avatar, loaded, skin, skinData) => loader.StartCoroutine(LoadLater(() => loaded(PawnViewInstance(), true)))) },
+            }));
+            // The menus and the tutorial stand idle, as the scene had made them: no menu open, no
+            // tutorial running.
+            BindIdle((MenuVisibilityController)RuntimeHelpers.GetUninitializedObject(typeof(MenuVisibilityController)));
+            BindIdle(new FTUEService());
+            new GameObject("Tweens").AddComponent<TweenInstaller>().InstallBindings(_container);
+            _container.Bind<MapContext>().AsSingle<MapContext>();
+            BindIdle((ProjectilePool)RuntimeHelpers.GetUninitializedObject(typeof(ProjectilePool)));
+            _container.Bind<GameSettings>().AsSingle(Resources.Load<GameSettings>("Settings/GameSettings"));
+            _container.Bind<IAudioService>().AsSingle(FakeService<IAudioService>.Create(new Dictionary<string, object>()));
+            Install<LaserSightInstaller>();
+            Install<XPCoinInstaller>();
+            Install<BountyIndicatorInstaller>();
+            Install<CustomColorInstaller>();
+            _container.Bind<IResourceService>().AsSingle(FakeService<IResourceService>.Create(new Dictionary<string, object>()));
+            foreach (Type type in new[] { typeof(PawnFacade), typeof(PawnView), typeof(PawnWeapon), typeof(PawnAnimator), typeof(InputDeviceInstaller), typeof(DesktopInputDevice), typeof(InputController), typeof(GamepadInput), typeof(GamepadInputDevice), typeof(AutoAimEngine), typeof(FireEngine) })
+            {
+                BindSignals(type);
+            }
+            Install<InputDeviceInstaller>();
+            _neon.SpawnFacades = true;
+            _container.Get<RequestJoinSignal>().Fire(GameTeam.None);
+            Assert.True(PumpUntil(() => _client.LocalPlayer != null), "the local player did not join");
+            _container.Get<RequestLoadoutSignal>().Fire(0);
+
+            Assert.True(PumpUntil(() => local != null && local.IsAlive, 30000), "no local pawn facade was shown");
+            Assert.True(local.IsOwner);
+            // The facade's position follows the character's interpolated state.
+            var character = (CharacterEntity)_client.LocalPlayer.ControlledEntity;
+            Assert.True(PumpUntil(() => local.transform.position != Vector3.zero && (new Vector2(local.transform.position.x, local.transform.position.y) - new Vector2(character.Position.X, character.Position.Y)).magnitude < 0.5f), "the pawn did not take the server's position");
         }
     }
 }
