@@ -18,7 +18,8 @@ namespace Game.Tests.NorviRio
     /// </summary>
     internal sealed class MatchHarness
     {
-        public const int TrainingPlaylistID = 0;
+        // The playlist that NeonService.ConnectToFTUELoopback starts the tutorial with.
+        public const int TrainingPlaylistID = 7;
         public const int QuickPlayPlaylistID = 1;
         public const int MapID = 2;
         public const int RifleID = 1;

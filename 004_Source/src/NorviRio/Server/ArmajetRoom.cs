@@ -867,7 +867,7 @@ namespace NorviRio.Server
             {
                 // Commands are for admins, for every user when the server allows cheats, and for
                 // the tutorial, whose client drives its steps with them.
-                bool allowed = _gameServer.GlobalCheatsEnable || _game.IsTutorial || (user != null && user.Data.IsAdmin != 0);
+                bool allowed = _gameServer.GlobalCheatsEnable || _game.GameMode is GameModeFTUE || (user != null && user.Data.IsAdmin != 0);
                 if (!allowed)
                 {
                     DebugLogger.LogWarning("[ROOM {0}] Refused command from client {1}: {2}", RoomID, sender.ClientID, content);
