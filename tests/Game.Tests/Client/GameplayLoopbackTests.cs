@@ -45,6 +45,7 @@ using Source.Game.Objects.Pawns.View;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.BountyIndicator;
 using Source.Game.UI.Gameplay.HUD;
+using Source.Game.UI.Gameplay.Player;
 using Source.Game.UI.Gameplay.XPCoin;
 using Source.Game.Objects.Players.Client;
 using Source.Game.Signals;
@@ -295,7 +296,7 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void TheLocalPawnFacadeFollowsItsCharacter()
+        public void TheLocalPawnFollowsItsCharacterFiresAndShowsDamageDeathAndRespawn()
         {
             // The pawn's context installs under the Gameplay scene's container.
             FrameLoop.RegisterResource("Context/ProjectContext", FrameLoop.CreatePrefab("ProjectContext", typeof(ProjectContext)));
@@ -310,17 +311,21 @@ namespace Game.Tests.Client
             Assert.True(PumpUntil(() => joined), "the client did not join a room on the loopback server");
 
             // Once in the room, the Gameplay scene comes in with its cameras and input devices.
-            _container.Bind<ISceneCameras>().AsSingle(FakeService<ISceneCameras>.Create(new Dictionary<string, object>()));
-            _container.Bind<ICameraController>().AsSingle(FakeService<ICameraController>.Create(new Dictionary<string, object>()));
-            // The player's key bindings, which the desktop input device reads.
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            _container.Bind<ISceneCameras>().AsSingle(FakeService<ISceneCameras>.Create(new Dictionary<string, object> { { "SceneCamera", camera }, { "UICamera", camera } }));
+            _container.Bind<ICameraController>().AsSingle(FakeService<ICameraController>.Create(new Dictionary<string, object> { { "Camera", camera } }));
+            // The player's key bindings and gameplay settings, which the input device and the
+            // pawn's view read.
             var settingsContainer = GameplaySettingsTests.SettingsContainer(_engine.DataFolder, new RecordingLog());
             _container.Get<UserSettingsData>().ControllerSetttings = settingsContainer.Get<UserSettingsData>().ControllerSetttings;
+            _container.Get<UserSettingsData>().GameplaySettingsData = settingsContainer.Get<UserSettingsData>().GameplaySettingsData;
             _container.Bind<InputDeviceSettings>().AsSingle(settingsContainer.Get<InputDeviceSettings>());
             // The in-game avatar loads as a later step of a coroutine, as the visual data service
             // loads it.
             var loader = new GameObject("Loader").AddComponent<CoroutineStarter>();
             _container.Bind<IVisualDataService>().AsSingle(FakeService<IVisualDataService>.Create(new Dictionary<string, object>
             {
+                { "GetAvatar", (Func<int, AvatarVisualData>)(id => ScriptableObject.CreateInstance<AvatarVisualData>()) },
                 { "LoadAvatarInGame", (Action<AvatarVisualData, AssetLoadedHandler<PawnView>, AssetLoadedHandler<Texture2D>, AvatarSkinVisualData>)((avatar, loaded, skin, skinData) => loader.StartCoroutine(LoadLater(() => loaded(PawnViewInstance(), true)))) },
             }));
             // The menus and the tutorial stand idle, as the scene had made them: no menu open, no
@@ -336,7 +341,15 @@ namespace Game.Tests.Client
             Install<XPCoinInstaller>();
             Install<BountyIndicatorInstaller>();
             Install<CustomColorInstaller>();
-            _container.Bind<IResourceService>().AsSingle(FakeService<IResourceService>.Create(new Dictionary<string, object>()));
+            // The players' UI attachments (name, chat, ammo and fuel gauges), as the asset holds them.
+            var attachments = ScriptableObject.CreateInstance<PlayerAttachements>();
+            var attachmentPrefabs = new GameObject("PlayerAttachments");
+            attachmentPrefabs.SetActive(false);
+            Host.GameHost.FillReferences(attachmentPrefabs, attachments);
+            _container.Bind<IResourceService>().AsSingle(FakeService<IResourceService>.Create(new Dictionary<string, object>
+            {
+                { "GetAsset", (Func<string, object>)(path => path == "Data/UI/PlayerAttachments" ? attachments : null) },
+            }));
             foreach (Type type in new[] { typeof(PawnFacade), typeof(PawnView), typeof(PawnWeapon), typeof(PawnAnimator), typeof(InputDeviceInstaller), typeof(DesktopInputDevice), typeof(InputController), typeof(GamepadInput), typeof(GamepadInputDevice), typeof(AutoAimEngine), typeof(FireEngine) })
             {
                 BindSignals(type);
@@ -352,6 +365,30 @@ namespace Game.Tests.Client
             // The facade's position follows the character's interpolated state.
             var character = (CharacterEntity)_client.LocalPlayer.ControlledEntity;
             Assert.True(PumpUntil(() => local.transform.position != Vector3.zero && (new Vector2(local.transform.position.x, local.transform.position.y) - new Vector2(character.Position.X, character.Position.Y)).magnitude < 0.5f), "the pawn did not take the server's position");
+
+            // The HUD's state service reports the spawn, which gives the input device control:
+            // the fire button fires the character's weapon on the server.
+            _container.Get<GameplayUIStateChangeSignal>().Fire(GameplayUIState.Spawned);
+            int ammo = local.CurrentWeaponContext.AmmoRemaining;
+            Input.SetMouseButton(0, true);
+            Assert.True(PumpUntil(() => local.CurrentWeaponContext.AmmoRemaining < ammo), "the fire button did not fire the weapon");
+            Input.SetMouseButton(0, false);
+
+            // Damage, death and respawn on the server, done on the room's thread, show on the facade.
+            var health = new List<int>();
+            _container.Get<PlayerHealthChangedSignal>().Register(health.Add);
+            bool died = false, respawned = false;
+            local.FacadeDied += facade => died = true;
+            local.PawnSpawned += ghosted => respawned = died;
+            var room = ((global::NorviRio.Server.ArmajetServer)typeof(ArmajetLoopbackService).GetField("_server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_loopback)).Server.Rooms.Cast<global::NorviRio.Server.ArmajetRoom>().First();
+            var onRoomThread = (System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(global::NorviRio.Server.ArmajetRoom).GetField("_roomActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
+            var target = (CharacterEntity)room.GameInstance.Players.First(p => p.IsHuman).ControlledEntity;
+            onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, null, null, null, Vector2D.Zero)));
+            Assert.True(PumpUntil(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
+            onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, null, null, null, Vector2D.Zero)));
+            Assert.True(PumpUntil(() => died && !local.IsAlive), "the death did not show");
+            // A human respawns 15 s after death.
+            Assert.True(PumpUntil(() => respawned, 40000), "the respawn did not show");
         }
     }
 }
