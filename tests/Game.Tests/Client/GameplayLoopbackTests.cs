@@ -1,53 +1,53 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System;
 using Game.Tests.Foundation;
 using Neon.Core.Client;
 using NeonUnityClient;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using NorviRio.Core;
-using SYBEVAN.DependencyInjection.Containers;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Context;
-using SYBEVAN.DependencyInjection.Installers;
-using SYBEVAN.Dispatching;
-using SYBEVAN.Logging;
 using Source.Core.ArmajetClientService;
+using Source.Core.Audio;
 using Source.Core.Caches;
+using Source.Core.FTUE;
+using Source.Core.Installers;
 using Source.Core.NeonService;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
+using Source.Core.Tweens;
+using Source.Core.Util;
+using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
-using Source.Core.WebServices;
-using Source.Core.Audio;
-using Source.Core.Installers;
-using Source.Core.Util;
-using Source.Game.Menus;
-using Source.Core.FTUE;
-using Source.Core.Tweens;
 using Source.Game.Cameras;
 using Source.Game.Data;
 using Source.Game.InputDevices;
+using Source.Game.Menus;
 using Source.Game.Objects.GameMode;
 using Source.Game.Objects.Pawns.Client;
+using Source.Game.Objects.Pawns.View;
+using Source.Game.Objects.Players.Client;
 using Source.Game.Objects.Projectiles;
 using Source.Game.Settings;
-using Source.Game.Objects.Pawns.View;
+using Source.Game.Signals;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.BountyIndicator;
 using Source.Game.UI.Gameplay.Player;
 using Source.Game.UI.Gameplay.XPCoin;
-using Source.Game.Objects.Players.Client;
-using Source.Game.Signals;
 using Source.Game.UI.Menus.Settings;
+using SYBEVAN.DependencyInjection;
+using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.DependencyInjection.Context;
+using SYBEVAN.DependencyInjection.Installers;
+using SYBEVAN.Dispatching;
+using SYBEVAN.Logging;
 using UnityEngine;
 using Xunit;
 
@@ -225,8 +225,7 @@ namespace Game.Tests.Client
         }
 
         /// <summary>
-        /// The pawn prefab: the facade with the GameObjectContext that installs its signals; and
-        /// the in-game avatar view, which the visual data service hands on when it has loaded.
+        /// The pawn prefab: the facade with the GameObjectContext that installs its signals.
         /// </summary>
         private static GameObject PawnPrefab(string typeName)
         {
@@ -276,6 +275,9 @@ namespace Game.Tests.Client
             loaded();
         }
 
+        /// <summary>
+        /// The in-game avatar view, which the visual data service hands on when it has loaded.
+        /// </summary>
         private static PawnView PawnViewInstance()
         {
             var view = new GameObject("PawnView");
