@@ -73,6 +73,30 @@ namespace Game.Tests.NorviRio
         }
 
         [Fact]
+        public void ATutorialPlayerWhoJoinedTheIdleRoomGetsACharacterWhenTheSkirmishBegins()
+        {
+            _harness.Create(1);
+            _harness.Server.Playlists.Clear();
+            _harness.Server.Playlists.Add(_harness.Data.GetPlaylist(MatchHarness.TrainingPlaylistID));
+            _harness.Server.Start(false);
+            ArmajetRoom room = _harness.Room();
+
+            // The room's mode holds still (joins need its first tick) while the client joins and
+            // asks to play, so the player comes while the room is Idle.
+            Assert.True(_harness.PumpUntil(() => room.RoomTime > 0));
+            room.IsPaused = true;
+            ServerTestClient client = _harness.Connect(42);
+            Assert.True(_harness.PumpUntil(() => client.InRoom), "the client did not join a room");
+            client.RequestJoin();
+            Assert.True(_harness.PumpUntil(() => client.JoinApproved.HasValue), "no answer to the join request");
+            Assert.Equal(GameState.Idle, room.GameInstance.GameMode.State);
+
+            room.IsPaused = false;
+            Assert.True(_harness.PumpUntil(() => client.Player != null && client.Player.ControlledEntity != null), "no character for the player");
+            Assert.Equal(GameState.Skirmish, room.GameInstance.GameMode.State);
+        }
+
+        [Fact]
         public void LoopbackQuickPlayFillsTheMatchWithBotsAndSpawnsThePlayer()
         {
             // Two players are needed to start, so the match stays in its skirmish.

@@ -848,7 +848,9 @@ namespace NorviRio.Core
 			{
 				GameInstance.Players[i].ResetStats();
 
-				if (GameInstance.Players[i].IsHuman)
+				// A loadout the mode chose (the tutorial's) stays, so RespawnAll below gives
+				// a human who joined the Idle room its character.
+				if (GameInstance.Players[i].IsHuman && !OverridesLoadouts)
 				{
 					GameInstance.Players[i].SelectLoadout(-1);
 				}

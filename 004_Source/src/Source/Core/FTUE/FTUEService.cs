@@ -915,12 +915,12 @@ namespace Source.Core.FTUE
         }
 
         /// <summary>
-        /// Loads the gameplay scene additively when the match reaches Progress. At the default step
-        /// index it loads whatever the state is.
+        /// Loads the gameplay scene additively when the match is in play. At the first step it
+        /// loads whatever the state is, since that step waits for the local pawn.
         /// </summary>
         private void OnGameStateChanged(GameState state)
         {
-            if (!IsActive || (state != GameState.Progress && CurrentStepIndex != default(FTUEStepIndex)))
+            if (!IsActive || (!state.IsGameplay() && CurrentStepIndex != FTUEStepIndex.FirstStep))
             {
                 return;
             }
