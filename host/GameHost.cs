@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using Backend;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Object = UnityEngine.Object;
 using SYBEVAN.DependencyInjection;
@@ -21,6 +23,7 @@ using Source.Core.NeonService;
 using Source.Core.Overlays;
 using Source.Core.Platform;
 using Source.Core.Purchasing;
+using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.Tweens;
 using Source.Core.Audio;
@@ -28,7 +31,12 @@ using Source.Core.ArmajetClientService;
 using Source.Core.BitMasking;
 using Source.Core.Users;
 using Source.Core.Util;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
 using NorviRio.Core;
+using NorviRio.Server;
+using Neon.Debug;
+using SYBEVAN.Dispatching;
 using Source.Game.Objects.Other.Client;
 using Source.Game.Objects.Players.Client;
 using Source.Game.Objects.Robots.Client;
@@ -58,6 +66,9 @@ namespace Host
         private PressedButton _guestButton;
         private bool _guestPressed;
         private bool _loopbackStarted;
+        private bool _matchmakingStarted;
+        private ArmajetServer _matchServer;
+        private readonly CallbackDispatcher _matchDispatcher = new CallbackDispatcher();
         private bool _matchPrinted;
         private int _facadesShown;
         private bool _matchOver;
@@ -119,6 +130,7 @@ namespace Host
                 Backend.ContentFolder = Path.Combine(_root, "004_Source/src/Resources/CDN");
                 Backend.Start();
                 Print("backend stand-in on " + Backend.URL);
+                StartMatchServer(buildSettings["APISettings"].ToObject<APISettings>());
             }
 
             // A returning player has done the tutorial; the first run of a new player gets it.
@@ -170,6 +182,7 @@ namespace Host
                 }
 
                 FrameLoop.RunFrame();
+                _matchDispatcher.Update();
                 PlayAsThePlayer();
                 // Frames keep to the clock, as the engine's do: the backend's answers and the
                 // match server come in real time.
@@ -184,6 +197,7 @@ namespace Host
             ResetEngine();
             if (_ownsBackend)
             {
+                _matchServer.Stop();
                 Backend.Dispose();
             }
             if (_options.FirstRun)
@@ -206,7 +220,8 @@ namespace Host
                 container.Get<ConnectingToGameSignal>().Register((mode, map) => Print($"connecting to a match: game mode {mode}, map {map}"));
                 container.Get<JoinedRoomSignal>().Register((state, reader) =>
                 {
-                    Print("joined the match room");
+                    var clientService = container.Get<IArmajetClientService>();
+                    Print($"joined the match room {clientService.RoomID} (room code {clientService.RoomCode})");
                     // The lobby's join button; the tutorial joins by itself.
                     if (!_options.FirstRun)
                     {
@@ -246,6 +261,13 @@ namespace Host
                 Print("starting a loopback match");
                 ProjectContext.ProjectContainer.Get<INeonService>().ConnectToLoopback();
             }
+
+            if (_options.Matchmaking && !_matchmakingStarted && LoadedScenes.Contains("Menus"))
+            {
+                _matchmakingStarted = true;
+                Print("searching a match (matchmaking)");
+                ProjectContext.ProjectContainer.Get<INeonService>().ConnectViaMatchmaking(ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.Region);
+            }
         }
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -261,6 +283,32 @@ namespace Host
                     Print($"player {profile.UserID} \"{profile.Alias}\": level {profile.LevelID}, gold {profile.Gold}, games {profile.TotalGames}, loadouts {playerCache.UserData.Loadouts?.Length ?? 0}, weapons {playerCache.UserData.Weapons?.Length ?? 0}");
                 }
             }
+        }
+
+        /// <summary>
+        /// The match server that online play joins: the program's own, on 127.0.0.1, logging in to
+        /// the backend stand-in as a server and checking each player's token there; the stand-in
+        /// sends game requests to it once it listens.
+        /// </summary>
+        private void StartMatchServer(APISettings apiSettings)
+        {
+            var log = new ConsoleLogger();
+            var data = new DataService(log);
+            data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(_root, "004_Source/src/Resources/StaticData.json"))));
+            var storage = new StorageService(Application.persistentDataPath, Application.dataPath);
+            ulong protocolID = Resources.Load<NeonSettings>("Settings/NeonSettings").ProtocolID;
+            byte[] key = System.Security.Cryptography.RandomNumberGenerator.GetBytes(32);
+            _matchServer = new ArmajetServer(16, 30, new APIService(log, storage, new GameCache(), data, apiSettings, _matchDispatcher), data, false, "NA", apiSettings.GameVersion,
+                Resources.Load<TextAsset>("Neon/EntityManifest").text, protocolID, key, "127.0.0.1", string.Empty, 0, 0, null, null, 0, storage, _matchDispatcher, log, null, null);
+            _matchServer.Start(1, true, false, false);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (_matchServer.Server.Port <= 0 && clock.ElapsedMilliseconds < 5000)
+            {
+                _matchDispatcher.Update();
+                Thread.Sleep(5);
+            }
+            Backend.SetGameServer(new IPEndPoint(IPAddress.Loopback, _matchServer.Server.Port), protocolID, key);
+            Print($"match server on 127.0.0.1:{_matchServer.Server.Port} ({(_matchServer.Authenticated ? "authenticated as server " + _matchServer.ServerID : "not authenticated")})");
         }
 
         /// <summary>

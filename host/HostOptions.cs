@@ -5,7 +5,7 @@ namespace Host
     /// <summary>
     /// What a run of the host does, from its arguments: offline, guest (presses the boot view's
     /// guest button) or first-run (a fresh device, so a new player who gets the tutorial); then
-    /// optionally a loopback match from the menus, for at most a number of frames.
+    /// optionally a loopback match or matchmaking's match from the menus, for at most a number of frames.
     /// </summary>
     public sealed class HostOptions
     {
@@ -13,6 +13,7 @@ namespace Host
         public bool Guest { get; set; } = true;
         public bool FirstRun { get; set; }
         public bool Loopback { get; set; }
+        public bool Matchmaking { get; set; }
         public int MaxFrames { get; set; } = 3600;
         public string DataFolder { get; set; }
         public int? Port { get; set; }
@@ -37,6 +38,9 @@ namespace Host
                     case "loopback":
                         options.Loopback = true;
                         break;
+                    case "matchmaking":
+                        options.Matchmaking = true;
+                        break;
                     case "frames":
                         options.MaxFrames = int.Parse(args[++i]);
                         break;
@@ -47,7 +51,7 @@ namespace Host
                         options.Port = int.Parse(args[++i]);
                         break;
                     default:
-                        throw new ArgumentException("Unknown argument " + args[i] + ". Use: [offline|guest] [first-run] [loopback] [frames N] [data DIR] [port N]");
+                        throw new ArgumentException("Unknown argument " + args[i] + ". Use: [offline|guest] [first-run] [loopback|matchmaking] [frames N] [data DIR] [port N]");
                 }
             }
             return options;

@@ -3,7 +3,7 @@ using System;
 namespace Host
 {
     /// <summary>
-    /// The start: dotnet run --project host -- [offline|guest] [first-run] [loopback] [frames N] [data DIR] [port N]
+    /// The start: dotnet run --project host -- [offline|guest] [first-run] [loopback|matchmaking] [frames N] [data DIR] [port N]
     /// </summary>
     public static class Program
     {

@@ -16,6 +16,7 @@ namespace Backend
 	public sealed class BackendServer : IDisposable
 	{
 		private const int PaymentRequired = 402;
+		private const string RoomCodeLetters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
 
 		private readonly HttpListener _listener = new HttpListener();
 		private readonly JObject _staticData;
@@ -682,6 +683,9 @@ namespace Backend
 						var copy = (JObject)room.DeepClone();
 						int roomID = room.Value<int?>("room_id") ?? (Store.Rooms.Count == 0 ? 1 : Store.Rooms.Keys.Max() + 1);
 						copy["room_id"] = roomID;
+						// Each room gets the five-character code that players join it by.
+						do copy["room_code"] = string.Concat(Enumerable.Range(0, 5).Select(_ => RoomCodeLetters[Random.Shared.Next(RoomCodeLetters.Length)]));
+						while (Store.Rooms.Values.Any(r => r.Value<string>("room_code") == (string)copy["room_code"]));
 						copy["is_private"] = room.Value<bool?>("is_private") == true ? 1 : 0;
 						copy["is_custom"] = room.Value<bool?>("is_custom") == true ? 1 : 0;
 						Store.Rooms[roomID] = copy;
