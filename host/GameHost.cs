@@ -67,6 +67,7 @@ namespace Host
         private bool _guestPressed;
         private bool _loopbackStarted;
         private bool _matchmakingStarted;
+        private bool _characterPrinted;
         private ArmajetServer _matchServer;
         private readonly CallbackDispatcher _matchDispatcher = new CallbackDispatcher();
         private bool _matchPrinted;
@@ -246,6 +247,12 @@ namespace Host
                 container.Get<RoundStatsReceivedSignal>().Register(stats => Print($"round {stats.RoundResult}: score {stats.Score}, kills {stats.Kills}, deaths {stats.Deaths}"));
                 container.Get<LeftRoomSignal>().Register(() => Print("left the match room"));
                 container.Get<LoopbackServerShutdownSignal>().Register(_ => Print("loopback server shut down"));
+            }
+
+            if (!_characterPrinted && ProjectContext.Ready && ProjectContext.ProjectContainer.Get<IArmajetClientService>().LocalPlayer?.ControlledEntity != null)
+            {
+                _characterPrinted = true;
+                Print($"the local player's character spawned at frame {Frame}");
             }
 
             if (_options.Guest && !_guestPressed && _guestButton != null && _guestButton.gameObject.activeInHierarchy)
