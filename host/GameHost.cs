@@ -64,6 +64,7 @@ namespace Host
         private readonly bool _ownsBackend;
         private string _resourcesOverride;
         private string _dataFolder;
+        private NotificationServer _notifications;
 
         public BackendServer Backend { get; }
         public string BootDescription => _description != null ? _description.text : null;
@@ -97,8 +98,16 @@ namespace Host
 
             var buildSettings = JObject.Parse(File.ReadAllText(Path.Combine(_root, "004_Source/src/Resources/Settings/BuildSettings.json")));
             int port = new Uri((string)buildSettings["APISettings"]["APIURL"]).Port;
+            // The notification stand-in beside the backend stand-in; a run on a port of its own takes any free port for it.
+            string notificationURL = backend?.NotificationURL;
+            if (_ownsBackend)
+            {
+                _notifications = new NotificationServer(Path.Combine(_root, "stubs/RtnServer"), options.Port.HasValue ? 0 : new Uri((string)buildSettings["APISettings"]["RTNURL"]).Port);
+                notificationURL = _notifications.URL;
+            }
             if (options.Port.HasValue && options.Port.Value != port)
             {
+                buildSettings["APISettings"]["RTNURL"] = notificationURL;
                 // Build settings of their own, as a build for another address would ship them.
                 port = options.Port.Value;
                 foreach (string key in new[] { "APIURL", "StoreURL", "CDNURL" })
@@ -117,6 +126,7 @@ namespace Host
             {
                 Backend = new BackendServer(port, Path.Combine(_root, "004_Source/src/Resources/StaticData.json"));
                 Backend.ContentFolder = Path.Combine(_root, "004_Source/src/Resources/CDN");
+                Backend.NotificationURL = notificationURL;
                 Backend.Start();
                 Print("backend stand-in on " + Backend.URL);
             }
@@ -185,6 +195,7 @@ namespace Host
             if (_ownsBackend)
             {
                 Backend.Dispose();
+                _notifications.Dispose();
             }
             if (_options.FirstRun)
             {
@@ -346,7 +357,9 @@ namespace Host
                 var applicationState = installers.Find(installer => installer is ApplicationStateInstaller);
                 Set(application, "_verifier", typeof(ApplicationStateInstaller).GetField("_verifier", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(applicationState));
                 FillReferences(root, application);
-                Set(context, "_components", new List<MonoBehaviour> { application });
+                // The deep link receiver that the platform and opened push notifications call.
+                var deepLinks = root.AddComponent<DeepLinkController>();
+                Set(context, "_components", new List<MonoBehaviour> { application, deepLinks });
                 FrameLoop.RegisterResource("Context/ProjectContext", root);
             }
         }

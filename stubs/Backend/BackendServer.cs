@@ -31,6 +31,9 @@ namespace Backend
 		public string ContentFolder { get; set; }
 		public int Port { get; }
 		public string URL => "http://127.0.0.1:" + Port;
+		/// <summary>The notification stand-in that takes the events the routes cause (POST /notify); none are sent while unset.</summary>
+		public string NotificationURL { get; set; }
+		private static readonly System.Net.Http.HttpClient Http = new System.Net.Http.HttpClient();
 
 		/// <summary>Each request as "METHOD path", in the order they came.</summary>
 		public List<string> Requests { get; } = new List<string>();
@@ -188,7 +191,23 @@ namespace Backend
 		}
 
 		private static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+		private static JObject InboxMessage(string type, JObject user, JObject clan = null)
+		{
+			var message = new JObject { ["id"] = Guid.NewGuid().ToString("N"), ["type"] = type, ["created"] = Now(), ["user"] = user.DeepClone() };
+			if (clan != null) message["clan"] = ClanOnly(clan);
+			return message;
+		}
 		#endregion
+
+		/// <summary>Hands an event to the notification stand-in for the user's channel; the route does not wait for it.</summary>
+		private void Notify(BackendUser to, string eventName, JObject payload)
+		{
+			if (NotificationURL == null) return;
+			var notification = new JObject { ["channel"] = "user-" + to.UserID, ["event"] = eventName, ["data"] = payload, ["userId"] = to.UserID };
+			Http.PostAsync(NotificationURL + "/notify", new System.Net.Http.StringContent(notification.ToString(Formatting.None), Encoding.UTF8, "application/json"))
+				.ContinueWith(sent => sent.Exception, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+		}
 
 		private JObject Route(string method, string path, JObject request, string jwt, ref int status)
 		{
@@ -379,7 +398,12 @@ namespace Backend
 					me.Data["preferences"] = request["data"];
 					return Ok();
 				case "/api/friend/upload":
+					return Ok();
 				case "/api/friend/game/invite":
+					foreach (JToken friendID in data["friend_ids"] ?? new JArray())
+					{
+						if (Store.Users.TryGetValue((int)friendID, out BackendUser friend)) Notify(friend, "game-invite-received", InboxMessage("game-invite-received", profile));
+					}
 					return Ok();
 				case "/api/clan/search":
 				{
@@ -430,7 +454,10 @@ namespace Backend
 					case "add":
 						if (me.Friends.Contains(other.UserID)) { status = 400; return Error("You are already friends."); }
 						other.FriendRequestsFrom.Add(me.UserID);
-						((JArray)other.Data["inbox"]).Add(new JObject { ["id"] = Guid.NewGuid().ToString("N"), ["type"] = "friend-request-received", ["created"] = Now(), ["user"] = profile.DeepClone() });
+						JObject friendRequest = InboxMessage("friend-request-received", profile);
+						((JArray)other.Data["inbox"]).Add(friendRequest);
+						Notify(other, "friend-request-received", friendRequest);
+						Notify(me, "friend-request-sent", InboxMessage("friend-request-sent", other.Profile));
 						break;
 					case "request/accept":
 						if (!me.FriendRequestsFrom.Remove(other.UserID)) { status = 404; return Error("No friend request from this user."); }
@@ -438,6 +465,7 @@ namespace Backend
 						other.Friends.Add(me.UserID);
 						((JArray)me.Data["friends"]).Add(other.Profile.DeepClone());
 						((JArray)other.Data["friends"]).Add(profile.DeepClone());
+						Notify(other, "friend-request-accepted", InboxMessage("friend-request-accepted", profile));
 						break;
 					case "request/deny":
 						if (!me.FriendRequestsFrom.Remove(other.UserID)) { status = 404; return Error("No friend request from this user."); }
@@ -447,6 +475,7 @@ namespace Backend
 						other.Friends.Remove(me.UserID);
 						me.Data["friends"].Where(f => f.Value<int>("user_id") == other.UserID).ToList().ForEach(f => f.Remove());
 						other.Data["friends"].Where(f => f.Value<int>("user_id") == me.UserID).ToList().ForEach(f => f.Remove());
+						Notify(other, "friend-removed", new JObject { ["id"] = Guid.NewGuid().ToString("N"), ["type"] = "friend-removed", ["created"] = Now(), ["user_id"] = me.UserID });
 						break;
 				}
 				return Ok(new JObject { ["friend_id"] = other.UserID, ["profile"] = other.Profile.DeepClone() });
@@ -460,6 +489,10 @@ namespace Backend
 				((JArray)clan["members"]).Add(me.UserID);
 				profile["clan_id"] = clan["clan_id"];
 				me.Data["clan"] = ClanWithMembers(clan);
+				foreach (JToken memberID in clan["members"])
+				{
+					Notify(Store.Users[(int)memberID], "member-joined", InboxMessage("member-joined", profile, clan));
+				}
 				return Ok();
 			}
 			if ((m = Regex.Match(path, "^/api/clan/members/([0-9]+)/(accept|deny|remove|invite)$")).Success)
@@ -475,6 +508,13 @@ namespace Backend
 				{
 					((JArray)clan["members"]).Add(other.UserID);
 					other.Profile["clan_id"] = clan["clan_id"];
+					Notify(other, "member-request-accepted", InboxMessage("member-request-accepted", profile, clan));
+				}
+				else if (m.Groups[2].Value == "invite")
+				{
+					JObject invite = InboxMessage("clan-invite-received", profile, clan);
+					((JArray)other.Data["inbox"]).Add(invite);
+					Notify(other, "clan-invite-received", invite);
 				}
 				return Ok();
 			}

@@ -34,6 +34,11 @@ namespace Source.Core.Settings
         public AuthenticationType AuthenticationType { get; set; }
 
         /// <summary>
+        /// Where the real-time notification server is; the client connects to it after the login
+        /// </summary>
+        public string RTNURL { get; set; }
+
+        /// <summary>
         /// How the API's JSON treats null values
         /// </summary>
         public NullValueHandling JsonNullValueHandling { get; set; }

@@ -6,14 +6,19 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine.Networking;
 using UnityEngine.Scripting;
 using SYBEVAN;
 using SYBEVAN.DependencyInjection;
+using SYBEVAN.Dispatching;
 using SYBEVAN.Logging;
+using SYBEVAN.Notifications;
 using SYBEVAN.WebServices.Data;
+using SYBEVAN.WebSockets;
 using Source.Core.Caches;
 using Source.Core.Settings;
+using Source.Core.ThirdParty;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads;
 using Source.Core.WebServices.Payloads.Authentication;
@@ -90,6 +95,36 @@ namespace Source.Core.WebServices
 
 	    private string _apiURL;
 
+	    /// <summary>
+	    /// The live events that RemoteCache and SelfOnlineController handle, with the type each of
+	    /// them reads the payload as.
+	    /// </summary>
+	    private static readonly Dictionary<string, Type> RTNEvents = new Dictionary<string, Type>
+	    {
+		    { "friend-online", typeof(UserPresenceUpdate) },
+		    { "member-online", typeof(UserPresenceUpdate) },
+		    { "friend-removed", typeof(FriendRemovedData) },
+		    { "member-left", typeof(FriendRemovedData) },
+		    { "member-kicked", typeof(FriendRemovedData) },
+		    { "game-invite-expired", typeof(GameInviteExpiredData) },
+		    { "friend-request-accepted", typeof(InboxData) },
+		    { "friend-request-sent", typeof(InboxData) },
+		    { "friend-request-received", typeof(InboxData) },
+		    { "member-request-sent", typeof(InboxData) },
+		    { "member-request-received", typeof(InboxData) },
+		    { "member-request-accepted", typeof(InboxData) },
+		    { "clan-invite-sent", typeof(InboxData) },
+		    { "clan-invite-received", typeof(InboxData) },
+		    { "clan-invite-accepted", typeof(InboxData) },
+		    { "game-invite-sent", typeof(InboxData) },
+		    { "game-invite-received", typeof(InboxData) },
+		    { "member-joined", typeof(InboxData) },
+		    { "self-online", typeof(object) }
+	    };
+	    private RTNService _rtnService;
+	    private RTNEventReceivedSignal _rtnEventReceivedSignal;
+	    private CallbackDispatcher _callbackDispatcher;
+
         #endregion Private Members
 
 		#region Public Properties
@@ -126,7 +161,7 @@ namespace Source.Core.WebServices
 		/// Runs only when the injected settings hold a non-empty APIURL, since the last character
 		/// is read.
 		/// </summary>
-		public ClientAPIService(ISBMLog logHandler, APISettings settings, AccountAccessPayload accountAccessPayload, IPlayerCache playerCache, ServerTime serverTime, IAPIService apiService, ICoroutine coroutine, RequestingGameSignal requestingGameSignal, RequestingGameFailedSignal requestingGameFailedSignal)
+		public ClientAPIService(ISBMLog logHandler, APISettings settings, AccountAccessPayload accountAccessPayload, IPlayerCache playerCache, ServerTime serverTime, IAPIService apiService, ICoroutine coroutine, RequestingGameSignal requestingGameSignal, RequestingGameFailedSignal requestingGameFailedSignal, RTNEventReceivedSignal rtnEventReceivedSignal, CallbackDispatcher callbackDispatcher)
 		{
             _logHandler = logHandler;
             _playerCache = playerCache;
@@ -137,6 +172,8 @@ namespace Source.Core.WebServices
             _coroutine = coroutine;
             _requestingGameSignal = requestingGameSignal;
             _requestingGameFailedSignal = requestingGameFailedSignal;
+            _rtnEventReceivedSignal = rtnEventReceivedSignal;
+            _callbackDispatcher = callbackDispatcher;
             _apiURL = _settings.APIURL;
             if (_apiURL[_apiURL.Length - 1] != '/')
             { 
@@ -156,6 +193,8 @@ namespace Source.Core.WebServices
 		/// </summary>
 		public void Dispose()
 		{
+			_rtnService?.Close();
+			_rtnService = null;
 			_logHandler = null;
 			_playerCache = null;
 			_accountAccessPayload = null;
@@ -319,6 +358,7 @@ namespace Source.Core.WebServices
 	        // The fixed token "offline" is also written to the player cache.
 	        _authenticationPayload.UserToken = "offline";
 	        _playerCache.UserToken = _authenticationPayload.UserToken;
+	        _logHandler.SetUserID(userID);
 
 	        UserAuthenticated?.Invoke(_authenticationPayload?.UserID ?? -1);
 
@@ -1090,6 +1130,8 @@ namespace Source.Core.WebServices
 						// header use it.
 						_apiService.JWTAuthToken = _playerCache.UserJWT;
 						_serverTime.ServerTimestamp = response.Data.CurrentTime;
+						_logHandler.SetUserID(_authenticationPayload.UserID);
+						ConnectRTN();
 					}
 					else
 					{
@@ -1100,6 +1142,43 @@ namespace Source.Core.WebServices
             }
             _authenticateHandler?.Invoke(response);
 			_authenticateHandler = null;
+		}
+
+		/// <summary>
+		/// Connects to the notification server with the session's JWT and channel, replacing an
+		/// earlier session's connection. Each event that the listeners handle fires
+		/// RTNEventReceivedSignal on the main loop, its payload read as the type they expect.
+		/// </summary>
+		private void ConnectRTN()
+		{
+			_rtnService?.Close();
+			_rtnService = null;
+			if (string.IsNullOrEmpty(_settings.RTNURL))
+			{
+				return;
+			}
+
+			var rtnService = new RTNService(_logHandler);
+			var options = new WebSocketClient.Options
+			{
+				Query = new Dictionary<string, string> { { "jwt_token", _playerCache.UserJWT }, { "channel", _playerCache.NotificationChannel } }
+			};
+			if (!rtnService.Connect(_settings.RTNURL, options))
+			{
+				_logHandler.LogError("Unable to connect to the notification server at {0}", _settings.RTNURL);
+				// Stops the attempts that go on in the background.
+				rtnService.Close();
+				return;
+			}
+
+			foreach (KeyValuePair<string, Type> rtnEvent in RTNEvents)
+			{
+				string eventName = rtnEvent.Key;
+				Type payloadType = rtnEvent.Value;
+				rtnService.On(eventName, data => _callbackDispatcher.Dispatch(() => _rtnEventReceivedSignal?.Fire(eventName, data is JToken token ? token.ToObject(payloadType) : data)));
+			}
+			_rtnService = rtnService;
+			_logHandler.Log("Connected to the notification server on channel {0}", _playerCache.NotificationChannel);
 		}
 
 		/// <summary>
