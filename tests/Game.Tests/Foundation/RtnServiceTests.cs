@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests.Foundation
 {
     /// <summary>
-    /// Runs against npm's socket.io 1.x server in tests/rtn-server (installed by .ci/run).
+    /// Runs against the notification stand-in, npm's socket.io 1.x in stubs/RtnServer (installed by .ci/run).
     /// </summary>
     public sealed class RtnServiceTests : IDisposable
     {
@@ -33,16 +33,16 @@ namespace Game.Tests.Foundation
         {
             for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                string candidate = Path.Combine(dir.FullName, "tests", "rtn-server");
+                string candidate = Path.Combine(dir.FullName, "stubs", "RtnServer");
                 if (File.Exists(Path.Combine(candidate, "server.js"))) return candidate;
             }
-            throw new DirectoryNotFoundException("tests/rtn-server not found");
+            throw new DirectoryNotFoundException("stubs/RtnServer not found");
         }
 
         private int StartServer()
         {
             string folder = ServerFolder();
-            Assert.True(Directory.Exists(Path.Combine(folder, "node_modules", "socket.io")), "run: npm ci --prefix tests/rtn-server");
+            Assert.True(Directory.Exists(Path.Combine(folder, "node_modules", "socket.io")), "run: npm ci --prefix stubs/RtnServer");
             var port = new TaskCompletionSource<int>();
             _server = new Process
             {
@@ -66,14 +66,14 @@ namespace Game.Tests.Foundation
             return port.Task.Result;
         }
 
-        private bool ServerPrinted(string line, int timeoutMS)
+        private bool ServerPrinted(Predicate<string> line, int timeoutMS)
         {
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < timeoutMS)
             {
                 lock (_serverLines)
                 {
-                    if (_serverLines.Contains(line)) return true;
+                    if (_serverLines.Exists(line)) return true;
                 }
                 Thread.Sleep(20);
             }
@@ -85,17 +85,23 @@ namespace Game.Tests.Foundation
         {
             int port = StartServer();
             var rtn = new RTNService(new RecordingLog()) { AutoReconnect = false };
-            var options = new WebSocketClient.Options { Query = new Dictionary<string, string> { { "jwt_token", "abc" } } };
+            var options = new WebSocketClient.Options { Query = new Dictionary<string, string> { { "jwt_token", "abc" }, { "channel", "user-42" } } };
 
             Assert.True(rtn.Connect("http://127.0.0.1:" + port, options));
             Assert.True(rtn.Connected);
 
             var received = new TaskCompletionSource<object>();
             rtn.On("notification", data => received.TrySetResult(data));
+            // The backend hands the server an event for the channel.
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                string notification = "{\"channel\":\"user-42\",\"event\":\"notification\",\"data\":{\"text\":\"hello\"},\"userId\":42}";
+                Assert.True(http.PostAsync("http://127.0.0.1:" + port + "/notify", new System.Net.Http.StringContent(notification)).Result.IsSuccessStatusCode);
+            }
 
             Assert.True(received.Task.Wait(5000), "no notification received");
-            Assert.Equal("hello abc", (string)((JObject)received.Task.Result)["text"]);
-            Assert.True(ServerPrinted("ack h1 42", 5000), "no acknowledgement reached the server");
+            Assert.Equal("hello", (string)((JObject)received.Task.Result)["text"]);
+            Assert.True(ServerPrinted(line => line.StartsWith("ack ") && line.EndsWith(" 42"), 5000), "no acknowledgement reached the server");
 
             rtn.Close();
             Assert.False(rtn.Connected);
