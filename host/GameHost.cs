@@ -242,6 +242,8 @@ namespace Host
                 container.Get<RoundStatsReceivedSignal>().Register(stats => Print($"round {stats.RoundResult}: score {stats.Score}, kills {stats.Kills}, deaths {stats.Deaths}"));
                 container.Get<LeftRoomSignal>().Register(() => Print("left the match room"));
                 container.Get<LoopbackServerShutdownSignal>().Register(_ => Print("loopback server shut down"));
+                // The player's inbox as the menus keep it: live messages come through the notification stand-in.
+                container.Get<RemoteCache>().InboxMessageAdded += message => Print($"inbox: {message.Type} from {message.Profile?.Alias}");
             }
 
             if (_options.Guest && !_guestPressed && _guestButton != null && _guestButton.gameObject.activeInHierarchy)
