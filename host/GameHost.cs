@@ -130,6 +130,7 @@ namespace Host
             }
 
             RegisterProjectContext();
+            RegisterPlaceholders();
             FrameLoop.RegisterScene("Boot", BuildBootScene);
             // The Menus scene holds only its SceneContext (no installers here): objects made
             // later, such as the entity facades, are injected from it, not from Boot's old one.
@@ -318,7 +319,8 @@ namespace Host
                     root.AddComponent<UserControllerInstaller>(),
                     Set(root.AddComponent<NeonServiceInstaller>(), "_neonSettings", LoadNeonSettings()),
                     root.AddComponent<ArmajetServiceInstaller>(),
-                    root.AddComponent<AudioServiceInstaller>(),
+                    // The mixer volume rises steeply at low settings and levels off towards full.
+                    Set(root.AddComponent<AudioServiceInstaller>(), "_attenuationCurve", new AnimationCurve(new Keyframe(0, 0, 0, 2), new Keyframe(1, 1, 0, 0))),
                     root.AddComponent<TweenInstaller>(),
                     root.AddComponent<BitMaskInstaller>(),
                     root.AddComponent<MessageBoxInstaller>(),
@@ -349,6 +351,46 @@ namespace Host
                 Set(context, "_components", new List<MonoBehaviour> { application });
                 FrameLoop.RegisterResource("Context/ProjectContext", root);
             }
+        }
+
+        /// <summary>
+        /// The blank art that the data bundle's visual data point at (Data/Placeholders): a prefab
+        /// per kind of view with its component, and a sprite, sprite atlas, material and texture.
+        /// </summary>
+        private static void RegisterPlaceholders()
+        {
+            var views = new Dictionary<string, Type>
+            {
+                { "PawnView", typeof(Source.Game.Objects.Pawns.View.PawnView) },
+                { "MenuAvatar", typeof(MenuAvatar) },
+                { "MenuAvatarWeapon", typeof(MenuAvatarWeapon) },
+                { "VisualWeapon", typeof(Source.Game.Objects.Weapons.VisualWeapon) },
+                { "RobotView", typeof(Source.Game.Objects.Robots.View.RobotView) },
+                { "Projectile", typeof(Source.Game.Objects.Projectiles.ProjectileFacade) },
+                { "PickupObject", typeof(Source.Game.Objects.Pickups.ScheduledPickupObject) },
+                { "JetTrail", typeof(Source.Game.VisualEffects.Player.JetpackEffect) },
+                { "MenuJetTrail", null },
+                { "StoreItem", null },
+            };
+            foreach (KeyValuePair<string, Type> view in views)
+            {
+                using (FrameLoop.PrefabScope())
+                {
+                    var prefab = new GameObject(view.Key);
+                    if (view.Value != null)
+                    {
+                        FillReferences(prefab, prefab.AddComponent(view.Value));
+                    }
+                    FrameLoop.RegisterResource("Data/Placeholders/" + view.Key, prefab);
+                }
+            }
+            var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "BlankTexture" };
+            var sprite = Sprite.Create(texture, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+            sprite.name = "BlankSprite";
+            FrameLoop.RegisterResource("Data/Placeholders/BlankTexture", texture);
+            FrameLoop.RegisterResource("Data/Placeholders/BlankSprite", sprite);
+            FrameLoop.RegisterResource("Data/Placeholders/BlankAtlas", new UnityEngine.U2D.SpriteAtlas(sprite) { name = "BlankAtlas" });
+            FrameLoop.RegisterResource("Data/Placeholders/BlankMaterial", (Material)Activator.CreateInstance(typeof(Material), true));
         }
 
         /// <summary>

@@ -665,7 +665,7 @@ namespace Backend
 							var result = (JObject)user.Profile.DeepClone();
 							result["is_admin"] = user.Profile.Value<bool?>("is_admin") == true ? 1 : 0;
 							result["loadout"] = user.Data["loadouts"].DeepClone();
-							result["directives"] = new JArray();
+							result["directives"] = new JArray(user.Data["directives"].Select(d => d["id"]));
 							results.Add(result);
 						}
 					}

@@ -36,7 +36,7 @@ namespace Backend
 
 		public BackendUser FindByJWT(string jwt) => Users.Values.FirstOrDefault(u => u.JWT == jwt);
 
-		/// <summary>A new player with the starting loadouts: the first weapons, avatar and perk of the static data.</summary>
+		/// <summary>A new player with the starting loadouts: the first weapons, avatar and perk of the static data, and its directives.</summary>
 		public BackendUser CreateUser(string deviceID, string midatorID, JObject staticData)
 		{
 			int userID = _nextUserID++;
@@ -47,6 +47,7 @@ namespace Backend
 			int secondWeapon = weapons.Count > 1 ? (int)weapons[1]["id"] : firstWeapon;
 			int avatarID = avatars.Count > 0 ? (int)avatars[0]["id"] : 0;
 			int perkID = perks.Count > 0 ? (int)perks[0]["id"] : 0;
+			JArray directives = staticData?["directives"] as JArray ?? new JArray();
 
 			var profile = new JObject
 			{
@@ -70,7 +71,10 @@ namespace Backend
 				["loadouts"] = loadouts,
 				// The three bounty slots a player always has, empty until a round wins a box.
 				["bounty_slots"] = new JArray(Enumerable.Range(1, 3).Select(i => new JObject { ["slot_id"] = i, ["is_full"] = false, ["is_unlocking"] = false, ["pack_id"] = 0, ["ready_by"] = 0 })),
-				["badges"] = new JArray(), ["challenges"] = new JArray(), ["directives"] = new JArray(), ["store_slots"] = new JArray(),
+				["badges"] = new JArray(), ["challenges"] = new JArray(),
+				// The directives of the static data, each new and active at its first tier.
+				["directives"] = new JArray(directives.Select(d => new JObject { ["id"] = d["id"], ["difficulty"] = 1, ["completed"] = false, ["is_collected"] = false, ["progress_amount"] = 0, ["is_active"] = true })),
+				["store_slots"] = new JArray(),
 				["medals"] = new JArray(), ["weapon_types"] = new JArray(), ["friends"] = new JArray(),
 				["friend_presence"] = new JArray(), ["friends_clans"] = new JArray(), ["clan_member_presence"] = new JArray(),
 				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(), ["jets"] = new JArray(), ["avatar_skins"] = new JArray()

@@ -123,16 +123,36 @@ namespace UnityEngine
 
 		private static Object LoadFile(string file, Type type)
 		{
-			if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+			if (typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAssignableFrom(typeof(ScriptableObject)))
 			{
-				ScriptableObject asset = ScriptableObject.CreateUnawakened(type);
-				JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+				// A data asset names its class in "m_Script", as Unity's asset files do; an asset of
+				// another class is not one of the requested type.
+				string json = File.ReadAllText(file);
+				Type script = json.TrimStart().StartsWith("{") ? ScriptClass(Newtonsoft.Json.Linq.JObject.Parse(json).Value<string>("m_Script")) : null;
+				Type assetType = script ?? type;
+				if (!type.IsAssignableFrom(assetType) || assetType.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(assetType))
+				{
+					return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(File.ReadAllBytes(file)) : null;
+				}
+				ScriptableObject asset = ScriptableObject.CreateUnawakened(assetType);
+				JsonUtility.FromJsonOverwrite(json, asset);
 				asset.SendAwake();
 				return asset;
 			}
 			if (type.IsAssignableFrom(typeof(TextAsset)))
 			{
 				return new TextAsset(File.ReadAllBytes(file));
+			}
+			return null;
+		}
+
+		private static Type ScriptClass(string name)
+		{
+			if (string.IsNullOrEmpty(name)) return null;
+			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type found = assembly.GetType(name, false);
+				if (found != null && typeof(ScriptableObject).IsAssignableFrom(found)) return found;
 			}
 			return null;
 		}

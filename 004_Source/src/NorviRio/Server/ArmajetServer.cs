@@ -1009,7 +1009,7 @@ namespace NorviRio.Server
                     HasBounty = false,
                     BountyRarity = 0,
                     BountyTime = 0,
-                    DirectiveIDs = new int[3],
+                    DirectiveIDs = new[] { 1, 2, 3 },
                     Loadout = new List<UserLoadoutData>()
                     {
                         new UserLoadoutData()
