@@ -379,7 +379,31 @@ namespace Host
                     var prefab = new GameObject(view.Key);
                     if (view.Value != null)
                     {
-                        FillReferences(prefab, prefab.AddComponent(view.Value));
+                        var component = (MonoBehaviour)prefab.AddComponent(view.Value);
+                        FillReferences(prefab, component);
+                        // The avatar's and the robot's views inject themselves through a context of
+                        // their own, with their view installer, once loaded; a projectile through a
+                        // context without installers as soon as it is made.
+                        Type installerType = component is Source.Game.Objects.Pawns.View.PawnView ? typeof(Source.Game.Objects.Pawns.View.PawnViewInstaller)
+                            : component is Source.Game.Objects.Robots.View.RobotView ? typeof(Source.Game.Objects.Robots.View.RobotViewInstaller) : null;
+                        if (installerType != null || component is Source.Game.Objects.Projectiles.ProjectileFacade)
+                        {
+                            var context = prefab.AddComponent<GameObjectContext>();
+                            var installers = new List<MonoInstaller>();
+                            if (installerType != null)
+                            {
+                                installers.Add((MonoInstaller)prefab.AddComponent(installerType));
+                                FillReferences(prefab, installers[0]);
+                            }
+                            Set(context, "_installers", installers);
+                            Set(context, "_manualInjection", installerType != null);
+                            Set(context, "_components", new List<MonoBehaviour> { component });
+                        }
+                    }
+                    foreach (ParticleSystem particles in prefab.GetComponentsInChildren<ParticleSystem>(true))
+                    {
+                        // Unity gives every particle system its renderer.
+                        particles.gameObject.AddComponent<ParticleSystemRenderer>();
                     }
                     FrameLoop.RegisterResource("Data/Placeholders/" + view.Key, prefab);
                 }
