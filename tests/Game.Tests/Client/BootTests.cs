@@ -8,6 +8,9 @@ using SYBEVAN.DependencyInjection.Context;
 using Source.Core.Account;
 using Source.Core.Caches;
 using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Game.Data;
+using Source.Game.Objects.Robots.View;
 using Source.Game.UI.Menus.Settings;
 using Xunit;
 
@@ -48,6 +51,29 @@ namespace Game.Tests.Client
             int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
+        }
+
+        [Fact]
+        public void TheDataBundleGivesEachRobotItsViewAndEachWeaponItsProjectile()
+        {
+            using (GameHost host = StartHost())
+            {
+                var visuals = ProjectContext.ProjectContainer.Get<IVisualDataService>();
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus") && visuals.Loaded), "the visual data did not load: " + host.BootDescription);
+
+                var data = ProjectContext.ProjectContainer.Get<IDataService>();
+                foreach (Weapon weapon in data.Weapons)
+                {
+                    Assert.True(visuals.GetProjectile(weapon.ID) != null, "no projectile for " + weapon.Name);
+                }
+                var views = new System.Collections.Generic.List<RobotView>();
+                foreach (Perk perk in data.Perks)
+                {
+                    visuals.LoadRobotInGame(visuals.GetRobot(perk.ID), (view, loaded) => views.Add(view));
+                }
+                Assert.True(host.Run(() => views.Count == data.Perks.Count), "the robot views did not load");
+                Assert.All(views, Assert.NotNull);
+            }
         }
 
         [Fact]

@@ -31,6 +31,20 @@ namespace Game.Tests.Foundation
         }";
 
         [Fact]
+        public void TheShippedStaticDataHasABaseWeaponForEveryWeaponType()
+        {
+            var data = new DataService(new RecordingLog());
+            data.Configure(JsonConvert.DeserializeObject<StaticData>(System.IO.File.ReadAllText(System.IO.Path.Combine(Client.MenusBadgesTests.Root(), "004_Source/src/Resources/StaticData.json"))));
+
+            foreach (WeaponType type in data.WeaponTypes)
+            {
+                Weapon weapon = data.GetBaseWeapon(type.ID);
+                Assert.True(weapon != null, "no base weapon for " + type.Name);
+                Assert.Equal(type.ID, weapon.WeaponTypeID);
+            }
+        }
+
+        [Fact]
         public void ConfigureIndexesTheStaticDataForEachLookup()
         {
             var log = new RecordingLog();

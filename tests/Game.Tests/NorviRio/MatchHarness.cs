@@ -31,7 +31,7 @@ namespace Game.Tests.NorviRio
         public readonly NorviRioCore Game;
         public readonly MatchClient Client;
 
-        public MatchHarness(int modeID, int playlistID = QuickPlayPlaylistID)
+        public MatchHarness(int modeID, int playlistID = QuickPlayPlaylistID, string staticDataFile = "tests/Game.Tests/NorviRio/Data/MatchStaticData.json")
         {
             string root = FindRoot();
             ConsoleLogger logger = new ConsoleLogger();
@@ -42,7 +42,7 @@ namespace Game.Tests.NorviRio
             Room.DebugLogger = logger;
 
             Data = new DataService(logger);
-            Data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json"))));
+            Data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(root, staticDataFile))));
 
             string resources = Path.Combine(root, "004_Source/src/NorviRio/Resources");
             Game = new NorviRioCore(Data, new StorageService(resources, resources), Room, logger, null);

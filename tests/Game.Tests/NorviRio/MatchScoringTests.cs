@@ -13,6 +13,22 @@ namespace Game.Tests.NorviRio
         }
 
         [Fact]
+        public void EveryMedalTheServerAwardsIsFoundInTheShippedStaticDataAndScores()
+        {
+            MatchHarness match = new MatchHarness(2, staticDataFile: "004_Source/src/Resources/StaticData.json");
+            BotPlayerController bot = match.AddBot();
+            foreach (AwardMedalType medal in System.Enum.GetValues(typeof(AwardMedalType)))
+            {
+                int score = bot.Score;
+                if (medal != AwardMedalType.Invalid)
+                {
+                    match.Game.GiveMedal(bot, medal);
+                    Assert.True(bot.Score > score, medal + " scored nothing");
+                }
+            }
+        }
+
+        [Fact]
         public void KillsAndAssistsAreScoredAndCountTowardDirectivesAndMedals()
         {
             MatchHarness match = new MatchHarness(2);
