@@ -32,8 +32,10 @@ using NorviRio.Core;
 using Source.Game.Objects.Other.Client;
 using Source.Game.Objects.Players.Client;
 using Source.Game.Objects.Robots.Client;
+using Source.Game.UI.Login;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
+using Source.Game.UI.OtherMenus;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -339,6 +341,10 @@ namespace Host
                 {
                     FillReferences(installer is ApplicationStateInstaller || installer is ResourceInstaller ? root : assets, installer);
                 }
+                // The popups of the ID login flow, which the boot and the menus open over every scene.
+                var messageBoxes = installers.Find(installer => installer is MessageBoxInstaller);
+                var otherMenus = (OtherMenuSystem)typeof(MessageBoxInstaller).GetField("_otherMenuSystemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(messageBoxes);
+                Set(otherMenus, "_menus", new OtherMenu[] { Popup<SBIDUpsell>(assets), Popup<SBIDVerification>(assets), Popup<SBIDLoginSelect>(assets), Popup<SBIDMenu>(assets) });
                 Set(context, "_installers", installers);
                 // The prefab's own component: the watcher of pauses, reachability and server
                 // signals, on the verifier that its installer binds.
@@ -349,6 +355,32 @@ namespace Host
                 Set(context, "_components", new List<MonoBehaviour> { application });
                 FrameLoop.RegisterResource("Context/ProjectContext", root);
             }
+        }
+
+        /// <summary>
+        /// A popup prefab: its view with the fields its code reads (the remembered-login list one
+        /// entry per profile the account service remembers), and the GameObjectContext that
+        /// injects it when the other-menu system opens it.
+        /// </summary>
+        private static T Popup<T>(GameObject assets) where T : OtherMenu
+        {
+            GameObject popup = Child(assets, typeof(T).Name);
+            T menu = popup.AddComponent<T>();
+            if (menu is SBIDLoginSelect)
+            {
+                var entries = new RememberedLoginEntry[3];
+                for (int i = 0; i < entries.Length; i++)
+                {
+                    entries[i] = Child(popup, "LoginEntry" + i).AddComponent<RememberedLoginEntry>();
+                    FillReferences(entries[i].gameObject, entries[i]);
+                }
+                Set(menu, "_loginEntries", entries);
+            }
+            FillReferences(popup, menu);
+            var context = popup.AddComponent<GameObjectContext>();
+            Set(context, "_installers", new List<MonoInstaller>());
+            Set(context, "_components", new List<MonoBehaviour> { menu });
+            return menu;
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the game's web backend (not rebuilt here): an HTTP server on 127.0.0.1 that answers the client's and the match server's routes from the request and an in-memory store; store purchases answer unpaid.
+// Stand-in for the game's web backend (not rebuilt here): an HTTP server on 127.0.0.1 that answers the client's and the match server's routes from the request and an in-memory store; purchases with money answer unpaid, bundles bought with the game's own gold or paragon are sold.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -359,6 +359,7 @@ namespace Backend
 				case "/api/user/store/get":
 					return Ok(null, new JObject { ["store_slots"] = me.Data["store_slots"], ["inventory"] = new JArray() });
 				case "/api/user/purchase/with-game-currency":
+					return PurchaseWithGameCurrency(me, data, ref status);
 				case "/api/user/purchase/redeem":
 					status = PaymentRequired;
 					return Error("Payment required: purchases are not available.", PaymentRequired);
@@ -603,6 +604,69 @@ namespace Backend
 				updates.Add(($"weapon_types({typeID}).xp", type["xp"]));
 			}
 			return Ok(Inventory(updates.ToArray()));
+		}
+
+		/// <summary>
+		/// Where a store item of each type goes in the player's data: an array element by the item's
+		/// ID and the field that its amount is added to, or that is set when the item is owned.
+		/// </summary>
+		private static readonly Dictionary<int, (string array, string field)> StoreItemPlaces = new Dictionary<int, (string, string)>
+		{
+			{ 3, ("weapons", "amount") }, { 4, ("weapon_types", "blueprints_collected") }, { 5, ("perks", "is_owned") },
+			{ 6, ("avatars", "is_owned") }, { 7, ("badges", "is_owned") }, { 8, ("weapon_types", "xp") },
+			{ 10, ("perks", "blueprints_collected") }, { 11, ("avatar_skins", "is_owned") }, { 12, ("jets", "is_owned") },
+		};
+
+		/// <summary>
+		/// A store bundle bought with the game's own currency that the client names (1 paragon,
+		/// 2 gold): its price is taken and its items given (currencies to the profile, a pack to the
+		/// first empty bounty slot). Refused when the bundle has no price in that currency or the
+		/// player holds less. Answers the currency left and the inventory updates.
+		/// </summary>
+		private JObject PurchaseWithGameCurrency(BackendUser me, JObject data, ref int status)
+		{
+			int bundleID = data.Value<int>("bundle_id");
+			int currency = data.Value<int>("currency");
+			JToken bundle = (_staticData["storebundles"] as JArray)?.FirstOrDefault(b => b.Value<int>("id") == bundleID);
+			if (bundle == null) { status = 404; return Error("No such bundle."); }
+			string Field(int type) => type == 1 ? "paragon" : type == 2 ? "gold" : null;
+			string paid = Field(currency);
+			int price = paid != null ? bundle.Value<int?>("price_" + paid) ?? 0 : 0;
+			if (price <= 0) { status = 400; return Error("This bundle is not sold for this currency."); }
+			JObject profile = me.Profile;
+			if (profile.Value<int>(paid) < price) { status = 400; return Error("Not enough " + paid + "."); }
+
+			profile[paid] = profile.Value<int>(paid) - price;
+			var updates = new List<(string, JToken)> { ("profile." + paid, null) };
+			foreach (JToken item in bundle["items"] as JArray ?? new JArray())
+			{
+				int type = item.Value<int>("item_type_id"), id = item.Value<int>("item_id"), amount = item.Value<int>("amount");
+				if (Field(type) != null)
+				{
+					profile[Field(type)] = profile.Value<int>(Field(type)) + amount;
+					updates.Add(("profile." + Field(type), profile[Field(type)]));
+				}
+				else if (StoreItemPlaces.TryGetValue(type, out var place))
+				{
+					var owned = (JArray)me.Data[place.array];
+					JObject entry = owned.OfType<JObject>().FirstOrDefault(e => e.Value<int>("id") == id);
+					if (entry == null) owned.Add(entry = new JObject { ["id"] = id });
+					entry[place.field] = place.field == "is_owned" ? (JToken)true : entry.Value<int>(place.field) + amount;
+					updates.Add(($"{place.array}({id}).{place.field}", entry[place.field]));
+				}
+				else if (type == 9)
+				{
+					JToken slot = me.Data["bounty_slots"].FirstOrDefault(b => !b.Value<bool>("is_full"));
+					if (slot == null) continue;
+					slot["is_full"] = true;
+					slot["pack_id"] = id;
+					int slotID = slot.Value<int>("slot_id");
+					updates.Add(($"bounty_slots({slotID}).is_full", true));
+					updates.Add(($"bounty_slots({slotID}).pack_id", id));
+				}
+			}
+			updates[0] = ("profile." + paid, profile[paid]);
+			return Ok(new JObject { ["bundle_id"] = bundleID, ["currency"] = currency, ["currency_amount_left"] = profile[paid] }, Inventory(updates.ToArray()));
 		}
 
 		private JObject AccountAccess(JObject data, ref int status)

@@ -73,7 +73,9 @@ namespace Backend
 				["badges"] = new JArray(), ["challenges"] = new JArray(), ["directives"] = new JArray(), ["store_slots"] = new JArray(),
 				["medals"] = new JArray(), ["weapon_types"] = new JArray(), ["friends"] = new JArray(),
 				["friend_presence"] = new JArray(), ["friends_clans"] = new JArray(), ["clan_member_presence"] = new JArray(),
-				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(), ["jets"] = new JArray(), ["avatar_skins"] = new JArray()
+				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(), ["jets"] = new JArray(), ["avatar_skins"] = new JArray(),
+				// The alerts the client marks as seen, none yet.
+				["preferences"] = new JObject { ["alerts"] = new JObject() }
 			};
 			var user = new BackendUser
 			{

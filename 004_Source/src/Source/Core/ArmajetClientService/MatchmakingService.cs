@@ -10,13 +10,14 @@ namespace Source.Core.ArmajetClientService
 	/// Asks the backend's matchmaker for the open games of a region and joins the first one with
 	/// a free slot. The search state signal fires when the search goes out (true) and when its
 	/// answer arrives (false); a game found fires the joined signal, and the connect token of its
-	/// server is handed to the caller.
+	/// server is handed to the caller; none found fires the requesting-game failed signal.
 	/// </summary>
 	public sealed class MatchmakingService : IDisposable
 	{
 		[Inject] private IClientAPIService ClientAPIService { get; set; }
 		[Inject] private MatchmakingJoinedSignal MatchmakingJoinedSignal { get; set; }
 		[Inject] private MatchmakingSearchStateUpdatedSignal MatchmakingSearchStateUpdatedSignal { get; set; }
+		[Inject] private RequestingGameFailedSignal RequestingGameFailedSignal { get; set; }
 		[Inject] private ISBMLog Logger { get; set; }
 
 		public void SearchGame(Region region, Action<byte[]> onConnectToken)
@@ -34,6 +35,12 @@ namespace Source.Core.ArmajetClientService
 				if (game == null)
 				{
 					Logger?.LogWarning("Matchmaking found no open game in {0}: {1}", region, response.Error?.Message);
+					// A failed search has fired the failed signal already; an empty one fires it here,
+					// so the menus that locked for the request unlock.
+					if (response.Success)
+					{
+						RequestingGameFailedSignal?.Fire("No open game was found, please try again.");
+					}
 					return;
 				}
 
@@ -53,6 +60,7 @@ namespace Source.Core.ArmajetClientService
 			ClientAPIService = null;
 			MatchmakingJoinedSignal = null;
 			MatchmakingSearchStateUpdatedSignal = null;
+			RequestingGameFailedSignal = null;
 			Logger = null;
 		}
 	}

@@ -51,6 +51,7 @@ namespace Source.Core.Boot
         private ISceneLoader _sceneLoader;
         private ICoroutine _coroutine;
         private OtherMenuSystem _otherMenuSystem;
+        private SBIDContext _loginContext;
         #endregion
 
         #region Constructor
@@ -71,7 +72,8 @@ namespace Source.Core.Boot
             FTUEService ftueService,
             ISceneLoader sceneLoader,
             ICoroutine coroutine,
-            OtherMenuSystem otherMenuSystem)
+            OtherMenuSystem otherMenuSystem,
+            SBIDContext loginContext)
         {
             _logger = logger;
             _view = view;
@@ -90,6 +92,7 @@ namespace Source.Core.Boot
             _sceneLoader = sceneLoader;
             _coroutine = coroutine;
             _otherMenuSystem = otherMenuSystem;
+            _loginContext = loginContext;
         }
         #endregion
 
@@ -215,7 +218,8 @@ namespace Source.Core.Boot
         }
 
         /// <summary>
-        /// Opens the ID login menus; a finished login reloads the game from boot with the profile.
+        /// Opens the ID login menus; a finished login or registration reloads the game from boot
+        /// with the profile.
         /// </summary>
         private void OnMidatorLoginPressed()
         {
@@ -223,6 +227,11 @@ namespace Source.Core.Boot
             {
                 _logger.LogError("The login menus are not available in this scene!");
                 return;
+            }
+
+            if (_loginContext != null)
+            {
+                _loginContext.ForceRestartWhenRegistered = true;
             }
 
             if (_accountService != null && _accountService.RememberedMidatorProfiles != null && _accountService.RememberedMidatorProfiles.Count > 0)
@@ -258,6 +267,12 @@ namespace Source.Core.Boot
             }
             else
             {
+                // The home screen offers the switch when the platform's user has another account.
+                if (_buildSettings?.FeatureSettings != null && _buildSettings.FeatureSettings.CheckPlatform)
+                {
+                    _accountService?.CheckPlatform();
+                }
+
                 ShowProgress("Logging in", "Loading player data", 0.8f);
                 _clientAPIService.Initialize(OnInitialized);
             }

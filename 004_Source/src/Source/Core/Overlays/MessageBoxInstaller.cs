@@ -2,6 +2,7 @@ using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Installers;
 using Source.Game.UI.OtherMenus;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Source.Core.Overlays
 {
@@ -15,18 +16,23 @@ namespace Source.Core.Overlays
         private MessageBox _messageBoxPrefab;
         [SerializeField]
         private OtherMenuSystem _otherMenuSystemPrefab;
+        [SerializeField]
+        private BlockingMessage _blockingMessagePrefab;
         #endregion
 
         #region MonoInstaller
         public override void InstallBindings(IContainer container)
         {
-            // Services
-            container.Bind<IMessageBox>().AsPrefab(_messageBoxPrefab);
+            // Services: the dialog outlives the scene that first asks for it, as the menus confirm
+            // through the box made during boot.
+            container.Bind<IMessageBox>().AsPrefab(_messageBoxPrefab, true);
             // The overlay menus (alias, ID login) open over every scene, so project services such
-            // as the tutorial and the boot can open them.
+            // as the tutorial and the boot can open them; their messages need the blocking message
+            // there too (the Menus scene binds its own over it).
             container.BindSelf<OtherMenuOpenedSignal>();
             container.BindSelf<OtherMenuClosedSignal>();
             container.Bind<OtherMenuSystem>().AsPrefab(_otherMenuSystemPrefab, true);
+            container.Bind<BlockingMessage>().AsPrefab(_blockingMessagePrefab, true);
         }
         #endregion
     }

@@ -7,6 +7,7 @@ using Source.Game.UI.Menus.Armory;
 using Source.Game.UI.Menus.Badges;
 using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.Menus.Lobby;
+using Source.Game.UI.Menus.Store;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Scoreboard;
 using UnityEngine;
@@ -18,7 +19,7 @@ namespace Source.Game.UI.Menus
     /// <summary>
     /// Binds the Menus scene's menu system: the screens and the controller that routes screen
     /// requests between them, the UI roots and camera, the popups, spinners and messages, the
-    /// sprite atlases, the list entry factories and the lobby.
+    /// sprite atlases, the list entry factories, the purchase helper and the lobby.
     /// </summary>
     public sealed class MenuSystemInstaller : MonoInstaller
     {
@@ -42,6 +43,11 @@ namespace Source.Game.UI.Menus
         [SerializeField] private AudioEvent _navUpAudioEvent;
         [SerializeField] private AudioEvent _navDownAudioEvent;
 
+        [Header("Purchase Audio")]
+        [SerializeField] private AudioEvent _purchaseSuccessAudioEvent;
+        [SerializeField] private AudioEvent _purchaseDeniedAudioEvent;
+        [SerializeField] private AudioEvent _purchaseCompletedAudioEvent;
+
         [Header("Sprite Atlases")]
         [SerializeField] private SpriteAtlas _badgeAtlas;
         [SerializeField] private SpriteAtlas _rankAtlas;
@@ -62,6 +68,8 @@ namespace Source.Game.UI.Menus
         [SerializeField] private LeaderboardPlayerEntry _leaderboardPlayerEntryPrefab;
         [SerializeField] private LeaderboardClanEntry _leaderboardClanEntryPrefab;
         [SerializeField] private BadgeEntry _badgeEntryPrefab;
+        [SerializeField] private StoreEntry _storeEntryPrefab;
+        [SerializeField] private StoreCategoryView _storeCategoryViewPrefab;
 
         [Header("Lobby")]
         [SerializeField] private ScoreboardView _lobbyScoreboardView;
@@ -110,6 +118,14 @@ namespace Source.Game.UI.Menus
             container.Bind<LeaderboardPlayerEntryFactory>().AsSingle(new LeaderboardPlayerEntryFactory(_leaderboardPlayerEntryPrefab, 0));
             container.Bind<LeaderboardClanEntryFactory>().AsSingle(new LeaderboardClanEntryFactory(_leaderboardClanEntryPrefab, 0));
             container.Bind<BadgeEntryFactory>().AsSingle(new BadgeEntryFactory(_badgeEntryPrefab, 0));
+            container.Bind<StoreEntryFactory>().AsSingle(new StoreEntryFactory(_storeEntryPrefab, 0));
+            container.Bind<StoreCategoryViewFactory>().AsSingle(new StoreCategoryViewFactory(_storeCategoryViewPrefab, 0));
+
+            // The store's and the armory's purchases; the arguments fill the three sounds, in
+            // order, around the audio service that is bound.
+            container.Bind<PurchaseHelper>()
+                .AsSingle()
+                .WithArguments(_purchaseSuccessAudioEvent, _purchaseDeniedAudioEvent, _purchaseCompletedAudioEvent);
 
             // The screens are instantiated here; a null slot stays null so the list keeps the
             // serialized order, and MenuController skips it.
