@@ -41,7 +41,7 @@ namespace Game.Tests.Client
             });
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();

@@ -1,25 +1,20 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
+using System.IO;
+using System.Linq;
+using Backend;
 using Game.Tests.Foundation;
-using Source.Core.ArmajetClientService;
-using Source.Core.Audio;
+using Host;
+using Newtonsoft.Json.Linq;
 using Source.Core.Caches;
-using Source.Core.FTUE;
 using Source.Core.Overlays;
-using Source.Core.Purchasing;
-using Source.Core.Settings;
-using Source.Core.Tweens;
-using Source.Core.Util;
 using Source.Core.WebServices;
-using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI;
 using Source.Game.UI.Menus;
-using Source.Game.UI.Menus.Armory;
 using SYBEVAN.DependencyInjection.Containers;
-using SYBEVAN.Logging;
-using SYBEVAN.WebServices.Data;
+using SYBEVAN.DependencyInjection.Context;
+using SYBEVAN.DependencyInjection.Installers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -28,114 +23,105 @@ using Xunit;
 namespace Game.Tests.Client
 {
     /// <summary>
-    /// Buying a store bundle with game currency, as the store's purchase helper does it.
+    /// Buying a store bundle with game currency, as the purchase helper of the Menus scene's
+    /// installers do it, confirmed in the project context's message box, against the backend
+    /// stand-in.
     /// </summary>
     [Collection("Engine")]
     public sealed class MenusStoreTests : IDisposable
     {
+        private const int CrateID = 9001;
+        private const int VaultID = 9002;
+
         private readonly EngineState _engine = new EngineState();
-        private readonly UserData _user = new UserData { Profile = new ProfileData { Gold = 100, Paragon = 5 } };
-        private readonly StoreBundleData _bundle = new StoreBundleData { ID = 7, Name = "Rifle Crate", CategoryID = StoreBundleData.GoldCategoryID, PriceGold = 60, Items = new List<StoreBundleItemData>() };
-        private MenusRecordingService<IMessageBox> _messages;
-        private MenusRecordingService<IClientAPIService> _api;
-        private readonly List<CurrencyType> _purchases = new List<CurrencyType>();
+        private readonly List<PurchaseWithGameCurrencyResponse> _replies = new List<PurchaseWithGameCurrencyResponse>();
 
         public void Dispose() => _engine.Dispose();
 
-        private static void Inject(object target, string property, object value)
+        /// <summary>
+        /// The shipped static data with two bundles of the test's own: a crate of one Blacktusk
+        /// for 60 gold, and a vault for more gold than a new player holds.
+        /// </summary>
+        private string StaticData(string root)
         {
-            target.GetType().GetProperty(property, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+            JObject data = JObject.Parse(File.ReadAllText(Path.Combine(root, "004_Source/src/Resources/StaticData.json")));
+            var items = new JArray(new JObject { ["item_id"] = 6, ["item_type_id"] = 3, ["amount"] = 1 });
+            ((JArray)data["storebundles"]).Add(new JObject { ["id"] = CrateID, ["name"] = "Rifle Crate", ["category_id"] = 2, ["price_gold"] = 60, ["items"] = items });
+            ((JArray)data["storebundles"]).Add(new JObject { ["id"] = VaultID, ["name"] = "Vault", ["category_id"] = 2, ["price_gold"] = 900, ["items"] = items.DeepClone() });
+            string file = Path.Combine(_engine.DataFolder, "StaticData.json");
+            File.WriteAllText(file, data.ToString());
+            return file;
         }
 
         /// <summary>
-        /// The purchase helper with the services the store's scene gives it.
+        /// The host in the menus after a guest login, with the Menus scene's installer bound on its
+        /// scene, its references as the scene holds them; asks the purchase helper for the bundle.
         /// </summary>
-        private PurchaseHelper Helper()
+        private void Buy(Action<GameHost, BackendUser, IMessageBox> bought, int bundleID)
         {
-            IAudioService audio = FakeService<IAudioService>.Create(new Dictionary<string, object>());
-            var helper = new PurchaseHelper(null, null, audio, null);
-            var purchased = new PurchasedWithGameCurrencySignal();
-            purchased.Register((bundle, items, currency) => _purchases.Add(currency));
-
-            var currency = new GameObject("Currency");
-            currency.SetActive(false);
-            CurrencyView currencyView = currency.AddComponent<CurrencyView>();
-            EngineState.SetField(currencyView, "_goldLocator", new GameObject("Gold").AddComponent<RectTransform>());
-            EngineState.SetField(currencyView, "_paragonLocator", new GameObject("Paragon").AddComponent<RectTransform>());
-            currency.SetActive(true);
-
-            Inject(helper, "logger", new RecordingLog());
-            Inject(helper, "DataService", FakeService<IDataService>.Create(new Dictionary<string, object> { { nameof(IDataService.GetStoreBundleData), _bundle } }));
-            Inject(helper, "PlayerCache", FakeService<IPlayerCache>.Create(new Dictionary<string, object> { { nameof(IPlayerCache.UserData), _user } }));
-            Inject(helper, "MessageBox", MenusRecordingService<IMessageBox>.Create(out _messages));
-            Inject(helper, "ClientAPIService", MenusRecordingService<IClientAPIService>.Create(out _api));
-            Inject(helper, "PurchasingService", FakeService<IPurchasingService>.Create(new Dictionary<string, object>()));
-            var colors = ScriptableObject.CreateInstance<CustomColors>();
-            EngineState.SetField(colors, "_storeEntryGold", new StoreEntryPalette());
-            EngineState.SetField(colors, "_storeEntryParagon", new StoreEntryPalette());
-            Inject(helper, "CustomColors", colors);
-            Inject(helper, "Spinner", new GameObject("Spinner").AddComponent<Spinner>());
-            Inject(helper, "CurrencyView", currencyView);
-            Inject(helper, "BlockingMessage", MenusLoginTests.Message());
-            Inject(helper, "PurchasedWithGameCurrencySignal", purchased);
-            return helper;
-        }
-
-        private void Confirm()
-        {
-            object[] show = _messages.Last(nameof(IMessageBox.Show));
-            ((MessageCallbackHandler)show[5])();
-        }
-
-        private static PurchaseWithGameCurrencyResponse Reply(bool success, int goldLeft)
-        {
-            var response = new PurchaseWithGameCurrencyResponse
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Game.csproj")))
             {
-                APISuccess = success,
-                Data = new PurchaseWithGameCurrencyResponseData { BundleID = 7, Currency = (int)StoreBundleItemType.GoldBundle, CurrencyAmountLeft = goldLeft }
-            };
-            response.Initialize(success, success ? 200 : 500);
-            return response;
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            }
+            using (var backend = new BackendServer(0, StaticData(root)) { ContentFolder = Path.Combine(root, "004_Source/src/Resources/CDN") })
+            {
+                backend.Start();
+                using (var host = new GameHost(new HostOptions { MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = backend.Port }, backend))
+                {
+                    Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
+                    // The scene's context starts on its first frame.
+                    int loaded = host.Frame;
+                    host.Run(() => host.Frame > loaded + 1);
+                    IContainer scene = ProjectContext.SceneContainer;
+                    var owner = new GameObject("Menus");
+                    owner.SetActive(false);
+                    var menuSystem = owner.AddComponent<MenuSystemInstaller>();
+                    foreach (MonoInstaller installer in new MonoInstaller[] { owner.AddComponent<CoinFactoryInstaller>(), menuSystem })
+                    {
+                        GameHost.FillReferences(owner, installer);
+                        installer.InstallBindings(scene);
+                    }
+                    // The spinner blocks with the scene's one blocker.
+                    EngineState.SetField(MenusLoginTests.Field<Spinner>(menuSystem, "_spinner"), "_spinnerBlocker", MenusLoginTests.Field<SpinnerBlocker>(menuSystem, "_spinnerBlocker"));
+                    owner.SetActive(true);
+
+                    scene.Get<PurchaseHelper>().Purchase(scene.Get<IDataService>().GetStoreBundleData(bundleID), null, _replies.Add);
+                    var messageBox = ProjectContext.ProjectContainer.Get<IMessageBox>();
+                    Assert.Contains("Gold", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_descriptionText").text);
+                    Assert.DoesNotContain("POST /api/user/purchase/with-game-currency", backend.Requests);
+                    MenusLoginTests.Click(MenusLoginTests.Field<Button>(messageBox, "_okButton"));
+                    Assert.True(host.Run(() => backend.Requests.Contains("POST /api/user/purchase/with-game-currency")));
+                    host.Run(() => _replies.Count > 0 || MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text == "Purchase Failed");
+                    bought(host, backend.Store.Users.Values.Single(), messageBox);
+                }
+            }
         }
 
         [Fact]
-        public void AConfirmedGoldPurchaseBuysTheBundleAndKeepsTheGoldLeft()
+        public void AConfirmedGoldPurchaseLeavesTheGoldLessItsPriceAndGivesTheBundle()
         {
-            PurchaseHelper helper = Helper();
-            var replies = new List<PurchaseWithGameCurrencyResponse>();
-
-            helper.Purchase(_bundle, null, replies.Add);
-
-            // Nothing is bought before the player confirms the price.
-            Assert.Null(_api.Last(nameof(IClientAPIService.PurchaseWithGameCurrency)));
-            Assert.Contains("60 Gold", (string)_messages.Last(nameof(IMessageBox.Show))[1]);
-            Confirm();
-
-            object[] purchase = _api.Last(nameof(IClientAPIService.PurchaseWithGameCurrency));
-            Assert.Equal(StoreBundleItemType.GoldBundle, purchase[0]);
-            Assert.Equal(7, purchase[1]);
-            ((ResponseHandler<PurchaseWithGameCurrencyResponse>)purchase[2])(Reply(true, 40));
-
-            Assert.Equal(40, _user.Profile.Gold);
-            Assert.Equal(new[] { CurrencyType.Gold }, _purchases);
-            Assert.Single(replies);
+            Buy((host, user, messageBox) =>
+            {
+                var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+                Assert.Single(_replies);
+                Assert.Equal(440, playerCache.UserData.Profile.Gold);
+                Assert.Equal(440, user.Profile.Value<int>("gold"));
+                Assert.Equal(2, playerCache.UserData.Weapons.Single(w => w.ID == 6).Amount);
+            }, CrateID);
         }
 
         [Fact]
-        public void ARefusedPurchaseTellsThePlayerAndChangesNothing()
+        public void APurchaseThePlayerCannotAffordIsRefusedAndChangesNothing()
         {
-            PurchaseHelper helper = Helper();
-            var replies = new List<PurchaseWithGameCurrencyResponse>();
-
-            helper.Purchase(_bundle, null, replies.Add);
-            Confirm();
-            object[] purchase = _api.Last(nameof(IClientAPIService.PurchaseWithGameCurrency));
-            ((ResponseHandler<PurchaseWithGameCurrencyResponse>)purchase[2])(Reply(false, 0));
-
-            Assert.Equal(100, _user.Profile.Gold);
-            Assert.Empty(_purchases);
-            Assert.Empty(replies);
-            Assert.Equal("Purchase Failed", _messages.Last(nameof(IMessageBox.Show))[0]);
+            Buy((host, user, messageBox) =>
+            {
+                Assert.Empty(_replies);
+                Assert.Equal("Purchase Failed", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+                Assert.Equal(500, ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.Gold);
+                Assert.Equal(500, user.Profile.Value<int>("gold"));
+                Assert.Equal(1, user.Data["weapons"].Single(w => w.Value<int>("id") == 6).Value<int>("amount"));
+            }, VaultID);
         }
     }
 }
