@@ -7,8 +7,11 @@ using Host;
 using SYBEVAN.DependencyInjection.Context;
 using Source.Core.Account;
 using Source.Core.Caches;
+using Source.Core.Platform;
 using Source.Core.WebServices;
 using Source.Game.UI.Menus.Settings;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using Xunit;
 
 namespace Game.Tests.Client
@@ -65,6 +68,39 @@ namespace Game.Tests.Client
                 Assert.Equal(user.Token, playerCache.UserToken);
                 Assert.Equal(user.JWT, ProjectContext.ProjectContainer.Get<IAPIService>().JWTAuthToken);
                 Assert.Equal(3, playerCache.UserData.Loadouts.Length);
+            }
+        }
+
+        /// <summary>
+        /// A social platform whose player is signed in.
+        /// </summary>
+        private sealed class SignedInPlatform : ISocialPlatform, ILocalUser
+        {
+            public ILocalUser localUser => this;
+            public string userName => "Pilot";
+            public string id => "platform-pilot";
+            public bool authenticated => true;
+            public bool underage => false;
+            public void Authenticate(Action<bool> callback) => callback?.Invoke(true);
+        }
+
+        [Fact]
+        public void TheBootChecksThePlatformsAccountWhenItsSettingIsOn()
+        {
+            using (GameHost host = StartHost())
+            {
+                // The project context activates its platform; its player signs in.
+                ProjectContext.ProjectContainer.Get<IPlatformService>();
+                Social.Active = new SignedInPlatform();
+                try
+                {
+                    Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
+                    Assert.Contains("POST /api/account/check-platform", host.Backend.Requests);
+                }
+                finally
+                {
+                    Social.Active = null;
+                }
             }
         }
 

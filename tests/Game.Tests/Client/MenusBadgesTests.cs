@@ -56,7 +56,6 @@ namespace Game.Tests.Client
             {
                 userData = JsonConvert.DeserializeObject<UserData>(backend.User.Data.ToString());
             }
-            userData.Preferences = userData.Preferences ?? new RemoteUserPreferences();
             return userData;
         }
 

@@ -352,5 +352,26 @@ namespace Game.Tests.Client
             Assert.Equal(customRoom.RoomID, _client.RoomID);
             Assert.Equal(user.UserID, customRoom.HostID);
         }
+
+        [Fact]
+        public void MatchmakingThatFindsNoOpenRoomReportsTheRequestFailed()
+        {
+            _backend = new BackendServer(0, null);
+            _backend.Start();
+            BackendUser user;
+            lock (_backend.Store.Lock)
+            {
+                user = _backend.Store.CreateUser("device-match", null, null);
+            }
+            NeonService neon = Build(_backend, user);
+            var failures = new List<string>();
+            _container.Get<RequestingGameFailedSignal>().Register(failures.Add);
+
+            neon.ConnectViaMatchmaking(Region.NA);
+
+            Assert.True(PumpUntil(() => failures.Count > 0), "the failed request was not reported");
+            Assert.Contains("POST /api/game/search", _backend.Requests);
+            Assert.DoesNotContain("POST /api/game/join", _backend.Requests);
+        }
     }
 }
