@@ -8,10 +8,13 @@ using Host;
 using Newtonsoft.Json.Linq;
 using Source.Core.Caches;
 using Source.Core.Overlays;
+using Source.Core.Purchasing;
 using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI;
 using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.Store;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Context;
 using SYBEVAN.DependencyInjection.Installers;
@@ -23,9 +26,9 @@ using Xunit;
 namespace Game.Tests.Client
 {
     /// <summary>
-    /// Buying a store bundle with game currency, as the purchase helper of the Menus scene's
-    /// installers do it, confirmed in the project context's message box, against the backend
-    /// stand-in.
+    /// Buying a store bundle with game currency, on the store screen and through the purchase
+    /// helper that the Menus scene's installers bind, confirmed in the project context's message
+    /// box, against the backend stand-in.
     /// </summary>
     [Collection("Engine")]
     public sealed class MenusStoreTests : IDisposable
@@ -54,10 +57,11 @@ namespace Game.Tests.Client
         }
 
         /// <summary>
-        /// The host in the menus after a guest login, with the Menus scene's installer bound on its
-        /// scene, its references as the scene holds them; asks the purchase helper for the bundle.
+        /// The host in the menus after a guest login, with the Menus scene's installers bound on
+        /// its scene (the store among its screens), their references as the scene holds them. The
+        /// purchase is asked for, confirmed in the project context's message box and answered.
         /// </summary>
-        private void Buy(Action<GameHost, BackendUser, IMessageBox> bought, int bundleID)
+        private void Buy(Action<IContainer> purchase, Action<BackendUser, IMessageBox> bought)
         {
             string root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Game.csproj")))
@@ -77,7 +81,17 @@ namespace Game.Tests.Client
                     var owner = new GameObject("Menus");
                     owner.SetActive(false);
                     var menuSystem = owner.AddComponent<MenuSystemInstaller>();
-                    foreach (MonoInstaller installer in new MonoInstaller[] { owner.AddComponent<CoinFactoryInstaller>(), menuSystem })
+                    using (FrameLoop.PrefabScope())
+                    {
+                        var screen = new GameObject("Store");
+                        screen.AddComponent<RectTransform>();
+                        var store = screen.AddComponent<StoreView>();
+                        GameHost.FillReferences(store.gameObject, store);
+                        // The buy spinner is placed on a UI element of the screen.
+                        EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(store, "_spinnerTarget"), "_spinnerLocator", screen.GetComponent<RectTransform>());
+                        EngineState.SetField(menuSystem, "_menus", new List<MenuView> { store });
+                    }
+                    foreach (MonoInstaller installer in new MonoInstaller[] { owner.AddComponent<CoinFactoryInstaller>(), owner.AddComponent<ValidRenderAreaInstaller>(), menuSystem })
                     {
                         GameHost.FillReferences(owner, installer);
                         installer.InstallBindings(scene);
@@ -85,43 +99,64 @@ namespace Game.Tests.Client
                     // The spinner blocks with the scene's one blocker.
                     EngineState.SetField(MenusLoginTests.Field<Spinner>(menuSystem, "_spinner"), "_spinnerBlocker", MenusLoginTests.Field<SpinnerBlocker>(menuSystem, "_spinnerBlocker"));
                     owner.SetActive(true);
+                    foreach (MenuView screen in scene.Get<List<MenuView>>())
+                    {
+                        scene.Inject(screen);
+                    }
+                    var purchased = new List<CurrencyType>();
+                    scene.Get<PurchasedWithGameCurrencySignal>().Register((bundle, items, currency) => purchased.Add(currency));
 
-                    scene.Get<PurchaseHelper>().Purchase(scene.Get<IDataService>().GetStoreBundleData(bundleID), null, _replies.Add);
+                    purchase(scene);
                     var messageBox = ProjectContext.ProjectContainer.Get<IMessageBox>();
-                    Assert.Contains("Gold", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_descriptionText").text);
+                    TextMeshProUGUI title = MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText");
+                    Assert.Equal("CONFIRM PURCHASE?", title.text);
                     Assert.DoesNotContain("POST /api/user/purchase/with-game-currency", backend.Requests);
                     MenusLoginTests.Click(MenusLoginTests.Field<Button>(messageBox, "_okButton"));
-                    Assert.True(host.Run(() => backend.Requests.Contains("POST /api/user/purchase/with-game-currency")));
-                    host.Run(() => _replies.Count > 0 || MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text == "Purchase Failed");
-                    bought(host, backend.Store.Users.Values.Single(), messageBox);
+                    Assert.True(host.Run(() => purchased.Count > 0 || title.text == "Purchase Failed"), "the purchase was not answered");
+                    Assert.Equal(purchased.Count > 0 ? new[] { CurrencyType.Gold } : new CurrencyType[0], purchased);
+                    bought(backend.Store.Users.Values.Single(), messageBox);
                 }
             }
+        }
+
+        private void BuyWithTheHelper(IContainer scene, int bundleID)
+        {
+            scene.Get<PurchaseHelper>().Purchase(scene.Get<IDataService>().GetStoreBundleData(bundleID), null, _replies.Add);
+        }
+
+        [Fact]
+        public void AGoldPurchaseOnTheStoreScreenLeavesTheGoldLessItsPrice()
+        {
+            Buy(scene => scene.Get<List<MenuView>>().OfType<StoreView>().Single().Purchase(CrateID), (user, messageBox) =>
+            {
+                Assert.Equal(440, ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.Gold);
+                Assert.Equal(440, user.Profile.Value<int>("gold"));
+            });
         }
 
         [Fact]
         public void AConfirmedGoldPurchaseLeavesTheGoldLessItsPriceAndGivesTheBundle()
         {
-            Buy((host, user, messageBox) =>
+            Buy(scene => BuyWithTheHelper(scene, CrateID), (user, messageBox) =>
             {
                 var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
                 Assert.Single(_replies);
                 Assert.Equal(440, playerCache.UserData.Profile.Gold);
                 Assert.Equal(440, user.Profile.Value<int>("gold"));
                 Assert.Equal(2, playerCache.UserData.Weapons.Single(w => w.ID == 6).Amount);
-            }, CrateID);
+            });
         }
 
         [Fact]
         public void APurchaseThePlayerCannotAffordIsRefusedAndChangesNothing()
         {
-            Buy((host, user, messageBox) =>
+            Buy(scene => BuyWithTheHelper(scene, VaultID), (user, messageBox) =>
             {
                 Assert.Empty(_replies);
-                Assert.Equal("Purchase Failed", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text);
                 Assert.Equal(500, ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.Gold);
                 Assert.Equal(500, user.Profile.Value<int>("gold"));
                 Assert.Equal(1, user.Data["weapons"].Single(w => w.Value<int>("id") == 6).Value<int>("amount"));
-            }, VaultID);
+            });
         }
     }
 }
