@@ -637,7 +637,7 @@ namespace Backend
 			if (profile.Value<int>(paid) < price) { status = 400; return Error("Not enough " + paid + "."); }
 
 			profile[paid] = profile.Value<int>(paid) - price;
-			var updates = new List<(string, JToken)> { ("profile." + paid, null) };
+			var updates = new List<(string, JToken)>();
 			foreach (JToken item in bundle["items"] as JArray ?? new JArray())
 			{
 				int type = item.Value<int>("item_type_id"), id = item.Value<int>("item_id"), amount = item.Value<int>("amount");
@@ -665,7 +665,7 @@ namespace Backend
 					updates.Add(($"bounty_slots({slotID}).pack_id", id));
 				}
 			}
-			updates[0] = ("profile." + paid, profile[paid]);
+			updates.Add(("profile." + paid, profile[paid]));
 			return Ok(new JObject { ["bundle_id"] = bundleID, ["currency"] = currency, ["currency_amount_left"] = profile[paid] }, Inventory(updates.ToArray()));
 		}
 
