@@ -344,7 +344,10 @@ namespace Host
                 // The popups of the ID login flow, which the boot and the menus open over every scene.
                 var messageBoxes = installers.Find(installer => installer is MessageBoxInstaller);
                 var otherMenus = (OtherMenuSystem)typeof(MessageBoxInstaller).GetField("_otherMenuSystemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(messageBoxes);
-                Set(otherMenus, "_menus", new OtherMenu[] { Popup<SBIDUpsell>(assets), Popup<SBIDVerification>(assets), Popup<SBIDLoginSelect>(assets), Popup<SBIDMenu>(assets) });
+                Set(otherMenus, "_menus", new OtherMenu[]
+                {
+                    Popup<SBIDUpsell>(assets), Popup<SBIDVerification>(assets), Popup<SBIDLoginSelect>(assets), Popup<SBIDMenu>(assets), Popup<SBIDLoginReminder>(assets)
+                });
                 Set(context, "_installers", installers);
                 // The prefab's own component: the watcher of pauses, reachability and server
                 // signals, on the verifier that its installer binds.
