@@ -389,6 +389,8 @@ namespace Host
                     root.AddComponent<ArmajetServiceInstaller>(),
                     // The mixer volume rises steeply at low settings and levels off towards full.
                     Set(root.AddComponent<AudioServiceInstaller>(), "_attenuationCurve", new AnimationCurve(new Keyframe(0, 0, 0, 2), new Keyframe(1, 1, 0, 0))),
+                    // The visual effect pool outlives the Gameplay scene: it recycles its effects on leaving it.
+                    root.AddComponent<Source.Game.VisualEffects.VisualEffectInstaller>(),
                     root.AddComponent<TweenInstaller>(),
                     root.AddComponent<BitMaskInstaller>(),
                     root.AddComponent<MessageBoxInstaller>(),
