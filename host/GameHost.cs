@@ -427,7 +427,7 @@ namespace Host
 
         /// <summary>
         /// The blank art that the data bundle's visual data point at (Data/Placeholders): a prefab
-        /// per kind of view with its component, and a sprite, sprite atlas, material and texture.
+        /// per kind of view or player attachment with its component, and a sprite, sprite atlas, material and texture.
         /// </summary>
         private static void RegisterPlaceholders()
         {
@@ -444,6 +444,11 @@ namespace Host
                 { "MenuJetTrail", null },
                 { "StoreItem", null },
             };
+            // The players' UI attachments (Data/UI/PlayerAttachments): a prefab of each kind.
+            foreach (FieldInfo field in typeof(Source.Game.UI.Gameplay.Player.PlayerAttachements).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                views[field.FieldType.Name] = field.FieldType;
+            }
             foreach (KeyValuePair<string, Type> view in views)
             {
                 using (FrameLoop.PrefabScope())
