@@ -77,6 +77,28 @@ namespace Game.Tests.Client
         }
 
         [Fact]
+        public void RobotsInTheLoopbackMatchShowTheirOwnersNameAndFireWithoutErrors()
+        {
+            using (GameHost host = new GameHost(new HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = FreePort() }))
+            {
+                var exceptions = new System.Collections.Generic.List<string>();
+                UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(message); };
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Temple")), "the match's arena did not load: " + host.BootDescription);
+                // The in-match signals that the robot's view injects, as the Gameplay scene binds them.
+                ProjectContext.SceneContainer.BindSelf<Source.Game.Objects.Pawns.View.ShowAliasSignal>();
+                ProjectContext.SceneContainer.BindSelf<Source.Game.UI.Gameplay.HUD.ShowHealthBarsSignal>();
+
+                RobotView robot = null;
+                Assert.True(host.Run(() => (robot = UnityEngine.Object.FindObjectOfType<RobotView>()) != null), "no robot was shown");
+                Assert.StartsWith("Bot ", robot.GetComponentInChildren<Source.Game.Objects.AliasName>(true)?.Name ?? "no name shown");
+                // It plays on for ten seconds (it fires at the players that come near) without errors.
+                int shown = host.Frame;
+                host.Run(() => robot == null || host.Frame > shown + 600);
+                Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+            }
+        }
+
+        [Fact]
         public void GuestLoginOnTheBackendLoadsTheMenus()
         {
             using (GameHost host = StartHost())
