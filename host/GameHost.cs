@@ -427,7 +427,8 @@ namespace Host
 
         /// <summary>
         /// The blank art that the data bundle's visual data point at (Data/Placeholders): a prefab
-        /// per kind of view or player attachment with its component, and a sprite, sprite atlas, material and texture.
+        /// per kind of view or player attachment with its component, and a sprite, sprite atlas,
+        /// material and texture.
         /// </summary>
         private static void RegisterPlaceholders()
         {
