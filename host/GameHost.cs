@@ -391,6 +391,8 @@ namespace Host
                     root.AddComponent<ArmajetServiceInstaller>(),
                     // The mixer volume rises steeply at low settings and levels off towards full.
                     Set(root.AddComponent<AudioServiceInstaller>(), "_attenuationCurve", new AnimationCurve(new Keyframe(0, 0, 0, 2), new Keyframe(1, 1, 0, 0))),
+                    // The visual effect pool outlives the Gameplay scene: it recycles its effects on leaving it.
+                    root.AddComponent<Source.Game.VisualEffects.VisualEffectInstaller>(),
                     root.AddComponent<TweenInstaller>(),
                     root.AddComponent<BitMaskInstaller>(),
                     root.AddComponent<MessageBoxInstaller>(),
@@ -434,7 +436,8 @@ namespace Host
 
         /// <summary>
         /// The blank art that the data bundle's visual data point at (Data/Placeholders): a prefab
-        /// per kind of view with its component, and a sprite, sprite atlas, material and texture.
+        /// per kind of view or player attachment with its component, and a sprite, sprite atlas,
+        /// material and texture.
         /// </summary>
         private static void RegisterPlaceholders()
         {
@@ -451,6 +454,11 @@ namespace Host
                 { "MenuJetTrail", null },
                 { "StoreItem", null },
             };
+            // The players' UI attachments (Data/UI/PlayerAttachments): a prefab of each kind.
+            foreach (FieldInfo field in typeof(Source.Game.UI.Gameplay.Player.PlayerAttachements).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                views[field.FieldType.Name] = field.FieldType;
+            }
             foreach (KeyValuePair<string, Type> view in views)
             {
                 using (FrameLoop.PrefabScope())
