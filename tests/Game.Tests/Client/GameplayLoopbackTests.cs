@@ -217,6 +217,9 @@ namespace Game.Tests.Client
             Assert.All(created.Where(p => p != local), p => Assert.False(p.IsOwner));
             var owned = new List<CharacterEntity>();
             _container.Get<GameClient>().OnPostEntitySpawned += e => { if (e is CharacterEntity c && c.IsOwner) owned.Add(c); };
+            // The room keeps a loadout chosen from the match's start on; one chosen before, in the
+            // tick that a joining human starts it, is cleared (the gameplay UI then asks again).
+            Assert.True(PumpUntil(() => _client.GameInstance?.GameMode != null && (_client.GameInstance.GameMode.State == GameState.Starting || _client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
             _container.Get<RequestLoadoutSignal>().Fire(0);
             Assert.True(PumpUntil(() => owned.Count == 1 && owned[0].Owner == _client.LocalPlayer, 30000), "the local player's character did not arrive owned by it");
 
@@ -358,6 +361,7 @@ namespace Game.Tests.Client
             _neon.SpawnFacades = true;
             _container.Get<RequestJoinSignal>().Fire(GameTeam.None);
             Assert.True(PumpUntil(() => _client.LocalPlayer != null), "the local player did not join");
+            Assert.True(PumpUntil(() => _client.GameInstance?.GameMode != null && (_client.GameInstance.GameMode.State == GameState.Starting || _client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
             _container.Get<RequestLoadoutSignal>().Fire(0);
 
             Assert.True(PumpUntil(() => local != null && local.IsAlive, 30000), "no local pawn facade was shown");

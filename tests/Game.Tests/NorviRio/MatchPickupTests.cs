@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Neon.Core;
 using NorviRio.Core;
 using Xunit;
 
@@ -28,9 +29,12 @@ namespace Game.Tests.NorviRio
             pickup.Position = pawn.Position;
             pickup.DespawnTime = match.Game.Engine.NetworkTime + 15.0;
             match.Game.Spawn(pickup);
+            NetworkEntityID pickupID = pickup.NetworkID;
             match.Run(0.2f);
 
-            Assert.True(pickup.IsDestroyed);
+            // A taken pickup goes back to the pool its type shares with every match in the
+            // process and may already live in another one, so the room is asked, not the object.
+            Assert.Null(match.Room.FindByNetworkID(pickupID));
             Assert.Equal(1, match.Room.SentCount((ushort)ArmajetNetworkMessages.MsgPickup));
             Func<bool> effect;
             switch (pickupName)
