@@ -33,19 +33,10 @@ namespace Game.Tests.Client
 
         public void Dispose() => _engine.Dispose();
 
-        private static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         [Fact]
         public void TheTestMenusConnectLoadTheServicesAndShowTheStartScreen()
         {
-            using (var host = new GameHost(new HostOptions { Guest = false, MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = FreePort() }))
+            using (var host = new GameHost(new HostOptions { Guest = false, MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
             {
                 foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
                 {

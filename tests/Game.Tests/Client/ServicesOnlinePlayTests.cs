@@ -27,19 +27,10 @@ namespace Game.Tests.Client
             _engine.Dispose();
         }
 
-        private static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         [Fact]
         public void MatchmakingJoinsTheRoomTheBackendNamedOnTheAuthenticatedMatchServer()
         {
-            _host = new GameHost(new HostOptions { Guest = true, Matchmaking = true, MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = FreePort() });
+            _host = new GameHost(new HostOptions { Guest = true, Matchmaking = true, MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() });
             IArmajetClientService client = null;
             Assert.True(_host.Run(() => (client = ProjectContext.ProjectContainer?.Get<IArmajetClientService>())?.Connected == true && client.RoomCode != null), "no match room was joined: " + _host.BootDescription);
 
@@ -62,7 +53,7 @@ namespace Game.Tests.Client
         [Fact]
         public void TheTutorialLoadsTheGameplaySceneAtItsFirstStepAndThePlayerGetsACharacter()
         {
-            _host = new GameHost(new HostOptions { Guest = true, FirstRun = true, MaxFrames = 3000, Port = FreePort() });
+            _host = new GameHost(new HostOptions { Guest = true, FirstRun = true, MaxFrames = 3000, Port = BootTests.FreePort() });
             FTUEStepIndex step = FTUEStepIndex.UnInitialized;
             Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> loaded = (scene, mode) =>
             {

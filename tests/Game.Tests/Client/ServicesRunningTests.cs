@@ -30,11 +30,7 @@ namespace Game.Tests.Client
 
         public ServicesRunningTests()
         {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _host = new GameHost(new HostOptions { Guest = true, MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = port });
+            _host = new GameHost(new HostOptions { Guest = true, MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() });
             Assert.True(_host.Run(() => _host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + _host.BootDescription);
         }
 

@@ -32,15 +32,22 @@ namespace Game.Tests.NorviRio
             return client;
         }
 
-        [Fact]
-        public void LoopbackTutorialPlaysToItsEndWithBots()
+        /// <summary>
+        /// The loopback service starts the tutorial with the training playlist as the only one.
+        /// </summary>
+        private ArmajetRoom StartTutorialRoom()
         {
-            // The loopback service starts the tutorial with the training playlist as the only one.
             _harness.Create(1);
             _harness.Server.Playlists.Clear();
             _harness.Server.Playlists.Add(_harness.Data.GetPlaylist(MatchHarness.TrainingPlaylistID));
             _harness.Server.Start(false);
-            ArmajetRoom room = _harness.Room();
+            return _harness.Room();
+        }
+
+        [Fact]
+        public void LoopbackTutorialPlaysToItsEndWithBots()
+        {
+            ArmajetRoom room = StartTutorialRoom();
 
             // The tutorial's player plays at once, with its character in the snapshots.
             ServerTestClient client = JoinAsPlayer(42);
@@ -75,11 +82,7 @@ namespace Game.Tests.NorviRio
         [Fact]
         public void ATutorialPlayerWhoJoinedTheIdleRoomGetsACharacterWhenTheSkirmishBegins()
         {
-            _harness.Create(1);
-            _harness.Server.Playlists.Clear();
-            _harness.Server.Playlists.Add(_harness.Data.GetPlaylist(MatchHarness.TrainingPlaylistID));
-            _harness.Server.Start(false);
-            ArmajetRoom room = _harness.Room();
+            ArmajetRoom room = StartTutorialRoom();
 
             // The room's mode holds still (joins need its first tick) while the client joins and
             // asks to play, so the player comes while the room is Idle.
