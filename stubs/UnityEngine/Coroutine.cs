@@ -30,6 +30,8 @@ namespace UnityEngine
 		/// <summary>Runs the routine until its next yield, then records what it waits for.</summary>
 		internal void Step()
 		{
+			// A nested routine that ends in the call that yielded it resumes its parent no earlier than the next frame.
+			bool pushed = false;
 			while (!_done)
 			{
 				IEnumerator top = _stack.Peek();
@@ -58,6 +60,11 @@ namespace UnityEngine
 						_done = true;
 						return;
 					}
+					if (pushed)
+					{
+						SetWait(null);
+						return;
+					}
 					continue;
 				}
 
@@ -65,6 +72,7 @@ namespace UnityEngine
 				if (yielded is IEnumerator nested && !(yielded is CustomYieldInstruction))
 				{
 					_stack.Push(nested);
+					pushed = true;
 					continue;
 				}
 

@@ -6,11 +6,14 @@ using Game.Tests.Foundation;
 using Host;
 using SYBEVAN.DependencyInjection.Context;
 using Source.Core.Account;
+using Source.Core.ArmajetClientService;
 using Source.Core.Caches;
 using Source.Core.Platform;
+using Source.Core.Scenes;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Game.Data;
+using Source.Game.Objects.Projectiles;
 using Source.Game.Objects.Robots.View;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
@@ -97,6 +100,29 @@ namespace Game.Tests.Client
                 // It plays on for ten seconds (it fires at the players that come near) without errors.
                 int shown = host.Frame;
                 host.Run(() => robot == null || host.Frame > shown + 600);
+                Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+            }
+        }
+
+        [Fact]
+        public void EnteringGameplayLoadsEveryLoadoutWeaponsProjectile()
+        {
+            using (GameHost host = new GameHost(new HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = FreePort() }))
+            {
+                var exceptions = new System.Collections.Generic.List<string>();
+                UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(message); };
+                Assert.True(host.Run(() => ProjectContext.Ready), "the project context did not start: " + host.BootDescription);
+                var weaponIDs = new System.Collections.Generic.HashSet<int>();
+                ProjectContext.ProjectContainer.Get<LoadoutChangedSignal>().Register((userID, loadouts) => weaponIDs.UnionWith(loadouts.SelectMany(l => new[] { l.PrimaryWeapon, l.SecondaryWeapon }).Where(w => w != null).Select(w => w.ID)));
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Temple") && weaponIDs.Count > 1), "the match's loadouts did not come: " + host.BootDescription);
+                ProjectContext.SceneContainer.BindSelf<Source.Game.Objects.Pawns.View.ShowAliasSignal>();
+                ProjectContext.SceneContainer.BindSelf<Source.Game.UI.Gameplay.HUD.ShowHealthBarsSignal>();
+
+                // The Play panel loads the Gameplay scene once the match is on; the queued loadout
+                // weapons then load their projectiles.
+                var pool = ProjectContext.ProjectContainer.Get<ProjectilePool>();
+                ProjectContext.ProjectContainer.Get<ISceneLoader>().LoadScene(SceneNames.Gameplay, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                Assert.True(host.Run(() => weaponIDs.All(pool.ProjectileDepot.Contains)), "projectiles missing for " + string.Join(", ", weaponIDs.Where(id => !pool.ProjectileDepot.Contains(id))));
                 Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
             }
         }
