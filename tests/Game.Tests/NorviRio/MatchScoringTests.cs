@@ -52,8 +52,8 @@ namespace Game.Tests.NorviRio
             CharacterEntity victim = (CharacterEntity)enemy.ControlledEntity;
             Assert.True(match.RunUntil(() => victim.CanTakeDamage, 3f));
 
-            // The human's kill: a kill, the first blood medal, and progress on the kill and medal
-            // directives.
+            // The human's kill: a kill, the first blood medal counted, and progress on the kill and
+            // medal directives.
             match.Kill(victim, human);
             Assert.Equal(1, human.Kills);
             Assert.Equal(1, enemy.Deaths);
@@ -61,6 +61,8 @@ namespace Game.Tests.NorviRio
             Assert.Equal(1, match.Room.SentCount((ushort)GameMessageType.PlayerKilled));
             Assert.True(match.Room.SentCount((ushort)GameMessageType.ScoreReward) >= 1);
             Assert.Contains(AwardMedalType.FirstBlood, medals);
+            // Each medal counts toward the round's medals, which the round stats report.
+            Assert.Equal(medals.Count, human.MedalsEarned);
             Assert.Equal(1, human.RoundDirectiveProgresses[0].Progress);
             Assert.Equal(medals.Count, human.RoundDirectiveProgresses[2].Progress);
 

@@ -1082,6 +1082,7 @@ namespace NorviRio.Core
 			// For example, a multiplier of 1.5 on an XPBase of 100 gives 150 points.
 			int score = (int)(medalType.XPMultiplier * Config.XPBase);
 			player.Score += score;
+			player.MedalsEarned++;
 
 			//send to client
 			if (player.OwnerClient == null)
