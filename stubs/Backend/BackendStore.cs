@@ -12,6 +12,9 @@ namespace Backend
 		private int _nextUserID = 1000;
 		private int _nextClanID = 1;
 		private int _nextServerID = 1;
+		/// <summary>The store bundle category whose bundles the dynamic store offers, and the slots it shows.</summary>
+		private const int DynamicStoreCategoryID = 3;
+		private const int DynamicStoreSlotCount = 5;
 
 		public object Lock => _lock;
 		public Dictionary<int, BackendUser> Users { get; } = new Dictionary<int, BackendUser>();
@@ -36,7 +39,10 @@ namespace Backend
 
 		public BackendUser FindByJWT(string jwt) => Users.Values.FirstOrDefault(u => u.JWT == jwt);
 
-		/// <summary>A new player with the starting loadouts: the first weapons, avatar and perk of the static data, and its directives.</summary>
+		/// <summary>
+		/// A new player with the starting loadouts: the first weapons, avatar and perk of the static data, its first badge and
+		/// jet owned and equipped, a row per weapon type, its directives, and store slots of its dynamic-category bundles.
+		/// </summary>
 		public BackendUser CreateUser(string deviceID, string midatorID, JObject staticData)
 		{
 			int userID = _nextUserID++;
@@ -48,12 +54,16 @@ namespace Backend
 			int avatarID = avatars.Count > 0 ? (int)avatars[0]["id"] : 0;
 			int perkID = perks.Count > 0 ? (int)perks[0]["id"] : 0;
 			JArray directives = staticData?["directives"] as JArray ?? new JArray();
+			JArray badges = staticData?["badges"] as JArray ?? new JArray();
+			JArray jets = staticData?["jets"] as JArray ?? new JArray();
+			JArray weaponTypes = staticData?["weapontypes"] as JArray ?? new JArray();
+			var dynamicBundles = (staticData?["storebundles"] as JArray ?? new JArray()).Where(b => b.Value<int>("category_id") == DynamicStoreCategoryID).ToList();
 
 			var profile = new JObject
 			{
 				["user_id"] = userID, ["clan_id"] = 0, ["alias"] = "Player" + userID, ["level_id"] = 1, ["xp"] = 0,
-				["valor"] = 0, ["gold"] = 500, ["paragon"] = 0, ["badge_id"] = 0, ["avatar_id"] = avatarID,
-				["avatar_skin_id"] = 0, ["jet_id"] = 0, ["perk_id"] = perkID, ["total_games"] = 0, ["total_wins"] = 0,
+				["valor"] = 0, ["gold"] = 500, ["paragon"] = 0, ["badge_id"] = badges.Count > 0 ? badges[0]["id"] : 0, ["avatar_id"] = avatarID,
+				["avatar_skin_id"] = 0, ["jet_id"] = jets.Count > 0 ? jets[0]["id"] : 0, ["perk_id"] = perkID, ["total_games"] = 0, ["total_wins"] = 0,
 				["total_losses"] = 0, ["total_kills"] = 0, ["total_deaths"] = 0, ["total_score"] = 0, ["need_new_alias"] = false,
 				["is_admin"] = false, ["region"] = "NA"
 			};
@@ -71,13 +81,20 @@ namespace Backend
 				["loadouts"] = loadouts,
 				// The three bounty slots a player always has, empty until a round wins a box.
 				["bounty_slots"] = new JArray(Enumerable.Range(1, 3).Select(i => new JObject { ["slot_id"] = i, ["is_full"] = false, ["is_unlocking"] = false, ["pack_id"] = 0, ["ready_by"] = 0 })),
-				["badges"] = new JArray(), ["challenges"] = new JArray(),
+				["badges"] = new JArray(badges.Take(1).Select(b => new JObject { ["id"] = b["id"], ["is_owned"] = true })), ["challenges"] = new JArray(),
 				// The directives of the static data, each new and active at its first tier.
 				["directives"] = new JArray(directives.Select(d => new JObject { ["id"] = d["id"], ["difficulty"] = 1, ["completed"] = false, ["is_collected"] = false, ["progress_amount"] = 0, ["is_active"] = true })),
-				["store_slots"] = new JArray(),
-				["medals"] = new JArray(), ["weapon_types"] = new JArray(), ["friends"] = new JArray(),
+				// The dynamic store's slots, each offering the item of a dynamic-category bundle, the bundles in turn.
+				["store_slots"] = new JArray(Enumerable.Range(0, dynamicBundles.Count > 0 ? DynamicStoreSlotCount : 0).Select(i =>
+				{
+					JToken bundle = dynamicBundles[i % dynamicBundles.Count], item = bundle["items"][0];
+					return new JObject { ["id"] = i + 1, ["is_purchased"] = false, ["bundle_id"] = bundle["id"], ["item_id"] = item["item_id"], ["item_type"] = item["item_type_id"], ["item_amount"] = item["amount"] };
+				})),
+				["medals"] = new JArray(), ["friends"] = new JArray(),
+				["weapon_types"] = new JArray(weaponTypes.Select(t => new JObject { ["id"] = t["id"], ["level_id"] = 1, ["xp"] = 0, ["blueprints_collected"] = 0 })),
 				["friend_presence"] = new JArray(), ["friends_clans"] = new JArray(), ["clan_member_presence"] = new JArray(),
-				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(), ["jets"] = new JArray(), ["avatar_skins"] = new JArray(),
+				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(),
+				["jets"] = new JArray(jets.Take(1).Select(j => new JObject { ["id"] = j["id"], ["is_owned"] = true })), ["avatar_skins"] = new JArray(),
 				// The alerts the client marks as seen, none yet.
 				["preferences"] = new JObject { ["alerts"] = new JObject() }
 			};

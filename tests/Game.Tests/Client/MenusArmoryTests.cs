@@ -4,13 +4,16 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Game.Tests.Foundation;
+using Host;
 using Newtonsoft.Json.Linq;
 using Source.Core.ArmajetClientService;
 using Source.Core.Audio;
 using Source.Core.Caches;
+using Source.Core.FTUE;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Game.UI;
+using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Armory;
 using Source.Game.UI.Menus.Settings;
 using SYBEVAN.Logging;
@@ -52,12 +55,10 @@ namespace Game.Tests.Client
             _backend = new MenusBadgesBackend(_engine.DataFolder, staticData);
             lock (_backend.Server.Store.Lock)
             {
-                _backend.User.Profile["jet_id"] = 1;
                 _backend.User.Profile["avatar_skin_id"] = 1;
                 _backend.User.Data["avatar_skins"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }, { 'id': 2, 'is_owned': true }]");
                 _backend.User.Data["jets"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }, { 'id': 2, 'is_owned': true }]");
                 _backend.User.Data["weapons"].First(w => w.Value<int>("id") == 1)["amount"] = 3;
-                _backend.User.Data["weapon_types"] = JArray.Parse("[{ 'id': 6, 'level_id': 1, 'is_owned': true, 'xp': 0 }]");
             }
 
             // The player cache with what the storage installer binds beside it.
@@ -69,10 +70,15 @@ namespace Game.Tests.Client
             _backend.Container.Bind<UserSettingsData>().AsSingle((UserSettingsData)RuntimeHelpers.GetUninitializedObject(typeof(UserSettingsData)));
             _backend.Container.Bind<AlertService>().AsSingle(_alerts);
             _api = _backend.Login(_cache);
+            // The project context holds one tutorial service; it is idle here.
+            var ftue = new FTUEService();
+            MenusBadgesBackend.Inject(ftue, "DataService", _backend.Data);
+            typeof(FTUEService).GetProperty(nameof(FTUEService.Instance)).SetValue(null, ftue);
         }
 
         public void Dispose()
         {
+            typeof(FTUEService).GetProperty(nameof(FTUEService.Instance)).SetValue(null, null);
             _backend.Dispose();
             _engine.Dispose();
         }
@@ -110,6 +116,56 @@ namespace Game.Tests.Client
             Assert.True(_backend.PumpUntil(() => _backend.Profile().Value<int>("perk_id") == 99), "the perk was not equipped on the backend");
             Assert.True(_backend.PumpUntil(() => MenusLoginTests.Field<int>(menu, "_rollbackLoadoutID") == 0), "the answer did not come back");
             Assert.Equal(99, _cache.UserData.Profile.PerkID);
+        }
+
+        [Fact]
+        public void TheModScreenListsEveryModOfANewPlayersWeaponType()
+        {
+            LoadoutData loadout = _cache.UserData.Loadouts[0];
+            Weapon primary = _backend.Data.GetWeapon(loadout.PrimaryID);
+            ModEntry entryPrefab;
+            using (FrameLoop.PrefabScope())
+            {
+                var entryObject = new GameObject("Mod Entry");
+                entryObject.AddComponent<RectTransform>();
+                MenusBadgesTests.Child<RectTransform>(entryObject, "Card");
+                WeaponCard card = entryObject.transform.GetChild(0).gameObject.AddComponent<WeaponCard>();
+                GameHost.FillReferences(card.gameObject, card);
+                entryPrefab = entryObject.AddComponent<ModEntry>();
+                EngineState.SetField(entryPrefab, "_card", card);
+                GameHost.FillReferences(entryObject, entryPrefab);
+            }
+            var menuObject = new GameObject("Mods");
+            menuObject.SetActive(false);
+            menuObject.AddComponent<RectTransform>();
+            ModSelection menu = menuObject.AddComponent<ModSelection>();
+            var list = MenusBadgesTests.Child<ModListView>(menuObject, "Mod List");
+            EngineState.SetField(list, "_rarityLists", Enumerable.Range(0, 3).Select(rarity => new ModRarityGroup()).ToArray());
+            foreach (ModRarityGroup group in MenusLoginTests.Field<ModRarityGroup[]>(list, "_rarityLists"))
+            {
+                EngineState.SetField(group, "_listRoots", new LayoutGroup[0]);
+            }
+            EngineState.SetField(menu, "_modListView", list);
+            GameHost.FillReferences(menuObject, menu);
+            MenusBadgesBackend.Inject(menu, "Context", new ArmoryContext { SelectionType = ArmorySelectionType.PrimaryWeapon, SelectionID = primary.ID, Loadout = loadout, WeaponID = primary.ID });
+            MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
+            MenusBadgesBackend.Inject(menu, "APIService", _api);
+            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
+            MenusBadgesBackend.Inject(menu, "ModEntryFactory", new ModEntryFactory(entryPrefab, 0));
+            MenusBadgesBackend.Inject(menu, "AudioService", FakeService<IAudioService>.Create(new Dictionary<string, object>()));
+            MenusBadgesBackend.Inject(menu, "VisualDataService", FakeService<Source.Game.Data.IVisualDataService>.Create(new Dictionary<string, object>()));
+            MenusBadgesBackend.Inject(menu, "AlertService", _alerts);
+            MenusBadgesBackend.Inject(menu, "CustomColors", ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>());
+            menuObject.SetActive(true);
+
+            menu.GetType().GetMethod("OnMenuTransitionIn", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { null });
+            var entries = MenusLoginTests.Field<List<ModEntry>>(menu, "_entries");
+            // The cards are spawned in the first step; the scene injects them before the next.
+            entries.ForEach(entry => MenusBadgesBackend.Inject(entry, "CustomColors", ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>()));
+            Assert.True(_backend.PumpUntil(() => entries.Count > 0 && entries.All(e => e.Card.gameObject.activeSelf)), "the mods were not all shown");
+            Call(menu, "OnMenuActive");
+
+            Assert.Equal(_backend.Data.Weapons.Where(w => w.WeaponTypeID == primary.WeaponTypeID).Select(w => w.ID), entries.Select(e => e.Card.Weapon.ID));
         }
 
         [Fact]
@@ -169,6 +225,60 @@ namespace Game.Tests.Client
             Assert.Equal(new[] { 2 }, confirmed);
             Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
             Assert.Equal(2, _cache.UserData.Profile.JetID);
+        }
+
+        private static T Prefab<T>(string name) where T : Component
+        {
+            using (FrameLoop.PrefabScope())
+            {
+                var prefab = new GameObject(name);
+                prefab.AddComponent<RectTransform>();
+                T component = prefab.AddComponent<T>();
+                GameHost.FillReferences(prefab, component);
+                return component;
+            }
+        }
+
+        [Fact]
+        public void ThePilotMenuShowsTheJetTrailsOfANewPlayer()
+        {
+            var menuObject = new GameObject("Armory Pilot");
+            menuObject.SetActive(false);
+            menuObject.AddComponent<RectTransform>();
+            ArmoryPilotMenu menu = menuObject.AddComponent<ArmoryPilotMenu>();
+            GameHost.FillReferences(menuObject, menu);
+            // The showcase with the player's avatar loaded, as the menus keep it.
+            var visuals = FakeService<Source.Game.Data.IVisualDataService>.Create(new Dictionary<string, object>());
+            var showcase = new MenuAvatarShowcase(new GameObject("3D Root").AddComponent<Animator>());
+            MenuAvatar avatar = Prefab<MenuAvatar>("Menu Avatar");
+            MenusBadgesBackend.Inject(MenusLoginTests.Field<Source.Game.Objects.JetTrailAttacher>(avatar, "_jetTrailAttacher"), "VisualDataService", visuals);
+            EngineState.SetField(showcase, "_avatar", avatar);
+            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
+            MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
+            MenusBadgesBackend.Inject(menu, "APIService", _api);
+            MenusBadgesBackend.Inject(menu, "AlertService", _alerts);
+            MenusBadgesBackend.Inject(menu, "AvatarShowcase", showcase);
+            var colors = ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>();
+            foreach (string palette in new[] { "_common", "_rare", "_epic", "_legendary" })
+            {
+                EngineState.SetField(colors, palette, new Source.Core.Util.WeaponCardPalette());
+            }
+            MenusBadgesBackend.Inject(menu, "CustomColors", colors);
+            MenusBadgesBackend.Inject(menu, "VisualDataService", visuals);
+            MenusBadgesBackend.Inject(menu, "AudioService", FakeService<IAudioService>.Create(new Dictionary<string, object>()));
+            MenusBadgesBackend.Inject(menu, "PilotFactory", new ArmoryPilotEntryFactory(Prefab<PilotEntry>("Pilot Entry"), 0));
+            MenusBadgesBackend.Inject(menu, "FlightSuitFactory", new ArmoryFlightSuitEntryFactory(Prefab<ArmoryWeaponEntry>("Flight Suit Entry"), 0));
+            MenusBadgesBackend.Inject(menu, "SkinFactory", new ArmorySkinEntryFactory(Prefab<ArmoryWeaponEntry>("Skin Entry"), 0));
+            MenusBadgesBackend.Inject(menu, "Roots", new UIRootController(new GameObject("2D").transform, new GameObject("Menus").transform, new GameObject("3D").transform, new GameObject("Camera").AddComponent<Camera>()));
+            menuObject.SetActive(true);
+            menu.Initialize();
+
+            menu.GetType().GetMethod("OnMenuTransitionIn", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { null });
+            menu.GetType().GetMethod("OnTabChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { 1 });
+
+            var trails = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_avatarList");
+            Assert.Equal(_backend.Data.JetpackTrails.Select(j => j.ID).OrderBy(id => id), Enumerable.Range(0, trails.Count).Select(i => trails[i].ID).OrderBy(id => id));
+            Assert.Equal(_backend.Data.JetpackTrails[0].ID, MenusLoginTests.Field<JetTrailData>(menu, "_equippedJetTrail").ID);
         }
 
         private int Owned(int weaponID)

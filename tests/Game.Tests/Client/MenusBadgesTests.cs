@@ -96,8 +96,8 @@ namespace Game.Tests.Client
             _backend = new MenusBadgesBackend(_engine.DataFolder, staticData);
             lock (_backend.Server.Store.Lock)
             {
-                _backend.User.Profile["badge_id"] = 1;
-                _backend.User.Data["badges"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }, { 'id': 2, 'is_owned': true }]");
+                // A new player wears the first badge; Ace they have earned since.
+                ((JArray)_backend.User.Data["badges"]).Add(JObject.Parse("{ 'id': 2, 'is_owned': true }"));
             }
             UserData userData = UserDataOf(_backend);
             IPlayerCache playerCache = FakeService<IPlayerCache>.Create(new Dictionary<string, object> { { nameof(IPlayerCache.UserData), userData } });
@@ -142,6 +142,7 @@ namespace Game.Tests.Client
             Assert.Equal("2 / 2", MenusLoginTests.Field<TextMeshProUGUI>(view, "_badgeCompletionText").text);
 
             Transform entries = MenusLoginTests.Field<Transform>(category, "_entryListTransform");
+            Assert.True(MenusLoginTests.Field<Image>(entries.GetChild(0).GetComponent<BadgeEntry>(), "_equippedFrameImage").enabled);
             BadgeEntry ace = entries.GetChild(1).GetComponent<BadgeEntry>();
             Assert.Equal(2, ace.BadgeID);
             MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(ace, "_button"));
