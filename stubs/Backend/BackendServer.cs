@@ -661,8 +661,9 @@ namespace Backend
 		/// <summary>
 		/// A store bundle bought with the game's own currency that the client names (1 paragon,
 		/// 2 gold): its price is taken and its items given (currencies to the profile, a pack to the
-		/// first empty bounty slot). Refused when the bundle has no price in that currency or the
-		/// player holds less. Answers the currency left and the inventory updates.
+		/// first empty bounty slot), and the store slots that offer it are bought. Refused when the
+		/// bundle has no price in that currency or the player holds less. Answers the currency left
+		/// and the inventory updates.
 		/// </summary>
 		private JObject PurchaseWithGameCurrency(BackendUser me, JObject data, ref int status)
 		{
@@ -705,6 +706,12 @@ namespace Backend
 					updates.Add(($"bounty_slots({slotID}).is_full", true));
 					updates.Add(($"bounty_slots({slotID}).pack_id", id));
 				}
+			}
+			// A bundle of the dynamic store is bought out of the player's store slots that offer it.
+			foreach (JToken slot in me.Data["store_slots"].Where(s => s.Value<int>("bundle_id") == bundleID))
+			{
+				slot["is_purchased"] = true;
+				updates.Add(($"store_slots({slot["id"]}).is_purchased", true));
 			}
 			updates.Add(("profile." + paid, profile[paid]));
 			return Ok(new JObject { ["bundle_id"] = bundleID, ["currency"] = currency, ["currency_amount_left"] = profile[paid] }, Inventory(updates.ToArray()));

@@ -42,9 +42,9 @@ namespace Game.Tests.Client
         /// <summary>The signed-in player as the backend keeps them.</summary>
         public BackendUser Me { get; }
 
-        public MenusBackendSession(EngineState engine)
+        public MenusBackendSession(EngineState engine, string staticData = "tests/Game.Tests/NorviRio/Data/MatchStaticData.json")
         {
-            string staticDataFile = StaticDataFile();
+            string staticDataFile = StaticDataFile(staticData);
             Server = new BackendServer(0, staticDataFile);
             Server.Start();
             var data = new DataService(Log);
@@ -140,14 +140,15 @@ namespace Game.Tests.Client
             return false;
         }
 
-        private static string StaticDataFile()
+        /// <summary>A static data file by its path under the project root.</summary>
+        private static string StaticDataFile(string path)
         {
             DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "Game.csproj")))
             {
                 dir = dir.Parent;
             }
-            return Path.Combine(dir.FullName, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json");
+            return Path.Combine(dir.FullName, path);
         }
 
         public void Dispose()

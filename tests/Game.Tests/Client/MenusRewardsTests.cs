@@ -11,6 +11,8 @@ using Source.Core.FTUE;
 using Source.Core.Overlays;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Responses.User;
+using SYBEVAN.WebServices.Data;
 using Source.Game.UI.Menus;
 using Source.Game.Data;
 using Source.Game.UI.Menus.BountyBoxOpen;
@@ -37,7 +39,7 @@ namespace Game.Tests.Client
 
         public MenusRewardsTests()
         {
-            _session = new MenusBackendSession(_engine);
+            _session = new MenusBackendSession(_engine, "004_Source/src/Resources/StaticData.json");
         }
 
         public void Dispose()
@@ -88,17 +90,14 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void ABountyBoxIsUnlockedThenOpenedForItsReward()
+        public void ABountyBoxBoughtInTheStoreIsUnlockedThenOpenedForItsReward()
         {
-            // A box won in a round waits in the first slot.
-            lock (_session.Server.Store.Lock)
-            {
-                _session.Me.Data["bounty_slots"][0]["is_full"] = true;
-                _session.Me.Data["bounty_slots"][0]["pack_id"] = 1;
-            }
-            bool reloaded = false;
-            _session.Api.Initialize(response => reloaded = response.Success);
-            Assert.True(_session.PumpUntil(() => reloaded));
+            // A new player buys the store's bounty box for gold; it waits in the first slot.
+            StoreBundleData box = _session.Container.Get<IDataService>().StoreBundles.Single(b => b.Items.Any(i => i.ItemTypeID == (int)StoreBundleItemType.Pack));
+            PurchaseWithGameCurrencyResponse bought = null;
+            _session.Api.PurchaseWithGameCurrency(StoreBundleItemType.Gold, box.ID, response => bought = response);
+            Assert.True(_session.PumpUntil(() => bought != null) && bought.Success, "the box was not bought");
+            _session.PlayerCache.ProcessInventoryUpdates(bought.InventoryUpdates);
             _session.Container.Bind<IBountyOpenContext>().AsSingle<BountyOpenContext>();
             _session.Container.Bind<IBountyCollectionViewModel>().AsSingle<BountyCollectionViewModel>();
             var requestActiveMenu = new RequestActiveMenuSignal();
@@ -110,12 +109,14 @@ namespace Game.Tests.Client
             Assert.Equal(BountyEntryLayout.AvailableToDecrypt, first.Layout);
             Assert.Equal(BountyEntryLayout.Empty, MenusLoginTests.Field<BountyEntry[]>(bounties, "_entries")[1].Layout);
 
-            // Unlock: the backend starts the countdown, which this pack has none of.
+            // Unlock: the backend starts the pack's countdown.
             MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(first, "_button"));
             Assert.True(_session.PumpUntil(() => first.Layout != BountyEntryLayout.AvailableToDecrypt));
-            // The panel's tick counts the server's clock down to ready (within a second here).
-            Assert.True(_session.PumpUntil(() => { bounties.Tick(); return first.Layout == BountyEntryLayout.Decrypted; }));
+            Assert.Equal(BountyEntryLayout.Decrypting, first.Layout);
             Assert.True(_session.PlayerCache.GetBountySlot(1).IsDecrypting);
+            // Once the server's clock reaches the ready time, the panel's tick shows the box ready.
+            _session.Container.Get<ServerTime>().ServerTimestamp = _session.PlayerCache.GetBountySlot(1).ReadyBy;
+            Assert.True(_session.PumpUntil(() => { bounties.Tick(); return first.Layout == BountyEntryLayout.Decrypted; }));
 
             // Open: the reward comes back and the box opening screen is pushed to show it.
             MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(first, "_button"));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Backend;
 using Game.Tests.Foundation;
 using Host;
@@ -61,7 +62,7 @@ namespace Game.Tests.Client
         /// its scene (the store among its screens), their references as the scene holds them. The
         /// purchase is asked for, confirmed in the project context's message box and answered.
         /// </summary>
-        private void Buy(Action<IContainer> purchase, Action<BackendUser, IMessageBox> bought)
+        private void Buy(Action<IContainer, GameHost> purchase, Action<BackendUser, IMessageBox> bought)
         {
             string root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Game.csproj")))
@@ -106,7 +107,7 @@ namespace Game.Tests.Client
                     var purchased = new List<CurrencyType>();
                     scene.Get<PurchasedWithGameCurrencySignal>().Register((bundle, items, currency) => purchased.Add(currency));
 
-                    purchase(scene);
+                    purchase(scene, host);
                     var messageBox = ProjectContext.ProjectContainer.Get<IMessageBox>();
                     TextMeshProUGUI title = MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText");
                     Assert.Equal("CONFIRM PURCHASE?", title.text);
@@ -127,7 +128,7 @@ namespace Game.Tests.Client
         [Fact]
         public void AGoldPurchaseOnTheStoreScreenLeavesTheGoldLessItsPrice()
         {
-            Buy(scene => scene.Get<List<MenuView>>().OfType<StoreView>().Single().Purchase(CrateID), (user, messageBox) =>
+            Buy((scene, host) => scene.Get<List<MenuView>>().OfType<StoreView>().Single().Purchase(CrateID), (user, messageBox) =>
             {
                 Assert.Equal(440, ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.Gold);
                 Assert.Equal(440, user.Profile.Value<int>("gold"));
@@ -135,9 +136,35 @@ namespace Game.Tests.Client
         }
 
         [Fact]
+        public void ANewPlayerBuysADynamicStoreSlotOnTheStoreScreenAndTheSlotShowsBought()
+        {
+            var entries = new List<StoreEntry>();
+            Buy((scene, host) =>
+            {
+                // The screen opens with the store slots filled in from the player's data.
+                StoreView store = scene.Get<List<MenuView>>().OfType<StoreView>().Single();
+                typeof(StoreView).GetMethod("OnMenuTransitionIn", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(store, new object[] { null });
+                StoreCategoryView dynamic = null;
+                Assert.True(host.Run(() => (dynamic = MenusLoginTests.Field<StoreCategoryView>(store, "_dynamicCategory")) != null && !MenusLoginTests.Field<SYBEVAN.SYBEVANCoroutine>(store, "_populateCoroutine").IsRunning), "the store did not open");
+                entries.AddRange(MenusLoginTests.Field<List<StoreEntry>>(dynamic, "_storeEntries"));
+                Assert.Equal("300", MenusLoginTests.Field<TMP_Text>(entries[0], "_costText").text);
+                // What its button does (the scene's entry prefab, live here, shares the button's listeners with its copies).
+                typeof(StoreEntry).GetMethod("OnClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(entries[0], null);
+            }, (user, messageBox) =>
+            {
+                UserData userData = ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData;
+                Assert.Equal(200, userData.Profile.Gold);
+                Assert.Equal(200, user.Profile.Value<int>("gold"));
+                Assert.True(userData.Avatars.Single(a => a.ID == 4).IsOwned);
+                Assert.True(userData.DynamicStoreSlots[0].IsPurchased);
+                Assert.Equal("Purchased", MenusLoginTests.Field<TMP_Text>(entries[0], "_costText").text);
+            });
+        }
+
+        [Fact]
         public void AConfirmedGoldPurchaseLeavesTheGoldLessItsPriceAndGivesTheBundle()
         {
-            Buy(scene => BuyWithTheHelper(scene, CrateID), (user, messageBox) =>
+            Buy((scene, host) => BuyWithTheHelper(scene, CrateID), (user, messageBox) =>
             {
                 var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
                 Assert.Single(_replies);
@@ -150,7 +177,7 @@ namespace Game.Tests.Client
         [Fact]
         public void APurchaseThePlayerCannotAffordIsRefusedAndChangesNothing()
         {
-            Buy(scene => BuyWithTheHelper(scene, VaultID), (user, messageBox) =>
+            Buy((scene, host) => BuyWithTheHelper(scene, VaultID), (user, messageBox) =>
             {
                 Assert.Empty(_replies);
                 Assert.Equal(500, ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.Gold);
