@@ -352,10 +352,36 @@ namespace Backend
 					JToken directive = directives.FirstOrDefault(d => d.Value<int>("id") == directiveID);
 					if (directive == null) { status = 404; return Error("No such directive."); }
 					directive.Remove();
-					return Ok(null, Inventory());
+					if (path.EndsWith("skip")) return Ok(null, Inventory());
+					// Collecting gives the gold that the directive's row names for its difficulty.
+					JToken row = (_staticData["directives"] as JArray)?.FirstOrDefault(d => d.Value<int>("id") == directiveID);
+					profile["gold"] = profile.Value<int>("gold") + (row?.Value<int?>("reward_gold" + directive.Value<int>("difficulty")) ?? 0);
+					return Ok(null, Inventory(("profile.gold", profile["gold"])));
+				}
+				case "/api/user/challenge/collect":
+				{
+					// Each level reached since the last collect gives the row's gold, times its multiplier per level above
+					// the first; collecting the last level also gives the row's badge.
+					int challengeID = data.Value<int>("id");
+					JToken challenge = me.Data["challenges"].FirstOrDefault(c => c.Value<int>("id") == challengeID);
+					JToken row = (_staticData["challenges"] as JArray)?.FirstOrDefault(c => c.Value<int>("id") == challengeID);
+					if (challenge == null || row == null) { status = 404; return Error("No such challenge."); }
+					int collected = challenge.Value<int>("last_level_collected"), level = challenge.Value<int>("current_level");
+					profile["gold"] = profile.Value<int>("gold") + Enumerable.Range(collected + 1, Math.Max(0, level - collected)).Sum(l => (int)(row.Value<int>("reward_gold") * Math.Pow(row.Value<double>("reward_multiplier"), l - 1)));
+					challenge["last_level_collected"] = level;
+					var updates = new List<(string, JToken)> { ("profile.gold", profile["gold"]), ($"challenges({challengeID}).last_level_collected", level) };
+					int badgeID = row.Value<int>("reward_badge_id");
+					if (badgeID != 0 && level >= row.Value<int>("levels"))
+					{
+						var badges = (JArray)me.Data["badges"];
+						JToken badge = badges.FirstOrDefault(b => b.Value<int>("id") == badgeID);
+						if (badge == null) badges.Add(badge = new JObject { ["id"] = badgeID });
+						badge["is_owned"] = true;
+						updates.Add(($"badges({badgeID}).is_owned", true));
+					}
+					return Ok(null, Inventory(updates.ToArray()));
 				}
 				case "/api/user/directive/refresh":
-				case "/api/user/challenge/collect":
 				case "/api/user/chroma":
 					return Ok(null, Inventory());
 				case "/api/user/rewards":

@@ -11,9 +11,12 @@ using Source.Core.FTUE;
 using Source.Core.Overlays;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Responses;
+using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus;
 using Source.Game.Data;
 using Source.Game.UI.Menus.BountyBoxOpen;
+using Source.Game.UI.Menus.Challenges;
 using Source.Game.UI.Menus.Lobby;
 using Source.Game.UI.Menus.Lobby.EndRound;
 using Source.Game.UI.OmniMenu;
@@ -26,8 +29,9 @@ using Xunit;
 namespace Game.Tests.Client
 {
     /// <summary>
-    /// Rewards of the rounds played: the end-of-round rewards collected, and the bounty boxes of the
-    /// omni menu unlocked and opened against the backend stand-in.
+    /// Rewards of the rounds played: the end-of-round rewards collected, the bounty boxes of the
+    /// omni menu unlocked and opened, and directives and challenges collected, against the backend
+    /// stand-in.
     /// </summary>
     [Collection("Engine")]
     public sealed class MenusRewardsTests : IDisposable
@@ -130,6 +134,42 @@ namespace Game.Tests.Client
             {
                 Assert.False((bool)_session.Me.Data["bounty_slots"][0]["is_full"]);
             }
+        }
+
+        [Fact]
+        public void ADirectiveAndAChallengeCollectedGiveTheGoldThatTheirRowsName()
+        {
+            // The first challenge has reached its second level, none collected yet.
+            lock (_session.Server.Store.Lock)
+            {
+                ((JArray)_session.Me.Data["challenges"]).Add(new JObject { ["id"] = 1, ["progress_amount"] = 30, ["current_level"] = 2, ["last_level_collected"] = 0 });
+            }
+            bool reloaded = false;
+            _session.Api.Initialize(response => reloaded = response.Success);
+            Assert.True(_session.PumpUntil(() => reloaded));
+            IDataService data = _session.Container.Get<IDataService>();
+            Assert.True(ChallengesView.HasChallengesToCollect(_session.PlayerCache, data));
+            int gold = _session.PlayerCache.UserData.Profile.Gold;
+
+            // The new player's directive, at its first tier, gives that tier's gold to the cache.
+            DirectiveResponse directive = null;
+            _session.Api.CollectDirective(1, response => directive = response);
+            Assert.True(_session.PumpUntil(() => directive != null));
+            Assert.True(directive.Success);
+            Assert.Equal(gold + 50, _session.PlayerCache.UserData.Profile.Gold);
+
+            // Each level of the challenge gives its gold, doubled from level to level; the player's
+            // data, loaded again, holds it and nothing is left to collect.
+            CollectChallengeResponse challenge = null;
+            _session.Api.CollectChallenge(1, response => challenge = response);
+            Assert.True(_session.PumpUntil(() => challenge != null));
+            Assert.True(challenge.Success);
+            Assert.Contains(challenge.InventoryUpdates, u => u.Path == "profile.gold" && Convert.ToInt32(u.Amount) == gold + 50 + 100 + 200);
+            reloaded = false;
+            _session.Api.Initialize(response => reloaded = response.Success);
+            Assert.True(_session.PumpUntil(() => reloaded));
+            Assert.Equal(gold + 350, _session.PlayerCache.UserData.Profile.Gold);
+            Assert.False(ChallengesView.HasChallengesToCollect(_session.PlayerCache, data));
         }
 
         [Fact]
