@@ -521,7 +521,7 @@ namespace Backend
 				{
 					Notify(Store.Users[(int)memberID], "member-joined", InboxMessage("member-joined", profile, clan));
 				}
-				return Ok();
+				return Ok(null, Inventory(("profile.clan_id", clan["clan_id"])));
 			}
 			if ((m = Regex.Match(path, "^/api/clan/members/([0-9]+)/(accept|deny|remove|invite)$")).Success)
 			{

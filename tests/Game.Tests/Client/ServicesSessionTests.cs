@@ -5,6 +5,8 @@ using Backend;
 using Game.Tests.Foundation;
 using Host;
 using Source.Core.Caches;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Responses;
 using Source.Game.UI.Menus;
 using SYBEVAN.DependencyInjection.Context;
 using SYBEVAN.Logging;
@@ -15,8 +17,8 @@ namespace Game.Tests.Client
 {
     /// <summary>
     /// What the login starts in the running program, as the host starts it and a guest logs in:
-    /// real-time notifications through the notification stand-in, the player's id in the log,
-    /// and the deep link receiver.
+    /// real-time notifications through the notification stand-in (friends, a clan joined), the
+    /// player's id in the log, and the deep link receiver.
     /// </summary>
     [Collection("Engine")]
     public sealed class ServicesSessionTests : IDisposable
@@ -81,6 +83,29 @@ namespace Game.Tests.Client
             // The removal comes as its own kind of payload (no inbox message).
             Post(other, "/api/friend/" + me.UserID + "/remove");
             Assert.True(_host.Run(() => !remoteCache.IsFriend(other.UserID)), "the removal did not arrive");
+        }
+
+        [Fact]
+        public void JoiningTheClanOfASecondPlayerPutsItsIDInThePlayersCache()
+        {
+            var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+            BackendUser other;
+            lock (_host.Backend.Store.Lock)
+            {
+                other = _host.Backend.Store.CreateUser("device-" + Guid.NewGuid().ToString("N"), null, null);
+            }
+            Post(other, "/api/clan/create");
+            int clanID;
+            lock (_host.Backend.Store.Lock)
+            {
+                clanID = (int)other.Profile["clan_id"];
+            }
+
+            // The clan's notification of its new member brings the clan to the player's cache.
+            Response joined = null;
+            ProjectContext.ProjectContainer.Get<IClientAPIService>().JoinClan(clanID, response => joined = response);
+            Assert.True(_host.Run(() => joined != null) && joined.Success, "the clan was not joined");
+            Assert.True(_host.Run(() => playerCache.UserData.Profile.ClanID == clanID), "the clan is not in the player's cache");
         }
 
         [Fact]
