@@ -842,7 +842,8 @@ namespace Backend
 				case "/api/server/rooms/submit-scores":
 				{
 					var results = new JArray();
-					foreach (JToken score in data["scores"] as JArray ?? new JArray())
+					// One entry of "stats" a player, with the match's totals ("scores" are the single score events).
+					foreach (JToken score in data["stats"] as JArray ?? new JArray())
 					{
 						if (!Store.Users.TryGetValue(score.Value<int?>("user_id") ?? -1, out BackendUser user)) continue;
 						JObject profile = user.Profile;

@@ -15,7 +15,8 @@ namespace Game.Tests.Client
 {
     /// <summary>
     /// The match server with authentication: it registers with the backend stand-in on 127.0.0.1
-    /// through the game's APIService, and creates, updates and destroys its rooms there.
+    /// through the game's APIService, creates, updates and destroys its rooms there, and sends the
+    /// scores of its matches.
     /// </summary>
     public sealed class ServerBackendTests : IDisposable
     {
@@ -89,6 +90,44 @@ namespace Game.Tests.Client
             hostClient.Client.Disconnect();
             Assert.True(_harness.PumpUntil(() => _harness.Server.Server.Rooms.Count == 1 && BackendRoom(custom.RoomID) == null), "the custom room was not destroyed");
             Assert.True(custom.IsDestroyed);
+        }
+
+        [Fact]
+        public void AMatchPlayedOnTheAuthenticatedServerCountsInThePlayersTotals()
+        {
+            var settings = new APISettings(_backend.URL, "StaticData", _backend.URL, _backend.URL, "1", 1, AuthenticationType.Standard);
+            var api = new APIService(_harness.Log, _harness.Storage, new GameCache(), _harness.Data, settings, _harness.Dispatcher);
+            // Room commands allowed, as the match's end is one.
+            _harness.Create(4, api, false).Start(1, true, true, false);
+            Assert.True(_harness.PumpUntil(() => _harness.Server.Authenticated && _harness.Server.Server.Rooms.Count == 1), "no authenticated room");
+            ArmajetRoom room = _harness.Room();
+            BackendUser user;
+            lock (_backend.Store.Lock)
+            {
+                user = _backend.Store.CreateUser("device-1", null, _staticData);
+            }
+
+            // The player joins, gets a character once the countdown is over, and is killed (a room command).
+            ServerTestClient client = _harness.Connect(user.UserID, NorviRioCore.AnyRoomID, user.Token);
+            Assert.True(_harness.PumpUntil(() => client.InRoom && room.GameInstance.GameMode.State != GameState.Idle), "the user was not approved");
+            client.RequestJoin();
+            Assert.True(_harness.PumpUntil(() => room.GameInstance.GameMode.State == GameState.Starting && client.JoinApproved == true), "the match did not start");
+            client.SelectLoadout(0);
+            Assert.True(_harness.PumpUntil(() => client.Player?.ControlledEntity != null, 20000), "no character for the player");
+            BasePlayerController player = room.GameInstance.FindPlayerByID(client.PlayerID);
+            client.SendChat("/sv_kill " + client.PlayerID);
+            Assert.True(_harness.PumpUntil(() => player.Deaths > 0), "the player was not killed");
+
+            // The match's end sends each player's stats to the backend, which adds them to the totals.
+            client.SendChat("/sv_end_game");
+            Assert.True(_harness.PumpUntil(() => client.RoundStats > 0), "the match did not end");
+            lock (_backend.Store.Lock)
+            {
+                Assert.Equal(1, user.Profile.Value<int>("total_games"));
+                Assert.Equal(player.Kills, user.Profile.Value<int>("total_kills"));
+                Assert.Equal(player.Deaths, user.Profile.Value<int>("total_deaths"));
+                Assert.Equal(player.Score, user.Profile.Value<int>("total_score"));
+            }
         }
     }
 }
