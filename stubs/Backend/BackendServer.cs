@@ -328,9 +328,20 @@ namespace Backend
 						slot["ready_by"] = readyBy;
 						return Ok(null, Inventory(($"bounty_slots({slotID}).is_unlocking", true), ($"bounty_slots({slotID}).ready_by", readyBy)));
 					}
+					var opened = new List<(string, JToken)> { ($"bounty_slots({slotID}).is_full", false), ($"bounty_slots({slotID}).is_unlocking", false) };
+					if (path.EndsWith("currency"))
+					{
+						// Opening now costs the pack's paragon for each interval (or part of one) of its time left.
+						JToken pack = (_staticData["packs"] as JArray)?.FirstOrDefault(p => p.Value<int>("id") == slot.Value<int>("pack_id"));
+						long secondsLeft = Math.Min((pack?.Value<int>("open_time_in_minutes") ?? 0) * 60L, slot.Value<bool>("is_unlocking") ? Math.Max(0, slot.Value<long>("ready_by") - Now()) : long.MaxValue);
+						long interval = (pack?.Value<int>("minutes_per_interval") ?? 0) * 60L;
+						int cost = interval == 0 ? 0 : (int)((secondsLeft + interval - 1) / interval) * (pack?.Value<int>("cost_per_interval") ?? 0);
+						if (profile.Value<int>("paragon") < cost) { status = 400; return Error("Not enough paragon.", 1001); }
+						profile["paragon"] = profile.Value<int>("paragon") - cost;
+						opened.Add(("profile.paragon", profile["paragon"]));
+					}
 					slot["is_full"] = false;
 					slot["is_unlocking"] = false;
-					var opened = new List<(string, JToken)> { ($"bounty_slots({slotID}).is_full", false), ($"bounty_slots({slotID}).is_unlocking", false) };
 					// The box holds a blueprint of the first weapon type of the static data.
 					JToken weaponType = (_staticData["weapontypes"] as JArray)?.FirstOrDefault();
 					if (weaponType != null)
@@ -858,6 +869,15 @@ namespace Backend
 						profile["total_score"] = profile.Value<int>("total_score") + (score.Value<int?>("score") ?? 0);
 						profile["total_kills"] = profile.Value<int>("total_kills") + (score.Value<int?>("kills") ?? 0);
 						profile["total_deaths"] = profile.Value<int>("total_deaths") + (score.Value<int?>("deaths") ?? 0);
+						// Each challenge counts the stat its row names; a level is reached at its amount, times the multiplier per level above the first.
+						foreach (JToken challenge in user.Data["challenges"])
+						{
+							JToken row = (_staticData["challenges"] as JArray)?.FirstOrDefault(c => c.Value<int>("id") == challenge.Value<int>("id"));
+							if (row == null) continue;
+							challenge["progress_amount"] = challenge.Value<int>("progress_amount") + (score.Value<int?>(row.Value<string>("requirement_type")) ?? 0);
+							while (challenge.Value<int>("current_level") < row.Value<int>("levels") && challenge.Value<int>("progress_amount") >= (int)(row.Value<int>("requirement_amount") * Math.Pow(row.Value<double>("requirement_multiplier"), challenge.Value<int>("current_level"))))
+								challenge["current_level"] = challenge.Value<int>("current_level") + 1;
+						}
 						results.Add(new JObject { ["user_id"] = user.UserID });
 					}
 					return Ok(results);

@@ -117,6 +117,10 @@ namespace Game.Tests.Client
             Assert.True(_session.PumpUntil(() => first.Layout != BountyEntryLayout.AvailableToDecrypt));
             Assert.Equal(BountyEntryLayout.Decrypting, first.Layout);
             Assert.True(_session.PlayerCache.GetBountySlot(1).IsDecrypting);
+            // Opening it now costs paragon, which a new player lacks: refused, and the box keeps counting down.
+            MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(first, "_button"));
+            Assert.True(_session.PumpUntil(() => messages.Calls.Count > 0), "opening now was not refused");
+            Assert.True(_session.PlayerCache.GetBountySlot(1).IsFull);
             // Once the server's clock reaches the ready time, the panel's tick shows the box ready.
             _session.Container.Get<ServerTime>().ServerTimestamp = _session.PlayerCache.GetBountySlot(1).ReadyBy;
             Assert.True(_session.PumpUntil(() => { bounties.Tick(); return first.Layout == BountyEntryLayout.Decrypted; }));
@@ -129,7 +133,7 @@ namespace Game.Tests.Client
             Assert.Equal(BountyRewardType.WeaponBlueprint, opened.RewardType);
             Assert.Equal(1, opened.BlueprintsCollected);
             Assert.Equal(BountyEntryLayout.Empty, first.Layout);
-            Assert.Empty(messages.Calls);
+            Assert.Single(messages.Calls);
             lock (_session.Server.Store.Lock)
             {
                 Assert.False((bool)_session.Me.Data["bounty_slots"][0]["is_full"]);
@@ -142,7 +146,9 @@ namespace Game.Tests.Client
             // The first challenge has reached its second level, none collected yet.
             lock (_session.Server.Store.Lock)
             {
-                ((JArray)_session.Me.Data["challenges"]).Add(new JObject { ["id"] = 1, ["progress_amount"] = 30, ["current_level"] = 2, ["last_level_collected"] = 0 });
+                JToken row = _session.Me.Data["challenges"].First(c => c.Value<int>("id") == 1);
+                row["progress_amount"] = 30;
+                row["current_level"] = 2;
             }
             bool reloaded = false;
             _session.Api.Initialize(response => reloaded = response.Success);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Backend;
 using Game.Tests.NorviRio;
 using Newtonsoft.Json.Linq;
@@ -127,6 +128,8 @@ namespace Game.Tests.Client
                 Assert.Equal(player.Kills, user.Profile.Value<int>("total_kills"));
                 Assert.Equal(player.Deaths, user.Profile.Value<int>("total_deaths"));
                 Assert.Equal(player.Score, user.Profile.Value<int>("total_score"));
+                // The challenge that counts deaths reached its first level.
+                Assert.Equal(1, user.Data["challenges"].First(c => c.Value<int>("id") == 2).Value<int>("current_level"));
             }
         }
     }

@@ -113,6 +113,7 @@ namespace Source.Game.UI.Menus.Challenges
                     {
                         if (response.Success)
                         {
+                            PlayerCache.ProcessInventoryUpdates(response.InventoryUpdates);
                             ChallengeCollectedSignal?.Fire(challengeID);
                         }
 
