@@ -194,7 +194,8 @@ namespace UnityEngine
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				IList list = (IList)Activator.CreateInstance(type);
-				foreach (object item in (IList)value) list.Add(CopyValue(item, map, depth + 1));
+				// Listeners added at run time are not serialized: a copy starts without them.
+				foreach (object item in (IList)value) if (!(item is Delegate)) list.Add(CopyValue(item, map, depth + 1));
 				return list;
 			}
 			if ((type.Attributes & TypeAttributes.Serializable) != 0 && type.Assembly != typeof(object).Assembly)

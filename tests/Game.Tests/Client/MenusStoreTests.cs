@@ -148,8 +148,7 @@ namespace Game.Tests.Client
                 Assert.True(host.Run(() => (dynamic = MenusLoginTests.Field<StoreCategoryView>(store, "_dynamicCategory")) != null && !MenusLoginTests.Field<SYBEVAN.SYBEVANCoroutine>(store, "_populateCoroutine").IsRunning), "the store did not open");
                 entries.AddRange(MenusLoginTests.Field<List<StoreEntry>>(dynamic, "_storeEntries"));
                 Assert.Equal("300", MenusLoginTests.Field<TMP_Text>(entries[0], "_costText").text);
-                // What its button does (the scene's entry prefab, live here, shares the button's listeners with its copies).
-                typeof(StoreEntry).GetMethod("OnClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(entries[0], null);
+                MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(entries[0], "_button"));
             }, (user, messageBox) =>
             {
                 UserData userData = ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData;
