@@ -363,11 +363,11 @@ namespace Backend
 					JToken directive = directives.FirstOrDefault(d => d.Value<int>("id") == directiveID);
 					if (directive == null) { status = 404; return Error("No such directive."); }
 					directive.Remove();
-					if (path.EndsWith("skip")) return Ok(null, Inventory());
+					if (path.EndsWith("skip")) return Ok(null, Inventory(($"directives({directiveID}).is_active", false)));
 					// Collecting gives the gold that the directive's row names for its difficulty.
 					JToken row = (_staticData["directives"] as JArray)?.FirstOrDefault(d => d.Value<int>("id") == directiveID);
 					profile["gold"] = profile.Value<int>("gold") + (row?.Value<int?>("reward_gold" + directive.Value<int>("difficulty")) ?? 0);
-					return Ok(null, Inventory(("profile.gold", profile["gold"])));
+					return Ok(null, Inventory(("profile.gold", profile["gold"]), ($"directives({directiveID}).is_collected", true)));
 				}
 				case "/api/user/challenge/collect":
 				{

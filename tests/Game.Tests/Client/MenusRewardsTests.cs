@@ -163,6 +163,7 @@ namespace Game.Tests.Client
             Assert.True(_session.PumpUntil(() => directive != null));
             Assert.True(directive.Success);
             Assert.Equal(gold + 50, _session.PlayerCache.UserData.Profile.Gold);
+            Assert.True(_session.PlayerCache.UserData.Directives.Single(d => d.ID == 1).IsCollected);
 
             // Each level of the challenge gives its gold, doubled from level to level; the player's
             // data, loaded again, holds it and nothing is left to collect.
