@@ -29,7 +29,9 @@ using Source.Core.WebServices.Payloads.Authentication;
 using Source.Game.Cameras;
 using Source.Game.Data;
 using Source.Game.InputDevices;
+using Source.Game.Installers;
 using Source.Game.Menus;
+using Source.Game.Objects;
 using Source.Game.Objects.GameMode;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.Objects.Pawns.View;
@@ -45,6 +47,7 @@ using Source.Game.UI.Menus.Settings;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Context;
+using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection.Installers;
 using SYBEVAN.Dispatching;
 using SYBEVAN.Logging;
@@ -143,6 +146,8 @@ namespace Game.Tests.Client
             string root = Root();
             string manifest = File.ReadAllText(Path.Combine(root, "004_Source/src/NorviRio/Resources/Neon/EntityManifest.json"));
             var log = new RecordingLog();
+            // The project's logger, which the ProjectContext's logger installer sets.
+            Container.Logger = log;
             var data = new DataService(log);
             data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json"))));
             string resources = Path.Combine(root, "004_Source/src/NorviRio/Resources");
@@ -170,6 +175,8 @@ namespace Game.Tests.Client
             {
                 BindSignals(type);
             }
+            _container.Bind<IMonoDepot<ProjectileFacade, ProjectileFactory>>().AsSingle<MonoDepot<ProjectileFacade, ProjectileFactory>>().WithArguments(0);
+            _container.Bind<ProjectilePool>().AsSingle<ProjectilePool>();
             _container.Bind<MatchmakingService>().AsSingle<MatchmakingService>();
             _container.Bind<GameModeFacade>().AsSingle<GameModeFacade>();
             _container.Bind<IArmajetLoopbackService>().AsSingle<ArmajetLoopbackService>();
@@ -291,9 +298,13 @@ namespace Game.Tests.Client
             // The avatar's parts as its prefab holds them.
             Host.GameHost.FillReferences(view, pawnView);
             Host.GameHost.FillReferences(view, installer);
+            // The ragdoll's rig: a body and a transform per part under its root.
+            Ragdoll ragdoll = view.GetComponentInChildren<Ragdoll>(true);
+            Transform root = ragdoll.transform.Find("_ragDollRoot");
+            EngineState.SetField(ragdoll, "_ragDollTransforms", Enumerable.Range(0, (int)RagdollPartID.GibCount).Select(part => { var body = new GameObject(((RagdollPartID)part).ToString()).AddComponent<Rigidbody>(); body.transform.SetParent(root); return body.transform; }).ToList());
             EngineState.SetField(context, "_installers", new List<MonoInstaller> { installer });
             EngineState.SetField(context, "_manualInjection", true);
-            EngineState.SetField(context, "_components", new List<MonoBehaviour> { pawnView });
+            EngineState.SetField(context, "_components", new List<MonoBehaviour> { pawnView, ragdoll });
             view.SetActive(true);
             return pawnView;
         }
@@ -304,6 +315,14 @@ namespace Game.Tests.Client
             // The pawn's context installs under the Gameplay scene's container.
             FrameLoop.RegisterResource("Context/ProjectContext", FrameLoop.CreatePrefab("ProjectContext", typeof(ProjectContext)));
             Assert.NotNull(ProjectContext.ProjectContainer);
+            // The visual data service is project-wide (the projectile pool takes it): the in-game
+            // avatar loads as a later step of a coroutine, as the service loads it.
+            var loader = new GameObject("Loader").AddComponent<CoroutineStarter>();
+            _container.Bind<IVisualDataService>().AsSingle(FakeService<IVisualDataService>.Create(new Dictionary<string, object>
+            {
+                { "GetAvatar", (Func<int, AvatarVisualData>)(id => ScriptableObject.CreateInstance<AvatarVisualData>()) },
+                { "LoadAvatarInGame", (Action<AvatarVisualData, AssetLoadedHandler<PawnView>, AssetLoadedHandler<Texture2D>, AvatarSkinVisualData>)((avatar, loaded, skin, skinData) => loader.StartCoroutine(LoadLater(() => loaded(PawnViewInstance(), true)))) },
+            }));
             Build(PawnPrefab);
             ProjectContext.SceneContainer = _container;
             bool joined = false;
@@ -323,37 +342,42 @@ namespace Game.Tests.Client
             _container.Get<UserSettingsData>().ControllerSetttings = settingsContainer.Get<UserSettingsData>().ControllerSetttings;
             _container.Get<UserSettingsData>().GameplaySettingsData = settingsContainer.Get<UserSettingsData>().GameplaySettingsData;
             _container.Bind<InputDeviceSettings>().AsSingle(settingsContainer.Get<InputDeviceSettings>());
-            // The in-game avatar loads as a later step of a coroutine, as the visual data service
-            // loads it.
-            var loader = new GameObject("Loader").AddComponent<CoroutineStarter>();
-            _container.Bind<IVisualDataService>().AsSingle(FakeService<IVisualDataService>.Create(new Dictionary<string, object>
-            {
-                { "GetAvatar", (Func<int, AvatarVisualData>)(id => ScriptableObject.CreateInstance<AvatarVisualData>()) },
-                { "LoadAvatarInGame", (Action<AvatarVisualData, AssetLoadedHandler<PawnView>, AssetLoadedHandler<Texture2D>, AvatarSkinVisualData>)((avatar, loaded, skin, skinData) => loader.StartCoroutine(LoadLater(() => loaded(PawnViewInstance(), true)))) },
-            }));
             // The menus and the tutorial stand idle, as the scene had made them: no menu open, no
             // tutorial running.
             BindIdle((MenuVisibilityController)RuntimeHelpers.GetUninitializedObject(typeof(MenuVisibilityController)));
             BindIdle(new FTUEService());
             new GameObject("Tweens").AddComponent<TweenInstaller>().InstallBindings(_container);
             _container.Bind<MapContext>().AsSingle<MapContext>();
-            BindIdle((ProjectilePool)RuntimeHelpers.GetUninitializedObject(typeof(ProjectilePool)));
             _container.Bind<GameSettings>().AsSingle(Resources.Load<GameSettings>("Settings/GameSettings"));
             _container.Bind<IAudioService>().AsSingle(FakeService<IAudioService>.Create(new Dictionary<string, object>()));
             Install<LaserSightInstaller>();
             Install<XPCoinInstaller>();
             Install<BountyIndicatorInstaller>();
             Install<CustomColorInstaller>();
+            Install<RagdollBloodInstaller>();
             // The players' UI attachments (name, chat, ammo and fuel gauges), as the asset holds them.
             var attachments = ScriptableObject.CreateInstance<PlayerAttachements>();
             var attachmentPrefabs = new GameObject("PlayerAttachments");
             attachmentPrefabs.SetActive(false);
             Host.GameHost.FillReferences(attachmentPrefabs, attachments);
+            // The ragdolls' gib settings: a gib prefab per body part, with their material.
+            var gibs = ScriptableObject.CreateInstance<GibSettings>();
+            using (FrameLoop.PrefabScope())
+            {
+                EngineState.SetField(gibs, "_gibPrefabs", Enumerable.Range(0, (int)RagdollPartID.GibCount).Select(part =>
+                {
+                    var gib = new GameObject("Gib").AddComponent<Gib3d>();
+                    Host.GameHost.FillReferences(gib.gameObject, gib);
+                    gib.GibRenderer.sharedMaterial = (Material)Activator.CreateInstance(typeof(Material), true);
+                    EngineState.SetField(gib, "_partId", (RagdollPartID)part);
+                    return gib;
+                }).ToList());
+            }
             _container.Bind<IResourceService>().AsSingle(FakeService<IResourceService>.Create(new Dictionary<string, object>
             {
-                { "GetAsset", (Func<string, object>)(path => path == "Data/UI/PlayerAttachments" ? attachments : null) },
+                { "GetAsset", (Func<string, object>)(path => path == "Data/UI/PlayerAttachments" ? attachments : path == "Data/Gibs/GibSettings" ? gibs : null) },
             }));
-            foreach (Type type in new[] { typeof(PawnFacade), typeof(PawnView), typeof(PawnWeapon), typeof(PawnAnimator), typeof(InputDeviceInstaller), typeof(DesktopInputDevice), typeof(InputController), typeof(GamepadInput), typeof(GamepadInputDevice), typeof(AutoAimEngine), typeof(FireEngine) })
+            foreach (Type type in new[] { typeof(PawnFacade), typeof(PawnView), typeof(Ragdoll), typeof(PawnWeapon), typeof(PawnAnimator), typeof(InputDeviceInstaller), typeof(DesktopInputDevice), typeof(InputController), typeof(GamepadInput), typeof(GamepadInputDevice), typeof(AutoAimEngine), typeof(FireEngine) })
             {
                 BindSignals(type);
             }
