@@ -38,6 +38,7 @@ using NorviRio.Server;
 using Neon.Debug;
 using SYBEVAN.Dispatching;
 using Source.Game.Objects.Other.Client;
+using Source.Game.Objects.Pawns.Client;
 using Source.Game.Objects.Players.Client;
 using Source.Game.Objects.Robots.Client;
 using Source.Game.UI.Login;
@@ -650,9 +651,10 @@ namespace Host
             { "FuelCellSpawnerEntity", typeof(FuelCellSpawnerFacade) },
             { "SentryRobot", typeof(NeonRobotFacade) },
             { "DroneRobot", typeof(NeonRobotFacade) },
+            { "CharacterEntity", typeof(PawnFacade) },
         };
 
-        private static NeonSettings LoadNeonSettings()
+        internal static NeonSettings LoadNeonSettings()
         {
             NeonSettings settings = Resources.Load<NeonSettings>("Settings/NeonSettings") ?? ScriptableObject.CreateInstance<NeonSettings>();
             if (settings.EntityManifestFile == null)
@@ -663,9 +665,8 @@ namespace Host
             {
                 // One entity asset per manifest entry, by spawn ID, with its facade prefab: a plain
                 // GameObject with the facade component of its kind and the GameObjectContext that
-                // injects it (with the robot's installers). Projectiles come from
-                // the projectile pool and the game mode has its bound facade, so they have no prefab;
-                // nor has the pawn, whose facade takes the Gameplay scene's input device and HUD.
+                // injects it (with the robot's or the pawn's installers). Projectiles come from
+                // the projectile pool and the game mode has its bound facade, so they have no prefab.
                 var manifest = ScriptableObject.CreateInstance<NeonUnityClient.EntityManifest>();
                 manifest.Entities = Array.ConvertAll(JArray.Parse(settings.EntityManifestFile.text).ToObject<JObject[]>(), entry =>
                 {
@@ -683,10 +684,10 @@ namespace Host
                             FillReferences(asset.Facade, component);
                             var context = asset.Facade.AddComponent<GameObjectContext>();
                             var installers = new List<MonoInstaller>();
-                            if (facade == typeof(NeonRobotFacade))
+                            if (facade == typeof(NeonRobotFacade) || facade == typeof(PawnFacade))
                             {
                                 installers.Add(Set(asset.Facade.AddComponent<GameObjectContextInstaller>(), "_context", context));
-                                installers.Add(asset.Facade.AddComponent<RobotFacadeInstaller>());
+                                installers.Add((MonoInstaller)asset.Facade.AddComponent(facade == typeof(PawnFacade) ? typeof(PawnFacadeInstaller) : typeof(RobotFacadeInstaller)));
                             }
                             Set(context, "_installers", installers);
                             Set(context, "_components", new List<MonoBehaviour> { component });

@@ -235,28 +235,6 @@ namespace Game.Tests.Client
         }
 
         /// <summary>
-        /// The pawn prefab: the facade with the GameObjectContext that installs its signals.
-        /// </summary>
-        private static GameObject PawnPrefab(string typeName)
-        {
-            if (!typeName.StartsWith("NorviRio.Core.CharacterEntity,"))
-            {
-                return null;
-            }
-            using (FrameLoop.PrefabScope())
-            {
-                var pawn = new GameObject("Pawn");
-                var facade = pawn.AddComponent<PawnFacade>();
-                var context = pawn.AddComponent<GameObjectContext>();
-                var contextInstaller = pawn.AddComponent<GameObjectContextInstaller>();
-                EngineState.SetField(contextInstaller, "_context", context);
-                EngineState.SetField(context, "_installers", new List<MonoInstaller> { contextInstaller, pawn.AddComponent<PawnFacadeInstaller>() });
-                EngineState.SetField(context, "_components", new List<MonoBehaviour> { facade });
-                return pawn;
-            }
-        }
-
-        /// <summary>
         /// Binds an object of another scene as already made, so the container does not inject it.
         /// </summary>
         private void BindIdle<T>(T instance) where T : class
@@ -315,6 +293,8 @@ namespace Game.Tests.Client
             // The pawn's context installs under the Gameplay scene's container.
             FrameLoop.RegisterResource("Context/ProjectContext", FrameLoop.CreatePrefab("ProjectContext", typeof(ProjectContext)));
             Assert.NotNull(ProjectContext.ProjectContainer);
+            // The host's pawn prefab: the facade with the GameObjectContext that installs its signals.
+            GameObject pawnPrefab = Host.GameHost.LoadNeonSettings().EntityManifestAsset.Entities.First(e => e.TypeName.StartsWith("NorviRio.Core.CharacterEntity,")).Facade;
             // The visual data service is project-wide (the projectile pool takes it): the in-game
             // avatar loads as a later step of a coroutine, as the service loads it.
             var loader = new GameObject("Loader").AddComponent<CoroutineStarter>();
@@ -323,7 +303,7 @@ namespace Game.Tests.Client
                 { "GetAvatar", (Func<int, AvatarVisualData>)(id => ScriptableObject.CreateInstance<AvatarVisualData>()) },
                 { "LoadAvatarInGame", (Action<AvatarVisualData, AssetLoadedHandler<PawnView>, AssetLoadedHandler<Texture2D>, AvatarSkinVisualData>)((avatar, loaded, skin, skinData) => loader.StartCoroutine(LoadLater(() => loaded(PawnViewInstance(), true)))) },
             }));
-            Build(PawnPrefab);
+            Build(typeName => typeName.StartsWith("NorviRio.Core.CharacterEntity,") ? pawnPrefab : null);
             ProjectContext.SceneContainer = _container;
             bool joined = false;
             _container.Get<JoinedRoomSignal>().Register((state, reader) => joined = true);
@@ -395,8 +375,14 @@ namespace Game.Tests.Client
             Assert.True(PumpUntil(() => local.transform.position != Vector3.zero && (new Vector2(local.transform.position.x, local.transform.position.y) - new Vector2(character.Position.X, character.Position.Y)).magnitude < 0.5f), "the pawn did not take the server's position");
 
             // The HUD's state service reports the spawn, which gives the input device control:
-            // the fire button fires the character's weapon on the server.
+            // the D key moves the character on the server, the fire button fires its weapon.
             _container.Get<GameplayUIStateChangeSignal>().Fire(GameplayUIState.Spawned);
+            var room = ((global::NorviRio.Server.ArmajetServer)typeof(ArmajetLoopbackService).GetField("_server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_loopback)).Server.Rooms.Cast<global::NorviRio.Server.ArmajetRoom>().First();
+            var target = (CharacterEntity)room.GameInstance.Players.First(p => p.IsHuman).ControlledEntity;
+            float x = target.Position.X;
+            Input.SetKey(KeyCode.D, true);
+            Assert.True(PumpUntil(() => target.Position.X > x + 1), "the D key did not move the character");
+            Input.SetKey(KeyCode.D, false);
             int ammo = local.CurrentWeaponContext.AmmoRemaining;
             Input.SetMouseButton(0, true);
             Assert.True(PumpUntil(() => local.CurrentWeaponContext.AmmoRemaining < ammo), "the fire button did not fire the weapon");
@@ -408,9 +394,7 @@ namespace Game.Tests.Client
             bool died = false, respawned = false;
             local.FacadeDied += facade => died = true;
             local.PawnSpawned += ghosted => respawned = died;
-            var room = ((global::NorviRio.Server.ArmajetServer)typeof(ArmajetLoopbackService).GetField("_server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_loopback)).Server.Rooms.Cast<global::NorviRio.Server.ArmajetRoom>().First();
             var onRoomThread = (System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(global::NorviRio.Server.ArmajetRoom).GetField("_roomActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
-            var target = (CharacterEntity)room.GameInstance.Players.First(p => p.IsHuman).ControlledEntity;
             onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, null, null, null, Vector2D.Zero)));
             Assert.True(PumpUntil(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
             onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, null, null, null, Vector2D.Zero)));
