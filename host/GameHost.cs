@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Threading;
@@ -23,6 +24,7 @@ using Source.Core.NeonService;
 using Source.Core.Overlays;
 using Source.Core.Platform;
 using Source.Core.Purchasing;
+using Source.Core.Scenes;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.Tweens;
@@ -37,14 +39,26 @@ using NorviRio.Core;
 using NorviRio.Server;
 using Neon.Debug;
 using SYBEVAN.Dispatching;
+using Source.Game.Cameras;
+using Source.Game.Gameplay;
+using Source.Game.InputDevices;
+using Source.Game.Installers;
 using Source.Game.Objects.Other.Client;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.Objects.Players.Client;
 using Source.Game.Objects.Robots.Client;
+using Source.Game.UI.Chat;
+using Source.Game.UI.Gameplay;
+using Source.Game.UI.Gameplay.BountyIndicator;
+using Source.Game.UI.Gameplay.CountdownTimers;
+using Source.Game.UI.Gameplay.Spawning;
+using Source.Game.UI.Gameplay.XPCoin;
+using Source.Game.UI.InGameMenu;
 using Source.Game.UI.Login;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OtherMenus;
+using Source.Game.UI.Signals;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -55,8 +69,8 @@ namespace Host
 {
     /// <summary>
     /// Plays Unity's part: registers the ProjectContext prefab with the project-wide installers,
-    /// builds the Boot scene as the scene file would, starts the backend stand-in and runs the frame
-    /// loop. Scenes loaded later have no content here.
+    /// builds the Boot and Gameplay scenes as the scene files would, starts the backend stand-in and
+    /// runs the frame loop. The other scenes loaded later have no content here.
     /// </summary>
     public sealed class GameHost : IDisposable
     {
@@ -169,7 +183,8 @@ namespace Host
                 Set(sceneContext, "_components", new List<MonoBehaviour>());
                 contextObject.SetActive(true);
             });
-            foreach (string scene in new[] { "Gameplay", "Tutorial", "Transition" })
+            FrameLoop.RegisterScene("Gameplay", BuildGameplayScene);
+            foreach (string scene in new[] { "Tutorial", "Transition" })
             {
                 FrameLoop.RegisterScene(scene, _ => { });
             }
@@ -250,6 +265,11 @@ namespace Host
                 container.Get<GameStateChangedSignal>().Register(state =>
                 {
                     Print($"match state: {state} in {container.Get<IArmajetClientService>().GameInstance?.GameMode?.GetType().Name} at frame {Frame} ({_facadesShown} entity facades shown so far)");
+                    // The Play panel's view: every state but GameOver loads the Gameplay scene over the menus.
+                    if ((_options.Loopback || _options.Matchmaking) && state != GameState.GameOver)
+                    {
+                        container.Get<ISceneLoader>().LoadScene(SceneNames.Gameplay, LoadSceneMode.Additive);
+                    }
                     if (state == GameState.GameOver)
                     {
                         _matchOver = true;
@@ -474,7 +494,7 @@ namespace Host
                         // context without installers as soon as it is made.
                         Type installerType = component is Source.Game.Objects.Pawns.View.PawnView ? typeof(Source.Game.Objects.Pawns.View.PawnViewInstaller)
                             : component is Source.Game.Objects.Robots.View.RobotView ? typeof(Source.Game.Objects.Robots.View.RobotViewInstaller) : null;
-                        if (installerType != null || component is Source.Game.Objects.Projectiles.ProjectileFacade)
+                        if (installerType != null || component is Source.Game.Objects.Projectiles.ProjectileFacade || component is Source.Game.VisualEffects.Player.JetpackEffect)
                         {
                             var context = prefab.AddComponent<GameObjectContext>();
                             var installers = new List<MonoInstaller>();
@@ -485,13 +505,27 @@ namespace Host
                             }
                             Set(context, "_installers", installers);
                             Set(context, "_manualInjection", installerType != null);
-                            Set(context, "_components", new List<MonoBehaviour> { component });
+                            var components = new List<MonoBehaviour> { component };
+                            Source.Game.Objects.Ragdoll ragdoll = prefab.GetComponentInChildren<Source.Game.Objects.Ragdoll>(true);
+                            if (ragdoll != null)
+                            {
+                                // The avatar's ragdoll, injected by its context, with its rig: a body per part under its root.
+                                Transform root = ragdoll.transform.Find("_ragDollRoot");
+                                Set(ragdoll, "_ragDollTransforms", Enumerable.Range(0, (int)Source.Game.Objects.RagdollPartID.GibCount).Select(part => Child(root.gameObject, ((Source.Game.Objects.RagdollPartID)part).ToString()).AddComponent<Rigidbody>().transform).ToList());
+                                components.Add(ragdoll);
+                            }
+                            Set(context, "_components", components);
                         }
                     }
                     foreach (ParticleSystem particles in prefab.GetComponentsInChildren<ParticleSystem>(true))
                     {
                         // Unity gives every particle system its renderer.
                         particles.gameObject.AddComponent<ParticleSystemRenderer>();
+                    }
+                    foreach (BezierRibbon ribbon in prefab.GetComponentsInChildren<BezierRibbon>(true))
+                    {
+                        // The jet trail's ribbon draws its mesh through a filter and renderer of its own.
+                        FillReferences(ribbon.gameObject, ribbon);
                     }
                     FrameLoop.RegisterResource("Data/Placeholders/" + view.Key, prefab);
                 }
@@ -502,7 +536,21 @@ namespace Host
             FrameLoop.RegisterResource("Data/Placeholders/BlankTexture", texture);
             FrameLoop.RegisterResource("Data/Placeholders/BlankSprite", sprite);
             FrameLoop.RegisterResource("Data/Placeholders/BlankAtlas", new UnityEngine.U2D.SpriteAtlas(sprite) { name = "BlankAtlas" });
-            FrameLoop.RegisterResource("Data/Placeholders/BlankMaterial", (Material)Activator.CreateInstance(typeof(Material), true));
+            var material = (Material)Activator.CreateInstance(typeof(Material), true);
+            FrameLoop.RegisterResource("Data/Placeholders/BlankMaterial", material);
+            // The ragdolls' gib settings: a gib prefab per body part, with its material.
+            var gibs = ScriptableObject.CreateInstance<Source.Game.Objects.GibSettings>();
+            using (FrameLoop.PrefabScope())
+            {
+                Set(gibs, "_gibPrefabs", Enumerable.Range(0, (int)Source.Game.Objects.RagdollPartID.GibCount).Select(part =>
+                {
+                    var gib = new GameObject("Gib").AddComponent<Source.Game.Objects.Gib3d>();
+                    FillReferences(gib.gameObject, gib);
+                    gib.GibRenderer.sharedMaterial = material;
+                    return Set(gib, "_partId", (Source.Game.Objects.RagdollPartID)part);
+                }).ToList());
+            }
+            FrameLoop.RegisterResource("Data/Gibs/GibSettings", gibs);
         }
 
         /// <summary>
@@ -567,6 +615,36 @@ namespace Host
             Set(installer, "_view", _bootView);
             Set(installer, "_introVideo", contextObject.AddComponent<VideoPlayer>());
             Set(sceneContext, "_installers", new List<MonoInstaller> { installer });
+            Set(sceneContext, "_components", new List<MonoBehaviour>());
+            contextObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// The Gameplay scene: its SceneContext with the Gameplay installers (the HUD's signals and
+        /// state, the menus' visibility, the cameras, the input devices, the laser sight, XP coin,
+        /// bounty indicator and ragdoll blood pools, the pickups), fields set as the scene would set them.
+        /// </summary>
+        private static void BuildGameplayScene(Scene scene)
+        {
+            var contextObject = new GameObject("SceneContext");
+            contextObject.SetActive(false);
+            var sceneContext = contextObject.AddComponent<SceneContext>();
+            var installers = new List<MonoInstaller>();
+            // The in-game menu comes last: its scoreboard view takes the badge atlas, which only the
+            // Menus scene's menu system binds, so its injection throws and ends the scene's non-lazy builds.
+            foreach (Type type in new[] { typeof(GameplaySceneSignalInstaller), typeof(GameplayUISignalInstaller), typeof(CountdownTimerInstaller), typeof(InGameRespawnInstaller),
+                typeof(SceneCameraInstaller), typeof(CameraInstaller), typeof(InputDeviceInstaller), typeof(LaserSightInstaller), typeof(XPCoinInstaller), typeof(BountyIndicatorInstaller),
+                typeof(RagdollBloodInstaller), typeof(GameplayInstaller), typeof(MenuVisibilityControllerInstaller), typeof(ChatMenuInstaller), typeof(InGameMenuInstaller) })
+            {
+                installers.Add((MonoInstaller)contextObject.AddComponent(type));
+                FillReferences(contextObject, installers[installers.Count - 1]);
+            }
+            foreach (RibbonTrial trail in contextObject.GetComponentsInChildren<RibbonTrial>(true))
+            {
+                // The XP coin's and the bounty indicator's trails draw their mesh through a filter of their own.
+                FillReferences(trail.gameObject, trail);
+            }
+            Set(sceneContext, "_installers", installers);
             Set(sceneContext, "_components", new List<MonoBehaviour>());
             contextObject.SetActive(true);
         }
@@ -654,7 +732,7 @@ namespace Host
             { "CharacterEntity", typeof(PawnFacade) },
         };
 
-        internal static NeonSettings LoadNeonSettings()
+        private static NeonSettings LoadNeonSettings()
         {
             NeonSettings settings = Resources.Load<NeonSettings>("Settings/NeonSettings") ?? ScriptableObject.CreateInstance<NeonSettings>();
             if (settings.EntityManifestFile == null)

@@ -12,43 +12,24 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NorviRio.Core;
 using Source.Core.ArmajetClientService;
-using Source.Core.Audio;
 using Source.Core.Caches;
-using Source.Core.FTUE;
 using Source.Core.Installers;
 using Source.Core.NeonService;
-using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
-using Source.Core.Tweens;
 using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
-using Source.Game.Cameras;
-using Source.Game.Data;
-using Source.Game.InputDevices;
-using Source.Game.Installers;
-using Source.Game.Menus;
-using Source.Game.Objects;
 using Source.Game.Objects.GameMode;
 using Source.Game.Objects.Pawns.Client;
-using Source.Game.Objects.Pawns.View;
 using Source.Game.Objects.Players.Client;
-using Source.Game.Objects.Projectiles;
-using Source.Game.Settings;
-using Source.Game.Signals;
 using Source.Game.UI.Gameplay;
-using Source.Game.UI.Gameplay.BountyIndicator;
-using Source.Game.UI.Gameplay.Player;
-using Source.Game.UI.Gameplay.XPCoin;
 using Source.Game.UI.Menus.Settings;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Context;
-using SYBEVAN.DependencyInjection.Factories;
-using SYBEVAN.DependencyInjection.Installers;
 using SYBEVAN.Dispatching;
 using SYBEVAN.Logging;
 using UnityEngine;
@@ -91,7 +72,7 @@ namespace Game.Tests.Client
             return dir.FullName;
         }
 
-        private static NeonSettings Settings(string manifest, Func<string, GameObject> facadeFor)
+        private static NeonSettings Settings(string manifest)
         {
             NeonSettings settings = ScriptableObject.CreateInstance<NeonSettings>();
             JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Root(), "004_Source/src/Source/Core/NeonService/Resources/Settings/NeonSettings.json")), settings);
@@ -101,7 +82,7 @@ namespace Game.Tests.Client
             {
                 EntityAsset asset = ScriptableObject.CreateInstance<EntityAsset>();
                 asset.TypeName = (string)entry["$type"];
-                asset.Facade = asset.TypeName.StartsWith("NorviRio.Core.BasePlayerController,") ? playerFacade : facadeFor?.Invoke(asset.TypeName);
+                asset.Facade = asset.TypeName.StartsWith("NorviRio.Core.BasePlayerController,") ? playerFacade : null;
                 return asset;
             }).ToArray();
             EngineState.SetField(settings, "_entityManifestFile", new TextAsset(manifest));
@@ -141,13 +122,11 @@ namespace Game.Tests.Client
             return false;
         }
 
-        private void Build(Func<string, GameObject> facadeFor = null)
+        private void Build()
         {
             string root = Root();
             string manifest = File.ReadAllText(Path.Combine(root, "004_Source/src/NorviRio/Resources/Neon/EntityManifest.json"));
             var log = new RecordingLog();
-            // The project's logger, which the ProjectContext's logger installer sets.
-            Container.Logger = log;
             var data = new DataService(log);
             data.Configure(JsonConvert.DeserializeObject<StaticData>(File.ReadAllText(Path.Combine(root, "tests/Game.Tests/NorviRio/Data/MatchStaticData.json"))));
             string resources = Path.Combine(root, "004_Source/src/NorviRio/Resources");
@@ -169,14 +148,12 @@ namespace Game.Tests.Client
             _container.Bind<IClientAPIService>().AsSingle(FakeService<IClientAPIService>.Create(new Dictionary<string, object>()));
             _container.Bind<ISceneLoader>().AsSingle(FakeService<ISceneLoader>.Create(new Dictionary<string, object>()));
             _container.Bind<GameClient>().AsSingle(new GameClient(false));
-            _container.Bind<NeonSettings>().AsSingle(Settings(manifest, facadeFor));
+            _container.Bind<NeonSettings>().AsSingle(Settings(manifest));
             _container.Bind<RoundEndStats>().AsSingle<RoundEndStats>();
             foreach (Type type in new[] { typeof(NeonService), typeof(ArmajetLoopbackService), typeof(ArmajetClientService), typeof(MatchmakingService), typeof(GameModeFacade) })
             {
                 BindSignals(type);
             }
-            _container.Bind<IMonoDepot<ProjectileFacade, ProjectileFactory>>().AsSingle<MonoDepot<ProjectileFacade, ProjectileFactory>>().WithArguments(0);
-            _container.Bind<ProjectilePool>().AsSingle<ProjectilePool>();
             _container.Bind<MatchmakingService>().AsSingle<MatchmakingService>();
             _container.Bind<GameModeFacade>().AsSingle<GameModeFacade>();
             _container.Bind<IArmajetLoopbackService>().AsSingle<ArmajetLoopbackService>();
@@ -234,173 +211,51 @@ namespace Game.Tests.Client
             Assert.True(PumpUntil(() => local == null), "the player facade outlived the match");
         }
 
-        /// <summary>
-        /// Binds an object of another scene as already made, so the container does not inject it.
-        /// </summary>
-        private void BindIdle<T>(T instance) where T : class
-        {
-            _container.Bind<T>().AsSingle(instance);
-            var made = (System.Collections.IDictionary)typeof(Container).GetField("_instances", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_container);
-            made[typeof(T)] = instance;
-        }
-
-        /// <summary>
-        /// A Gameplay scene installer on its object, its references filled as the scene holds them.
-        /// </summary>
-        private void Install<T>() where T : MonoInstaller
-        {
-            var owner = new GameObject(typeof(T).Name);
-            owner.SetActive(false);
-            T installer = owner.AddComponent<T>();
-            Host.GameHost.FillReferences(owner, installer);
-            installer.InstallBindings(_container);
-            owner.SetActive(true);
-        }
-
-        private static System.Collections.IEnumerator LoadLater(Action loaded)
-        {
-            yield return null;
-            loaded();
-        }
-
-        /// <summary>
-        /// The in-game avatar view, which the visual data service hands on when it has loaded.
-        /// </summary>
-        private static PawnView PawnViewInstance()
-        {
-            var view = new GameObject("PawnView");
-            view.SetActive(false);
-            var pawnView = view.AddComponent<PawnView>();
-            var context = view.AddComponent<GameObjectContext>();
-            var installer = view.AddComponent<PawnViewInstaller>();
-            // The avatar's parts as its prefab holds them.
-            Host.GameHost.FillReferences(view, pawnView);
-            Host.GameHost.FillReferences(view, installer);
-            // The ragdoll's rig: a body and a transform per part under its root.
-            Ragdoll ragdoll = view.GetComponentInChildren<Ragdoll>(true);
-            Transform root = ragdoll.transform.Find("_ragDollRoot");
-            EngineState.SetField(ragdoll, "_ragDollTransforms", Enumerable.Range(0, (int)RagdollPartID.GibCount).Select(part => { var body = new GameObject(((RagdollPartID)part).ToString()).AddComponent<Rigidbody>(); body.transform.SetParent(root); return body.transform; }).ToList());
-            EngineState.SetField(context, "_installers", new List<MonoInstaller> { installer });
-            EngineState.SetField(context, "_manualInjection", true);
-            EngineState.SetField(context, "_components", new List<MonoBehaviour> { pawnView, ragdoll });
-            view.SetActive(true);
-            return pawnView;
-        }
-
         [Fact]
         public void TheLocalPawnFollowsItsCharacterFiresAndShowsDamageDeathAndRespawn()
         {
-            // The pawn's context installs under the Gameplay scene's container.
-            FrameLoop.RegisterResource("Context/ProjectContext", FrameLoop.CreatePrefab("ProjectContext", typeof(ProjectContext)));
-            Assert.NotNull(ProjectContext.ProjectContainer);
-            // The host's pawn prefab: the facade with the GameObjectContext that installs its signals.
-            GameObject pawnPrefab = Host.GameHost.LoadNeonSettings().EntityManifestAsset.Entities.First(e => e.TypeName.StartsWith("NorviRio.Core.CharacterEntity,")).Facade;
-            // The visual data service is project-wide (the projectile pool takes it): the in-game
-            // avatar loads as a later step of a coroutine, as the service loads it.
-            var loader = new GameObject("Loader").AddComponent<CoroutineStarter>();
-            _container.Bind<IVisualDataService>().AsSingle(FakeService<IVisualDataService>.Create(new Dictionary<string, object>
+            // The host's loopback match: its pawn prefab, and its Gameplay scene with the HUD's
+            // state service and the input devices.
+            using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 12000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
             {
-                { "GetAvatar", (Func<int, AvatarVisualData>)(id => ScriptableObject.CreateInstance<AvatarVisualData>()) },
-                { "LoadAvatarInGame", (Action<AvatarVisualData, AssetLoadedHandler<PawnView>, AssetLoadedHandler<Texture2D>, AvatarSkinVisualData>)((avatar, loaded, skin, skinData) => loader.StartCoroutine(LoadLater(() => loaded(PawnViewInstance(), true)))) },
-            }));
-            Build(typeName => typeName.StartsWith("NorviRio.Core.CharacterEntity,") ? pawnPrefab : null);
-            ProjectContext.SceneContainer = _container;
-            bool joined = false;
-            _container.Get<JoinedRoomSignal>().Register((state, reader) => joined = true);
-            PawnFacade local = null;
-            _container.Get<LocalPawnCreatedSignal>().Register(pawn => local = pawn);
-            _neon.ConnectToLoopback();
-            Assert.True(PumpUntil(() => joined), "the client did not join a room on the loopback server");
+                IContainer project = ProjectContext.ProjectContainer;
+                var client = project.Get<IArmajetClientService>();
+                Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
+                project.Get<RequestLoadoutSignal>().Fire(0);
 
-            // Once in the room, the Gameplay scene comes in with its cameras and input devices.
-            var camera = new GameObject("Camera").AddComponent<Camera>();
-            _container.Bind<ISceneCameras>().AsSingle(FakeService<ISceneCameras>.Create(new Dictionary<string, object> { { "SceneCamera", camera }, { "UICamera", camera } }));
-            _container.Bind<ICameraController>().AsSingle(FakeService<ICameraController>.Create(new Dictionary<string, object> { { "Camera", camera } }));
-            // The player's key bindings and gameplay settings, which the input device and the
-            // pawn's view read.
-            var settingsContainer = GameplaySettingsTests.SettingsContainer(_engine.DataFolder, new RecordingLog());
-            _container.Get<UserSettingsData>().ControllerSetttings = settingsContainer.Get<UserSettingsData>().ControllerSetttings;
-            _container.Get<UserSettingsData>().GameplaySettingsData = settingsContainer.Get<UserSettingsData>().GameplaySettingsData;
-            _container.Bind<InputDeviceSettings>().AsSingle(settingsContainer.Get<InputDeviceSettings>());
-            // The menus and the tutorial stand idle, as the scene had made them: no menu open, no
-            // tutorial running.
-            BindIdle((MenuVisibilityController)RuntimeHelpers.GetUninitializedObject(typeof(MenuVisibilityController)));
-            BindIdle(new FTUEService());
-            new GameObject("Tweens").AddComponent<TweenInstaller>().InstallBindings(_container);
-            _container.Bind<MapContext>().AsSingle<MapContext>();
-            _container.Bind<GameSettings>().AsSingle(Resources.Load<GameSettings>("Settings/GameSettings"));
-            _container.Bind<IAudioService>().AsSingle(FakeService<IAudioService>.Create(new Dictionary<string, object>()));
-            Install<LaserSightInstaller>();
-            Install<XPCoinInstaller>();
-            Install<BountyIndicatorInstaller>();
-            Install<CustomColorInstaller>();
-            Install<RagdollBloodInstaller>();
-            // The players' UI attachments (name, chat, ammo and fuel gauges), as the asset holds them.
-            var attachments = ScriptableObject.CreateInstance<PlayerAttachements>();
-            var attachmentPrefabs = new GameObject("PlayerAttachments");
-            attachmentPrefabs.SetActive(false);
-            Host.GameHost.FillReferences(attachmentPrefabs, attachments);
-            // The ragdolls' gib settings: a gib prefab per body part, with their material.
-            var gibs = ScriptableObject.CreateInstance<GibSettings>();
-            using (FrameLoop.PrefabScope())
-            {
-                EngineState.SetField(gibs, "_gibPrefabs", Enumerable.Range(0, (int)RagdollPartID.GibCount).Select(part =>
-                {
-                    var gib = new GameObject("Gib").AddComponent<Gib3d>();
-                    Host.GameHost.FillReferences(gib.gameObject, gib);
-                    gib.GibRenderer.sharedMaterial = (Material)Activator.CreateInstance(typeof(Material), true);
-                    EngineState.SetField(gib, "_partId", (RagdollPartID)part);
-                    return gib;
-                }).ToList());
+                PawnFacade local = null;
+                Assert.True(host.Run(() => (local = UnityEngine.Object.FindObjectsOfType<PawnFacade>().FirstOrDefault(pawn => pawn.IsOwner && pawn.IsAlive)) != null), "no local pawn facade was shown");
+                // The facade's position follows the character's interpolated state.
+                var character = (CharacterEntity)client.LocalPlayer.ControlledEntity;
+                Assert.True(host.Run(() => local.transform.position != Vector3.zero && (new Vector2(local.transform.position.x, local.transform.position.y) - new Vector2(character.Position.X, character.Position.Y)).magnitude < 0.5f), "the pawn did not take the server's position");
+
+                // The HUD's state service reports the spawn, which gives the input device control:
+                // the D key moves the character on the server, the fire button fires its weapon.
+                var room = ((global::NorviRio.Server.ArmajetServer)typeof(ArmajetLoopbackService).GetField("_server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(project.Get<IArmajetLoopbackService>())).Server.Rooms.Cast<global::NorviRio.Server.ArmajetRoom>().First();
+                var target = (CharacterEntity)room.GameInstance.Players.First(p => p.IsHuman).ControlledEntity;
+                float x = target.Position.X;
+                Input.SetKey(KeyCode.D, true);
+                Assert.True(host.Run(() => target.Position.X > x + 1), "the D key did not move the character");
+                Input.SetKey(KeyCode.D, false);
+                int ammo = local.CurrentWeaponContext.AmmoRemaining;
+                Input.SetMouseButton(0, true);
+                Assert.True(host.Run(() => local.CurrentWeaponContext.AmmoRemaining < ammo), "the fire button did not fire the weapon");
+                Input.SetMouseButton(0, false);
+
+                // Damage, death and respawn on the server, done on the room's thread, show on the facade.
+                var health = new List<int>();
+                ProjectContext.SceneContainer.Get<PlayerHealthChangedSignal>().Register(health.Add);
+                bool died = false, respawned = false;
+                local.FacadeDied += facade => died = true;
+                local.PawnSpawned += ghosted => respawned = died;
+                var onRoomThread = (System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(global::NorviRio.Server.ArmajetRoom).GetField("_roomActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
+                onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, null, null, null, Vector2D.Zero)));
+                Assert.True(host.Run(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
+                onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, null, null, null, Vector2D.Zero)));
+                Assert.True(host.Run(() => died && !local.IsAlive), "the death did not show");
+                // A human respawns 15 s after death.
+                Assert.True(host.Run(() => respawned), "the respawn did not show");
             }
-            _container.Bind<IResourceService>().AsSingle(FakeService<IResourceService>.Create(new Dictionary<string, object>
-            {
-                { "GetAsset", (Func<string, object>)(path => path == "Data/UI/PlayerAttachments" ? attachments : path == "Data/Gibs/GibSettings" ? gibs : null) },
-            }));
-            foreach (Type type in new[] { typeof(PawnFacade), typeof(PawnView), typeof(Ragdoll), typeof(PawnWeapon), typeof(PawnAnimator), typeof(InputDeviceInstaller), typeof(DesktopInputDevice), typeof(InputController), typeof(GamepadInput), typeof(GamepadInputDevice), typeof(AutoAimEngine), typeof(FireEngine) })
-            {
-                BindSignals(type);
-            }
-            Install<InputDeviceInstaller>();
-            _neon.SpawnFacades = true;
-            _container.Get<RequestJoinSignal>().Fire(GameTeam.None);
-            Assert.True(PumpUntil(() => _client.LocalPlayer != null), "the local player did not join");
-            Assert.True(PumpUntil(() => _client.GameInstance?.GameMode != null && (_client.GameInstance.GameMode.State == GameState.Starting || _client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
-            _container.Get<RequestLoadoutSignal>().Fire(0);
-
-            Assert.True(PumpUntil(() => local != null && local.IsAlive, 30000), "no local pawn facade was shown");
-            Assert.True(local.IsOwner);
-            // The facade's position follows the character's interpolated state.
-            var character = (CharacterEntity)_client.LocalPlayer.ControlledEntity;
-            Assert.True(PumpUntil(() => local.transform.position != Vector3.zero && (new Vector2(local.transform.position.x, local.transform.position.y) - new Vector2(character.Position.X, character.Position.Y)).magnitude < 0.5f), "the pawn did not take the server's position");
-
-            // The HUD's state service reports the spawn, which gives the input device control:
-            // the D key moves the character on the server, the fire button fires its weapon.
-            _container.Get<GameplayUIStateChangeSignal>().Fire(GameplayUIState.Spawned);
-            var room = ((global::NorviRio.Server.ArmajetServer)typeof(ArmajetLoopbackService).GetField("_server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_loopback)).Server.Rooms.Cast<global::NorviRio.Server.ArmajetRoom>().First();
-            var target = (CharacterEntity)room.GameInstance.Players.First(p => p.IsHuman).ControlledEntity;
-            float x = target.Position.X;
-            Input.SetKey(KeyCode.D, true);
-            Assert.True(PumpUntil(() => target.Position.X > x + 1), "the D key did not move the character");
-            Input.SetKey(KeyCode.D, false);
-            int ammo = local.CurrentWeaponContext.AmmoRemaining;
-            Input.SetMouseButton(0, true);
-            Assert.True(PumpUntil(() => local.CurrentWeaponContext.AmmoRemaining < ammo), "the fire button did not fire the weapon");
-            Input.SetMouseButton(0, false);
-
-            // Damage, death and respawn on the server, done on the room's thread, show on the facade.
-            var health = new List<int>();
-            _container.Get<PlayerHealthChangedSignal>().Register(health.Add);
-            bool died = false, respawned = false;
-            local.FacadeDied += facade => died = true;
-            local.PawnSpawned += ghosted => respawned = died;
-            var onRoomThread = (System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(global::NorviRio.Server.ArmajetRoom).GetField("_roomActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
-            onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, null, null, null, Vector2D.Zero)));
-            Assert.True(PumpUntil(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
-            onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, null, null, null, Vector2D.Zero)));
-            Assert.True(PumpUntil(() => died && !local.IsAlive), "the death did not show");
-            // A human respawns 15 s after death.
-            Assert.True(PumpUntil(() => respawned, 40000), "the respawn did not show");
         }
     }
 }
