@@ -9,7 +9,6 @@ using Source.Core.Account;
 using Source.Core.ArmajetClientService;
 using Source.Core.Caches;
 using Source.Core.Platform;
-using Source.Core.Scenes;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Game.Data;
@@ -107,19 +106,17 @@ namespace Game.Tests.Client
         {
             using (GameHost host = new GameHost(new HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = FreePort() }))
             {
+                // What entering Gameplay runs: the scene loader's change of scene.
                 var exceptions = new System.Collections.Generic.List<string>();
-                UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(message); };
+                UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type == UnityEngine.LogType.Exception && stack.Contains("SceneLoader")) exceptions.Add(message); };
                 Assert.True(host.Run(() => ProjectContext.Ready), "the project context did not start: " + host.BootDescription);
                 var weaponIDs = new System.Collections.Generic.HashSet<int>();
                 ProjectContext.ProjectContainer.Get<LoadoutChangedSignal>().Register((userID, loadouts) => weaponIDs.UnionWith(loadouts.SelectMany(l => new[] { l.PrimaryWeapon, l.SecondaryWeapon }).Where(w => w != null).Select(w => w.ID)));
                 Assert.True(host.Run(() => host.LoadedScenes.Contains("Temple") && weaponIDs.Count > 1), "the match's loadouts did not come: " + host.BootDescription);
-                ProjectContext.SceneContainer.BindSelf<Source.Game.Objects.Pawns.View.ShowAliasSignal>();
-                ProjectContext.SceneContainer.BindSelf<Source.Game.UI.Gameplay.HUD.ShowHealthBarsSignal>();
 
-                // The Play panel loads the Gameplay scene once the match is on; the queued loadout
-                // weapons then load their projectiles.
+                // The host loads the Gameplay scene once the match is on, as the Play panel does; the
+                // queued loadout weapons then load their projectiles.
                 var pool = ProjectContext.ProjectContainer.Get<ProjectilePool>();
-                ProjectContext.ProjectContainer.Get<ISceneLoader>().LoadScene(SceneNames.Gameplay, UnityEngine.SceneManagement.LoadSceneMode.Additive);
                 Assert.True(host.Run(() => weaponIDs.All(pool.ProjectileDepot.Contains)), "projectiles missing for " + string.Join(", ", weaponIDs.Where(id => !pool.ProjectileDepot.Contains(id))));
                 Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
             }

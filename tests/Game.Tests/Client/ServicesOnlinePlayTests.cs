@@ -51,7 +51,7 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void TheTutorialLoadsTheGameplaySceneAtItsFirstStepAndThePlayerGetsACharacter()
+        public void TheTutorialLoadsTheGameplaySceneAtItsFirstStepAndThePlayersPawnEndsIt()
         {
             _host = new GameHost(new HostOptions { Guest = true, FirstRun = true, MaxFrames = 3000, Port = BootTests.FreePort() });
             FTUEStepIndex step = FTUEStepIndex.UnInitialized;
@@ -65,6 +65,9 @@ namespace Game.Tests.Client
             UnityEngine.SceneManagement.SceneManager.sceneLoaded -= loaded;
             Assert.True(done, "no Gameplay scene or no character: " + string.Join(", ", _host.LoadedScenes));
             Assert.Equal(FTUEStepIndex.FirstStep, step);
+            // The local pawn, injected in the host's Gameplay scene, ends the first step.
+            FTUEService ftue = ProjectContext.ProjectContainer.Get<FTUEService>();
+            Assert.True(_host.Run(() => ftue.CurrentStepIndex > FTUEStepIndex.FirstStep), "the tutorial stayed on its first step");
         }
     }
 }
