@@ -639,10 +639,10 @@ namespace Host
                 installers.Add((MonoInstaller)contextObject.AddComponent(type));
                 FillReferences(contextObject, installers[installers.Count - 1]);
             }
-            foreach (RibbonTrial trail in contextObject.GetComponentsInChildren<RibbonTrial>(true))
+            foreach (MonoBehaviour component in contextObject.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                // The XP coin's and the bounty indicator's trails draw their mesh through a filter of their own.
-                FillReferences(trail.gameObject, trail);
+                // What the scene holds below two levels: the XP coin's trail mesh, the in-game menu's lists.
+                FillReferences(component.gameObject, component);
             }
             Set(sceneContext, "_installers", installers);
             Set(sceneContext, "_components", new List<MonoBehaviour>());
