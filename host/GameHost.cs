@@ -621,8 +621,9 @@ namespace Host
 
         /// <summary>
         /// The Gameplay scene: its SceneContext with the Gameplay installers (the HUD's signals and
-        /// state, the menus' visibility, the cameras, the input devices, the laser sight, XP coin,
-        /// bounty indicator and ragdoll blood pools, the pickups), fields set as the scene would set them.
+        /// state, countdowns and respawn prompt, the cameras, the input devices, the laser sight, XP coin,
+        /// bounty indicator and ragdoll blood pools, the pickups, the menus' visibility, chat and
+        /// in-game menu), fields set as the scene would set them.
         /// </summary>
         private static void BuildGameplayScene(Scene scene)
         {
