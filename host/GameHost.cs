@@ -441,6 +441,9 @@ namespace Host
                 {
                     Popup<SBIDUpsell>(assets), Popup<SBIDVerification>(assets), Popup<SBIDLoginSelect>(assets), Popup<SBIDMenu>(assets), Popup<SBIDLoginReminder>(assets)
                 });
+                // The tutorial overlay's anchors for its text box, which the in-match steps name.
+                var overlay = (FTUEOverlay)typeof(FTUEInstaller).GetField("_ftueOverlayPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers.Find(installer => installer is FTUEInstaller));
+                foreach (string anchor in new[] { "TextAnchor1", "TextAnchor2" }) new GameObject(anchor).transform.SetParent(overlay.transform, false);
                 Set(context, "_installers", installers);
                 // The prefab's own component: the watcher of pauses, reachability and server
                 // signals, on the verifier that its installer binds.
