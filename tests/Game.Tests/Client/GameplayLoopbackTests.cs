@@ -249,8 +249,11 @@ namespace Game.Tests.Client
                 local.FacadeDied += facade => died = true;
                 local.PawnSpawned += ghosted => respawned = died;
                 var onRoomThread = (System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(global::NorviRio.Server.ArmajetRoom).GetField("_roomActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
+                // A bot may have killed the player meanwhile: hits wait out its spawn invincibility.
+                Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, null, null, null, Vector2D.Zero)));
                 Assert.True(host.Run(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
+                Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, null, null, null, Vector2D.Zero)));
                 Assert.True(host.Run(() => died && !local.IsAlive), "the death did not show");
                 // A human respawns 15 s after death.
