@@ -869,6 +869,11 @@ namespace Backend
 						profile["total_score"] = profile.Value<int>("total_score") + (score.Value<int?>("score") ?? 0);
 						profile["total_kills"] = profile.Value<int>("total_kills") + (score.Value<int?>("kills") ?? 0);
 						profile["total_deaths"] = profile.Value<int>("total_deaths") + (score.Value<int?>("deaths") ?? 0);
+						profile["total_wins"] = profile.Value<int>("total_wins") + (score.Value<bool>("won") ? 1 : 0);
+						profile["total_losses"] = profile.Value<int>("total_losses") + (score.Value<bool>("won") || score.Value<bool>("tied") ? 0 : 1);
+						// The gold and valor that the match earned the player.
+						profile["gold"] = profile.Value<int>("gold") + (score.Value<int?>("gold") ?? 0);
+						profile["valor"] = profile.Value<int>("valor") + (score.Value<int?>("valor") ?? 0);
 						// Each challenge counts the stat its row names; a level is reached at its amount, times the multiplier per level above the first.
 						foreach (JToken challenge in user.Data["challenges"])
 						{

@@ -128,6 +128,8 @@ namespace Game.Tests.Client
                 Assert.Equal(player.Kills, user.Profile.Value<int>("total_kills"));
                 Assert.Equal(player.Deaths, user.Profile.Value<int>("total_deaths"));
                 Assert.Equal(player.Score, user.Profile.Value<int>("total_score"));
+                // And the gold it earned: one a kill and one for the result, in the test data.
+                Assert.Equal(500 + player.Kills + 1, user.Profile.Value<int>("gold"));
                 // The challenge that counts deaths reached its first level.
                 Assert.Equal(1, user.Data["challenges"].First(c => c.Value<int>("id") == 2).Value<int>("current_level"));
             }
