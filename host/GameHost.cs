@@ -465,6 +465,11 @@ namespace Host
         /// </summary>
         private static void RegisterPlaceholders()
         {
+            var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "BlankTexture" };
+            var sprite = Sprite.Create(texture, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+            sprite.name = "BlankSprite";
+            FrameLoop.RegisterResource("Data/Placeholders/BlankTexture", texture);
+            FrameLoop.RegisterResource("Data/Placeholders/BlankSprite", sprite);
             var views = new Dictionary<string, Type>
             {
                 { "PawnView", typeof(Source.Game.Objects.Pawns.View.PawnView) },
@@ -533,11 +538,6 @@ namespace Host
                     FrameLoop.RegisterResource("Data/Placeholders/" + view.Key, prefab);
                 }
             }
-            var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "BlankTexture" };
-            var sprite = Sprite.Create(texture, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
-            sprite.name = "BlankSprite";
-            FrameLoop.RegisterResource("Data/Placeholders/BlankTexture", texture);
-            FrameLoop.RegisterResource("Data/Placeholders/BlankSprite", sprite);
             FrameLoop.RegisterResource("Data/Placeholders/BlankAtlas", new UnityEngine.U2D.SpriteAtlas(sprite) { name = "BlankAtlas" });
             var material = (Material)Activator.CreateInstance(typeof(Material), true);
             FrameLoop.RegisterResource("Data/Placeholders/BlankMaterial", material);
@@ -702,6 +702,11 @@ namespace Host
                 {
                     Component created = Child(owner, type.Name).AddComponent(type);
                     field.SetValue(component, created);
+                    if (created is SpriteRenderer renderer)
+                    {
+                        // Its art: the blank placeholder sprite.
+                        renderer.sprite = Resources.Load<Sprite>("Data/Placeholders/BlankSprite");
+                    }
                     FillReferences(created.gameObject, created, depth + 1);
                 }
                 else if (!typeof(Component).IsAssignableFrom(type) && (typeof(UnityEngine.Object).IsAssignableFrom(type) || ((type.Attributes & TypeAttributes.Serializable) != 0 && type.IsClass && type != typeof(string) && !type.IsArray))
