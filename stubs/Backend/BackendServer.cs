@@ -181,6 +181,9 @@ namespace Backend
 			return answer;
 		}
 
+		/// <summary>The row of a static-data table with the given ID, or null.</summary>
+		private JToken StaticRow(string table, int id) => (_staticData[table] as JArray)?.FirstOrDefault(r => r.Value<int>("id") == id);
+
 		private static JObject Error(string message, int platformCode = 0)
 		{
 			return new JObject { ["success"] = false, ["error"] = new JObject { ["message"] = message, ["platform_code"] = platformCode } };
@@ -320,9 +323,9 @@ namespace Backend
 					if (index < 0) { status = 404; return Error("No bounty in this slot."); }
 					// Inventory paths name array elements by their ID in parentheses, as the client's cache reads them.
 					JToken slot = me.Data["bounty_slots"][index];
+					JToken pack = StaticRow("packs", slot.Value<int>("pack_id"));
 					if (path.EndsWith("unlock"))
 					{
-						JToken pack = (_staticData["packs"] as JArray)?.FirstOrDefault(p => p.Value<int>("id") == slot.Value<int>("pack_id"));
 						long readyBy = Now() + (pack?.Value<int>("open_time_in_minutes") ?? 0) * 60L;
 						slot["is_unlocking"] = true;
 						slot["ready_by"] = readyBy;
@@ -332,7 +335,6 @@ namespace Backend
 					if (path.EndsWith("currency"))
 					{
 						// Opening now costs the pack's paragon for each interval (or part of one) of its time left.
-						JToken pack = (_staticData["packs"] as JArray)?.FirstOrDefault(p => p.Value<int>("id") == slot.Value<int>("pack_id"));
 						long secondsLeft = Math.Min((pack?.Value<int>("open_time_in_minutes") ?? 0) * 60L, slot.Value<bool>("is_unlocking") ? Math.Max(0, slot.Value<long>("ready_by") - Now()) : long.MaxValue);
 						long interval = (pack?.Value<int>("minutes_per_interval") ?? 0) * 60L;
 						int cost = interval == 0 ? 0 : (int)((secondsLeft + interval - 1) / interval) * (pack?.Value<int>("cost_per_interval") ?? 0);
@@ -365,7 +367,7 @@ namespace Backend
 					directive.Remove();
 					if (path.EndsWith("skip")) return Ok(null, Inventory(($"directives({directiveID}).is_active", false)));
 					// Collecting gives the gold that the directive's row names for its difficulty.
-					JToken row = (_staticData["directives"] as JArray)?.FirstOrDefault(d => d.Value<int>("id") == directiveID);
+					JToken row = StaticRow("directives", directiveID);
 					profile["gold"] = profile.Value<int>("gold") + (row?.Value<int?>("reward_gold" + directive.Value<int>("difficulty")) ?? 0);
 					return Ok(null, Inventory(("profile.gold", profile["gold"]), ($"directives({directiveID}).is_collected", true)));
 				}
@@ -375,7 +377,7 @@ namespace Backend
 					// the first; collecting the last level also gives the row's badge.
 					int challengeID = data.Value<int>("id");
 					JToken challenge = me.Data["challenges"].FirstOrDefault(c => c.Value<int>("id") == challengeID);
-					JToken row = (_staticData["challenges"] as JArray)?.FirstOrDefault(c => c.Value<int>("id") == challengeID);
+					JToken row = StaticRow("challenges", challengeID);
 					if (challenge == null || row == null) { status = 404; return Error("No such challenge."); }
 					int collected = challenge.Value<int>("last_level_collected"), level = challenge.Value<int>("current_level");
 					profile["gold"] = profile.Value<int>("gold") + Enumerable.Range(collected + 1, Math.Max(0, level - collected)).Sum(l => (int)(row.Value<int>("reward_gold") * Math.Pow(row.Value<double>("reward_multiplier"), l - 1)));
@@ -633,7 +635,7 @@ namespace Backend
 		/// </summary>
 		private JObject ModifyWeapon(BackendUser me, int weaponID, bool craft, ref int status)
 		{
-			JToken recipe = (_staticData["weaponrecipes"] as JArray)?.FirstOrDefault(r => r.Value<int>("id") == weaponID);
+			JToken recipe = StaticRow("weaponrecipes", weaponID);
 			if (recipe == null) { status = 404; return Error("No recipe for this weapon."); }
 			JObject profile = me.Profile;
 			var weapons = (JArray)me.Data["weapons"];
@@ -674,7 +676,7 @@ namespace Backend
 			}
 			else
 			{
-				int typeID = (_staticData["weapons"] as JArray)?.FirstOrDefault(w => w.Value<int>("id") == weaponID)?.Value<int>("weapon_type_id") ?? 0;
+				int typeID = StaticRow("weapons", weaponID)?.Value<int>("weapon_type_id") ?? 0;
 				var types = (JArray)me.Data["weapon_types"];
 				JObject type = types.OfType<JObject>().FirstOrDefault(t => t.Value<int>("id") == typeID);
 				if (type == null) types.Add(type = new JObject { ["id"] = typeID, ["xp"] = 0 });
@@ -706,7 +708,7 @@ namespace Backend
 		{
 			int bundleID = data.Value<int>("bundle_id");
 			int currency = data.Value<int>("currency");
-			JToken bundle = (_staticData["storebundles"] as JArray)?.FirstOrDefault(b => b.Value<int>("id") == bundleID);
+			JToken bundle = StaticRow("storebundles", bundleID);
 			if (bundle == null) { status = 404; return Error("No such bundle."); }
 			string Field(int type) => type == 1 ? "paragon" : type == 2 ? "gold" : null;
 			string paid = Field(currency);
@@ -877,7 +879,7 @@ namespace Backend
 						// Each challenge counts the stat its row names; a level is reached at its amount, times the multiplier per level above the first.
 						foreach (JToken challenge in user.Data["challenges"])
 						{
-							JToken row = (_staticData["challenges"] as JArray)?.FirstOrDefault(c => c.Value<int>("id") == challenge.Value<int>("id"));
+							JToken row = StaticRow("challenges", challenge.Value<int>("id"));
 							if (row == null) continue;
 							challenge["progress_amount"] = challenge.Value<int>("progress_amount") + (score.Value<int?>(row.Value<string>("requirement_type")) ?? 0);
 							while (challenge.Value<int>("current_level") < row.Value<int>("levels") && challenge.Value<int>("progress_amount") >= (int)(row.Value<int>("requirement_amount") * Math.Pow(row.Value<double>("requirement_multiplier"), challenge.Value<int>("current_level"))))

@@ -81,7 +81,7 @@ namespace Backend
 				["loadouts"] = loadouts,
 				// The three bounty slots a player always has, empty until a round wins a box.
 				["bounty_slots"] = new JArray(Enumerable.Range(1, 3).Select(i => new JObject { ["slot_id"] = i, ["is_full"] = false, ["is_unlocking"] = false, ["pack_id"] = 0, ["ready_by"] = 0 })),
-				["badges"] = new JArray(badges.Take(1).Select(b => new JObject { ["id"] = b["id"], ["is_owned"] = true })), 
+				["badges"] = new JArray(badges.Take(1).Select(b => new JObject { ["id"] = b["id"], ["is_owned"] = true })),
 				// A row per challenge of the static data, at level 0.
 				["challenges"] = new JArray((staticData?["challenges"] as JArray ?? new JArray()).Select(c => new JObject { ["id"] = c["id"], ["progress_amount"] = 0, ["current_level"] = 0, ["last_level_collected"] = 0 })),
 				// The directives of the static data, each new and active at its first tier.
