@@ -83,9 +83,9 @@ namespace Game.Tests.Client
             _engine.Dispose();
         }
 
-        private static void Call(object target, string method)
+        private static void Call(object target, string method, params object[] arguments)
         {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, arguments);
         }
 
         private JObject Loadout(int id)
@@ -158,7 +158,7 @@ namespace Game.Tests.Client
             MenusBadgesBackend.Inject(menu, "CustomColors", ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>());
             menuObject.SetActive(true);
 
-            menu.GetType().GetMethod("OnMenuTransitionIn", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { null });
+            Call(menu, "OnMenuTransitionIn", (object)null);
             var entries = MenusLoginTests.Field<List<ModEntry>>(menu, "_entries");
             // The cards are spawned in the first step; the scene injects them before the next.
             entries.ForEach(entry => MenusBadgesBackend.Inject(entry, "CustomColors", ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>()));
@@ -273,8 +273,8 @@ namespace Game.Tests.Client
             menuObject.SetActive(true);
             menu.Initialize();
 
-            menu.GetType().GetMethod("OnMenuTransitionIn", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { null });
-            menu.GetType().GetMethod("OnTabChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { 1 });
+            Call(menu, "OnMenuTransitionIn", (object)null);
+            Call(menu, "OnTabChanged", 1);
 
             var trails = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_avatarList");
             Assert.Equal(_backend.Data.JetpackTrails.Select(j => j.ID).OrderBy(id => id), Enumerable.Range(0, trails.Count).Select(i => trails[i].ID).OrderBy(id => id));
