@@ -475,6 +475,8 @@ namespace Backend
 					if (Store.Clans.TryGetValue(profile.Value<int>("clan_id"), out JObject clan))
 					{
 						((JArray)clan["members"]).Where(t => (int)t == me.UserID).ToList().ForEach(t => t.Remove());
+						var left = new JObject { ["id"] = Guid.NewGuid().ToString("N"), ["type"] = "member-left", ["created"] = Now(), ["user_id"] = me.UserID };
+						foreach (JToken memberID in clan["members"].Append(me.UserID)) Notify(Store.Users[(int)memberID], "member-left", left);
 					}
 					profile["clan_id"] = 0;
 					me.Data["clan"] = null;

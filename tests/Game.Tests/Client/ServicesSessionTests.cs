@@ -17,7 +17,7 @@ namespace Game.Tests.Client
 {
     /// <summary>
     /// What the login starts in the running program, as the host starts it and a guest logs in:
-    /// real-time notifications through the notification stand-in (friends, a clan joined), the
+    /// real-time notifications through the notification stand-in (friends, a clan joined and left), the
     /// player's id in the log, and the deep link receiver.
     /// </summary>
     [Collection("Engine")]
@@ -86,7 +86,7 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void JoiningTheClanOfASecondPlayerPutsItsIDInThePlayersCache()
+        public void JoiningTheClanOfASecondPlayerPutsItsIDInThePlayersCacheAndLeavingItClearsIt()
         {
             var playerCache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
             BackendUser other;
@@ -106,6 +106,11 @@ namespace Game.Tests.Client
             ProjectContext.ProjectContainer.Get<IClientAPIService>().JoinClan(clanID, response => joined = response);
             Assert.True(_host.Run(() => joined != null) && joined.Success, "the clan was not joined");
             Assert.True(_host.Run(() => playerCache.UserData.Profile.ClanID == clanID), "the clan is not in the player's cache");
+
+            // Leaving it: the clan's notification of the member who left clears the player's clan.
+            Response left = null;
+            ProjectContext.ProjectContainer.Get<RemoteCache>().LeaveClan(response => left = response);
+            Assert.True(_host.Run(() => left != null && playerCache.UserData.Profile.ClanID == 0), "the clan was not left");
         }
 
         [Fact]
