@@ -877,7 +877,7 @@ namespace Backend
 						profile["total_losses"] = profile.Value<int>("total_losses") + (score.Value<bool>("won") || score.Value<bool>("tied") ? 0 : 1);
 						// The gold and valor that the match earned the player.
 						profile["gold"] = profile.Value<int>("gold") + (score.Value<int?>("gold") ?? 0);
-						profile["valor"] = profile.Value<int>("valor") + (score.Value<int?>("valor") ?? 0);
+						profile["valor"] = profile.Value<int>("valor") + (score.Value<int?>("valor_delta") ?? 0);
 						// Each challenge counts the stat its row names; a level is reached at its amount, times the multiplier per level above the first.
 						foreach (JToken challenge in user.Data["challenges"])
 						{

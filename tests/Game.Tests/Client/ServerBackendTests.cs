@@ -106,6 +106,7 @@ namespace Game.Tests.Client
             lock (_backend.Store.Lock)
             {
                 user = _backend.Store.CreateUser("device-1", null, _staticData);
+                user.Profile["valor"] = 7;
             }
 
             // The player joins, gets a character once the countdown is over, and is killed (a room command).
@@ -130,6 +131,8 @@ namespace Game.Tests.Client
                 Assert.Equal(player.Score, user.Profile.Value<int>("total_score"));
                 // And the gold it earned: one a kill and one for the result, in the test data.
                 Assert.Equal(500 + player.Kills + 1, user.Profile.Value<int>("gold"));
+                // The valor it had is raised by what the match earned alone.
+                Assert.Equal(7 + player.ValorDelta, user.Profile.Value<int>("valor"));
                 // The challenge that counts deaths reached its first level.
                 Assert.Equal(1, user.Data["challenges"].First(c => c.Value<int>("id") == 2).Value<int>("current_level"));
             }
