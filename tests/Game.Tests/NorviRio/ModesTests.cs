@@ -17,7 +17,13 @@ namespace Game.Tests.NorviRio
         {
             MatchHarness match = new MatchHarness(modeID);
             List<GameState> states = new List<GameState>();
-            match.Game.OnGameStateChanged += (previous, current) => states.Add(current);
+            GameTeam duelWinner = GameTeam.None;
+            match.Game.OnGameStateChanged += (previous, current) =>
+            {
+                states.Add(current);
+                // The Duel's winner as the room reads it when the game is over.
+                if (current == GameState.GameOver && match.Mode is GameModeDuel) { duelWinner = match.Mode.GetWinningTeam(); }
+            };
             BotPlayerController first = match.AddBot(GameTeam.Team1);
             BotPlayerController second = match.AddBot(GameTeam.Team2);
 
@@ -53,6 +59,8 @@ namespace Game.Tests.NorviRio
             }, 300f));
             Assert.True(first.Kills > 0);
             Assert.True(second.Deaths > 0);
+            // The first bot won the Duel's rounds, so the Duel.
+            Assert.Equal(match.Mode is GameModeDuel ? first.Team : GameTeam.None, duelWinner);
             Assert.Equal(new[] { GameState.Skirmish, GameState.Starting, GameState.Progress }, states.GetRange(0, 3).ToArray());
 
             // Leaving GameOver starts the mode that the vote picked, on the shipped map.

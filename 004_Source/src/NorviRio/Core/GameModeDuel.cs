@@ -78,6 +78,12 @@ namespace NorviRio.Core
 
         public override GameTeam GetWinningTeam()
         {
+            // Once the final round is played the match's winner is the team with more rounds won;
+            // the round's deaths below were reset as the round ended.
+            if (IsFinalRound())
+            {
+                return base.GetWinningTeam();
+            }
             GameTeam winningTeam = GameTeam.None;
             // The error is only logged. Fewer than two players would make the indexing below
             // throw.
@@ -85,7 +91,7 @@ namespace NorviRio.Core
             {
                 Engine.Logger.LogError("More than 2 players in a duel!");
             }
-            //the person with the lowest death count wins / with less than, so if there's a tie, nobody wins
+            //the person with the lowest death count wins the round / with less than, so if there's a tie, nobody wins
             if (GameInstance.Players[0].RoundDeaths < GameInstance.Players[1].RoundDeaths)
             {
                 winningTeam = GameInstance.Players[0].Team;
