@@ -498,11 +498,12 @@ namespace Host
                         var component = (MonoBehaviour)prefab.AddComponent(view.Value);
                         FillReferences(prefab, component);
                         // The avatar's and the robot's views inject themselves through a context of
-                        // their own, with their view installer, once loaded; a projectile through a
-                        // context without installers as soon as it is made.
+                        // their own, with their view installer, once loaded; a projectile and the menu
+                        // avatar (with its jet-trail attacher) through a context without installers as
+                        // soon as it is made.
                         Type installerType = component is Source.Game.Objects.Pawns.View.PawnView ? typeof(Source.Game.Objects.Pawns.View.PawnViewInstaller)
                             : component is Source.Game.Objects.Robots.View.RobotView ? typeof(Source.Game.Objects.Robots.View.RobotViewInstaller) : null;
-                        if (installerType != null || component is Source.Game.Objects.Projectiles.ProjectileFacade || component is Source.Game.VisualEffects.Player.JetpackEffect)
+                        if (installerType != null || component is Source.Game.Objects.Projectiles.ProjectileFacade || component is Source.Game.VisualEffects.Player.JetpackEffect || component is MenuAvatar)
                         {
                             var context = prefab.AddComponent<GameObjectContext>();
                             var installers = new List<MonoInstaller>();
@@ -514,6 +515,10 @@ namespace Host
                             Set(context, "_installers", installers);
                             Set(context, "_manualInjection", installerType != null);
                             var components = new List<MonoBehaviour> { component };
+                            if (component is MenuAvatar avatar)
+                            {
+                                components.Add(avatar.JetTrailAttacher);
+                            }
                             Source.Game.Objects.Ragdoll ragdoll = prefab.GetComponentInChildren<Source.Game.Objects.Ragdoll>(true);
                             if (ragdoll != null)
                             {

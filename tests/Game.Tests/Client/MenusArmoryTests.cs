@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -16,6 +17,9 @@ using Source.Game.UI;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Armory;
 using Source.Game.UI.Menus.Settings;
+using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.DependencyInjection.Context;
+using SYBEVAN.DependencyInjection.Installers;
 using SYBEVAN.Logging;
 using UnityEngine;
 using UnityEngine.UI;
@@ -49,9 +53,9 @@ namespace Game.Tests.Client
             var perk = (JObject)staticData["perks"][0].DeepClone();
             perk["id"] = 99;
             ((JArray)staticData["perks"]).Add(perk);
-            staticData["weaponrecipes"] = JArray.Parse(@"[{ 'id': 6, 'recycle_reward': 30,
+            ((JArray)staticData["weaponrecipes"]).Add(JObject.Parse(@"{ 'id': 6, 'recycle_reward': 30,
                 'recipe': { 'currencies': [{ 'type': 0, 'amount': 50 }], 'weapons': [{ 'id': 1, 'amount': 2 }] },
-                'recycle_cost': { 'currencies': [] } }]");
+                'recycle_cost': { 'currencies': [] } }"));
             _backend = new MenusBadgesBackend(_engine.DataFolder, staticData);
             lock (_backend.Server.Store.Lock)
             {
@@ -146,6 +150,8 @@ namespace Game.Tests.Client
                 EngineState.SetField(group, "_listRoots", new LayoutGroup[0]);
             }
             EngineState.SetField(menu, "_modListView", list);
+            // Where the ingredients of a recipe are laid out.
+            EngineState.SetField(menu, "_craftingDependencyLocators", new[] { MenusBadgesTests.Child<RectTransform>(menuObject, "Ingredient").transform });
             GameHost.FillReferences(menuObject, menu);
             MenusBadgesBackend.Inject(menu, "Context", new ArmoryContext { SelectionType = ArmorySelectionType.PrimaryWeapon, SelectionID = primary.ID, Loadout = loadout, WeaponID = primary.ID });
             MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
@@ -156,7 +162,19 @@ namespace Game.Tests.Client
             MenusBadgesBackend.Inject(menu, "VisualDataService", FakeService<Source.Game.Data.IVisualDataService>.Create(new Dictionary<string, object>()));
             MenusBadgesBackend.Inject(menu, "AlertService", _alerts);
             MenusBadgesBackend.Inject(menu, "CustomColors", ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>());
+            // The sidebar's card and stats with their parts; the sidebar made from it is injected as the scene does.
+            var sidebar = MenusLoginTests.Field<ModSidebarView>(menu, "_sidebarPrefab");
+            foreach (Component part in new Component[] { MenusLoginTests.Field<WeaponCard>(sidebar, "_cardView"), MenusLoginTests.Field<WeaponStatsView>(sidebar, "_statsView") })
+            {
+                GameHost.FillReferences(part.gameObject, part);
+            }
             menuObject.SetActive(true);
+            list.Initialize();
+            sidebar = MenusLoginTests.Field<ModSidebarView>(menu, "_sidebarView");
+            MenusBadgesBackend.Inject(sidebar, "FTUEService", FTUEService.Instance);
+            var stats = MenusLoginTests.Field<WeaponStatsView>(sidebar, "_statsView");
+            MenusBadgesBackend.Inject(stats, "DataService", _backend.Data);
+            MenusBadgesBackend.Inject(stats, "CustomColors", ScriptableObject.CreateInstance<Source.Core.Util.CustomColors>());
 
             Call(menu, "OnMenuTransitionIn", (object)null);
             var entries = MenusLoginTests.Field<List<ModEntry>>(menu, "_entries");
@@ -166,6 +184,13 @@ namespace Game.Tests.Client
             Call(menu, "OnMenuActive");
 
             Assert.Equal(_backend.Data.Weapons.Where(w => w.WeaponTypeID == primary.WeaponTypeID).Select(w => w.ID), entries.Select(e => e.Card.Weapon.ID));
+
+            // Tapping the craftable card lays out its recipe's ingredients beside it.
+            List<string> exceptions = Exceptions();
+            Call(menu, "OnModSelected", entries.Single(e => e.Card.Weapon.ID == 101));
+            Assert.True(_backend.PumpUntil(() => MenusLoginTests.Field<int>(menu, "_runningAnimations") == 0));
+            Assert.Equal(new[] { 1 }, MenusLoginTests.Field<List<ModEntry>>(menu, "_craftingDependencyEntries").Select(e => e.Card.Weapon.ID));
+            Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 
         [Fact]
@@ -225,6 +250,105 @@ namespace Game.Tests.Client
             Assert.Equal(new[] { 2 }, confirmed);
             Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
             Assert.Equal(2, _cache.UserData.Profile.JetID);
+        }
+
+        /// <summary>The exceptions logged from now on.</summary>
+        private static List<string> Exceptions()
+        {
+            var exceptions = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
+            return exceptions;
+        }
+
+        /// <summary>
+        /// The host in the menus, logged in as the test's player, with the Menus scene's
+        /// installers bound on its scene (the screen among them), as MenusStoreTests has it; the
+        /// exceptions logged are empty at the end.
+        /// </summary>
+        private void InTheMenus<T>(Action<IContainer, GameHost, T> act) where T : MenuView
+        {
+            _backend.Server.ContentFolder = Path.Combine(MenusBadgesTests.Root(), "004_Source/src/Resources/CDN");
+            using (var host = new GameHost(new HostOptions { MaxFrames = 1500, DataFolder = _engine.DataFolder, Port = _backend.Server.Port }, _backend.Server))
+            {
+                // The guest login finds the test's player on this device.
+                _backend.User.DeviceID = SystemInfo.deviceUniqueIdentifier;
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
+                int loaded = host.Frame;
+                host.Run(() => host.Frame > loaded + 1);
+                IContainer scene = ProjectContext.SceneContainer;
+                var owner = new GameObject("Menus");
+                owner.SetActive(false);
+                var menuSystem = owner.AddComponent<MenuSystemInstaller>();
+                EngineState.SetField(menuSystem, "_menus", new List<MenuView> { Prefab<T>(typeof(T).Name) });
+                ArmoryWeaponEntry entry = Prefab<ArmoryWeaponEntry>("Entry");
+                // Its spinner is placed on a UI element of the entry.
+                EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(entry, "_spinnerTarget"), "_spinnerLocator", entry.GetComponent<RectTransform>());
+                EngineState.SetField(menuSystem, "_weaponEntryPrefab", entry);
+                EngineState.SetField(menuSystem, "_flightSuitEntryPrefab", entry);
+                foreach (MonoInstaller installer in new MonoInstaller[] { owner.AddComponent<CoinFactoryInstaller>(), owner.AddComponent<ValidRenderAreaInstaller>(), owner.AddComponent<MenuContextInstaller>(), menuSystem })
+                {
+                    GameHost.FillReferences(owner, installer);
+                    installer.InstallBindings(scene);
+                }
+                EngineState.SetField(MenusLoginTests.Field<Spinner>(menuSystem, "_spinner"), "_spinnerBlocker", MenusLoginTests.Field<SpinnerBlocker>(menuSystem, "_spinnerBlocker"));
+                owner.SetActive(true);
+                var screen = (T)scene.Get<List<MenuView>>()[0];
+                // The scene's context injects the screen and what it holds.
+                foreach (MonoBehaviour component in screen.GetComponentsInChildren<MonoBehaviour>(true))
+                {
+                    scene.Inject(component);
+                }
+                // Its parts start on the next frame; the log is watched from then on.
+                loaded = host.Frame;
+                host.Run(() => host.Frame > loaded);
+                List<string> exceptions = Exceptions();
+                act(scene, host, screen);
+                Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+            }
+        }
+
+        [Fact]
+        public void ThePilotScreensJetTabEquipsAChosenOwnedJet()
+        {
+            InTheMenus<ArmoryPilotMenu>((scene, host, menu) =>
+            {
+                // The avatar as the home screen loads it, with the player's jet.
+                IPlayerCache cache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+                ProfileData profile = cache.UserData.Profile;
+                bool loaded = false;
+                scene.Get<MenuAvatarShowcase>().SetAvatarAndWeapon(profile.AvatarID, profile.AvatarSkinID, cache.UserData.Loadouts[0].PrimaryID, profile.JetID, () => loaded = true);
+                Assert.True(host.Run(() => loaded), "the avatar did not load");
+                Call(menu, "OnMenuTransitionIn", (object)null);
+                Call(menu, "OnTabChanged", 1);
+
+                var trails = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_avatarList");
+                Call(menu, "OnAvatarEntrySelected", Enumerable.Range(0, trails.Count).Select(i => trails[i]).Single(entry => entry.ID == 2));
+
+                Assert.True(host.Run(() => cache.UserData.Profile.JetID == 2), "the jet was not equipped");
+                Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
+            });
+        }
+
+        [Fact]
+        public void TheArmorysWeaponListShowsTheModelOfEachWeaponChosen()
+        {
+            InTheMenus<ArmoryWeaponMenu>((scene, host, menu) =>
+            {
+                LoadoutData loadout = ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Loadouts[0];
+                ArmoryContext context = scene.Get<ArmoryContext>();
+                context.SelectionType = ArmorySelectionType.PrimaryWeapon;
+                context.SelectionID = loadout.PrimaryID;
+                context.Loadout = loadout;
+                Call(menu, "OnMenuTransitionIn", (object)null);
+
+                var list = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_list");
+                Assert.True(list.Count > 1);
+                for (int i = 0; i < list.Count; i++)
+                {
+                    Call(menu, "OnEntrySelected", list[i]);
+                    Assert.True(host.Run(() => MenusLoginTests.Field<MenuAvatarWeapon>(menu, "_weaponModel") != null), "no model of weapon " + list[i].ID);
+                }
+            });
         }
 
         private static T Prefab<T>(string name) where T : Component
