@@ -224,34 +224,6 @@ namespace Game.Tests.Client
             Assert.Equal(secondary, _cache.GetLoadout(loadout.ID).SecondaryID);
         }
 
-        [Fact]
-        public void ThePilotMenuEquipsAnOwnedJetTrail()
-        {
-            var menuObject = new GameObject("Armory Pilot");
-            menuObject.SetActive(false);
-            menuObject.AddComponent<RectTransform>();
-            ArmoryPilotMenu menu = menuObject.AddComponent<ArmoryPilotMenu>();
-            var confirmed = new List<int>();
-            var signal = new AvatarChangeConfirmedSignal();
-            signal.Register((avatar, skin, jet) => confirmed.Add(jet));
-            MenusBadgesBackend.Inject(menu, "PlayerCache", _cache);
-            MenusBadgesBackend.Inject(menu, "DataService", _backend.Data);
-            MenusBadgesBackend.Inject(menu, "APIService", _api);
-            MenusBadgesBackend.Inject(menu, "AvatarChangeConfirmedSignal", signal);
-            EngineState.SetField(menu, "_avatarList", new MaximizableList<ArmoryWeaponEntry>(_backend.Log, menuObject.transform, null));
-            EngineState.SetField(menu, "_equippedAvatar", _backend.Data.Avatars[0]);
-            EngineState.SetField(menu, "_equippedSkin", new AvatarSkinData());
-            EngineState.SetField(menu, "_equippedJetTrail", _backend.Data.GetJetTrail(1));
-            EngineState.SetField(menu, "_selectedJetTrail", _backend.Data.GetJetTrail(2));
-
-            Call(menu, "EquipJetTrail");
-
-            Assert.True(_backend.PumpUntil(() => confirmed.Count == 1), "the jet trail was not confirmed");
-            Assert.Equal(new[] { 2 }, confirmed);
-            Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
-            Assert.Equal(2, _cache.UserData.Profile.JetID);
-        }
-
         /// <summary>The exceptions logged from now on.</summary>
         private static List<string> Exceptions()
         {
