@@ -11,6 +11,7 @@ using Newtonsoft.Json.Linq;
 using Object = UnityEngine.Object;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
+using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection.Context;
 using SYBEVAN.DependencyInjection.Installers;
 using Source.Core.Account;
@@ -49,15 +50,20 @@ using Source.Game.Objects.Players.Client;
 using Source.Game.Objects.Robots.Client;
 using Source.Game.UI.Chat;
 using Source.Game.UI.Gameplay;
+using Source.Game.UI.Gameplay.Awards;
 using Source.Game.UI.Gameplay.BountyIndicator;
 using Source.Game.UI.Gameplay.CountdownTimers;
+using Source.Game.UI.Gameplay.DamageNumbers;
+using Source.Game.UI.Gameplay.Reconnect;
 using Source.Game.UI.Gameplay.Spawning;
 using Source.Game.UI.Gameplay.XPCoin;
 using Source.Game.UI.InGameMenu;
+using Source.Game.UI.KillLog;
 using Source.Game.UI.Login;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OtherMenus;
+using Source.Game.UI.Overlay;
 using Source.Game.UI.Signals;
 using TMPro;
 using UnityEngine;
@@ -410,6 +416,8 @@ namespace Host
                     root.AddComponent<UserControllerInstaller>(),
                     Set(root.AddComponent<NeonServiceInstaller>(), "_neonSettings", LoadNeonSettings()),
                     root.AddComponent<ArmajetServiceInstaller>(),
+                    // The visuals of scheduled pickups, on the client service's schedule signal.
+                    root.AddComponent<PickupVisualServiceInstaller>(),
                     // The mixer volume rises steeply at low settings and levels off towards full.
                     Set(root.AddComponent<AudioServiceInstaller>(), "_attenuationCurve", new AnimationCurve(new Keyframe(0, 0, 0, 2), new Keyframe(1, 1, 0, 0))),
                     // The visual effect pool outlives the Gameplay scene: it recycles its effects on leaving it.
@@ -625,8 +633,9 @@ namespace Host
         /// <summary>
         /// The Gameplay scene: its SceneContext with the Gameplay installers (the HUD's signals and
         /// state, countdowns and respawn prompt, the cameras, the input devices, the laser sight, XP coin,
-        /// bounty indicator and ragdoll blood pools, the pickups, the menus' visibility, chat and
-        /// in-game menu), fields set as the scene would set them.
+        /// bounty indicator and ragdoll blood pools, the pickups, the menus' visibility, chat, the kill log,
+        /// kill and medal notices, damage numbers, edge indicators, reconnect dialog, blood squibs, killer's
+        /// card and in-game menu), fields set as the scene would set them.
         /// </summary>
         private static void BuildGameplayScene(Scene scene)
         {
@@ -634,13 +643,21 @@ namespace Host
             contextObject.SetActive(false);
             var sceneContext = contextObject.AddComponent<SceneContext>();
             var installers = new List<MonoInstaller>();
-            // The in-game menu comes last: its scoreboard view takes the badge atlas, which only the
-            // Menus scene's menu system binds, so its injection throws and ends the scene's non-lazy builds.
+            // The player card and the in-game menu come last: the card's controller and the scoreboard view take
+            // atlases (badges, clans), which only the Menus scene's menu system binds, so their injection throws and
+            // ends the scene's non-lazy builds.
             foreach (Type type in new[] { typeof(GameplaySceneSignalInstaller), typeof(GameplayUISignalInstaller), typeof(CountdownTimerInstaller), typeof(InGameRespawnInstaller),
                 typeof(SceneCameraInstaller), typeof(CameraInstaller), typeof(InputDeviceInstaller), typeof(LaserSightInstaller), typeof(XPCoinInstaller), typeof(BountyIndicatorInstaller),
-                typeof(RagdollBloodInstaller), typeof(GameplayInstaller), typeof(MenuVisibilityControllerInstaller), typeof(ChatMenuInstaller), typeof(InGameMenuInstaller) })
+                typeof(RagdollBloodInstaller), typeof(GameplayInstaller), typeof(MenuVisibilityControllerInstaller), typeof(ChatMenuInstaller), typeof(KillLogInstaller), typeof(KillManagerInstaller),
+                typeof(AwardManagerInstaller), typeof(DamageNumberInstaller), typeof(SYBEVANScreenRectInstaller), typeof(EdgeIndicatorInstaller), typeof(ReconnectInstaller), typeof(BloodSpurtInstaller),
+                typeof(PlayerCardInstaller), typeof(InGameMenuInstaller) })
             {
                 installers.Add((MonoInstaller)contextObject.AddComponent(type));
+                if (type == typeof(AwardManagerInstaller))
+                {
+                    // The medals add to the kill notices' score counter.
+                    Set(installers[installers.Count - 1], "_awardScore", typeof(KillManagerInstaller).GetField("_awardScore", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers[installers.Count - 2]));
+                }
                 FillReferences(contextObject, installers[installers.Count - 1]);
             }
             foreach (MonoBehaviour component in contextObject.GetComponentsInChildren<MonoBehaviour>(true))
@@ -649,7 +666,11 @@ namespace Host
                 FillReferences(component.gameObject, component);
             }
             Set(sceneContext, "_installers", installers);
-            Set(sceneContext, "_components", new List<MonoBehaviour>());
+            // The scene objects that the installers only hand on, which the scene context injects (their tweens):
+            // the score counter and the reconnect dialog.
+            Set(sceneContext, "_components", new List<MonoBehaviour> { contextObject.GetComponentInChildren<AwardScore>(true), contextObject.GetComponentInChildren<ReconnectDialog>(true) });
+            // The medal prefab's animator, which the medal takes from its own object.
+            contextObject.GetComponentInChildren<AwardMedal>(true).gameObject.AddComponent<Animator>();
             contextObject.SetActive(true);
         }
 
@@ -700,7 +721,13 @@ namespace Host
                 }
                 else if (typeof(Component).IsAssignableFrom(type) && type != typeof(Transform) && depth < 2)
                 {
-                    Component created = Child(owner, type.Name).AddComponent(type);
+                    GameObject child = Child(owner, type.Name);
+                    if (typeof(Graphic).IsAssignableFrom(type) || (type.Namespace != null && type.Namespace.StartsWith("Source.Game.UI")))
+                    {
+                        // Graphics and the game's UI objects have a RectTransform, as every object of a Unity canvas has.
+                        child.AddComponent<RectTransform>();
+                    }
+                    Component created = child.AddComponent(type);
                     field.SetValue(component, created);
                     if (created is SpriteRenderer renderer)
                     {
@@ -708,6 +735,13 @@ namespace Host
                         renderer.sprite = Resources.Load<Sprite>("Data/Placeholders/BlankSprite");
                     }
                     FillReferences(created.gameObject, created, depth + 1);
+                    if (created is MonoPoolable && Array.Exists(type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), property => property.IsDefined(typeof(InjectAttribute), true)))
+                    {
+                        // A pooled prefab that takes injections carries a GameObjectContext, which injects each copy.
+                        var context = created.gameObject.AddComponent<GameObjectContext>();
+                        Set(context, "_installers", new List<MonoInstaller>());
+                        Set(context, "_components", new List<MonoBehaviour> { (MonoBehaviour)created });
+                    }
                 }
                 else if (!typeof(Component).IsAssignableFrom(type) && (typeof(UnityEngine.Object).IsAssignableFrom(type) || ((type.Attributes & TypeAttributes.Serializable) != 0 && type.IsClass && type != typeof(string) && !type.IsArray))
                     && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)

@@ -22,10 +22,15 @@ using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
+using Source.Game.Atlases;
 using Source.Game.Objects.GameMode;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.Objects.Players.Client;
 using Source.Game.UI.Gameplay;
+using Source.Game.UI.Gameplay.Awards;
+using Source.Game.UI.Gameplay.DamageNumbers;
+using Source.Game.UI.KillLog;
+using Source.Game.UI.Overlay;
 using Source.Game.UI.Menus.Settings;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
@@ -219,6 +224,13 @@ namespace Game.Tests.Client
             using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 12000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
             {
                 IContainer project = ProjectContext.ProjectContainer;
+                // The atlases of the killer's card and the medals, which only the Menus scene binds.
+                var medal = Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero);
+                medal.name = "MedalFirstBlood";
+                project.Bind<ClanAtlas>().AsSingle(new ClanAtlas(null));
+                project.Bind<IBadgeAtlas>().AsSingle<IBadgeAtlas>(new BadgeAtlas(null));
+                project.Bind<IRankAtlas>().AsSingle<IRankAtlas>(new RankAtlas(null));
+                project.Bind<MedalsAtlas>().AsSingle(new MedalsAtlas(new UnityEngine.U2D.SpriteAtlas(medal)));
                 var client = project.Get<IArmajetClientService>();
                 Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
                 project.Get<RequestLoadoutSignal>().Fire(0);
@@ -251,11 +263,22 @@ namespace Game.Tests.Client
                 var onRoomThread = (System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(global::NorviRio.Server.ArmajetRoom).GetField("_roomActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
                 // A bot may have killed the player meanwhile: hits wait out its spawn invincibility.
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
-                onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, null, null, null, Vector2D.Zero)));
+                // A bot's hits: a damage number, and on the kill the kill log's entry and the killer's card (the
+                // character's state sends a killer of ID 0 as none).
+                BasePlayerController bot = room.GameInstance.Players.First(p => !p.IsHuman && p.PlayerID != 0);
+                onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, bot, null, target.PrimaryWeapon, Vector2D.Zero)));
                 Assert.True(host.Run(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
+                Assert.True(host.Run(() => UnityEngine.Object.FindObjectsOfType<DamageNumber>().Any(n => n.Active && MenusLoginTests.Field<TMPro.TextMeshPro>(n, "_textMeshProObject").text == "30")), "no damage number showed");
+                // The server's medal shows its award.
+                onRoomThread.Enqueue(() => room.GameInstance.GiveMedal(target.Owner, AwardMedalType.FirstBlood));
+                Assert.True(host.Run(() => UnityEngine.Object.FindObjectsOfType<AwardMedal>().Any(m => m.Active && MenusLoginTests.Field<TMPro.TextMeshProUGUI>(m, "_title").text == "First Blood")), "the medal did not show");
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
-                onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, null, null, null, Vector2D.Zero)));
+                onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, bot, null, target.PrimaryWeapon, Vector2D.Zero)));
                 Assert.True(host.Run(() => died && !local.IsAlive), "the death did not show");
+                Assert.True(host.Run(() => UnityEngine.Object.FindObjectsOfType<KillLogEntry>().Any(e => MenusLoginTests.Field<TMPro.TextMeshProUGUI>(e, "_shooterName").text == bot.Name
+                    && MenusLoginTests.Field<TMPro.TextMeshProUGUI>(e, "_victimName").text == client.LocalPlayer.Name)), "the kill log did not get the kill");
+                PlayerCardView card = UnityEngine.Object.FindObjectOfType<PlayerCardView>();
+                Assert.True(card.Visible && MenusLoginTests.Field<TMPro.TextMeshProUGUI>(card, "_name").text == bot.Name, "the killer's card did not show");
                 // A human respawns 15 s after death.
                 Assert.True(host.Run(() => respawned), "the respawn did not show");
             }
