@@ -643,6 +643,13 @@ namespace Host
                 installers.Add((MonoInstaller)contextObject.AddComponent(type));
                 FillReferences(contextObject, installers[installers.Count - 1]);
             }
+            // The camera rig as the scene holds it: the controller's camera is the orthographic one that its ProCamera2D moves.
+            var cameraRig = (CameraController)typeof(CameraInstaller).GetField("_cameraControllerPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers.Find(installer => installer is CameraInstaller));
+            var proCamera = (Component)typeof(CameraController).GetField("_proCamera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cameraRig);
+            Camera rigCamera = proCamera.gameObject.AddComponent<Camera>();
+            rigCamera.orthographic = true;
+            Set(cameraRig, "_camera", rigCamera);
+            Set(proCamera, "_gameCamera", rigCamera);
             foreach (MonoBehaviour component in contextObject.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 // What the scene holds below two levels: the XP coin's trail mesh, the in-game menu's lists.

@@ -253,6 +253,9 @@ namespace Game.Tests.Client
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, null, null, null, Vector2D.Zero)));
                 Assert.True(host.Run(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
+                // The camera follows the pawn: in free-for-all its enemy scan passes over the pawn itself.
+                Vector3 view = UnityEngine.Object.FindObjectOfType<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>().transform.position;
+                Assert.True(Vector2.Distance(view, local.transform.position) < 10f, $"the camera is at {view}");
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, null, null, null, Vector2D.Zero)));
                 Assert.True(host.Run(() => died && !local.IsAlive), "the death did not show");

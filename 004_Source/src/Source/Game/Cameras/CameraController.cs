@@ -1051,7 +1051,7 @@ namespace Source.Game.Cameras
                     for (int i = 0; i < aliveEnemyPlayerFaceTargets.Count; i++)
                     {
                         var enemyTarget = aliveEnemyPlayerFaceTargets[i];
-                        if (enemyTarget.IsAlive && !enemyTarget.IsGhosted && !enemyTarget.CompareTeam(_localPlayer))
+                        if (!enemyTarget.IsOwner && enemyTarget.IsAlive && !enemyTarget.IsGhosted && !enemyTarget.CompareTeam(_localPlayer))
                         {
                             var localPosition = enemyTarget.Position - _localPlayer.Position;
                             var squaredMagnitude = localPosition.sqrMagnitude;
