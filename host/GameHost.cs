@@ -650,13 +650,19 @@ namespace Host
             rigCamera.orthographic = true;
             Set(cameraRig, "_camera", rigCamera);
             Set(proCamera, "_gameCamera", rigCamera);
+            // The touch HUD's sticks are scene objects that the scene context injects; their pads are UI rects.
+            Joystick[] joysticks = contextObject.GetComponentsInChildren<Joystick>(true);
+            foreach (Joystick joystick in joysticks)
+            {
+                Set(joystick, "_touchPadAreaImage", Child(joystick.gameObject, "Pad").AddComponent<RectTransform>().gameObject.AddComponent<Image>());
+            }
             foreach (MonoBehaviour component in contextObject.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 // What the scene holds below two levels: the XP coin's trail mesh, the in-game menu's lists.
                 FillReferences(component.gameObject, component);
             }
             Set(sceneContext, "_installers", installers);
-            Set(sceneContext, "_components", new List<MonoBehaviour>());
+            Set(sceneContext, "_components", new List<MonoBehaviour>(joysticks));
             contextObject.SetActive(true);
         }
 
