@@ -56,6 +56,7 @@ using Source.Game.UI.Gameplay.XPCoin;
 using Source.Game.UI.InGameMenu;
 using Source.Game.UI.Login;
 using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Signals;
@@ -634,8 +635,6 @@ namespace Host
             contextObject.SetActive(false);
             var sceneContext = contextObject.AddComponent<SceneContext>();
             var installers = new List<MonoInstaller>();
-            // The in-game menu comes last: its scoreboard view takes the badge atlas, which only the
-            // Menus scene's menu system binds, so its injection throws and ends the scene's non-lazy builds.
             foreach (Type type in new[] { typeof(GameplaySceneSignalInstaller), typeof(GameplayUISignalInstaller), typeof(CountdownTimerInstaller), typeof(InGameRespawnInstaller),
                 typeof(SceneCameraInstaller), typeof(CameraInstaller), typeof(InputDeviceInstaller), typeof(LaserSightInstaller), typeof(XPCoinInstaller), typeof(BountyIndicatorInstaller),
                 typeof(RagdollBloodInstaller), typeof(GameplayInstaller), typeof(MenuVisibilityControllerInstaller), typeof(ChatMenuInstaller), typeof(InGameMenuInstaller) })
@@ -643,6 +642,16 @@ namespace Host
                 installers.Add((MonoInstaller)contextObject.AddComponent(type));
                 FillReferences(contextObject, installers[installers.Count - 1]);
             }
+            // The in-game menu's navigation bar has the three tabs its code reads, each showing its panel.
+            var inGameMenu = installers.Find(installer => installer is InGameMenuInstaller);
+            Func<string, Component> menuPart = name => (Component)typeof(InGameMenuInstaller).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inGameMenu);
+            Set(menuPart("_navigationBar"), "_tabButtons", new[] { "_scoreboardContentView", "_friendInviteList", "_gameplaySettingsView" }.Select(panel =>
+            {
+                var tab = Child(menuPart("_navigationBar").gameObject, "Tab").AddComponent<TabButton>();
+                var button = tab.gameObject.AddComponent<PressedButton>();
+                button.image = tab.gameObject.AddComponent<Image>();
+                return Set(Set(tab, "_button", button), "_panel", menuPart(panel).gameObject);
+            }).ToArray());
             // The camera rig as the scene holds it: the controller's camera is the orthographic one that its ProCamera2D moves.
             var cameraRig = (CameraController)typeof(CameraInstaller).GetField("_cameraControllerPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers.Find(installer => installer is CameraInstaller));
             var proCamera = (Component)typeof(CameraController).GetField("_proCamera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cameraRig);

@@ -86,10 +86,9 @@ namespace Game.Tests.Client
         {
             using (GameHost host = new GameHost(new HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = FreePort() }))
             {
-                Assert.True(host.Run(() => host.LoadedScenes.Contains("Temple")), "the match's arena did not load: " + host.BootDescription);
-                // From the arena on: the Gameplay scene's in-game menu throws as it is built (see the README).
                 var exceptions = new System.Collections.Generic.List<string>();
                 UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(message); };
+                Assert.True(host.Run(() => host.LoadedScenes.Contains("Temple")), "the match's arena did not load: " + host.BootDescription);
 
                 RobotView robot = null;
                 Assert.True(host.Run(() => (robot = UnityEngine.Object.FindObjectOfType<RobotView>()) != null), "no robot was shown");

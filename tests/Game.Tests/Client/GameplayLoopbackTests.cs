@@ -263,5 +263,36 @@ namespace Game.Tests.Client
                 Assert.True(host.Run(() => respawned), "the respawn did not show");
             }
         }
+
+        [Fact]
+        public void TabOpensTheInGameMenuOnTheScoreboardOfThePlayersAndAHUDTouchThrowsNothing()
+        {
+            using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
+            {
+                // From the start on: the Gameplay scene is built without errors too.
+                var exceptions = new List<string>();
+                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+                var client = ProjectContext.ProjectContainer.Get<IArmajetClientService>();
+                Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
+                ProjectContext.ProjectContainer.Get<RequestLoadoutSignal>().Fire(0);
+                Assert.True(host.Run(() => client.Players.Count > 1 && UnityEngine.Object.FindObjectsOfType<PawnFacade>().Any(pawn => pawn.IsOwner)), "the player's pawn was not shown");
+
+                // A finger on the screen goes to the touch HUD's sticks.
+                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(300f, 300f), phase = TouchPhase.Began });
+                int touched = host.Frame;
+                host.Run(() => host.Frame > touched + 1);
+                Input.SetTouches();
+
+                // Tab opens the in-game menu on its scoreboard, a row per player with its score.
+                Input.SetKey(KeyCode.Tab, true);
+                IContainer scene = ProjectContext.SceneContainer;
+                Assert.True(host.Run(() => scene.Get<Source.Game.UI.Navigation.INavigationBar>().Visible), "Tab did not open the in-game menu");
+                Assert.True(scene.Get<Source.Game.UI.Scoreboard.ScoreboardView>().gameObject.activeSelf, "the scoreboard tab is not shown");
+                var rows = scene.Get<Source.Game.UI.Scoreboard.ScoreboardController>().Entries;
+                Assert.Equal(client.Players.Select(player => (player.PlayerID, player.Score)), client.Players.Select(player => (player.PlayerID, rows[player.PlayerID].Score)));
+                Input.SetKey(KeyCode.Tab, false);
+                Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+            }
+        }
     }
 }

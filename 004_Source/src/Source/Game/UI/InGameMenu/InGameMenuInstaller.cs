@@ -1,12 +1,14 @@
 using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection.Installers;
 using Source.Core.ArmajetClientService;
+using Source.Game.Atlases;
 using Source.Game.UI.Chat;
 using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.Navigation;
 using Source.Game.UI.Scoreboard;
 using UnityEngine;
+using UnityEngine.U2D;
 
 namespace Source.Game.UI.InGameMenu
 {
@@ -22,6 +24,9 @@ namespace Source.Game.UI.InGameMenu
         [SerializeField] private FriendInviteList _friendInviteList = null;
         [SerializeField] private FriendInviteEntry _friendInviteEntry = null;
         [SerializeField] private int _scoreboardElementPoolSize = 8;
+        [SerializeField] private SpriteAtlas _badgeAtlas;
+        [SerializeField] private SpriteAtlas _rankAtlas;
+        [SerializeField] private SpriteAtlas _clanAtlas;
         /// <summary>
         /// The controller and scoreboard controller are NonLazy, so they build at install time and
         /// subscribe to their signals before anything asks for them.
@@ -29,6 +34,10 @@ namespace Source.Game.UI.InGameMenu
         public override void InstallBindings(SYBEVAN.DependencyInjection.Containers.IContainer container)
         {
             container.Bind<GameplaySettingsView>().AsSingle<GameplaySettingsView>(_gameplaySettingsView);
+            // The scoreboard rows, the friend invites and the player card show badges, ranks and clan symbols.
+            container.Bind<IBadgeAtlas>().AsSingle<BadgeAtlas>().WithArguments(_badgeAtlas);
+            container.Bind<IRankAtlas>().AsSingle<RankAtlas>().WithArguments(_rankAtlas);
+            container.Bind<ClanAtlas>().AsSingle().WithArguments(_clanAtlas);
             
             container.Bind<IInGameMenuController>().AsSingle<InGameMenuController>().NonLazy();
             container.Bind<ScoreboardController>().AsSingle<ScoreboardController>().WithArguments(_scoreboardContentView).NonLazy();
