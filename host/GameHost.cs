@@ -61,6 +61,7 @@ using Source.Game.UI.InGameMenu;
 using Source.Game.UI.KillLog;
 using Source.Game.UI.Login;
 using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Overlay;
@@ -648,9 +649,6 @@ namespace Host
             contextObject.SetActive(false);
             var sceneContext = contextObject.AddComponent<SceneContext>();
             var installers = new List<MonoInstaller>();
-            // The player card and the in-game menu come last: the card's controller and the scoreboard view take
-            // atlases (badges, clans), which only the Menus scene's menu system binds, so their injection throws and
-            // ends the scene's non-lazy builds.
             foreach (Type type in new[] { typeof(GameplaySceneSignalInstaller), typeof(GameplayUISignalInstaller), typeof(CountdownTimerInstaller), typeof(InGameRespawnInstaller),
                 typeof(SceneCameraInstaller), typeof(CameraInstaller), typeof(InputDeviceInstaller), typeof(LaserSightInstaller), typeof(XPCoinInstaller), typeof(BountyIndicatorInstaller),
                 typeof(RagdollBloodInstaller), typeof(GameplayInstaller), typeof(MenuVisibilityControllerInstaller), typeof(ChatMenuInstaller), typeof(KillLogInstaller), typeof(KillManagerInstaller),
@@ -665,15 +663,38 @@ namespace Host
                 }
                 FillReferences(contextObject, installers[installers.Count - 1]);
             }
+            // The in-game menu's navigation bar has the three tabs its code reads, each showing its panel.
+            var inGameMenu = installers.Find(installer => installer is InGameMenuInstaller);
+            Func<string, Component> menuPart = name => (Component)typeof(InGameMenuInstaller).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inGameMenu);
+            Set(menuPart("_navigationBar"), "_tabButtons", new[] { "_scoreboardContentView", "_friendInviteList", "_gameplaySettingsView" }.Select(panel =>
+            {
+                var tab = Child(menuPart("_navigationBar").gameObject, "Tab").AddComponent<TabButton>();
+                var button = tab.gameObject.AddComponent<PressedButton>();
+                button.image = tab.gameObject.AddComponent<Image>();
+                return Set(Set(tab, "_button", button), "_panel", menuPart(panel).gameObject);
+            }).ToArray());
+            // The camera rig as the scene holds it: the controller's camera is the orthographic one that its ProCamera2D moves.
+            var cameraRig = (CameraController)typeof(CameraInstaller).GetField("_cameraControllerPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers.Find(installer => installer is CameraInstaller));
+            var proCamera = (Component)typeof(CameraController).GetField("_proCamera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cameraRig);
+            Camera rigCamera = proCamera.gameObject.AddComponent<Camera>();
+            rigCamera.orthographic = true;
+            Set(cameraRig, "_camera", rigCamera);
+            Set(proCamera, "_gameCamera", rigCamera);
+            // The touch HUD's sticks are scene objects that the scene context injects; their pads are UI rects.
+            Joystick[] joysticks = contextObject.GetComponentsInChildren<Joystick>(true);
+            foreach (Joystick joystick in joysticks)
+            {
+                Set(joystick, "_touchPadAreaImage", Child(joystick.gameObject, "Pad").AddComponent<RectTransform>().gameObject.AddComponent<Image>());
+            }
             foreach (MonoBehaviour component in contextObject.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 // What the scene holds below two levels: the XP coin's trail mesh, the in-game menu's lists.
                 FillReferences(component.gameObject, component);
             }
             Set(sceneContext, "_installers", installers);
-            // The scene objects that the installers only hand on, which the scene context injects (their tweens):
-            // the score counter and the reconnect dialog.
-            Set(sceneContext, "_components", new List<MonoBehaviour> { contextObject.GetComponentInChildren<AwardScore>(true), contextObject.GetComponentInChildren<ReconnectDialog>(true) });
+            // The scene objects that the scene context injects: the touch HUD's sticks, and those the installers only
+            // hand on (their tweens): the score counter and the reconnect dialog.
+            Set(sceneContext, "_components", new List<MonoBehaviour>(joysticks) { contextObject.GetComponentInChildren<AwardScore>(true), contextObject.GetComponentInChildren<ReconnectDialog>(true) });
             // The medal prefab's animator, which the medal takes from its own object.
             contextObject.GetComponentInChildren<AwardMedal>(true).gameObject.AddComponent<Animator>();
             contextObject.SetActive(true);

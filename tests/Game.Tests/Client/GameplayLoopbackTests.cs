@@ -224,12 +224,9 @@ namespace Game.Tests.Client
             using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 12000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
             {
                 IContainer project = ProjectContext.ProjectContainer;
-                // The atlases of the killer's card and the medals, which only the Menus scene binds.
+                // The medals' art: a sprite named after the first blood medal.
                 var medal = Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero);
                 medal.name = "MedalFirstBlood";
-                project.Bind<ClanAtlas>().AsSingle(new ClanAtlas(null));
-                project.Bind<IBadgeAtlas>().AsSingle<IBadgeAtlas>(new BadgeAtlas(null));
-                project.Bind<IRankAtlas>().AsSingle<IRankAtlas>(new RankAtlas(null));
                 project.Bind<MedalsAtlas>().AsSingle(new MedalsAtlas(new UnityEngine.U2D.SpriteAtlas(medal)));
                 var client = project.Get<IArmajetClientService>();
                 Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
@@ -272,6 +269,9 @@ namespace Game.Tests.Client
                 // The server's medal shows its award.
                 onRoomThread.Enqueue(() => room.GameInstance.GiveMedal(target.Owner, AwardMedalType.FirstBlood));
                 Assert.True(host.Run(() => UnityEngine.Object.FindObjectsOfType<AwardMedal>().Any(m => m.Active && MenusLoginTests.Field<TMPro.TextMeshProUGUI>(m, "_title").text == "First Blood")), "the medal did not show");
+                // The camera follows the pawn: in free-for-all its enemy scan passes over the pawn itself.
+                Vector3 view = UnityEngine.Object.FindObjectOfType<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>().transform.position;
+                Assert.True(Vector2.Distance(view, local.transform.position) < 10f, $"the camera is at {view}");
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, bot, null, target.PrimaryWeapon, Vector2D.Zero)));
                 Assert.True(host.Run(() => died && !local.IsAlive), "the death did not show");
@@ -281,6 +281,37 @@ namespace Game.Tests.Client
                 Assert.True(card.Visible && MenusLoginTests.Field<TMPro.TextMeshProUGUI>(card, "_name").text == bot.Name, "the killer's card did not show");
                 // A human respawns 15 s after death.
                 Assert.True(host.Run(() => respawned), "the respawn did not show");
+            }
+        }
+
+        [Fact]
+        public void TabOpensTheInGameMenuOnTheScoreboardOfThePlayersAndAHUDTouchThrowsNothing()
+        {
+            using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
+            {
+                // From the start on: the Gameplay scene is built without errors too.
+                var exceptions = new List<string>();
+                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+                var client = ProjectContext.ProjectContainer.Get<IArmajetClientService>();
+                Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
+                ProjectContext.ProjectContainer.Get<RequestLoadoutSignal>().Fire(0);
+                Assert.True(host.Run(() => client.Players.Count > 1 && UnityEngine.Object.FindObjectsOfType<PawnFacade>().Any(pawn => pawn.IsOwner)), "the player's pawn was not shown");
+
+                // A finger on the screen goes to the touch HUD's sticks.
+                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(300f, 300f), phase = TouchPhase.Began });
+                int touched = host.Frame;
+                host.Run(() => host.Frame > touched + 1);
+                Input.SetTouches();
+
+                // Tab opens the in-game menu on its scoreboard, a row per player with its score.
+                Input.SetKey(KeyCode.Tab, true);
+                IContainer scene = ProjectContext.SceneContainer;
+                Assert.True(host.Run(() => scene.Get<Source.Game.UI.Navigation.INavigationBar>().Visible), "Tab did not open the in-game menu");
+                Assert.True(scene.Get<Source.Game.UI.Scoreboard.ScoreboardView>().gameObject.activeSelf, "the scoreboard tab is not shown");
+                var rows = scene.Get<Source.Game.UI.Scoreboard.ScoreboardController>().Entries;
+                Assert.Equal(client.Players.Select(player => (player.PlayerID, player.Score)), client.Players.Select(player => (player.PlayerID, rows[player.PlayerID].Score)));
+                Input.SetKey(KeyCode.Tab, false);
+                Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
             }
         }
     }

@@ -2,7 +2,9 @@ using SYBEVAN.DependencyInjection.Factories;
 using SYBEVAN.DependencyInjection.Installers;
 using Source.Core.Audio;
 using Source.Core.Tweens;
+using Source.Game.Atlases;
 using UnityEngine;
+using UnityEngine.U2D;
 
 namespace Source.Game.UI.Gameplay.Awards
 {
@@ -16,12 +18,16 @@ namespace Source.Game.UI.Gameplay.Awards
         [SerializeField] private float presentDelay;
         [SerializeField] private float endDelay;
         [SerializeField] private float startDelay;
+        [SerializeField] private SpriteAtlas _medalsAtlas;
         #endregion
 
         #region Overrides
 
         public override void InstallBindings( SYBEVAN.DependencyInjection.Containers.IContainer container )
         {
+            // The medals' art, as the Menus scene's MenuSystemInstaller binds it.
+            container.Bind<MedalsAtlas>().AsSingle().WithArguments(_medalsAtlas);
+
             container.Bind<MonoFactory<AwardMedal>>().AsSingle()
             .WithArguments( _medalPrefab, 6 );
 
