@@ -445,20 +445,20 @@ namespace Host
                 }
                 // The popups of the ID login flow, which the boot and the menus open over every scene.
                 var messageBoxes = installers.Find(installer => installer is MessageBoxInstaller);
-                var otherMenus = (OtherMenuSystem)typeof(MessageBoxInstaller).GetField("_otherMenuSystemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(messageBoxes);
+                var otherMenus = Get<OtherMenuSystem>(messageBoxes, "_otherMenuSystemPrefab");
                 Set(otherMenus, "_menus", new OtherMenu[]
                 {
                     Popup<SBIDUpsell>(assets), Popup<SBIDVerification>(assets), Popup<SBIDLoginSelect>(assets), Popup<SBIDMenu>(assets), Popup<SBIDLoginReminder>(assets)
                 });
                 // The tutorial overlay's anchors for its text box, which the in-match steps name.
-                var overlay = (FTUEOverlay)typeof(FTUEInstaller).GetField("_ftueOverlayPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers.Find(installer => installer is FTUEInstaller));
+                var overlay = Get<FTUEOverlay>(installers.Find(installer => installer is FTUEInstaller), "_ftueOverlayPrefab");
                 foreach (string anchor in new[] { "TextAnchor1", "TextAnchor2" }) new GameObject(anchor).transform.SetParent(overlay.transform, false);
                 Set(context, "_installers", installers);
                 // The prefab's own component: the watcher of pauses, reachability and server
                 // signals, on the verifier that its installer binds.
                 var application = root.AddComponent<ApplicationService>();
                 var applicationState = installers.Find(installer => installer is ApplicationStateInstaller);
-                Set(application, "_verifier", typeof(ApplicationStateInstaller).GetField("_verifier", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(applicationState));
+                Set(application, "_verifier", Get<object>(applicationState, "_verifier"));
                 FillReferences(root, application);
                 // The deep link receiver that the platform and opened push notifications call.
                 var deepLinks = root.AddComponent<DeepLinkController>();
@@ -659,23 +659,23 @@ namespace Host
                 if (type == typeof(AwardManagerInstaller))
                 {
                     // The medals add to the kill notices' score counter.
-                    Set(installers[installers.Count - 1], "_awardScore", typeof(KillManagerInstaller).GetField("_awardScore", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers[installers.Count - 2]));
+                    Set(installers[installers.Count - 1], "_awardScore", Get<object>(installers[installers.Count - 2], "_awardScore"));
                 }
                 FillReferences(contextObject, installers[installers.Count - 1]);
             }
             // The in-game menu's navigation bar has the three tabs its code reads, each showing its panel.
             var inGameMenu = installers.Find(installer => installer is InGameMenuInstaller);
-            Func<string, Component> menuPart = name => (Component)typeof(InGameMenuInstaller).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inGameMenu);
-            Set(menuPart("_navigationBar"), "_tabButtons", new[] { "_scoreboardContentView", "_friendInviteList", "_gameplaySettingsView" }.Select(panel =>
+            var navigationBar = Get<Component>(inGameMenu, "_navigationBar");
+            Set(navigationBar, "_tabButtons", new[] { "_scoreboardContentView", "_friendInviteList", "_gameplaySettingsView" }.Select(panel =>
             {
-                var tab = Child(menuPart("_navigationBar").gameObject, "Tab").AddComponent<TabButton>();
+                var tab = Child(navigationBar.gameObject, "Tab").AddComponent<TabButton>();
                 var button = tab.gameObject.AddComponent<PressedButton>();
                 button.image = tab.gameObject.AddComponent<Image>();
-                return Set(Set(tab, "_button", button), "_panel", menuPart(panel).gameObject);
+                return Set(Set(tab, "_button", button), "_panel", Get<Component>(inGameMenu, panel).gameObject);
             }).ToArray());
             // The camera rig as the scene holds it: the controller's camera is the orthographic one that its ProCamera2D moves.
-            var cameraRig = (CameraController)typeof(CameraInstaller).GetField("_cameraControllerPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(installers.Find(installer => installer is CameraInstaller));
-            var proCamera = (Component)typeof(CameraController).GetField("_proCamera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cameraRig);
+            var cameraRig = Get<CameraController>(installers.Find(installer => installer is CameraInstaller), "_cameraControllerPrefab");
+            var proCamera = Get<Component>(cameraRig, "_proCamera");
             Camera rigCamera = proCamera.gameObject.AddComponent<Camera>();
             rigCamera.orthographic = true;
             Set(cameraRig, "_camera", rigCamera);
@@ -878,13 +878,23 @@ namespace Host
 
         private static T Set<T>(T target, string fieldName, object value)
         {
+            FindField(target, fieldName).SetValue(target, value);
+            return target;
+        }
+
+        private static T Get<T>(object target, string fieldName)
+        {
+            return (T)FindField(target, fieldName).GetValue(target);
+        }
+
+        private static FieldInfo FindField(object target, string fieldName)
+        {
             FieldInfo field = null;
             for (Type type = target.GetType(); type != null && field == null; type = type.BaseType)
             {
                 field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             }
-            field.SetValue(target, value);
-            return target;
+            return field;
         }
 
         private static string FindRoot()
