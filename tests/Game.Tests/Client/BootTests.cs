@@ -86,8 +86,7 @@ namespace Game.Tests.Client
         {
             using (GameHost host = new GameHost(new HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = FreePort() }))
             {
-                var exceptions = new System.Collections.Generic.List<string>();
-                UnityEngine.Application.logMessageReceived += (message, stack, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(message); };
+                var exceptions = MenusArmoryTests.Exceptions();
                 Assert.True(host.Run(() => host.LoadedScenes.Contains("Temple")), "the match's arena did not load: " + host.BootDescription);
 
                 RobotView robot = null;

@@ -290,8 +290,7 @@ namespace Game.Tests.Client
             using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
             {
                 // From the start on: the Gameplay scene is built without errors too.
-                var exceptions = new List<string>();
-                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+                List<string> exceptions = MenusArmoryTests.Exceptions();
                 var client = ProjectContext.ProjectContainer.Get<IArmajetClientService>();
                 Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
                 ProjectContext.ProjectContainer.Get<RequestLoadoutSignal>().Fire(0);

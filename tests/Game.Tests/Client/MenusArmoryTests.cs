@@ -225,7 +225,7 @@ namespace Game.Tests.Client
         }
 
         /// <summary>The exceptions logged from now on.</summary>
-        private static List<string> Exceptions()
+        internal static List<string> Exceptions()
         {
             var exceptions = new List<string>();
             Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
@@ -244,26 +244,15 @@ namespace Game.Tests.Client
             {
                 // The guest login finds the test's player on this device.
                 _backend.User.DeviceID = SystemInfo.deviceUniqueIdentifier;
-                Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
-                int loaded = host.Frame;
-                host.Run(() => host.Frame > loaded + 1);
-                IContainer scene = ProjectContext.SceneContainer;
-                var owner = new GameObject("Menus");
-                owner.SetActive(false);
-                var menuSystem = owner.AddComponent<MenuSystemInstaller>();
-                EngineState.SetField(menuSystem, "_menus", new List<MenuView> { Prefab<T>(typeof(T).Name) });
-                ArmoryWeaponEntry entry = Prefab<ArmoryWeaponEntry>("Entry");
-                // Its spinner is placed on a UI element of the entry.
-                EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(entry, "_spinnerTarget"), "_spinnerLocator", entry.GetComponent<RectTransform>());
-                EngineState.SetField(menuSystem, "_weaponEntryPrefab", entry);
-                EngineState.SetField(menuSystem, "_flightSuitEntryPrefab", entry);
-                foreach (MonoInstaller installer in new MonoInstaller[] { owner.AddComponent<CoinFactoryInstaller>(), owner.AddComponent<ValidRenderAreaInstaller>(), owner.AddComponent<MenuContextInstaller>(), menuSystem })
+                IContainer scene = MenusStoreTests.MenusScene(host, menuSystem =>
                 {
-                    GameHost.FillReferences(owner, installer);
-                    installer.InstallBindings(scene);
-                }
-                EngineState.SetField(MenusLoginTests.Field<Spinner>(menuSystem, "_spinner"), "_spinnerBlocker", MenusLoginTests.Field<SpinnerBlocker>(menuSystem, "_spinnerBlocker"));
-                owner.SetActive(true);
+                    EngineState.SetField(menuSystem, "_menus", new List<MenuView> { Prefab<T>(typeof(T).Name) });
+                    ArmoryWeaponEntry entry = Prefab<ArmoryWeaponEntry>("Entry");
+                    // Its spinner is placed on a UI element of the entry.
+                    EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(entry, "_spinnerTarget"), "_spinnerLocator", entry.GetComponent<RectTransform>());
+                    EngineState.SetField(menuSystem, "_weaponEntryPrefab", entry);
+                    EngineState.SetField(menuSystem, "_flightSuitEntryPrefab", entry);
+                }, typeof(MenuContextInstaller));
                 var screen = (T)scene.Get<List<MenuView>>()[0];
                 // The scene's context injects the screen and what it holds.
                 foreach (MonoBehaviour component in screen.GetComponentsInChildren<MonoBehaviour>(true))
@@ -271,7 +260,7 @@ namespace Game.Tests.Client
                     scene.Inject(component);
                 }
                 // Its parts start on the next frame; the log is watched from then on.
-                loaded = host.Frame;
+                int loaded = host.Frame;
                 host.Run(() => host.Frame > loaded);
                 List<string> exceptions = Exceptions();
                 act(scene, host, screen);

@@ -58,6 +58,36 @@ namespace Game.Tests.Client
         }
 
         /// <summary>
+        /// The Menus scene's installers, bound on the host's scene once it is reached: the coin
+        /// factory, the valid render area, the given ones, and the menu system with the screens that
+        /// <paramref name="screens"/> gives it, their references as the scene holds them.
+        /// </summary>
+        internal static IContainer MenusScene(GameHost host, Action<MenuSystemInstaller> screens, params Type[] installers)
+        {
+            Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
+            // The scene's context starts on its first frame.
+            int loaded = host.Frame;
+            host.Run(() => host.Frame > loaded + 1);
+            IContainer scene = ProjectContext.SceneContainer;
+            var owner = new GameObject("Menus");
+            owner.SetActive(false);
+            var menuSystem = owner.AddComponent<MenuSystemInstaller>();
+            screens(menuSystem);
+            var bound = new List<MonoInstaller> { owner.AddComponent<CoinFactoryInstaller>(), owner.AddComponent<ValidRenderAreaInstaller>() };
+            bound.AddRange(installers.Select(type => (MonoInstaller)owner.AddComponent(type)));
+            bound.Add(menuSystem);
+            foreach (MonoInstaller installer in bound)
+            {
+                GameHost.FillReferences(owner, installer);
+                installer.InstallBindings(scene);
+            }
+            // The spinner blocks with the scene's one blocker.
+            EngineState.SetField(MenusLoginTests.Field<Spinner>(menuSystem, "_spinner"), "_spinnerBlocker", MenusLoginTests.Field<SpinnerBlocker>(menuSystem, "_spinnerBlocker"));
+            owner.SetActive(true);
+            return scene;
+        }
+
+        /// <summary>
         /// The host in the menus after a guest login, with the Menus scene's installers bound on
         /// its scene (the store among its screens), their references as the scene holds them. The
         /// purchase is asked for, confirmed in the project context's message box and answered.
@@ -74,32 +104,19 @@ namespace Game.Tests.Client
                 backend.Start();
                 using (var host = new GameHost(new HostOptions { MaxFrames = 3000, DataFolder = _engine.DataFolder, Port = backend.Port }, backend))
                 {
-                    Assert.True(host.Run(() => host.LoadedScenes.Contains("Menus")), "the Menus scene was not reached: " + host.BootDescription);
-                    // The scene's context starts on its first frame.
-                    int loaded = host.Frame;
-                    host.Run(() => host.Frame > loaded + 1);
-                    IContainer scene = ProjectContext.SceneContainer;
-                    var owner = new GameObject("Menus");
-                    owner.SetActive(false);
-                    var menuSystem = owner.AddComponent<MenuSystemInstaller>();
-                    using (FrameLoop.PrefabScope())
+                    IContainer scene = MenusScene(host, menuSystem =>
                     {
-                        var screen = new GameObject("Store");
-                        screen.AddComponent<RectTransform>();
-                        var store = screen.AddComponent<StoreView>();
-                        GameHost.FillReferences(store.gameObject, store);
-                        // The buy spinner is placed on a UI element of the screen.
-                        EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(store, "_spinnerTarget"), "_spinnerLocator", screen.GetComponent<RectTransform>());
-                        EngineState.SetField(menuSystem, "_menus", new List<MenuView> { store });
-                    }
-                    foreach (MonoInstaller installer in new MonoInstaller[] { owner.AddComponent<CoinFactoryInstaller>(), owner.AddComponent<ValidRenderAreaInstaller>(), menuSystem })
-                    {
-                        GameHost.FillReferences(owner, installer);
-                        installer.InstallBindings(scene);
-                    }
-                    // The spinner blocks with the scene's one blocker.
-                    EngineState.SetField(MenusLoginTests.Field<Spinner>(menuSystem, "_spinner"), "_spinnerBlocker", MenusLoginTests.Field<SpinnerBlocker>(menuSystem, "_spinnerBlocker"));
-                    owner.SetActive(true);
+                        using (FrameLoop.PrefabScope())
+                        {
+                            var screen = new GameObject("Store");
+                            screen.AddComponent<RectTransform>();
+                            var store = screen.AddComponent<StoreView>();
+                            GameHost.FillReferences(store.gameObject, store);
+                            // The buy spinner is placed on a UI element of the screen.
+                            EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(store, "_spinnerTarget"), "_spinnerLocator", screen.GetComponent<RectTransform>());
+                            EngineState.SetField(menuSystem, "_menus", new List<MenuView> { store });
+                        }
+                    });
                     foreach (MenuView screen in scene.Get<List<MenuView>>())
                     {
                         scene.Inject(screen);
