@@ -260,9 +260,8 @@ namespace Game.Tests.Client
                 var onRoomThread = (System.Collections.Concurrent.ConcurrentQueue<Action>)typeof(global::NorviRio.Server.ArmajetRoom).GetField("_roomActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(room);
                 // A bot may have killed the player meanwhile: hits wait out its spawn invincibility.
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
-                // A bot's hits: a damage number, and on the kill the kill log's entry and the killer's card (the
-                // character's state sends a killer of ID 0 as none).
-                BasePlayerController bot = room.GameInstance.Players.First(p => !p.IsHuman && p.PlayerID != 0);
+                // The first bot's hits: a damage number, and on the kill the kill log's entry and the killer's card.
+                BasePlayerController bot = room.GameInstance.Players.First(p => !p.IsHuman);
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, bot, null, target.PrimaryWeapon, Vector2D.Zero)));
                 Assert.True(host.Run(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
                 Assert.True(host.Run(() => UnityEngine.Object.FindObjectsOfType<DamageNumber>().Any(n => n.Active && MenusLoginTests.Field<TMPro.TextMeshPro>(n, "_textMeshProObject").text == "30")), "no damage number showed");

@@ -69,7 +69,7 @@ namespace NorviRio.Core
 
 		private IInputController _inputController;
 		private ushort? _localPlayerID;
-		private ushort _nextPlayerID;
+		private ushort _nextPlayerID = 1;
 		private IDataService _data;
 		private RoomConfig _config;
 		private Map _currentMap;
