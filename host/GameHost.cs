@@ -648,7 +648,10 @@ namespace Host
             var contextObject = new GameObject("SceneContext");
             contextObject.SetActive(false);
             var sceneContext = contextObject.AddComponent<SceneContext>();
-            var installers = new List<MonoInstaller>();
+            // The scene's event system object, as Unity makes it, with the installer that binds it for the input devices and chat.
+            var eventSystem = new GameObject("EventSystem");
+            eventSystem.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+            var installers = new List<MonoInstaller> { Set(eventSystem.AddComponent<Source.Game.UI.EventSystemInstaller>(), "_eventSystem", eventSystem.AddComponent<UnityEngine.EventSystems.EventSystem>()) };
             foreach (Type type in new[] { typeof(GameplaySceneSignalInstaller), typeof(GameplayUISignalInstaller), typeof(CountdownTimerInstaller), typeof(InGameRespawnInstaller),
                 typeof(SceneCameraInstaller), typeof(CameraInstaller), typeof(InputDeviceInstaller), typeof(LaserSightInstaller), typeof(XPCoinInstaller), typeof(BountyIndicatorInstaller),
                 typeof(RagdollBloodInstaller), typeof(GameplayInstaller), typeof(MenuVisibilityControllerInstaller), typeof(ChatMenuInstaller), typeof(KillLogInstaller), typeof(KillManagerInstaller),
@@ -680,6 +683,8 @@ namespace Host
             rigCamera.orthographic = true;
             Set(cameraRig, "_camera", rigCamera);
             Set(proCamera, "_gameCamera", rigCamera);
+            // The UI camera is orthographic: its size is the UI's half-height.
+            Get<SceneCameras>(installers.Find(installer => installer is SceneCameraInstaller), "_sceneCameras").UICamera.orthographic = true;
             // The touch HUD's sticks are scene objects that the scene context injects; their pads are UI rects.
             Joystick[] joysticks = contextObject.GetComponentsInChildren<Joystick>(true);
             foreach (Joystick joystick in joysticks)

@@ -285,12 +285,13 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void TabOpensTheInGameMenuOnTheScoreboardOfThePlayersAndAHUDTouchThrowsNothing()
+        public void TabOpensTheInGameMenuOnTheScoreboardOfThePlayersAStickTakesATouchAndAGamepadThrowsNothing()
         {
             using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 4000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
             {
-                // From the start on: the Gameplay scene is built without errors too.
+                // From the start on: the Gameplay scene is built without errors too, its event system injected.
                 List<string> exceptions = MenusArmoryTests.Exceptions();
+                Application.logMessageReceived += (message, stack, type) => { if (message.Contains("not injected")) exceptions.Add(message); };
                 var client = ProjectContext.ProjectContainer.Get<IArmajetClientService>();
                 Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
                 ProjectContext.ProjectContainer.Get<RequestLoadoutSignal>().Fire(0);
@@ -301,6 +302,7 @@ namespace Game.Tests.Client
                 int touched = host.Frame;
                 host.Run(() => host.Frame > touched + 1);
                 Input.SetTouches();
+                Assert.True(UnityEngine.Object.FindObjectsOfType<Source.Game.InputDevices.Joystick>().Any(stick => stick.InUse), "no stick took the touch");
 
                 // Tab opens the in-game menu on its scoreboard, a row per player with its score.
                 Input.SetKey(KeyCode.Tab, true);
@@ -310,6 +312,15 @@ namespace Game.Tests.Client
                 var rows = scene.Get<Source.Game.UI.Scoreboard.ScoreboardController>().Entries;
                 Assert.Equal(client.Players.Select(player => (player.PlayerID, player.Score)), client.Players.Select(player => (player.PlayerID, rows[player.PlayerID].Score)));
                 Input.SetKey(KeyCode.Tab, false);
+
+                // A gamepad connected and disconnected switches the event system's input modules; it is polled once a
+                // second at the frame rate that the settings menu sets.
+                Application.targetFrameRate = 60;
+                var gamepad = scene.Get<Source.Game.InputDevices.GamepadInput>();
+                Input.SetJoystickNames("Gamepad");
+                Assert.True(host.Run(() => gamepad.IsConnected), "the gamepad was not found");
+                Input.SetJoystickNames();
+                Assert.True(host.Run(() => !gamepad.IsConnected), "the gamepad stayed connected");
                 Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
             }
         }
