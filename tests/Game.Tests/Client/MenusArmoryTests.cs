@@ -11,6 +11,7 @@ using Source.Core.ArmajetClientService;
 using Source.Core.Audio;
 using Source.Core.Caches;
 using Source.Core.FTUE;
+using Source.Core.Overlays;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Game.UI;
@@ -21,6 +22,7 @@ using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Context;
 using SYBEVAN.DependencyInjection.Installers;
 using SYBEVAN.Logging;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -43,13 +45,6 @@ namespace Game.Tests.Client
         public MenusArmoryTests()
         {
             JObject staticData = MenusBadgesTests.ShippedStaticData();
-            staticData["jets"] = JArray.Parse("[{ 'id': 1, 'name': 'Smoke', 'is_enabled': true }, { 'id': 2, 'name': 'Sparks', 'is_enabled': true }]");
-            int avatarID = staticData["avatars"][0].Value<int>("id");
-            staticData["avatarskins"] = JArray.Parse("[{ 'id': 1, 'name': 'Plain' }, { 'id': 2, 'name': 'Tiger' }]");
-            foreach (JToken skin in staticData["avatarskins"])
-            {
-                skin["avatar_id"] = avatarID;
-            }
             var perk = (JObject)staticData["perks"][0].DeepClone();
             perk["id"] = 99;
             ((JArray)staticData["perks"]).Add(perk);
@@ -268,25 +263,82 @@ namespace Game.Tests.Client
             }
         }
 
+        /// <summary>
+        /// The Pilot screen opened on its jet tab, the avatar loaded as the home screen loads it
+        /// with the player's jet, and Sparks (jet 2) chosen.
+        /// </summary>
+        private void ChooseSparks(IContainer scene, GameHost host, ArmoryPilotMenu menu)
+        {
+            IPlayerCache cache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+            ProfileData profile = cache.UserData.Profile;
+            bool loaded = false;
+            scene.Get<MenuAvatarShowcase>().SetAvatarAndWeapon(profile.AvatarID, profile.AvatarSkinID, cache.UserData.Loadouts[0].PrimaryID, profile.JetID, () => loaded = true);
+            Assert.True(host.Run(() => loaded), "the avatar did not load");
+            Call(menu, "OnMenuTransitionIn", (object)null);
+            Call(menu, "OnTabChanged", 1);
+
+            var trails = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_avatarList");
+            Call(menu, "OnAvatarEntrySelected", Enumerable.Range(0, trails.Count).Select(i => trails[i]).Single(entry => entry.ID == 2));
+        }
+
         [Fact]
         public void ThePilotScreensJetTabEquipsAChosenOwnedJet()
         {
             InTheMenus<ArmoryPilotMenu>((scene, host, menu) =>
             {
-                // The avatar as the home screen loads it, with the player's jet.
-                IPlayerCache cache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
-                ProfileData profile = cache.UserData.Profile;
-                bool loaded = false;
-                scene.Get<MenuAvatarShowcase>().SetAvatarAndWeapon(profile.AvatarID, profile.AvatarSkinID, cache.UserData.Loadouts[0].PrimaryID, profile.JetID, () => loaded = true);
-                Assert.True(host.Run(() => loaded), "the avatar did not load");
-                Call(menu, "OnMenuTransitionIn", (object)null);
-                Call(menu, "OnTabChanged", 1);
+                ChooseSparks(scene, host, menu);
 
-                var trails = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_avatarList");
-                Call(menu, "OnAvatarEntrySelected", Enumerable.Range(0, trails.Count).Select(i => trails[i]).Single(entry => entry.ID == 2));
-
-                Assert.True(host.Run(() => cache.UserData.Profile.JetID == 2), "the jet was not equipped");
+                Assert.True(host.Run(() => ProjectContext.ProjectContainer.Get<IPlayerCache>().UserData.Profile.JetID == 2), "the jet was not equipped");
                 Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
+            });
+        }
+
+        /// <summary>
+        /// A new player who holds <paramref name="gold"/> chooses Sparks, which they do not own, on
+        /// the Pilot screen and presses Buy; the message box it opens is handed on.
+        /// </summary>
+        private void BuySparks(int gold, Action<GameHost, IPlayerCache, IMessageBox> then)
+        {
+            lock (_backend.Server.Store.Lock)
+            {
+                _backend.User.Profile["gold"] = gold;
+                _backend.User.Data["jets"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }]");
+            }
+            InTheMenus<ArmoryPilotMenu>((scene, host, menu) =>
+            {
+                ChooseSparks(scene, host, menu);
+                // The buy spinner is placed on a UI element of the screen.
+                EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(menu, "_buyButtonSpinnerTarget"), "_spinnerLocator", menu.GetComponent<RectTransform>());
+                MenusLoginTests.Click(MenusLoginTests.Field<Button>(menu, "_buyButton"));
+                then(host, ProjectContext.ProjectContainer.Get<IPlayerCache>(), ProjectContext.ProjectContainer.Get<IMessageBox>());
+            });
+        }
+
+        [Fact]
+        public void BuyingTheShippedJetSparksOnThePilotScreenTakesItsGoldAndEquipsIt()
+        {
+            BuySparks(500, (host, cache, messageBox) =>
+            {
+                Assert.Equal("CONFIRM PURCHASE?", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+                MenusLoginTests.Click(MenusLoginTests.Field<Button>(messageBox, "_okButton"));
+
+                Assert.True(host.Run(() => cache.UserData.Profile.JetID == 2), "the bought jet was not equipped");
+                Assert.True(cache.GetJetData(2).IsOwned);
+                Assert.Equal(300, cache.UserData.Profile.Gold);
+                Assert.Equal(300, _backend.Profile().Value<int>("gold"));
+                Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
+            });
+        }
+
+        [Fact]
+        public void ThePilotScreenRefusesAJetThePlayerHasTooLittleGoldFor()
+        {
+            BuySparks(100, (host, cache, messageBox) =>
+            {
+                Assert.Equal("NOT ENOUGH gold", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+                Assert.DoesNotContain("POST /api/user/purchase/with-game-currency", _backend.Server.Requests);
+                Assert.Null(cache.GetJetData(2));
+                Assert.Equal(100, _backend.Profile().Value<int>("gold"));
             });
         }
 
