@@ -49,13 +49,12 @@ namespace Source.Game.UI.Menus.Armory
                 if (bundleData.PriceGold > 0)
                 {
                     amount = bundleData.PriceGold;
-                    // Gold prices display as Credits and Paragon prices as Gems.
-                    currencyType = Source.Core.WebServices.Data.CurrencyType.Credits;
+                    currencyType = Source.Core.WebServices.Data.CurrencyType.Gold;
                 }
                 else if (bundleData.PriceParagon > 0)
                 {
                     amount = bundleData.PriceParagon;
-                    currencyType = Source.Core.WebServices.Data.CurrencyType.Gems;
+                    currencyType = Source.Core.WebServices.Data.CurrencyType.Paragon;
                 }
                 else
                 {
