@@ -660,6 +660,19 @@ namespace Host
                 {
                     // The medals add to the kill notices' score counter.
                     Set(installers[installers.Count - 1], "_awardScore", Get<object>(installers[installers.Count - 2], "_awardScore"));
+                    // The medals' art: the blank placeholder sprite under each medal's asset name of the static data.
+                    var blank = Resources.Load<Sprite>("Data/Placeholders/BlankSprite");
+                    Set(installers[installers.Count - 1], "_medalsAtlas", new UnityEngine.U2D.SpriteAtlas(JObject.Parse(Resources.Load<TextAsset>("StaticData").text)["medals"].Select(medal =>
+                    {
+                        Sprite sprite = Sprite.Create(blank.texture, blank.textureRect, new Vector2(0.5f, 0.5f));
+                        sprite.name = (string)medal["asset"];
+                        return sprite;
+                    }).ToArray()));
+                }
+                else if (type == typeof(EdgeIndicatorInstaller))
+                {
+                    // The indicators of players, deaths, pickups and bounties; the bomb's would leave out every other pickup.
+                    foreach (string flag in new[] { "_showPlayers", "_showDeath", "_showPickups", "_showBounty" }) Set(installers[installers.Count - 1], flag, true);
                 }
                 FillReferences(contextObject, installers[installers.Count - 1]);
             }

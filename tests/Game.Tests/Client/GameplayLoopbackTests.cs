@@ -22,7 +22,6 @@ using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
-using Source.Game.Atlases;
 using Source.Game.Objects.GameMode;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.Objects.Players.Client;
@@ -224,10 +223,6 @@ namespace Game.Tests.Client
             using (var host = new Host.GameHost(new Host.HostOptions { Loopback = true, MaxFrames = 12000, DataFolder = _engine.DataFolder, Port = BootTests.FreePort() }))
             {
                 IContainer project = ProjectContext.ProjectContainer;
-                // The medals' art: a sprite named after the first blood medal.
-                var medal = Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero);
-                medal.name = "MedalFirstBlood";
-                project.Bind<MedalsAtlas>().AsSingle(new MedalsAtlas(new UnityEngine.U2D.SpriteAtlas(medal)));
                 var client = project.Get<IArmajetClientService>();
                 Assert.True(host.Run(() => client.GameInstance?.GameMode != null && (client.GameInstance.GameMode.State == GameState.Starting || client.GameInstance.GameMode.State.IsInProgress())), "the match did not start");
                 project.Get<RequestLoadoutSignal>().Fire(0);
@@ -266,12 +261,16 @@ namespace Game.Tests.Client
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(30, 0f, false, bot, null, target.PrimaryWeapon, Vector2D.Zero)));
                 Assert.True(host.Run(() => health.Count > 0 && health.Last() < 100), "the damage did not show");
                 Assert.True(host.Run(() => UnityEngine.Object.FindObjectsOfType<DamageNumber>().Any(n => n.Active && MenusLoginTests.Field<TMPro.TextMeshPro>(n, "_textMeshProObject").text == "30")), "no damage number showed");
-                // The server's medal shows its award.
+                // The server's medal shows its award with the medal's name, its art from the scene's medals atlas.
                 onRoomThread.Enqueue(() => room.GameInstance.GiveMedal(target.Owner, AwardMedalType.FirstBlood));
                 Assert.True(host.Run(() => UnityEngine.Object.FindObjectsOfType<AwardMedal>().Any(m => m.Active && MenusLoginTests.Field<TMPro.TextMeshProUGUI>(m, "_title").text == "First Blood")), "the medal did not show");
                 // The camera follows the pawn: in free-for-all its enemy scan passes over the pawn itself.
                 Vector3 view = UnityEngine.Object.FindObjectOfType<Com.LuisPedroFonseca.ProCamera2D.ProCamera2D>().transform.position;
                 Assert.True(Vector2.Distance(view, local.transform.position) < 10f, $"the camera is at {view}");
+                // A pickup off the screen shows its edge indicator.
+                var indicators = MenusLoginTests.Field<Dictionary<Neon.Core.Entities.INetworkedEntity, EdgeIndicator>>(ProjectContext.SceneContainer.Get<IEdgeIndicatorController>(), "_indicatorMap");
+                Func<bool> pickupShown = () => indicators.Any(pair => pair.Key is PickupBase && pair.Value.Active);
+                Assert.True(host.Run(pickupShown) && pickupShown(), "no off-screen pickup showed an edge indicator");
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, bot, null, target.PrimaryWeapon, Vector2D.Zero)));
                 Assert.True(host.Run(() => died && !local.IsAlive), "the death did not show");
