@@ -215,7 +215,7 @@ namespace Host
             {
                 if (FrameLoop.QuitRequested || _matchOver || (until != null && until()))
                 {
-                    return true;
+                    return until == null || until();
                 }
 
                 FrameLoop.RunFrame();
