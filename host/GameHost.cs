@@ -663,12 +663,12 @@ namespace Host
                 {
                     // The medals add to the kill notices' score counter.
                     Set(installers[installers.Count - 1], "_awardScore", Get<object>(installers[installers.Count - 2], "_awardScore"));
-                    // The medals' art: the blank placeholder sprite under each medal's asset name of the static data.
+                    // The medals' art: the blank placeholder sprite under each medal's asset name of the static data the client loaded.
                     var blank = Resources.Load<Sprite>("Data/Placeholders/BlankSprite");
-                    Set(installers[installers.Count - 1], "_medalsAtlas", new UnityEngine.U2D.SpriteAtlas(JObject.Parse(Resources.Load<TextAsset>("StaticData").text)["medals"].Select(medal =>
+                    Set(installers[installers.Count - 1], "_medalsAtlas", new UnityEngine.U2D.SpriteAtlas(ProjectContext.ProjectContainer.Get<IDataService>().Medals.Select(medal =>
                     {
                         Sprite sprite = Sprite.Create(blank.texture, blank.textureRect, new Vector2(0.5f, 0.5f));
-                        sprite.name = (string)medal["asset"];
+                        sprite.name = medal.Asset;
                         return sprite;
                     }).ToArray()));
                 }

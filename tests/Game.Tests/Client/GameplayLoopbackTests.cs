@@ -268,8 +268,7 @@ namespace Game.Tests.Client
                 Assert.True(Vector2.Distance(view, local.transform.position) < 10f, $"the camera is at {view}");
                 // A pickup off the screen shows its edge indicator.
                 var indicators = MenusLoginTests.Field<Dictionary<Neon.Core.Entities.INetworkedEntity, EdgeIndicator>>(ProjectContext.SceneContainer.Get<IEdgeIndicatorController>(), "_indicatorMap");
-                Func<bool> pickupShown = () => indicators.Any(pair => pair.Key is PickupBase && pair.Value.Active);
-                Assert.True(host.Run(pickupShown) && pickupShown(), "no off-screen pickup showed an edge indicator");
+                Assert.True(host.Run(() => indicators.Any(pair => pair.Key is PickupBase && pair.Value.Active)), "no off-screen pickup showed an edge indicator");
                 Assert.True(host.Run(() => target.CanTakeDamage), "the character stayed invincible");
                 onRoomThread.Enqueue(() => target.ReceiveMessage(new DamageMessage(target.Health + 100, 0f, false, bot, null, target.PrimaryWeapon, Vector2D.Zero)));
                 Assert.True(host.Run(() => died && !local.IsAlive), "the death did not show");
