@@ -1,5 +1,6 @@
 // Stand-in for the game's web backend (not rebuilt here): an HTTP server on 127.0.0.1 that answers the client's and the match server's routes from the request and an in-memory store; purchases with money answer unpaid, bundles bought with the game's own gold or paragon are sold.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -37,7 +38,7 @@ namespace Backend
 		private static readonly System.Net.Http.HttpClient Http = new System.Net.Http.HttpClient();
 
 		/// <summary>Each request as "METHOD path", in the order they came.</summary>
-		public List<string> Requests { get; } = new List<string>();
+		public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
 		/// <summary>Starts serving on 127.0.0.1:port (0 picks a free port) the static data read from the given JSON file.</summary>
 		public BackendServer(int port, string staticDataFile)
@@ -117,7 +118,7 @@ namespace Backend
 				string jwt = context.Request.Headers["Authorization"];
 				lock (Store.Lock)
 				{
-					Requests.Add(context.Request.HttpMethod + " " + path);
+					Requests.Enqueue(context.Request.HttpMethod + " " + path);
 					answer = Route(context.Request.HttpMethod, path, request, jwt != null && jwt.StartsWith("jwt ") ? jwt.Substring(4) : null, ref status);
 				}
 			}
@@ -154,7 +155,7 @@ namespace Backend
 		{
 			lock (Store.Lock)
 			{
-				Requests.Add(context.Request.HttpMethod + " /cdn/" + relativePath);
+				Requests.Enqueue(context.Request.HttpMethod + " /cdn/" + relativePath);
 			}
 			string file = ContentFolder != null ? Path.GetFullPath(Path.Combine(ContentFolder, Uri.UnescapeDataString(relativePath))) : null;
 			bool found = file != null && file.StartsWith(Path.GetFullPath(ContentFolder)) && File.Exists(file);

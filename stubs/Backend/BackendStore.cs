@@ -41,7 +41,7 @@ namespace Backend
 
 		/// <summary>
 		/// A new player with the starting loadouts: the first weapons, avatar and perk of the static data, its first badge and
-		/// jet owned and equipped, a row per weapon type and per challenge, its directives, and store slots of its dynamic-category bundles.
+		/// jet and its avatar's base skin (its first of rarity 0) owned and equipped, a row per weapon type and per challenge, its directives, and store slots of its dynamic-category bundles.
 		/// </summary>
 		public BackendUser CreateUser(string deviceID, string midatorID, JObject staticData)
 		{
@@ -56,6 +56,7 @@ namespace Backend
 			JArray directives = staticData?["directives"] as JArray ?? new JArray();
 			JArray badges = staticData?["badges"] as JArray ?? new JArray();
 			JArray jets = staticData?["jets"] as JArray ?? new JArray();
+			JToken baseSkin = (staticData?["avatarskins"] as JArray ?? new JArray()).FirstOrDefault(s => s.Value<int>("avatar_id") == avatarID && s.Value<int>("rarity_id") == 0);
 			JArray weaponTypes = staticData?["weapontypes"] as JArray ?? new JArray();
 			var dynamicBundles = (staticData?["storebundles"] as JArray ?? new JArray()).Where(b => b.Value<int>("category_id") == DynamicStoreCategoryID).ToList();
 
@@ -63,7 +64,7 @@ namespace Backend
 			{
 				["user_id"] = userID, ["clan_id"] = 0, ["alias"] = "Player" + userID, ["level_id"] = 1, ["xp"] = 0,
 				["valor"] = 0, ["gold"] = 500, ["paragon"] = 0, ["badge_id"] = badges.Count > 0 ? badges[0]["id"] : 0, ["avatar_id"] = avatarID,
-				["avatar_skin_id"] = 0, ["jet_id"] = jets.Count > 0 ? jets[0]["id"] : 0, ["perk_id"] = perkID, ["total_games"] = 0, ["total_wins"] = 0,
+				["avatar_skin_id"] = baseSkin?["id"] ?? 0, ["jet_id"] = jets.Count > 0 ? jets[0]["id"] : 0, ["perk_id"] = perkID, ["total_games"] = 0, ["total_wins"] = 0,
 				["total_losses"] = 0, ["total_kills"] = 0, ["total_deaths"] = 0, ["total_score"] = 0, ["need_new_alias"] = false,
 				["is_admin"] = false, ["region"] = "NA"
 			};
@@ -96,7 +97,8 @@ namespace Backend
 				["weapon_types"] = new JArray(weaponTypes.Select(t => new JObject { ["id"] = t["id"], ["level_id"] = 1, ["xp"] = 0, ["blueprints_collected"] = 0 })),
 				["friend_presence"] = new JArray(), ["friends_clans"] = new JArray(), ["clan_member_presence"] = new JArray(),
 				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(),
-				["jets"] = new JArray(jets.Take(1).Select(j => new JObject { ["id"] = j["id"], ["is_owned"] = true })), ["avatar_skins"] = new JArray(),
+				["jets"] = new JArray(jets.Take(1).Select(j => new JObject { ["id"] = j["id"], ["is_owned"] = true })),
+				["avatar_skins"] = new JArray(new[] { baseSkin }.Where(s => s != null).Select(s => new JObject { ["id"] = s["id"], ["is_owned"] = true })),
 				// The alerts the client marks as seen, none yet.
 				["preferences"] = new JObject { ["alerts"] = new JObject() }
 			};

@@ -54,8 +54,6 @@ namespace Game.Tests.Client
             _backend = new MenusBadgesBackend(_engine.DataFolder, staticData);
             lock (_backend.Server.Store.Lock)
             {
-                _backend.User.Profile["avatar_skin_id"] = 1;
-                _backend.User.Data["avatar_skins"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }, { 'id': 2, 'is_owned': true }]");
                 _backend.User.Data["jets"] = JArray.Parse("[{ 'id': 1, 'is_owned': true }, { 'id': 2, 'is_owned': true }]");
                 _backend.User.Data["weapons"].First(w => w.Value<int>("id") == 1)["amount"] = 3;
             }
@@ -247,6 +245,7 @@ namespace Game.Tests.Client
                     EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(entry, "_spinnerTarget"), "_spinnerLocator", entry.GetComponent<RectTransform>());
                     EngineState.SetField(menuSystem, "_weaponEntryPrefab", entry);
                     EngineState.SetField(menuSystem, "_flightSuitEntryPrefab", entry);
+                    EngineState.SetField(menuSystem, "_skinEntryPrefab", entry);
                 }, typeof(MenuContextInstaller));
                 var screen = (T)scene.Get<List<MenuView>>()[0];
                 // The scene's context injects the screen and what it holds.
@@ -264,10 +263,10 @@ namespace Game.Tests.Client
         }
 
         /// <summary>
-        /// The Pilot screen opened on its jet tab, the avatar loaded as the home screen loads it
-        /// with the player's jet, and Sparks (jet 2) chosen.
+        /// The Pilot screen opened, the avatar loaded as the home screen loads it with the
+        /// player's skin and jet.
         /// </summary>
-        private void ChooseSparks(IContainer scene, GameHost host, ArmoryPilotMenu menu)
+        private void OpenPilotScreen(IContainer scene, GameHost host, ArmoryPilotMenu menu)
         {
             IPlayerCache cache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
             ProfileData profile = cache.UserData.Profile;
@@ -275,10 +274,27 @@ namespace Game.Tests.Client
             scene.Get<MenuAvatarShowcase>().SetAvatarAndWeapon(profile.AvatarID, profile.AvatarSkinID, cache.UserData.Loadouts[0].PrimaryID, profile.JetID, () => loaded = true);
             Assert.True(host.Run(() => loaded), "the avatar did not load");
             Call(menu, "OnMenuTransitionIn", (object)null);
+        }
+
+        /// <summary>The Pilot screen opened on its jet tab, and Sparks (jet 2) chosen.</summary>
+        private void ChooseSparks(IContainer scene, GameHost host, ArmoryPilotMenu menu)
+        {
+            OpenPilotScreen(scene, host, menu);
             Call(menu, "OnTabChanged", 1);
 
             var trails = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_avatarList");
             Call(menu, "OnAvatarEntrySelected", Enumerable.Range(0, trails.Count).Select(i => trails[i]).Single(entry => entry.ID == 2));
+        }
+
+        /// <summary>The Pilot screen opened on its flight suit's skins, and Tiger (skin 2) chosen.</summary>
+        private void ChooseTiger(IContainer scene, GameHost host, ArmoryPilotMenu menu)
+        {
+            OpenPilotScreen(scene, host, menu);
+            Call(menu, "OnTabChanged", 0);
+            Call(menu, "OnEditSkinPressed");
+
+            var skins = MenusLoginTests.Field<MaximizableList<ArmoryWeaponEntry>>(menu, "_skinList");
+            Call(menu, "OnSkinEntrySelected", Enumerable.Range(0, skins.Count).Select(i => skins[i]).Single(entry => entry.ID == 2));
         }
 
         [Fact]
@@ -294,10 +310,10 @@ namespace Game.Tests.Client
         }
 
         /// <summary>
-        /// A new player who holds <paramref name="gold"/> chooses Sparks, which they do not own, on
-        /// the Pilot screen and presses Buy; the message box it opens is handed on.
+        /// A new player who holds <paramref name="gold"/> chooses an item they do not own on the
+        /// Pilot screen and presses Buy; the message box it opens is handed on.
         /// </summary>
-        private void BuySparks(int gold, Action<GameHost, IPlayerCache, IMessageBox> then)
+        private void Buy(int gold, Action<IContainer, GameHost, ArmoryPilotMenu> choose, Action<GameHost, IPlayerCache, IMessageBox> then)
         {
             lock (_backend.Server.Store.Lock)
             {
@@ -306,7 +322,7 @@ namespace Game.Tests.Client
             }
             InTheMenus<ArmoryPilotMenu>((scene, host, menu) =>
             {
-                ChooseSparks(scene, host, menu);
+                choose(scene, host, menu);
                 // The buy spinner is placed on a UI element of the screen.
                 EngineState.SetField(MenusLoginTests.Field<SpinnerTarget>(menu, "_buyButtonSpinnerTarget"), "_spinnerLocator", menu.GetComponent<RectTransform>());
                 MenusLoginTests.Click(MenusLoginTests.Field<Button>(menu, "_buyButton"));
@@ -315,25 +331,25 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void BuyingTheShippedJetSparksOnThePilotScreenTakesItsGoldAndEquipsIt()
+        public void BuyingTheShippedSkinTigerOnThePilotScreenAsANewPlayerTakesItsGoldAndEquipsIt()
         {
-            BuySparks(500, (host, cache, messageBox) =>
+            Buy(500, ChooseTiger, (host, cache, messageBox) =>
             {
                 Assert.Equal("CONFIRM PURCHASE?", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text);
                 MenusLoginTests.Click(MenusLoginTests.Field<Button>(messageBox, "_okButton"));
 
-                Assert.True(host.Run(() => cache.UserData.Profile.JetID == 2), "the bought jet was not equipped");
-                Assert.True(cache.GetJetData(2).IsOwned);
+                Assert.True(host.Run(() => cache.UserData.Profile.AvatarSkinID == 2), "the bought skin was not equipped");
+                Assert.True(cache.GetSkinData(2).IsOwned);
                 Assert.Equal(300, cache.UserData.Profile.Gold);
                 Assert.Equal(300, _backend.Profile().Value<int>("gold"));
-                Assert.Equal(2, _backend.Profile().Value<int>("jet_id"));
+                Assert.Equal(2, _backend.Profile().Value<int>("avatar_skin_id"));
             });
         }
 
         [Fact]
         public void ThePilotScreenRefusesAJetThePlayerHasTooLittleGoldFor()
         {
-            BuySparks(100, (host, cache, messageBox) =>
+            Buy(100, ChooseSparks, (host, cache, messageBox) =>
             {
                 Assert.Equal("NOT ENOUGH gold", MenusLoginTests.Field<TextMeshProUGUI>(messageBox, "_titleText").text);
                 Assert.DoesNotContain("POST /api/user/purchase/with-game-currency", _backend.Server.Requests);
@@ -518,6 +534,11 @@ namespace Game.Tests.Client
         [Fact]
         public void ThePilotMenuEquipsAnOwnedSkinOfTheEquippedFlightSuit()
         {
+            lock (_backend.Server.Store.Lock)
+            {
+                ((JArray)_backend.User.Data["avatar_skins"]).Add(JObject.Parse("{ 'id': 2, 'is_owned': true }"));
+            }
+            _cache.UserData.AvatarSkins = _cache.UserData.AvatarSkins.Append(new PlayerSkinData { ID = 2, IsOwned = true }).ToArray();
             var menuObject = new GameObject("Armory Pilot");
             menuObject.SetActive(false);
             menuObject.AddComponent<RectTransform>();
