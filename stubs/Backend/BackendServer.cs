@@ -153,10 +153,7 @@ namespace Backend
 		/// </summary>
 		private void ServeContent(HttpListenerContext context, string relativePath)
 		{
-			lock (Store.Lock)
-			{
-				Requests.Enqueue(context.Request.HttpMethod + " /cdn/" + relativePath);
-			}
+			Requests.Enqueue(context.Request.HttpMethod + " /cdn/" + relativePath);
 			string file = ContentFolder != null ? Path.GetFullPath(Path.Combine(ContentFolder, Uri.UnescapeDataString(relativePath))) : null;
 			bool found = file != null && file.StartsWith(Path.GetFullPath(ContentFolder)) && File.Exists(file);
 			byte[] bytes = found ? File.ReadAllBytes(file) : Encoding.UTF8.GetBytes("Not found");

@@ -56,7 +56,7 @@ namespace Backend
 			JArray directives = staticData?["directives"] as JArray ?? new JArray();
 			JArray badges = staticData?["badges"] as JArray ?? new JArray();
 			JArray jets = staticData?["jets"] as JArray ?? new JArray();
-			JToken baseSkin = (staticData?["avatarskins"] as JArray ?? new JArray()).FirstOrDefault(s => s.Value<int>("avatar_id") == avatarID && s.Value<int>("rarity_id") == 0);
+			var baseSkins = (staticData?["avatarskins"] as JArray ?? new JArray()).Where(s => s.Value<int>("avatar_id") == avatarID && s.Value<int>("rarity_id") == 0).Take(1).ToList();
 			JArray weaponTypes = staticData?["weapontypes"] as JArray ?? new JArray();
 			var dynamicBundles = (staticData?["storebundles"] as JArray ?? new JArray()).Where(b => b.Value<int>("category_id") == DynamicStoreCategoryID).ToList();
 
@@ -64,7 +64,7 @@ namespace Backend
 			{
 				["user_id"] = userID, ["clan_id"] = 0, ["alias"] = "Player" + userID, ["level_id"] = 1, ["xp"] = 0,
 				["valor"] = 0, ["gold"] = 500, ["paragon"] = 0, ["badge_id"] = badges.Count > 0 ? badges[0]["id"] : 0, ["avatar_id"] = avatarID,
-				["avatar_skin_id"] = baseSkin?["id"] ?? 0, ["jet_id"] = jets.Count > 0 ? jets[0]["id"] : 0, ["perk_id"] = perkID, ["total_games"] = 0, ["total_wins"] = 0,
+				["avatar_skin_id"] = baseSkins.Count > 0 ? baseSkins[0]["id"] : 0, ["jet_id"] = jets.Count > 0 ? jets[0]["id"] : 0, ["perk_id"] = perkID, ["total_games"] = 0, ["total_wins"] = 0,
 				["total_losses"] = 0, ["total_kills"] = 0, ["total_deaths"] = 0, ["total_score"] = 0, ["need_new_alias"] = false,
 				["is_admin"] = false, ["region"] = "NA"
 			};
@@ -98,7 +98,7 @@ namespace Backend
 				["friend_presence"] = new JArray(), ["friends_clans"] = new JArray(), ["clan_member_presence"] = new JArray(),
 				["inbox"] = new JArray(), ["pending_redemptions"] = new JArray(),
 				["jets"] = new JArray(jets.Take(1).Select(j => new JObject { ["id"] = j["id"], ["is_owned"] = true })),
-				["avatar_skins"] = new JArray(new[] { baseSkin }.Where(s => s != null).Select(s => new JObject { ["id"] = s["id"], ["is_owned"] = true })),
+				["avatar_skins"] = new JArray(baseSkins.Select(s => new JObject { ["id"] = s["id"], ["is_owned"] = true })),
 				// The alerts the client marks as seen, none yet.
 				["preferences"] = new JObject { ["alerts"] = new JObject() }
 			};
