@@ -159,7 +159,7 @@ namespace Neon.Core.GameEngine
 					{
 						// Recorded so Restore re-enables only entities that this rewind disabled,
 						// not ones already off.
-						rewinder.WasDisabled = true;
+						rewinder.WasDisabled = entity.Enabled;
 						entity.Enabled = false;
 					}
 				}
