@@ -419,6 +419,7 @@ namespace Neon.Core.Server
                 }
             }
 
+            lock (_clients)
             if (_clients._list.Count > 0)
             {
                 for (int i = 0; i < _clients._list.Count; i++)
