@@ -451,10 +451,9 @@ namespace Neon.Core.Server
                     networkedEntity3.NetworkID = entityInfo2._entityID;
                     _networkedEntities.Add(networkedEntity3);
                     networkedEntity3.OnSpawn();
-                    // Reuses count2 for the client count, which also ends the outer create loop
-                    // early; left unchanged.
-                    count2 = _clients._list.Count;
-                    for (int m = 0; m < count2; m++)
+                    // Uses a separate count for the clients so the outer create loop keeps its bound.
+                    int count3 = _clients._list.Count;
+                    for (int m = 0; m < count3; m++)
                     {
                         _clients[m].PushEntityOntoQueue(networkedEntity3, true);
                     }
@@ -737,10 +736,9 @@ namespace Neon.Core.Server
                             double num9 = num8;
                             if (serverClient.CongestionControlLevel > 0)
                             {
-                                // Divides the interval rather than stretching it: at 15 per second
-                                // the interval is about 66.7 ms, level 1 makes it about 33.3 ms
-                                // and level 2 about 16.7 ms.
-                                num9 /= (double)(serverClient.CongestionControlLevel * 2);
+                                // Stretches the interval: at 15 per second the interval is about
+                                // 66.7 ms, level 1 makes it about 133.3 ms and level 2 about 266.7 ms.
+                                num9 *= (double)(serverClient.CongestionControlLevel * 2);
                             }
                             if (serverClient.TimeSinceLastSnapshot >= num9)
                             {
@@ -799,6 +797,7 @@ namespace Neon.Core.Server
 
         private void HandleClientJoin(IServerClient client)
         {
+            if (client.Room != this) return;
             _clients.Add(client);
             int count = _networkedEntities._list.Count;
             for (int i = 0; i < count; i++)
