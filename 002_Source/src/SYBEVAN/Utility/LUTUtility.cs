@@ -158,8 +158,8 @@ namespace SYBEVAN.Utility
                 GenerateMaps();
             }
             
-            // A negative number of seconds passes this check and indexes below the array.
-            if (totalInSeconds < MinuteAndSecondsLookUpLimit)
+            // A negative number of seconds skips the table and falls through to formatting below.
+            if (totalInSeconds >= 0 && totalInSeconds < MinuteAndSecondsLookUpLimit)
                 return _intToMinuteAndSecondsLUT[totalInSeconds];
 
             _logger?.LogWarning($"{nameof(GetMinuteAndSecondsString)} called with {totalInSeconds} which exceeds the limit of: {MinuteAndSecondsLookUpLimit}");
