@@ -75,6 +75,7 @@ namespace SYBEVAN.WebSockets
                 return false;
             }
 
+            _pendingClose = false;
             options.Reconnection = AutoReconnect;
             // Auto connect is turned off so that every handler is registered before Connect is
             // called below, and no early event can be missed.
@@ -124,7 +125,7 @@ namespace SYBEVAN.WebSockets
                 );
             
                 // Once Close has set _pendingClose, later disconnects neither raise OnDisconnect
-                // nor reconnect. Close leaves that flag set for good.
+                // nor reconnect. Close leaves that flag set until the next Connect.
                 Socket.On(    Quobject.SocketIoClientDotNet.Client.Socket.EVENT_DISCONNECT, (reason) =>
                     {
                         Connected = false;
