@@ -155,15 +155,14 @@ namespace Source.Core.StorageServices
         }
 
         /// <summary>
-        /// This checks the full path for "json", whereas Read checks only the file name, so a
-        /// folder whose name contains "json" sends a write down the JSON branch. A type without
+        /// Like Read, this checks only the file name for "json" to choose the format. A type without
         /// [Serializable] falls through to NotSerializable without touching the file.
         /// </summary>
         public StorageResponse Write<T>(T writeObject, LocationDirectory directory, string fileName) where T : class
         {
             string filePath = GenerateFilePath(directory, fileName);
 
-            if (!filePath.Contains(JSONExtension))
+            if (!fileName.Contains(JSONExtension))
             {
                 Type type = typeof(T);
                 if (type.IsSerializable)
