@@ -360,11 +360,10 @@ namespace SYBEVAN.DependencyInjection.Containers {
       //Based on the provider and the lifetime of an object creation, we will construct based on these lifetimes.
       //PrefabProviders are one time lifetimes and are the only ones that should not be constructed with anything.
       if (provider.HasInstance == false) {
-        // Constructors are cached by the requested contract key, but they are read from the
-        // provider's Contract type.
-        if (_cachedConstructors != null && _cachedConstructors.TryGetValue(contract, out constructorInfos) == false) {
+        // Constructors are cached by the provider's Contract type, which they are read from.
+        if (_cachedConstructors != null && _cachedConstructors.TryGetValue(contractType, out constructorInfos) == false) {
           constructorInfos = contractType.GetConstructors(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-          _cachedConstructors[contract] = constructorInfos;
+          _cachedConstructors[contractType] = constructorInfos;
         }
 
         //Loop through the available constructors of the contractType
@@ -545,12 +544,16 @@ namespace SYBEVAN.DependencyInjection.Containers {
         //Inject the properties
         if (memberInfos != null && memberInfos.Length > 0) {
           // This records the instance being filled so that InjectConstructor can throw if a
-          // constructor argument resolves to this same object. It is never reset.
+          // constructor argument resolves to this same object. It is reset once the properties are filled.
           _injectedInstance = instance;
-          for (int i = 0; i < memberInfos.Length; i++) {
-            // The IsDefined inherit flag is true, but the property search uses the runtime type,
-            // so inherited nonpublic properties may not be found.
-            hadProperty |= InjectProperty(instance, memberInfos[i] as PropertyInfo, contractType, injectAttributeType);
+          try {
+            for (int i = 0; i < memberInfos.Length; i++) {
+              // The IsDefined inherit flag is true, but the property search uses the runtime type,
+              // so inherited nonpublic properties may not be found.
+              hadProperty |= InjectProperty(instance, memberInfos[i] as PropertyInfo, contractType, injectAttributeType);
+            }
+          } finally {
+            _injectedInstance = null;
           }
         }
       }
@@ -727,8 +730,8 @@ namespace SYBEVAN.DependencyInjection.Containers {
     public void Release<TContractor>() where TContractor : class {
       Type contractType = typeof(TContractor);
 
-      // Any bind condition registered for the type stays in _conditionals, and a later Register
-      // keeps the old condition.
+      // Any bind condition registered for the type stays in _conditionals until a later Register
+      // replaces it.
       if (_providers != null && _providers.ContainsKey(contractType)) {
         _providers.Remove(contractType);
       }
@@ -750,13 +753,12 @@ namespace SYBEVAN.DependencyInjection.Containers {
 
       //register the core framework with the binders
       if (_providers != null) {
-        // A later bind replaces the provider, but line 711 keeps the first bind condition and its
-        // arguments.
+        // A later bind replaces the provider, and the bind condition with its arguments.
         _providers[type] = provider;
       }
 
-      if (_conditionals != null && _conditionals.ContainsKey(type) == false) {
-        _conditionals.Add(type, result);
+      if (_conditionals != null) {
+        _conditionals[type] = result;
       }
 
       return result;
@@ -786,8 +788,8 @@ namespace SYBEVAN.DependencyInjection.Containers {
           //Yikes if we have a ton of these that could be a double loop
           if (_providers != null && _providers.Count > 0) {
             // This is a reverse lookup from provider to contract, one dictionary scan per non-lazy
-            // entry. If the provider is not registered, contract stays null and TryGetValue
-            // throws.
+            // entry. If the provider is not registered, contract stays null and the entry is
+            // skipped.
             foreach (KeyValuePair<Type, IProvider> pair in _providers) {
               if (pair.Value == provider) {
                 contract = pair.Key;
@@ -796,7 +798,7 @@ namespace SYBEVAN.DependencyInjection.Containers {
             }
           }
 
-          if (provider != null && _instances.TryGetValue(contract, out object instance) == false) {
+          if (provider != null && contract != null && _instances.TryGetValue(contract, out object instance) == false) {
             //Now we Create an instance
             instance = CreateInstance(provider, contract);
 
