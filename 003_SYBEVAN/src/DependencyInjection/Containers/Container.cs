@@ -393,6 +393,13 @@ namespace SYBEVAN.DependencyInjection.Containers {
       //Cache the instance if its an asSingle only
       if (provider.Type == ProviderType.AsSingle && instance != null && _instances.ContainsKey(contract) == false) {
         _instances.Add(contract, instance);
+
+        //A provider shared by a chained bind keeps one instance for every contract it serves.
+        foreach (KeyValuePair<Type, IProvider> pair in _providers) {
+          if (pair.Value == provider && _instances.ContainsKey(pair.Key) == false) {
+            _instances.Add(pair.Key, instance);
+          }
+        }
       }
 
       return instance;

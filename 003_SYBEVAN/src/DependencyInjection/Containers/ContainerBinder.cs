@@ -35,14 +35,24 @@ namespace SYBEVAN.DependencyInjection.Containers {
     /// <typeparam name="T">The contact to bind</typeparam>
     /// <returns>The Bind Condition for adding conditional responses e.g. non lazy</returns>
     public IBindCondition<T> AsSingle<T>() where T : Contractor {
+      DefaultProvider<T> provider = new DefaultProvider<T>();
       //Binds all parents.
       if (_parentBinder != null) {
-        // Each binder in the chain registers its own DefaultProvider, so the parent contract and
-        // the derived contract can end up as separate instances.
-        _parentBinder.AsSingle<T>();
+        // Each binder in the chain registers the same DefaultProvider, so the parent contract and
+        // the derived contract share one instance.
+        RegisterWithParents(provider);
       }
 
-      return _container.Register<T, DefaultProvider<T>>(_interfaceType, new DefaultProvider<T>());
+      return _container.Register<T, DefaultProvider<T>>(_interfaceType, provider);
+    }
+
+    private void RegisterWithParents<T>(DefaultProvider<T> provider) where T : Contractor {
+      if (_parentBinder is ContainerBinder<Contractor> parent) {
+        parent.RegisterWithParents(provider);
+        parent._container.Register<T, DefaultProvider<T>>(parent._interfaceType, provider);
+      } else if (_parentBinder != null) {
+        _parentBinder.AsSingle<T>();
+      }
     }
 
     /// <summary>
@@ -84,12 +94,22 @@ namespace SYBEVAN.DependencyInjection.Containers {
     }
 
     public IBinder<T> Bind<T>() where T : Contractor {
-      // This binder becomes its own parent, not the new binder's parent. The new binder's
-      // _parentBinder stays null, so only this binder's AsSingle calls recurse.
-      _parentBinder = this;
+      // The new binder gets a parent bound to this binder's contract, so its AsSingle calls
+      // also register this contract.
       ContainerBinder<T> newContainer = new ContainerBinder<T>();
       newContainer.Bind<T>(_container);
+      newContainer._parentBinder = ParentFor<T>();
       return newContainer;
+    }
+
+    private ContainerBinder<T> ParentFor<T>() where T : Contractor {
+      ContainerBinder<T> parent = new ContainerBinder<T>();
+      parent._container = _container;
+      parent._interfaceType = _interfaceType;
+      if (_parentBinder is ContainerBinder<Contractor> grandParent) {
+        parent._parentBinder = grandParent.ParentFor<T>();
+      }
+      return parent;
     }
   }
 }
