@@ -56,6 +56,11 @@ namespace SYBEVAN.DependencyInjection.Context
 
 			if (_container != null)
 			{
+				if (ProjectContext.SceneContainer == _container)
+				{
+					ProjectContext.SceneContainer = null;
+				}
+
 				_container.Dispose();
 			}
 		}
