@@ -28,6 +28,9 @@ namespace SYBEVAN.DependencyInjection.Signals
 					// Null entries are skipped. An exception from a listener stops the remaining
 					// ones.
 					listener?.Invoke();
+
+					if (i >= _listeners.Count || _listeners[i] != listener)
+						i--;
 				}
 			}
 		}
@@ -53,6 +56,9 @@ namespace SYBEVAN.DependencyInjection.Signals
 					Action<TParam1> listener = _listeners[i];
 
 					listener?.Invoke(param1);
+
+					if (i >= _listeners.Count || _listeners[i] != listener)
+						i--;
 				}
 			}
 		}
@@ -75,6 +81,9 @@ namespace SYBEVAN.DependencyInjection.Signals
 					Action<TParam1, TParam2> listener = _listeners[i];
 
 					listener?.Invoke(param1, param2);
+
+					if (i >= _listeners.Count || _listeners[i] != listener)
+						i--;
 				}
 			}
 		}
@@ -97,6 +106,9 @@ namespace SYBEVAN.DependencyInjection.Signals
 					Action<TParam1, TParam2, TParam3> listener = _listeners[i];
 
 					listener?.Invoke(param1, param2, param3);
+
+					if (i >= _listeners.Count || _listeners[i] != listener)
+						i--;
 				}
 			}
 		}
@@ -119,6 +131,9 @@ namespace SYBEVAN.DependencyInjection.Signals
 					Action<TParam1, TParam2, TParam3, TParam4> listener = _listeners[i];
 
 					listener?.Invoke(param1, param2, param3, param4);
+
+					if (i >= _listeners.Count || _listeners[i] != listener)
+						i--;
 				}
 			}
 		}
