@@ -193,6 +193,8 @@ namespace SYBEVAN
 			{
 				if (!coroutine.MoveNext())
 				{
+					_isRunning = false;
+					_coroutine = null;
 					yield break;
 
 				}
