@@ -72,7 +72,17 @@ namespace SYBEVAN.Tickers
 				// list.
 				if (tick != null && tick.ConditionalRate)
 				{
+					int countBefore = _variableTickables.Count;
 					tick.VariableTick();
+
+					// Entries removed during the call shrink the pass and shift the position.
+					int removed = countBefore - _variableTickables.Count;
+					if (removed > 0)
+					{
+						_cachedCount -= removed;
+						int index = _variableTickables.IndexOf(tick);
+						i = index >= 0 ? index : i - 1;
+					}
 				}
 			}
 
