@@ -109,11 +109,12 @@ namespace Assets.Source.Game.UI.Overlay
 
         public void Reset()
         {
-            // If the death routine is stopped here, _presentingDeath is not cleared, which blocks
-            // later markers until the routine runs to its end.
+            // If the death routine is stopped here, _presentingDeath is cleared so that later
+            // markers are not blocked.
             if (_currentRoutine != null)
             {
                 _currentRoutine.Stop();
+                _presentingDeath = false;
             }
 
             if (_healthDisplays != null && _healthDisplays.Length > 0)
@@ -169,9 +170,8 @@ namespace Assets.Source.Game.UI.Overlay
             if (health == 0)
             {
                 // A zero reading restarts no timer while a marker is already showing; the running
-                // routine is stopped and then, because _presentingDeath is still set, not started
-                // again.
-                if (_currentRoutine != null && _currentRoutine.IsRunning)
+                // routine is left to finish.
+                if (!_presentingDeath && _currentRoutine != null && _currentRoutine.IsRunning)
                 {
                     _currentRoutine.Stop();
                 }
