@@ -115,8 +115,8 @@ public class LightningTrail : MultiTexturedTrail
     private Vector2 GetRotatedControlPoint(Vector2 sourcePoint, float angle)
     {
         Vector2 point = Vector2.zero;
-        // This is a standard 2D rotation about the origin, not about the bolt start, so an offset
-        // point is rotated around the world origin.
+        // This is a standard 2D rotation about the origin, so the caller passes the point relative
+        // to the bolt start.
         point.x = (sourcePoint.x * MathUtility.Cos(angle)) - (sourcePoint.y * MathUtility.Sin(angle));
         point.y = (sourcePoint.x * MathUtility.Sin(angle)) + (sourcePoint.y * MathUtility.Cos(angle));
         return point;
@@ -195,7 +195,7 @@ public class LightningTrail : MultiTexturedTrail
             // the bolt ends at its full length.
             Vector2 pointFour = canLinearize && _hits[0].distance <= (point.x * 3.0f) ? new Vector3(x: _hits[0].point.x, y: _hits[0].point.y) : new Vector3(x: _destinationPoint.x, y: _destinationPoint.y);
 
-            pointOne = GetRandomControlPointFromVec(pointOne);
+            pointOne = GetRandomControlPointFromVec(pointOne - new Vector2(_startPosition.x, _startPosition.y)) + new Vector2(_startPosition.x, _startPosition.y);
 
             // Any hit, even one beyond the reach, makes a straight line; only rays that hit
             // nothing get the curved bolt.
