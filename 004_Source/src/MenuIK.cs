@@ -24,9 +24,9 @@ public class MenuIK : MonoBehaviour
     {
         if (_ikActive && _animator)
         {
-            // ReferenceEquals checks for a real null, so a destroyed effector that is still
-            // assigned keeps the IK path.
-            if (!ReferenceEquals(EndEffector, null))
+            // The Unity null check also treats a destroyed effector that is still assigned as
+            // cleared, so the IK blends out.
+            if (EndEffector != null)
             {
                 // Targets are cached so the blend-out can keep aiming at the last pose after the
                 // effector is gone.
