@@ -261,8 +261,9 @@ namespace NorviRio.Core
             // Reset things that are important for staying alive
             if (ControlledEntity == null)
             {
+                _activeTask?.ExitState?.Invoke();
                 _activeTask = null;
-                _target = null;
+                SetTarget(null);
                 _previousTarget = null;
                 _lastTargetChange = 0.0;
                 _lastFollowTime = 0.0;
@@ -293,7 +294,9 @@ namespace NorviRio.Core
                 _input.Dodge = false;
                 _input.Angle = 0.0f;
                 _wasAlive = false;
+                _activeTask?.ExitState?.Invoke();
                 _activeTask = null;
+                SetTarget(null);
                 return;
             }
 
@@ -1368,7 +1371,7 @@ namespace NorviRio.Core
                 else
                 {
                     // Aggro decays by one per second and does not go below zero.
-                    UpdateAggro(_aggro[i], MathUtils.Max(0.0f, agg.Aggro - dt));
+                    UpdateAggro(_aggro[i], MathUtils.Max(0.0f, agg.Aggro - dt) - agg.Aggro);
                 }
             }
 
@@ -1498,7 +1501,7 @@ namespace NorviRio.Core
                 }
             }
 
-            var losAggro = CheckLOS(entity.Position);
+            var losAggro = !CheckLOS(entity.Position);
             // The distance term is 1 at zero range and 0 at 50m, on squared distance. It is scaled
             // by 5 with line of sight and 3 without, and each fuel cell the target carries adds 8.
             // Example: 25m with line of sight and no cells gives 0.75 * 5 = 3.75.
@@ -1544,6 +1547,15 @@ namespace NorviRio.Core
                 if (targetAggro.Target is ITargetable)
                 {
                     (targetAggro.Target as ITargetable).TotalAggro += targetAggro.Aggro;
+                }
+
+                for (int i = 0; i < _aggro.Count; ++i)
+                {
+                    if (_aggro[i].Target == targetAggro.Target)
+                    {
+                        _aggro[i] = targetAggro;
+                        break;
+                    }
                 }
             }
         }
@@ -1959,7 +1971,7 @@ namespace NorviRio.Core
             // Flight time is the horizontal distance divided by the horizontal speed component.
             // The target is advanced by that time, and the angle is solved again for the led
             // position.
-            var time2 = MathUtils.Abs(dx) / (projectileVelocity * MathUtils.Cos(launchAngle * MathUtils.DEG_TO_RAD));
+            var time2 = MathUtils.Abs(dx) / (projectileVelocity * MathUtils.Abs(MathUtils.Cos(launchAngle * MathUtils.DEG_TO_RAD)));
             estimatedPosition += targetVelocity * time2;
 
             // If the led position is out of reach, the first-pass angle, aimed at the unled
