@@ -552,7 +552,10 @@ public class CharacterEntity : PlayableEntity<CharacterEntity, CharacterEntityNe
             }
 
             if (_hasDoubleDamage)
+            {
                 DropPickup("DoubleDamagePickup", _doubleDamageExpireTime, (float)(_doubleDamageExpireTime - Engine.NetworkTime));
+                _hasDoubleDamage = false;
+            }
 
             if (_mainContext.IsCarryingBomb)
             {
@@ -1251,6 +1254,7 @@ public class CharacterEntity : PlayableEntity<CharacterEntity, CharacterEntityNe
         };
         if (_isSimulatingCorrection && !IsGhosted) 
         {
+            UpdateContext(_mainContext, inputFrame.Input, _prevInput, dt, false, ref inputFrame.Meta);
             UpdateContext(_secondaryContext, inputFrame.Input, _prevInput, dt, false, ref inputFrame.Meta);
             Position = Vector2D.Lerp(_secondaryContext.Character.Position, _mainContext.Character.Position, _correctionT);
             _correctionT += dt / CorrectionTime;
