@@ -96,8 +96,13 @@ namespace NorviRio.Core
                 _path.Clear();
                 _pathfinder.FindPath(Position, _pathTarget.Position, 1000, _path);
                 _currentPathIdx = 0;
-                // This assumes FindPath filled at least one waypoint; an empty path would make
-                // index 0 out of range.
+                if (_path.Count == 0)
+                {
+                    // No route to this node; a new target is picked on the next update.
+                    _pathTarget = null;
+                    return;
+                }
+                // FindPath filled at least one waypoint here, so index 0 is in range.
                 _lastMoveDir = (_path[_currentPathIdx].Position - Position).Normalized;
                 // Restart the visibility clock so a fresh path gets the full timeout before being
                 // dropped.
