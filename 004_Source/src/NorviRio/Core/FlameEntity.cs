@@ -74,7 +74,7 @@ namespace NorviRio.Core
 
                     // Entities without an owner, or with a null owner, are not filtered as
                     // teammates here.
-                    if ((_tempDamageList[i] as IOwnableEntity)?.Owner.CompareTeam(Owner) == true)
+                    if ((_tempDamageList[i] as IOwnableEntity)?.Owner?.CompareTeam(Owner) == true)
                         continue;
 
                     // Squared distance is compared with the squared radius, so no square root is
