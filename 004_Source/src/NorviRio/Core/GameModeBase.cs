@@ -879,6 +879,7 @@ namespace NorviRio.Core
 			GameInstance.GameMedals.Reset();
 			_team1Score = 0;
 			_team2Score = 0;
+			_round = 0;
 			_gameTimer = Engine.NetworkTime + STARTING_DURATION;
 			_timePhaseStarted = Engine.NetworkTime;
 			NotifyGameStateChange(GameState.Starting);
