@@ -78,7 +78,8 @@ namespace NorviRio.Core
             // A dropped bomb is a fresh pickup that inherits the carrier's position and velocity
             // and resets after BOMB_DESTROY_TIME seconds.
             BombPickup bombPickup = GameInstance.Instantiate<BombPickup>("NeutralBombPickup");
-            bombPickup.Position = message.DropFromPawn.Position;
+            if (message.DropFromPawn != null)
+                bombPickup.Position = message.DropFromPawn.Position;
             bombPickup.Velocity = message.Velocity;
             bombPickup.Sleeping = false;
             bombPickup.SetResetTime(BOMB_DESTROY_TIME);
