@@ -85,8 +85,11 @@ namespace NorviRio.Core
                 return base.GetWinningTeam();
             }
             GameTeam winningTeam = GameTeam.None;
-            // The error is only logged. Fewer than two players would make the indexing below
-            // throw.
+            // The error is only logged. With fewer than two players, the one left (if any) wins.
+            if (GameInstance.Players.Count < 2)
+            {
+                return GameInstance.Players.Count == 1 ? GameInstance.Players[0].Team : winningTeam;
+            }
             if (GameInstance.Players.Count > 2)
             {
                 Engine.Logger.LogError("More than 2 players in a duel!");
