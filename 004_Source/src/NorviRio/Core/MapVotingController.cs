@@ -97,8 +97,12 @@ namespace NorviRio.Core {
                         continue;
                     }
 
-                    // A mode whose candidates are used up makes GetCandidateForMode index an empty
-                    // list, which throws.
+                    // A mode whose candidates are used up is skipped, since GetCandidateForMode
+                    // would index an empty list.
+                    if (!remainingCandidates.Any(c => c.ModeID == id)) {
+                        continue;
+                    }
+
                     _voteChoices.Add(
                         GetCandidateForMode(remainingCandidates, rng, id)
                     );
