@@ -897,7 +897,7 @@ namespace NorviRio.Core
 		{
 			float minX = GameArena.Bounds.Min.X;
 			float maxX = GameArena.Bounds.Max.X;
-			bool dropFacingLeft = ((IMoveableEntity)instigator.ControlledEntity).Position.X < GameArena.Bounds.Center.X;
+			bool dropFacingLeft = instigator.ControlledEntity != null && ((IMoveableEntity)instigator.ControlledEntity).Position.X < GameArena.Bounds.Center.X;
 			if (isFtueAirstrike)
 			{
 				//we want the FTUE to target closer to the player so the death is more powerful.
