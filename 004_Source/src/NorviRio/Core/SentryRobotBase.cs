@@ -589,7 +589,7 @@ namespace NorviRio.Core
                 }
 
                 // If we can't launch a projectile at the target for some reason, don't target them.
-                if (GetLaunchAngle(moveable.Position, _weapon.WeaponInfo.Force, _weapon.WeaponInfo.ForceGravity, out float launchAngle) && !_aimController.ValidAngle(launchAngle))
+                if (!GetLaunchAngle(moveable.Position, _weapon.WeaponInfo.Force, _weapon.WeaponInfo.ForceGravity, out float launchAngle) || !_aimController.ValidAngle(launchAngle))
                 {
                     continue;
                 }
