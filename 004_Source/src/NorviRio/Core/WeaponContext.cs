@@ -300,7 +300,7 @@ namespace NorviRio.Core {
                     // produce a false positive.
                     if (_weaponInfo.DamageRadius > 0.0f
                                 && _weaponInfo.HitKnockback >= PredictedSimDelayKnockback) {
-                        simDelay = fullCompensation;
+                        simDelay = 0.0f;
                     } else if (fullCompensation > PredictedSimDelayMinLatency) {
                         // For example, 0.25 s compensation gives (0.25-0.05)*0.5 = 0.1 s sim delay
                         // and 0.15 s fire delay.
