@@ -197,6 +197,7 @@ namespace NorviRio.Data
             d._Angle = this._Angle;
             d.OwnerID = this.OwnerID;
             d.IsOwner = this.IsOwner;
+            d.LastProcessedInputSequence = this.LastProcessedInputSequence;
             d.VisualID = this.VisualID;
             d.Health = this.Health;
             d.IsGibbed = this.IsGibbed;
@@ -227,6 +228,21 @@ namespace NorviRio.Data
             d._VelX = this._VelX;
             d._VelY = this._VelY;
             d.NumCarriedFuelCells = this.NumCarriedFuelCells;
+            d.RespawnTime = this.RespawnTime;
+            d.StunRemoveTime = this.StunRemoveTime;
+            d.SuperspeedEndTime = this.SuperspeedEndTime;
+            d.PrimaryAmmo = this.PrimaryAmmo;
+            d.SecondaryAmmo = this.SecondaryAmmo;
+            d._Fuel = this._Fuel;
+            d._CorrectionPosX = this._CorrectionPosX;
+            d._CorrectionPosY = this._CorrectionPosY;
+            d._CorrectionVelX = this._CorrectionVelX;
+            d._CorrectionVelY = this._CorrectionVelY;
+            d.WasSliding = this.WasSliding;
+            d.WasTouchingJumper = this.WasTouchingJumper;
+            d.CanDodge = this.CanDodge;
+            d.KillerID = this.KillerID;
+            d.KillerWeaponID = this.KillerWeaponID;
             return d;
         }
         public override ISerializable Clone()
@@ -582,6 +598,8 @@ namespace NorviRio.Data
             d.MapID = this.MapID;
 
             d.IsTeamBased = this.IsTeamBased;
+            d.Team1Score = this.Team1Score;
+            d.Team2Score = this.Team2Score;
 
             return d;
         }
@@ -764,6 +782,8 @@ namespace NorviRio.Data
             d._PrecisePosY = this._PrecisePosY;
             d.IsDropped = this.IsDropped;
             d.IsAwake = this.IsAwake;
+            d._VelX = this._VelX;
+            d._VelY = this._VelY;
             return d;
         }
         public override ISerializable Clone()
