@@ -540,6 +540,10 @@ namespace NorviRio.Server
                     }
                     else
                     {
+                        if (onRoomCreatedHandler != null)
+                        {
+                            _dispatcher.Dispatch(() => onRoomCreatedHandler(null));
+                        }
                         // response.Error is dereferenced here without a null check, unlike the
                         // other handlers.
                         _server.DebugLogger.LogError("Failed to create rooms. Code: {0} Message: {1}", response.StatusCode, response.Error.Message);
@@ -1264,9 +1268,15 @@ namespace NorviRio.Server
             };
 
             // The client is approved only after the room exists. If the backend create call fails,
-            // this handler never runs and the approval stays suspended.
+            // this handler receives a null room and the client is denied.
             RequestAndCreateRooms(new List<ServerCreateRoomInfo>() { createRoomInfo }, false, customPlaylist, (ArmajetRoom room) =>
             {
+                if (room == null)
+                {
+                    _server.DebugLogger.LogWarning("Custom room could not be created, denying user {0}", userID);
+                    approval.Deny();
+                    return;
+                }
                 approval.Approve();
                 IServerClient client = approval.Client;
                 lock (_userData)
