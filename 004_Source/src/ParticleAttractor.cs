@@ -152,6 +152,7 @@ public sealed class ParticleAttractor : MonoPoolable
 			// Splits the circle into twelve directions. Particle i heads out at i*30 degrees, so
 			// particles 0 and 12 share a direction.
 			float num = (float)Math.PI * 2f / 12f;
+			bool allDead = _particleCount > 0;
 			for (int i = 0; i < _particleCount; i++)
 			{
 				ParticleSystem.Particle particle = _particles[i];
@@ -222,9 +223,8 @@ public sealed class ParticleAttractor : MonoPoolable
 							}
 							value.Dead = true;
 							ParticleLifetimeComplete?.Fire(_particleType);
-							// Zero remaining lifetime lets the system remove the particle. The
-							// clear colour hides it while it is still drawn.
-							particle.remainingLifetime = 0f;
+							// The particle stays in the system so slot i keeps matching the
+							// custom data. The clear colour hides it while it is still drawn.
 							particle.startColor = Color.clear;
 						}
 					// Clamps so the final ease step lands on the end value instead of passing it.
@@ -234,10 +234,15 @@ public sealed class ParticleAttractor : MonoPoolable
 					}
 				}
 				value.CurrentLifetime = currentLifetime;
+				allDead &= value.Dead;
 				_customParticleData[i] = value;
 				_particles[i] = particle;
 			}
 			_targetSystem.SetParticles(_particles, _particleCount);
+			if (allDead)
+			{
+				_targetSystem.Clear();
+			}
 			return;
 		}
 		// Reached once the system is missing or has stopped playing.
