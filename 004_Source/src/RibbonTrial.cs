@@ -293,7 +293,7 @@ public class RibbonTrial : BaseRibbon
 
     private void OnEnable()
     {
-        if (_segmentCount != 0)
+        if (_points != null)
         {
             if (_trailMesh == null)
             {
