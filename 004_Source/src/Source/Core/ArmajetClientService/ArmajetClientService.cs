@@ -944,6 +944,7 @@ namespace Source.Core.ArmajetClientService
         private void OnJoinedRoom(DataReader.ReaderState state, DataReader reader)
         {
             _game = new NorviRioCore(_dataService, _storageService, _client, null, _logger, new UnityDebugDrawer());
+            _game.InputDevice = InputController;
             _game.OnPredictedProjectileCreated += OnPredictedProjectileCreated;
             _game.OnPredictedProjectileDestroyed += OnPredictedProjectileDestroyed;
             _game.OnPredictedProjectileReplaced += OnPredictedProjectileReplaced;
@@ -1139,9 +1140,12 @@ namespace Source.Core.ArmajetClientService
                     }
                 }
 
-                // The pawn facade is added even when null, so lookups over _pawnFacades may meet
-                // null entries.
-                _pawnFacades.Add(facade);
+                // The pawn facade is added only when the lookup found one, so _pawnFacades holds
+                // no null entries.
+                if (facade != null)
+                {
+                    _pawnFacades.Add(facade);
+                }
             }
             else if (entity is FlameEntity)
             {
