@@ -47,10 +47,10 @@ namespace Source.Core.AssetBundleServices
 
         public override bool MoveNext()
         {
-            // Also requires a request, since IsDone returns true without one when the bundle is
-            // missing.
-            var isDone = IsDone() && _request != null;
-            if (isDone)
+            // IsDone returns true without a request when the bundle is missing; the operation then
+            // ends with no asset.
+            var isDone = IsDone();
+            if (isDone && _request != null)
             {
                 _asset = (T)_request.asset;
             }
