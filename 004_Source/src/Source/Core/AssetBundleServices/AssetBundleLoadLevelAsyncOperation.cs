@@ -39,10 +39,11 @@ namespace Source.Core.AssetBundleServices
             bool additive,
             bool allowSceneActivation)
         {
-            // This constructor never sets _additive or _sceneActivation, which are only used by
-            // the deferred load in IsDone.
+            // _additive and _sceneActivation are kept for the deferred load in IsDone.
             _bundle = bundle;
             _sceneName = sceneName;
+            _additive = additive;
+            _sceneActivation = allowSceneActivation;
             // No bundle means no operation here.
             if (_bundle != null)
             {
