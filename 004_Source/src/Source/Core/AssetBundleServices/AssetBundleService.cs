@@ -540,7 +540,7 @@ public sealed class AssetBundleService : IAssetBundleService, IDisposable
 					// loaded into memory.
 					yield return _coroutineService.StartCoroutine(DownloadVersionedAssetBundleMulti(assetBundlesToLoad,
 						!_resourceSettings.DownloadRemainingAssets,
-						_resourceSettings.DownloadRemainingAssets ? true : false));
+						_resourceSettings.DownloadRemainingAssets ? false : true));
 				}
 				else
 				{
@@ -1098,8 +1098,8 @@ public sealed class AssetBundleService : IAssetBundleService, IDisposable
 
 	/// <summary>
 	/// Loads the bundle straight from the response and also writes the raw bytes to persistent
-	/// storage, so the offline path can read it later. Failures are only logged and do not set
-	/// _hasFailed.
+	/// storage, so the offline path can read it later. A network or HTTP error sets _hasFailed;
+	/// other failures are only logged.
 	/// </summary>
 	private IEnumerator DownloadAndStoreAssetBundle(string assetBundleName)
 	{
@@ -1112,6 +1112,7 @@ public sealed class AssetBundleService : IAssetBundleService, IDisposable
 			if (request.isNetworkError || request.isHttpError)
 			{
 				_logger.LogError("Download failure! Error: {0} Code: {1} URL: {2}", request.error, request.responseCode, url);
+				_hasFailed = true;
 				yield break;
 			}
 
