@@ -321,6 +321,7 @@ namespace Source.Core.Audio
 								clipToPlay = clips[clipIndex];
 								udid = SpawnEvent(transformToFollow, positionToFollow, out newEvent, out source);
 								newEvent.Play(clipToPlay, source, audioEvent, !loop, mixerGroup);
+								newEvent.LastClipPlayed = clipIndex;
 							}
 							break;
 						default:
@@ -497,15 +498,13 @@ namespace Source.Core.Audio
 		{
 			if (audioEvent != null)
 			{
-				// Stops after the first match, so each call stops at most one instance of the
-				// event.
+				// Collects every matching instance of the event, then stops each of them.
 				foreach (KeyValuePair<int, InternalAudioEvent> audioEventPair in _internalEvents)
 				{
 					InternalAudioEvent internalAudioEvent = audioEventPair.Value;
 					if (internalAudioEvent.Active && internalAudioEvent.AudioEvent.Name == audioEvent.Name)
 					{
 						_removeAudioEventHashList.Add(audioEventPair.Key);
-						break;
 					}
 				}
 
