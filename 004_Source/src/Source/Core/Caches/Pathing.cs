@@ -158,7 +158,7 @@ namespace Source.Core.Caches
                     // continue on if we successfully found an array element, otherwise exit.
                     if (arrayElement != null)
                     {
-                        return GetToken<T>(arrayElement, path, index + 1);
+                        return index == path.Length - 1 ? (T)arrayElement : GetToken<T>(arrayElement, path, index + 1);
                     }
                     return default;
                 }
@@ -224,7 +224,14 @@ namespace Source.Core.Caches
 
                     // If no element comes back, the null instance is logged by the next call
                     // rather than here.
-                    SetToken<T>(arrayElement, path, index + 1, value);
+                    if (index < path.Length - 1)
+                    {
+                        SetToken<T>(arrayElement, path, index + 1, value);
+                    }
+                    else
+                    {
+                        _logger.LogError("Could not set token [" + node + "] because an array element cannot be assigned directly, path: " + string.Join(".", path));
+                    }
                 }
                 else
                 {
@@ -342,7 +349,7 @@ namespace Source.Core.Caches
                     if (property.PropertyType.IsArray)
                     {
                         // this is an array property, find the element that we're looking for via ("id").
-                        Array array = (Array)property.GetValue(instance);
+                        Array array = (Array)property.GetValue(instance) ?? Array.CreateInstance(property.PropertyType.GetElementType(), 0);
                         // Linear scan in which the first element with a matching id wins. Null
                         // entries are skipped.
                         for (int i = 0; i < array.Length; i++)
@@ -408,6 +415,9 @@ namespace Source.Core.Caches
 
                 PropertyInfo[] properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
                 Dictionary<string, PropertyInfo> objectMap = new Dictionary<string, PropertyInfo>();
+                // The table is stored before its nested types are built, so a type that refers to
+                // itself finds it.
+                _cachedTypes[type] = objectMap;
                 for (int i = 0; i < properties.Length; i++)
                 {
                     PropertyInfo prop = properties[i];
@@ -416,7 +426,7 @@ namespace Source.Core.Caches
                     // are ignored.
                     if (attributes.Where(a => a.GetType() == typeof(JsonPropertyAttribute)).FirstOrDefault() is JsonPropertyAttribute jsonProp)
                     {
-                        objectMap[jsonProp.PropertyName] = prop;
+                        objectMap[jsonProp.PropertyName ?? prop.Name] = prop;
                         var propertyType = prop.PropertyType;
                         if (propertyType.IsArray)
                         {
@@ -430,8 +440,6 @@ namespace Source.Core.Caches
                         }
                     }
                 }
-                // The table is stored only after its nested types have been built.
-                _cachedTypes[type] = objectMap;
                 return objectMap;
             }
         }
