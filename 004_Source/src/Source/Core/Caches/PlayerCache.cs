@@ -618,9 +618,9 @@ namespace Source.Core.Caches
 						hasRarity = true;
 						playerWeaponRarityData.MaxNumberOfMods++;
 
-						// This branch counts any weapon with a player record, even at amount 0,
-						// unlike the first entry for a type or rarity, which requires Amount > 0.
-						if (playerWeaponData != null)
+						// This branch counts a weapon only with Amount above zero, like the first
+						// entry for a type or rarity.
+						if (playerAmount > 0)
 						{
 							playerWeaponRarityData.Count++;
 						}
