@@ -718,12 +718,12 @@ namespace Source.Core.Caches {
       }
 
       // Presence for messages
-      if (!initialUpdate && data.Presence != null) {
+      if (!initialUpdate && data.Presence != null && profile != null) {
         bool isCorrectFriend = _friends.Contains(profile.UserID);
         bool isCorrectClan = false;
         if (!isCorrectFriend)
         {
-          isCorrectClan = profile.ClanID != 0 && PlayerCache.UserData.Profile.ClanID != 0 && GetClan(PlayerCache.UserData.Profile.ClanID).Members.Contains(profile.UserID);
+          isCorrectClan = profile.ClanID != 0 && PlayerCache.UserData.Profile.ClanID != 0 && GetClan(PlayerCache.UserData.Profile.ClanID)?.Members.Contains(profile.UserID) == true;
         }
         if (isCorrectFriend || isCorrectClan)
         {
@@ -880,6 +880,7 @@ namespace Source.Core.Caches {
 
         // Mark invites as read, they are covered by a simple read message
         MarkAllAsRead(entry =>
+          entry.Profile != null &&
           entry.Profile.UserID == user.Profile.UserID &&
           (entry.Type == "clan-invite-sent" || entry.Type == "member-request-received"));
 
@@ -992,7 +993,8 @@ namespace Source.Core.Caches {
       for (int i = 0; i < _inbox.Count; i++) {
         InboxData inboxData = _inbox[i];
         string inboxDataType = inboxData.Type;
-        if (inboxData.Profile.UserID == data.UserID &&
+        if (inboxData.Profile != null &&
+            inboxData.Profile.UserID == data.UserID &&
             !user.ReadMessages.Contains(inboxData.ID)) {
           // Update user settings first
           MarkAsReadInternal(inboxData);
