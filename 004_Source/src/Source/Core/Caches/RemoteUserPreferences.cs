@@ -37,9 +37,9 @@ namespace Source.Core.Caches
 
 		public void AddAlert( AlertType type, int id )
 		{
-			if ( !Alerts.ContainsKey( type ) )
+			if ( !Alerts.ContainsKey( type ) || Alerts[type] == null )
 			{
-				Alerts.Add( type, new List<int>() );
+				Alerts[type] = new List<int>();
 			}
 
 			var alertList = Alerts[type];
