@@ -154,6 +154,10 @@ namespace Source.Core.Debugging
 
 
                 //fps simulation
+                if (!CalculateAvgFPS)
+                {
+                    _elapsedSimulationTime = 0f;
+                }
                 _elapsedSimulationTime += Time.deltaTime;
 
                 if (CalculateAvgFPS)
@@ -174,11 +178,12 @@ namespace Source.Core.Debugging
                         _averages.Add(_currentFPSAvg);
                     }
 
-                    // The sample count is not reset, so a second run keeps writing after the
-                    // previous samples.
+                    // The sample count is reset when a run ends, so a second run starts writing
+                    // from the first slot.
                     if (_elapsedSimulationTime > SimulationTimeInSeconds)
                     {
                         CalculateAvgFPS = false;
+                        _sampleCount = 0;
 
                         _minFPS = GetMinFPS();
                         _maxFPS = GetMaxFPS();
@@ -232,7 +237,7 @@ namespace Source.Core.Debugging
                 _transform.SetParent(parent, false);
             }
 
-            this.gameObject.SetActive(show);
+            this.gameObject.SetActive(_enabled);
         }
         #endregion
     }
