@@ -113,6 +113,7 @@ namespace Source.Core.Debugging
 
             if (SceneLoader != null)
             {
+                SceneLoader.SceneLoaded -= OnSceneLoadStarted;
                 SceneLoader.SceneChanged -= OnSceneChanged;
             }
 
