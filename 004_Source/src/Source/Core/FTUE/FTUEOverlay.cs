@@ -44,6 +44,8 @@ namespace Source.Core.FTUE
 
 		private int _ftueMusicID;
 
+		private Coroutine _showArrowRoutine;
+
 		[SerializeField]
 		private Transform _textBoxTransform;
 
@@ -271,6 +273,12 @@ namespace Source.Core.FTUE
 
 		private void UpdateArrow(FTUEStep currentStep, bool isComplete)
 		{
+			if (_showArrowRoutine != null)
+			{
+				StopCoroutine(_showArrowRoutine);
+				_showArrowRoutine = null;
+			}
+
 			// A null step or a step with no arrow anchor hides the arrow.
 			if (currentStep?.ArrowAnchorName == null)
 			{
@@ -283,13 +291,13 @@ namespace Source.Core.FTUE
 			}
 			else if (!isComplete)
 			{
-				StartCoroutine(ShowArrowRoutine(currentStep));
+				_showArrowRoutine = StartCoroutine(ShowArrowRoutine(currentStep));
 			}
 		}
 
 		/// <summary>
 		/// Waits out the step's arrow delay, then attaches the arrow to its anchor and shows it.
-		/// Nothing stops this routine if the step changes first.
+		/// The next arrow update stops this routine if the step changes first.
 		/// </summary>
 		private IEnumerator ShowArrowRoutine(FTUEStep currentStep)
 		{
