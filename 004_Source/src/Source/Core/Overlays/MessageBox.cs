@@ -139,6 +139,7 @@ namespace Source.Core.Overlays
             // Unregister signals
             ConnectionFailedSignal?.UnRegister(OnConnectionFailed);
             RequestingGameFailedSignal?.UnRegister(OnRequestingGameFailed);
+            ApplicationReloadSignal?.UnRegister(OnApplicationReloaded);
 
             ApplicationReloadSignal = null;
             ConnectionFailedSignal = null;
