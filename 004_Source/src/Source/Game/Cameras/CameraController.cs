@@ -320,8 +320,8 @@ namespace Source.Game.Cameras
             // When LocalPlayerHasJoined is false this re-enters even if the state already matches,
             // because a request bypasses the same-state check in ChangeState.
             ChangeState(CameraState.Spectate, !playerIsSpectating);
-            // Reads the arena's spectate sound setting into RatioZ. This dereferences
-            // _audioServiceMirror, which is only created when an AudioListener exists.
+            // Reads the arena's spectate sound setting into RatioZ. RatioZ is written only when
+            // _audioServiceMirror exists, which requires an AudioListener.
             InitSpectateModeZoomSetting();
 
             // FTUE registration comes last so an active step can override the Spectate state set
@@ -467,6 +467,8 @@ namespace Source.Game.Cameras
             DataService = null;
             VisualDataService = null;
             ArmajetClientService = null;
+
+            DisableSpectateModePlayerFollow();
 
             _touchDownHandler = null;
             _touchUpHandler = null;
@@ -1170,7 +1172,10 @@ namespace Source.Game.Cameras
             {
                 Map lastLoadedMap = DataService.GetMap(ArenaLoader.LastLoadedMapID);
                 _currentZoomSetting = GameSettings.CameraSettings.GetArenaSpecateSoundSetting(lastLoadedMap.Asset);
-                _audioServiceMirror.RatioZ = _currentZoomSetting;
+                if (_audioServiceMirror != null)
+                {
+                    _audioServiceMirror.RatioZ = _currentZoomSetting;
+                }
             }
         }
 
