@@ -462,7 +462,7 @@ namespace Source.Game.Data
         }
 
         /// <summary>
-        /// The sprite comes from the weapon's card atlas, but the card sprite reference is what
+        /// The sprite comes from the weapon's card atlas, so the card atlas reference is what
         /// gets recorded for ReleaseWeaponSprites. An invalid card sprite logs an error and the
         /// handler never fires.
         /// </summary>
@@ -470,7 +470,7 @@ namespace Source.Game.Data
         {
             if (asset.CardSprite.IsValid())
             {
-                _loadedWeaponSprites.Add(asset.CardSprite);
+                _loadedWeaponSprites.Add(asset.CardSpriteAtlas);
                 _coroutineService.StartCoroutine(InternalLoadSpriteFromAtlas(asset.CardSpriteAtlas, asset.CardSprite,
                     onAssetLoaded));
             }
@@ -553,7 +553,7 @@ namespace Source.Game.Data
         /// <summary>
         /// The instance is destroyed first. The bundle is unloaded only when an instance was passed
         /// in, so a failed or repeated release does not unload a bundle that something else still
-        /// holds. Note that the MenuPrefab bundle is unloaded here, not BlueprintPrefab.
+        /// holds. Note that the BlueprintPrefab bundle is unloaded here, not MenuPrefab.
         /// </summary>
         public void ReleaseWeaponMenuBlueprint(WeaponTypeVisualData weaponType, MenuAvatarWeapon menuAvatarWeapon)
         {
@@ -573,7 +573,7 @@ namespace Source.Game.Data
             // Release Bundle
             if (weaponType != null && _dataService != null && _resourceService != null && hasInstance)
             {
-                _resourceService.UnloadAssetBundle(weaponType.MenuPrefab);
+                _resourceService.UnloadAssetBundle(weaponType.BlueprintPrefab);
             }
         }
 
@@ -780,7 +780,7 @@ namespace Source.Game.Data
 
         /// <summary>
         /// Unloads the atlas because LoadWeaponCardSprite loaded the sprite from CardSpriteAtlas.
-        /// The CardSprite entry in _loadedWeaponSprites stays until ReleaseWeaponSprites runs.
+        /// The CardSpriteAtlas entry in _loadedWeaponSprites stays until ReleaseWeaponSprites runs.
         /// </summary>
         public void ReleaseWeaponCardSprite(WeaponVisualData weaponVisualData, Sprite sprite)
         {
@@ -1403,8 +1403,9 @@ namespace Source.Game.Data
         }
 
         /// <summary>
-        /// Every part is optional. The instance and the texture are destroyed if present, and each
-        /// bundle is unloaded when its data object is given.
+        /// Every part is optional. The instance is destroyed if present, and each bundle is unloaded
+        /// when its data object is given. The skin texture is the bundle's own, shared by every pawn
+        /// with that skin, so only the bundle unload releases it.
         /// </summary>
         public void ReleaseInGameAvatar(AvatarVisualData avatarVisualData, AvatarSkinVisualData avatarSkinVisualData,
             PawnView avatar,
@@ -1414,13 +1415,6 @@ namespace Source.Game.Data
             if (avatar != null)
             {
                 Object.Destroy(avatar.gameObject);
-            }
-
-            if (skin != null)
-            {
-                // This destroys the texture asset taken from the bundle, since
-                // InternalLoadAvatarInGame applies it without making a copy.
-                Object.Destroy(skin);
             }
 
             if (_resourceService != null)
