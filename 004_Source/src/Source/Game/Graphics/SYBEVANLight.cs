@@ -16,6 +16,7 @@ namespace Source.Game.Graphics
         /// </summary>
         protected Bounds _aabb;
         private LightType _lightType;
+        private float _intensity;
         
         [SerializeField] protected Light _light;
 
@@ -78,11 +79,12 @@ namespace Source.Game.Graphics
 
         public float Intensity
         {
-            get { return (_light != null) ? _light.intensity : 0.0f; }
+            get { return (_light != null) ? _intensity : 0.0f; }
             set
             {
                 if (_light != null)
                 {
+                    _intensity = value;
                     _light.intensity = value;
                 }
             }
@@ -110,6 +112,13 @@ namespace Source.Game.Graphics
             // Cache the light type
             if (_light != null)
             {
+                // While playing, a point light was zeroed below on an earlier enable, so its
+                // cached intensity is kept.
+                if (!Application.isPlaying || _light.intensity != 0.0f)
+                {
+                    _intensity = _light.intensity;
+                }
+
                 // Setup culling bounds for points
                 if (_light.type == LightType.Point)
                 {
@@ -119,7 +128,10 @@ namespace Source.Game.Graphics
                         new Vector3(diameter, diameter, diameter));
 
                     // Set the intensity to 0 so it doesn't affect the editor light while the game is running.
-                    _light.intensity = 0;
+                    if (Application.isPlaying)
+                    {
+                        _light.intensity = 0;
+                    }
                 }
 
                 // The Unity light is always disabled, even in edit mode, and the type is cached
