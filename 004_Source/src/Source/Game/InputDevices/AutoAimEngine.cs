@@ -142,8 +142,8 @@ namespace Source.Game.InputDevices
                 hasAngle = true;
 
                 var directionVector = MapContext.MapCenter - (Vector2)localPawn.Position;
-                // Compares the position with the offset vector, not with the map centre itself.
-                if (localPawn.Position.x < directionVector.x)
+                // A positive x offset means the map centre lies to the right of the pawn.
+                if (directionVector.x > 0.0f)
                 {
                     angle = AngleRight;
                 }
