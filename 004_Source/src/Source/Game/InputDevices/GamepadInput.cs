@@ -70,9 +70,9 @@ namespace Source.Game.InputDevices
 
         /// <summary>
         /// Polls about once per second: with targetFrameRate 60 it ticks on frames 1, 61, 121; an
-        /// uncapped rate (0) ticks every frame.
+        /// uncapped rate (0 or below) or a rate of 1 ticks every frame.
         /// </summary>
-        public bool ConditionalRate => Application.targetFrameRate == 0 || (Time.frameCount % Application.targetFrameRate == 1);
+        public bool ConditionalRate => Application.targetFrameRate <= 1 || (Time.frameCount % Application.targetFrameRate == 1);
 
         public void VariableTick()
         {
