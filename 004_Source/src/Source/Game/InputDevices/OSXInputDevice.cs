@@ -93,7 +93,7 @@ namespace Source.Game.InputDevices
             }
 
             // The OS cursor is hidden while the reticle is shown, and the reverse.
-            Cursor.visible = !visible;
+            Cursor.visible = !cursorLocked;
 
             _reticleGameObject.SetActive(visible && _gameplayUIState == GameplayUIState.Spawned);
         }
