@@ -279,7 +279,7 @@ namespace Source.Game.InputDevices
       _lastFireAngle = CalculateAngle(moveLeft, moveRight);
 
       _primaryPrevInDeadzone = _primaryJoystick.InDeadZone();
-      _secondaryPrevInDeadzone = _secondaryJoystick.InDeadZone();
+      _secondaryPrevInDeadzone = _secondaryJoystick != null && _secondaryJoystick.InDeadZone();
 
       return _lastFireAngle;
     }
@@ -461,7 +461,7 @@ namespace Source.Game.InputDevices
     /// </summary>
     private void OnWeaponCooldownChanged(bool primary, float fill)
     {
-      if (!primary)
+      if (!primary && _secondaryJoystick != null)
       {
         _secondaryJoystick.ToggleBacking(fill == 1f);
       }
