@@ -18,6 +18,7 @@ namespace Source.Game.Objects
         private float _currentLifeTime;
         private bool _alive;
         private bool _despawning;
+        private Coroutine _despawnRoutine;
         private int _hashId;
         private Transform[] _particleSystemTransforms;
         [SerializeField]
@@ -105,7 +106,7 @@ namespace Source.Game.Objects
                 }
                 else
                 {
-                    StartCoroutine(GibDespawnRoutine());
+                    _despawnRoutine = StartCoroutine(GibDespawnRoutine());
                 }
             }
         }
@@ -165,6 +166,10 @@ namespace Source.Game.Objects
 
         public void ApplyForce(Vector3 force, Vector3 spin)
         {
+            // Restores full opacity, which the previous fade left at zero on the
+            // shared material.
+            _renderer.sharedMaterial.SetColor(ColorID, Color.white);
+
             if (_particleSystems != null)
             {
                 for (int i = 0; i < _particleSystems.Length; i++)
@@ -173,9 +178,6 @@ namespace Source.Game.Objects
 
                     if (particleSystem != null)
                     {
-                        // Restores full opacity, which the previous fade left at zero on the
-                        // shared material.
-                        _renderer.sharedMaterial.SetColor(ColorID, Color.white);
                         // Reattaches the particle system under this gib while keeping its local
                         // pose.
                         _particleSystemTransforms[i].SetParent(_transform, false);
@@ -185,6 +187,11 @@ namespace Source.Game.Objects
             }
 
             // Resets every timer and flag, so a gib that is still fading restarts its lifetime.
+            if (_despawnRoutine != null)
+            {
+                StopCoroutine(_despawnRoutine);
+                _despawnRoutine = null;
+            }
             _alive = true;
             _despawning = false;
             _currentLifeTime = 0;
