@@ -706,7 +706,10 @@ namespace Source.Game.Objects.Pawns.View
                 _footstepEffect.Initialize(AudioService, _isLocalPlayer);
             }
 
-            _stuckIndicator = Instantiate(_playerAttachementsData.StuckIndicatorPrefab, _uiContainer);
+            if (_stuckIndicator == null)
+            {
+                _stuckIndicator = Instantiate(_playerAttachementsData.StuckIndicatorPrefab, _uiContainer);
+            }
             _stuckIndicator.Show(false);
 
             _ownerID = ownerID;
@@ -726,11 +729,17 @@ namespace Source.Game.Objects.Pawns.View
                 _ragdoll.RagdollDespawnComplete += OnRagdollDespawnComplete;
             }
 
-            _healthBarMeter = Instantiate(_playerAttachementsData.HealthBarMeterPrefab, _uiContainer);
+            if (_healthBarMeter == null)
+            {
+                _healthBarMeter = Instantiate(_playerAttachementsData.HealthBarMeterPrefab, _uiContainer);
+            }
             // The health bar is set up with a maximum of 100.
             _healthBarMeter.Init(100);
 
-            _cellCounter = Instantiate(_playerAttachementsData.CellCounter, _uiContainer);
+            if (_cellCounter == null)
+            {
+                _cellCounter = Instantiate(_playerAttachementsData.CellCounter, _uiContainer);
+            }
 
             RefreshHealthBarVisibility();
         }
