@@ -320,6 +320,7 @@ namespace Source.Game.Objects.Projectiles
             {
                 PawnStuckChangedSignal.Fire(this, (int)_stuckVictim.Owner.PlayerID, false);
             }
+            _stuckVictim = null;
 
             // The entity is cleared before DisableProjectile and TrailOff, so PostGameTick and
             // LateUpdate stop moving the transform while the trails fade.
