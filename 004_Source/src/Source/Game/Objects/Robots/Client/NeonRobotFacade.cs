@@ -125,7 +125,7 @@ namespace Source.Game.Objects.Robots.Client
             }
             if (_actorShadowInstance != null)
             {
-                Destroy(_actorShadowInstance);
+                Destroy(_actorShadowInstance.gameObject);
             }
             _actorShadowInstance = null;
             _entity = null;
