@@ -143,6 +143,7 @@ namespace Source.Game.UI
                 _name.text = data.Name;
             }
 
+            ReleaseSprites();
             _weaponVisualData = _visualDataService.GetWeapon(data.ID);
 
             if (_weaponVisualData != null)
@@ -166,8 +167,9 @@ namespace Source.Game.UI
                     // whose ID no longer matches belongs to a superseded SetWeapon or SetPerk call
                     // and must not touch this card.
                     int loadRoutineID = ++_loadRoutineID;
-                    _visualDataService.LoadWeaponCardBackground(_weaponVisualData, (a, b) => OnWeaponCardBackgroundLoaded(loadRoutineID, _weaponVisualData, a, b));
-                    _visualDataService.LoadWeaponCardSprite(_weaponVisualData, (a, b) => OnWeaponCardImageLoaded(loadRoutineID, _weaponVisualData, a, b));
+                    WeaponVisualData weaponVisualData = _weaponVisualData;
+                    _visualDataService.LoadWeaponCardBackground(weaponVisualData, (a, b) => OnWeaponCardBackgroundLoaded(loadRoutineID, weaponVisualData, a, b));
+                    _visualDataService.LoadWeaponCardSprite(weaponVisualData, (a, b) => OnWeaponCardImageLoaded(loadRoutineID, weaponVisualData, a, b));
                 }
             }
         }
@@ -192,6 +194,8 @@ namespace Source.Game.UI
                 _name.text = perk.Name;
             }
 
+            ReleaseSprites();
+            _weaponVisualData = null;
             _perkVisualData = _visualDataService.GetPerk(perk.ID);
 
             if (_perkVisualData != null)
@@ -202,8 +206,9 @@ namespace Source.Game.UI
                 _backgroundDownloaded = false;
 
                 int loadRoutineID = ++_loadRoutineID;
-                _visualDataService.LoadPerkCardBackground(_perkVisualData, (a, b) => OnPerkCardBackgroundLoaded(loadRoutineID, _perkVisualData, a, b));
-                _visualDataService.LoadPerkCardSprite(_perkVisualData, (a, b) => OnPerkCardImageLoaded(loadRoutineID, _perkVisualData, a, b));
+                PerkVisualData perkVisualData = _perkVisualData;
+                _visualDataService.LoadPerkCardBackground(perkVisualData, (a, b) => OnPerkCardBackgroundLoaded(loadRoutineID, perkVisualData, a, b));
+                _visualDataService.LoadPerkCardSprite(perkVisualData, (a, b) => OnPerkCardImageLoaded(loadRoutineID, perkVisualData, a, b));
             }
         }
 
