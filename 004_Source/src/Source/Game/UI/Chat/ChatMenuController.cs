@@ -441,6 +441,11 @@ namespace Source.Game.UI.Chat
                 _powerUpHUDOccupiedSpaceChangedSignal.UnRegister( OnPowerUpHUDOccupiedSpaceChangedSignal );
             }
 
+            if( _gameStateChangedSignal != null )
+            {
+                _gameStateChangedSignal.UnRegister( OnGameStateChangedSignal );
+            }
+
             if( _sceneLoader != null )
             {
                 _sceneLoader.SceneChanged -= OnSceneChanged;
