@@ -11,8 +11,8 @@ namespace Source.Game.UI.Chat
     /// </summary>
     public sealed class ChatMenuView : BaseDisplayable, IChatMenuView
     {
-        private static readonly float ClosedChatOffset = -8f;
-        private const           float ExpandedChatOffset = -160f;
+        private static readonly float ClosedChatOffset = -160f;
+        private const           float ExpandedChatOffset = -8f;
 
         [SerializeField] private CanvasGroup _chatMenu;
         [SerializeField] private RectTransform _content;
