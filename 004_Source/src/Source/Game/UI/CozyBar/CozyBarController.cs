@@ -208,6 +208,9 @@ namespace Source.Game.UI.CozyBar
             if (NotificationBar != null)
 				NotificationBar.CozyBarPressed -= OnNotificationBarPressed;
 
+            if (RemoteCache != null)
+                RemoteCache.InboxMessageAdded -= OnMessageAdded;
+
 			FTUEService = null;
         }
 
