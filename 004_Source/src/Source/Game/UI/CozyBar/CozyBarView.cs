@@ -142,8 +142,8 @@ namespace Source.Game.UI.CozyBar
         }
 
         /// <summary>
-        /// Ignored while a show is already running or the panel is already active, so repeated
-        /// calls do not restart the slide. A running hide is stopped so both slides never move the
+        /// Ignored while a show is already running or the panel is already active and not sliding
+        /// out, so repeated calls do not restart the slide. A running hide is stopped so both slides never move the
         /// panel together.
         /// </summary>
         private void Show()
@@ -153,7 +153,7 @@ namespace Source.Game.UI.CozyBar
                 return;
             }
             // _panel is read here before the null check below, so a panel must be assigned.
-            if (_panel.gameObject.activeSelf)
+            if (_panel.gameObject.activeSelf && (_hideCoroutine == null || !_hideCoroutine.IsRunning))
             {
                 return;
             }
