@@ -138,9 +138,9 @@ namespace Source.Game.UI.Gameplay
 
 			_canvasGroup.alpha = 1.0f;
 			Activate();
-			// Restores localPosition, whereas Exit animates anchoredPosition from the same
+			// Restores anchoredPosition, matching Exit, which animates anchoredPosition from the same
 			// _startingPosition.
-			_rectTransform.localPosition = _startingPosition;
+			_rectTransform.anchoredPosition = _startingPosition;
 
 			Scale(startScale, endScale, 1.0f, EasingTypes.CubicOut);
 		}
