@@ -35,10 +35,10 @@ namespace Source.Game.UI.Gameplay.CountdownTimers
         [Inject] private ISceneLoader SceneLoader { get; set; }
         
         /// <summary>
-        /// True from Show until IdleDuration plus AnimDuration has passed; time spent waiting for a
-        /// scene load is not included.
+        /// True from Show until IdleDuration plus AnimDuration has passed after any scene load
+        /// finishes; time spent waiting for a scene load is not counted towards these durations.
         /// </summary>
-        public bool IsPlaying => Time.time < _showTime + IdleDuration + AnimDuration;
+        public bool IsPlaying => (_coroutine != null && _coroutine.IsRunning) || Time.time < _showTime + IdleDuration + AnimDuration;
 
         public void Init(AudioEvent sfxAudio, AudioEvent voAudio, Sprite modeSprite, Color modeColor, string title, string description)
         {
@@ -98,6 +98,7 @@ namespace Source.Game.UI.Gameplay.CountdownTimers
                 yield return null;
             }
 
+            _showTime = Time.time;
             yield return new WaitForSeconds(IdleDuration);
 
             gameObject.SetActive(true);
