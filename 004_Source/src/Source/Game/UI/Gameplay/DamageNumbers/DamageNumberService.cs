@@ -145,7 +145,7 @@ namespace Source.Game.UI.Gameplay.DamageNumbers
                     _randomOffset.y = DamageNumberYEndOffSet;
 
                     // Colour is chosen by whether the victim is the local player.
-                    number.ShowDamage(_startPosition, (_startPosition + _randomOffset), damageInfo.Damage, isVictimOwner ? _customColours.DamageDealt : _customColours.DamageReceived);
+                    number.ShowDamage(_startPosition, (_startPosition + _randomOffset), damageInfo.Damage, isVictimOwner ? _customColours.DamageReceived : _customColours.DamageDealt);
                 }
             }
         }
