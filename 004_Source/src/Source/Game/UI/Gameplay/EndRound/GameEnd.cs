@@ -164,9 +164,9 @@ namespace Source.Game.UI.Gameplay.EndRound
                 }
                 else
                 {
-                    // Completion already fired here, and the coroutine started below fires it a
-                    // second time after the delay.
+                    // Completion fires here at once, so the delayed completion below is skipped.
                     Complete();
+                    return;
                 }
                 Source.Core.WebServices.Data.GameMode modeInfo = ArmajetClientService?.GameInstance?.GameMode?.ModeInfo;
 
@@ -190,7 +190,7 @@ namespace Source.Game.UI.Gameplay.EndRound
                         _gameModeIcon.sprite = GameModeAtlas.GetGameModeSprite(modeInfo.Asset);
                     }
                 }
-                // Runs on every GameOver path, so completion always follows after AnimationTime.
+                // Runs on every GameOver path that shows the panel, so completion follows after AnimationTime.
                 StartCoroutine(CompleteAfterAnimation());
             }
         }
