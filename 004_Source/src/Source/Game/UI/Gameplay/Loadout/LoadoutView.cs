@@ -141,6 +141,10 @@ namespace Source.Game.UI.Gameplay.Loadout
             {
                 ArmajetClientLoadouts.LocalPlayerLoadoutChanged -= OnLoadoutsUpdated;
             }
+            if (TouchInputService != null)
+            {
+                TouchInputService.TouchDown -= OnTouchDown;
+            }
             GameplayUIStateChangeSignal?.UnRegister(OnStateChangeSignal);
             LoadoutUsedSignal?.UnRegister(OnLoadoutUsed);
             RoundChangedSignal?.UnRegister(OnRoundStateSignal);
