@@ -128,6 +128,7 @@ namespace Source.Game.UI.Gameplay.Player
                 if (!isCompleted)
                 {
                     _isFTUEDynamicFuelStepOverriden = true;
+                    SetActive(true);
                     StartCoroutine(FTUEFakeFuelFillUpRoutine());
                 }
                 else
