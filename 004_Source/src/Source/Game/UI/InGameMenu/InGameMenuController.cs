@@ -176,8 +176,7 @@ namespace Source.Game.UI.InGameMenu
         }
         /// <summary>
         /// The menu key and scoreboard button are hooked only on entering the gameplay scene.
-        /// Entering it again subscribes them again, so one press could run the handler more than
-        /// once.
+        /// Entering it again replaces the earlier subscription, so one press runs the handler once.
         /// </summary>
         private void OnSceneChanged(string oldScene, string newScene)
         {
@@ -185,6 +184,7 @@ namespace Source.Game.UI.InGameMenu
             {
                 if (_menuButtonPressedSignal != null)
                 {
+                    _menuButtonPressedSignal.Event -= OnMenuButtonPressed;
                     _menuButtonPressedSignal.Event += OnMenuButtonPressed;
                 }
                 else
@@ -194,6 +194,7 @@ namespace Source.Game.UI.InGameMenu
 
                 if (_view != null)
                 {
+                    _view.ScoreboardButtonPressed -= OnScoreboardButtonPressed;
                     _view.ScoreboardButtonPressed += OnScoreboardButtonPressed;
                 }
             }
@@ -427,9 +428,11 @@ namespace Source.Game.UI.InGameMenu
             //toggle
             _navbarToggledState = !_navbarToggledState;
 
-            // The new state is fired on the menu button signal. Inside gameplay that also runs
-            // OnMenuButtonPressed, which may open or close the bar on its own.
-            _menuButtonPressedSignal.Fire(_navbarToggledState);
+            // The new state is fired on the menu button signal, unless the bar is already open
+            // and the state is on. Inside gameplay that also runs OnMenuButtonPressed, which may
+            // open or close the bar on its own.
+            if (!_navbarToggledState || !MenuVisibilityController.IsMenuOpen(MenuType.NavigationBar))
+                _menuButtonPressedSignal.Fire(_navbarToggledState);
             _navigationBar.ActivateButton(tabButtonIndex, _navbarToggledState);
             InGameMenuToggledSignal.Fire(_navbarToggledState);
         }
