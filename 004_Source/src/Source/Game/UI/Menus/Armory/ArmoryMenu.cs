@@ -263,11 +263,11 @@ namespace Source.Game.UI.Menus.Armory
 
             AvatarShowcase.AnimateArmoryPose();
 
-            // The tutorial selects tab 1 here, while OnMenuActive shows loadout 0 on the avatar.
+            // The tutorial selects tab 0 here, matching loadout 0 that OnMenuActive shows on the avatar.
             if (isFTUE)
             {
-                _loadoutToggleGroup.Select(1);
-                SetUILoadout(1);
+                _loadoutToggleGroup.Select(0);
+                SetUILoadout(0);
             }
             else
             {
