@@ -121,6 +121,11 @@ namespace Source.Game.UI.Menus.Armory
 			FTUEStepChangedSignal.Instance?.UnRegister( OnFTUEStepChanged );
 			FTUEService.Instance?.UnregisterFadeInCompleteHandler( OnFadeInComplete );
 
+			if( _isInitialized ) {
+				_isInitialized = false;
+				FTUEService.Instance?.MaskCompositeObjects( new List<GameObject> { gameObject }, false );
+			}
+
 			_isInitializedForFTUE = false;
 		}
 
