@@ -605,10 +605,10 @@ namespace Source.Game.UI.Menus.Armory
         private void PopulateUnlockedWeaponLayout(Weapon weapon, PlayerWeaponType playerWeaponType)
         {
             var inventory = PlayerCache.GetPlayerWeaponTotals(weapon.WeaponTypeID);
-            // Shows up to one item per text slot, capped by the inventory count plus one. The text
+            // Shows up to one item per text slot, capped by the inventory count minus one. The text
             // at slot i comes from inventory entry i + 1 after sorting by rarity, so entry 0 is
             // never shown.
-            var numInventoryItems = Mathf.Min(inventory.Count + 1, _inventoryItems.Length);
+            var numInventoryItems = Mathf.Min(inventory.Count - 1, _inventoryItems.Length);
 
             inventory.Sort(delegate (PlayerWeaponRarityData x, PlayerWeaponRarityData y)
             {
@@ -1238,10 +1238,10 @@ namespace Source.Game.UI.Menus.Armory
                 return;
             }
 
+            // The previous perk ID is stored in the rollback slot. It serves as the pending marker
+            // and is what OnPerkUpdated writes back on failure.
+            _rollbackLoadoutID = PlayerCache.UserData.Profile.PerkID;
             PlayerCache.UserData.Profile.PerkID = _selectedID;
-            // For perks the new perk ID, not the previous one, is stored in the rollback slot. It
-            // serves as the pending marker and is what OnPerkUpdated writes back on failure.
-            _rollbackLoadoutID = _selectedID;
             ApiService.EditPerk(_selectedID, OnPerkUpdated);
 
             RefreshEquippedPerk();
@@ -1748,6 +1748,11 @@ namespace Source.Game.UI.Menus.Armory
 
         private void UpdateWeaponModAlert()
         {
+            if (ArmoryContext.SelectionType == ArmorySelectionType.Perk)
+            {
+                return;
+            }
+
             var weaponFamilyID = DataService.GetWeapon(_selectedID).WeaponTypeID;
             var isModAlert = AlertService.HasAlert(AlertType.WeaponType, weaponFamilyID)
                 || AlertService.HasWeaponAlertForWeaponType(weaponFamilyID);
