@@ -146,8 +146,8 @@ namespace Source.Game.UI.Menus.Armory
 			//Registe to menu change signal to set visibility of this menu.
 			MenuChangedSignal?.Register(OnMenuChanged);
 			ParticleLifetimeCompleteSignal?.Register(OnParticleLifeTimeComplete);
-			// The feature flag can turn the view off here, while menu changes can later turn it
-			// back on through SetActive.
+			// The feature flag can turn the view off here, and menu changes only turn it back on
+			// through SetActive while the flag allows it.
 			gameObject.SetActive(BuildSettings.FeatureSettings.CurrencyView);
 			Refresh();
 
@@ -200,10 +200,18 @@ namespace Source.Game.UI.Menus.Armory
 					{
 						SYBEVANStartCoroutine(TweenBalance(_goldText, _goldTween, _goldBalance, gold, TweenDuration));
 					}
+					else
+					{
+						_goldText.text = gold.ToString();
+					}
 
 					if (_paragonBalance != paragon)
 					{
 						SYBEVANStartCoroutine(TweenBalance(_paragonText, _paragonTween, _paragonBalance, paragon, TweenDuration));
+					}
+					else
+					{
+						_paragonText.text = paragon.ToString();
 					}
 				} else
 				{
@@ -280,7 +288,7 @@ namespace Source.Game.UI.Menus.Armory
 					Refresh();
 				}
 
-				this.gameObject.SetActive(_isVisible);
+				this.gameObject.SetActive(_isVisible && BuildSettings.FeatureSettings.CurrencyView);
 			}
 		}
 
