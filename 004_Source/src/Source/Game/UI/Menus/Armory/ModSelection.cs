@@ -605,6 +605,8 @@ namespace Source.Game.UI.Menus.Armory
 				}
 			}
 
+			_craftingDependencyEntries.Clear();
+
 			// Every header is recomputed after leaving the crafting layout, because
 			// UpdateDependencies replaced some headers with ingredient counts.
 			for (int i = 0; i < _entries.Count; i++)
@@ -855,9 +857,12 @@ namespace Source.Game.UI.Menus.Armory
 							card.SetNewBalance(dependencyAmount);
 						}
 
-						// Entries already in _craftingDependencyEntries are added again on each
-						// refresh, so the same entry can appear in the list more than once.
-						_craftingDependencyEntries.Add(entry2);
+						// Entries already in _craftingDependencyEntries are kept once, but still
+						// move to this recipe's locator.
+						if (!_craftingDependencyEntries.Contains(entry2))
+						{
+							_craftingDependencyEntries.Add(entry2);
+						}
 
 						if (!updateValues)
 						{
@@ -889,7 +894,7 @@ namespace Source.Game.UI.Menus.Armory
 					bool hasRecipeBase = ownedRecipeBaseCount > 0;
 
 					_craftEntry.SetGlow(canRecipeBeCrafted ? _customColors.GreenModStat : _customColors.RedModStat);
-					bool hasWeaponOwned = _playerCache.GetWeaponType(entry.Card.Weapon.ID) != null;
+					bool hasWeaponOwned = _playerCache.GetPlayerWeaponData(entry.Card.Weapon.ID) != null;
 					_craftEntry.SetWeaponOwnedState(hasWeaponOwned);
 
 					if (!hasRecipeBase)
@@ -1225,6 +1230,11 @@ namespace Source.Game.UI.Menus.Armory
 			}
 			else
 			{
+				if (_craftEntry != null)
+				{
+					_craftEntry.SetCraftSpinner(Spinner, false);
+				}
+
 				string body = "Unable to craft this weapon at this time.";
 				if (craftedResponse != null && craftedResponse.Error != null)
 				{
