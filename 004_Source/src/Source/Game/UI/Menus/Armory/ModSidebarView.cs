@@ -54,8 +54,8 @@ namespace Source.Game.UI.Menus.Armory
      
         /// <summary>
         /// Fills the card, stats and description texts for one weapon. Optional views are
-        /// null-checked, but weapon itself and WeaponType are dereferenced without a check, so
-        /// weapon must not be null.
+        /// null-checked, but weapon itself is dereferenced without a check, so weapon must not be
+        /// null.
         /// </summary>
         public void SetWeapon(Weapon weapon)
         {
@@ -84,7 +84,7 @@ namespace Source.Game.UI.Menus.Armory
                 }
             }
             
-            if (_longDescriptionText != null)
+            if (_longDescriptionText != null && weapon.WeaponType != null)
             {
                 _longDescriptionText.text = weapon.WeaponType.Description;
             }
