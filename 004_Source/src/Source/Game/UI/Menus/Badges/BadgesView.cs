@@ -228,9 +228,10 @@ namespace Source.Game.UI.Menus.Badges
             else if (isBadgeUnlocked)
             {
                 _selectedEntry.SetSpinner(Spinner, true);
-                // The reply applies to whatever _selectedEntry is when it arrives, so a second
-                // selection made before then receives the equipped mark.
-                ClientAPIService.EditBadge(badgeID, _onEditBadge);
+                // The reply applies to the entry that made this request, even if another badge
+                // has been selected since.
+                BadgeEntry requestEntry = _selectedEntry;
+                ClientAPIService.EditBadge(badgeID, response => OnEditBadge(response, requestEntry));
             }
 
             // Viewing a badge clears its alert whether or not it is unlocked.
@@ -273,13 +274,23 @@ namespace Source.Game.UI.Menus.Badges
         /// </summary>
         private void OnEditBadge(EditBadgeResponse response)
         {
+            OnEditBadge(response, _selectedEntry);
+        }
+
+        private void OnEditBadge(EditBadgeResponse response, BadgeEntry entry)
+        {
             if (response.Success)
             {
-                SetSelectedBadgeAsEquipped();
+                if (_equippedEntry != null)
+                {
+                    _equippedEntry.SetEquipped(false);
+                }
+                _equippedEntry = entry;
+                entry.SetEquipped(true);
                 PlayerCache.UserData.Profile.BadgeID = response.BadgeData.BadgeID;
                 AudioService.Play(_badgeEquippedAudioEvent);
             }
-            _selectedEntry.SetSpinner(Spinner, false);
+            entry.SetSpinner(Spinner, false);
         }
 
         /// <summary>
