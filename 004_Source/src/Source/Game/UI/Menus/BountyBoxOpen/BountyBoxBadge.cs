@@ -31,6 +31,14 @@ namespace Source.Game.UI.Menus.BountyBoxOpen
             }
         }
 
+        private void OnEnable()
+        {
+            if (_animator != null && !_rarityID.IsZero())
+            {
+                _animator.SetFloat(RarityParam, _rarityID - 1f);
+            }
+        }
+
         public void Populate(Sprite sprite, int rarityID)
         {
             _rarityID = rarityID;
