@@ -67,6 +67,7 @@ namespace Source.Game.UI.Menus.CustomGames
         private FriendInviteList _inviteList;
 
         private List<string> _cachedGameMapStrings;
+        private readonly List<int> _cachedGameMapIDs = new List<int>();
         private List<string> _gameTypeStrings;
         private List<string> _teamBasedPlayerCountStrings;
         private List<string> _nonTeamBasedPlayerCountStrings;
@@ -199,9 +200,10 @@ namespace Source.Game.UI.Menus.CustomGames
                 _playerCountView.Init(isTeamBased ? _teamBasedPlayerCountStrings : _nonTeamBasedPlayerCountStrings);
             }
 
-            // Hidden or missing maps are left out of the names, which can shift map list indices
-            // relative to ParsedMapIDs.
+            // Hidden or missing maps are left out of the names; the IDs of the listed maps are kept
+            // in the same order so map list indices line up with them.
             _cachedGameMapStrings.Clear();
+            _cachedGameMapIDs.Clear();
             foreach (int mapID in newGameMode.ParsedMapIDs)
             {
                 Map map = DataService.GetMap(mapID);
@@ -209,6 +211,7 @@ namespace Source.Game.UI.Menus.CustomGames
                 if (map != null && map.IsVisible)
                 {
                     _cachedGameMapStrings.Add(map.Name);
+                    _cachedGameMapIDs.Add(mapID);
                 }
                 else
                 {
@@ -239,9 +242,8 @@ namespace Source.Game.UI.Menus.CustomGames
 
             Source.Core.NeonService.CustomGameParameters customGameParameters;
             customGameParameters.GameModeID = (byte)selectedGameMode.ID;
-            // Indexes ParsedMapIDs with the map list position, which lines up only if no map was
-            // left out of the names.
-            customGameParameters.MapID = (byte)selectedGameMode.ParsedMapIDs[_gameMapView.Iterator];
+            // Indexes the IDs of the listed maps with the map list position.
+            customGameParameters.MapID = (byte)_cachedGameMapIDs[_gameMapView.Iterator];
             // Example: iterator 2 gives (2 + 1) * 2 = 6 players; IDs and counts are narrowed to
             // byte.
             customGameParameters.MaxPlayerCount = (byte)((_playerCountView.Iterator + 1) * 2);
