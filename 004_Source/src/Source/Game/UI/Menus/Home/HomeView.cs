@@ -72,8 +72,8 @@ namespace Source.Game.UI.Menus.Home
             base.OnDestroy();
             if (SceneLoader != null)
             {
-                // Unsubscribes the handler added in OnMenuActive; each activation adds one
-                // subscription.
+                // Unsubscribes the handler added in OnMenuActive; at most one subscription is
+                // held at a time.
                 SceneLoader.SceneLoaded -= OnSceneLoaded;
             }
             _skipLandAnimation = false;
@@ -151,8 +151,9 @@ namespace Source.Game.UI.Menus.Home
         protected sealed override void OnMenuActive()
         {
             base.OnMenuActive();
-            // Subscribed on every activation but removed only in OnDestroy, so repeated
-            // activations stack handlers.
+            // Subscribed on every activation; any earlier subscription is removed first so
+            // repeated activations keep a single handler.
+            SceneLoader.SceneLoaded -= OnSceneLoaded;
             SceneLoader.SceneLoaded += OnSceneLoaded;
             SetAvatar();
 
