@@ -119,6 +119,7 @@ namespace Source.Game.UI.Menus.Leaderboard
         {
             List<int> friends = RemoteCache.GetFriends();
             ProfileData[] output = new ProfileData[friends.Count + 1];
+            int count = 0;
             
             for (int i = 0; i < friends.Count; ++i)
             {
@@ -126,9 +127,9 @@ namespace Source.Game.UI.Menus.Leaderboard
                
                if (data != null)
                {
-                    // A friend missing from the cache leaves a null slot in the array, and the
-                    // sort comparer reads Valor from both entries.
-                    output[i] = data.Profile;
+                    // A friend missing from the cache is skipped, so no slot stays null for the
+                    // sort comparer, which reads Valor from both entries.
+                    output[count++] = data.Profile;
                }
                else
                {
@@ -137,7 +138,8 @@ namespace Source.Game.UI.Menus.Leaderboard
             }
             
             //Add self
-            output[output.Length - 1] = _playerCache.UserData.Profile;
+            output[count++] = _playerCache.UserData.Profile;
+            Array.Resize(ref output, count);
             
             Array.Sort(output,
                 (a, b) =>
