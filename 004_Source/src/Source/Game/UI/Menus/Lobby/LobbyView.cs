@@ -637,6 +637,8 @@ namespace Source.Game.UI.Menus.Lobby
                 // only queued joins and button interactivity are refreshed.
                 _init = true; // Prevents multiple initialization in case of view animation being open more than once.
 
+                LoadGameplay();
+
                 _alphaScore.text = string.Format(ScoreFormat, LUTUtility.GetIntStringFromLUT(GameModeFacade.TeamOneScore));
                 _bravoScore.text = string.Format(ScoreFormat, LUTUtility.GetIntStringFromLUT(GameModeFacade.TeamTwoScore));
 
@@ -731,6 +733,8 @@ namespace Source.Game.UI.Menus.Lobby
         {
             if (entity is BasePlayerController player)
             {
+                _joinQueue.RemoveAll(queued => queued == player);
+
                 LobbyPlayer[] lobbyPlayers = _teamAlpha;
 
                 if (player.CompareTeam(GameTeam.Team2))
@@ -829,6 +833,7 @@ namespace Source.Game.UI.Menus.Lobby
             {
                 if (lobbyPlayer.Player == player)
                 {
+                    CleanUpLobbyPlayerContextMenuHandlers(lobbyPlayer.PlayerContextMenu);
                     lobbyPlayer.PlayerContextMenu.ToggleButtonRenderers(false);
                     // The slot must be cleared first so that it reads as empty (Player == null).
                     // Otherwise InvokePlayerJoin would skip it and fill a different slot of the
