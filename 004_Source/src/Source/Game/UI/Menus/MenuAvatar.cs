@@ -22,10 +22,9 @@ namespace Source.Game.UI.Menus
         private bool _geoLoaded;
         private Material _wipeMaterial;
         /// <summary>
-        /// Static, so the counter is shared by every MenuAvatar; a load on any avatar makes pending
-        /// callbacks on all avatars stale.
+        /// Per avatar, so a load on one avatar does not make the pending callbacks of another stale.
         /// </summary>
-        private static int _loadRoutineID;
+        private int _loadRoutineID;
 
         private static readonly int LoadingAvatarHash = Animator.StringToHash("Loading");
         private static readonly int ArmoryIdleHash = Animator.StringToHash("Armory");
@@ -112,12 +111,13 @@ namespace Source.Game.UI.Menus
             // requested.
             Weapon tempWeapon = weapon;
             WeaponVisualData tempVisualData = visualData;
+            int tempLoadRoutineID = _loadRoutineID;
 
             VisualDataService.LoadWeaponMenu(visualData, (MenuAvatarWeapon asset, bool fullyLoaded) =>
             {
-                // The counter is read when the callback runs, not when it was queued, so the check
-                // in OnWeaponLoaded compares against its own current value.
-                OnWeaponLoaded(_loadRoutineID, tempWeapon, tempVisualData, asset, fullyLoaded);
+                // The counter value from when the request was queued is passed, so the check
+                // in OnWeaponLoaded can spot a newer request.
+                OnWeaponLoaded(tempLoadRoutineID, tempWeapon, tempVisualData, asset, fullyLoaded);
             });
         }
 
