@@ -104,7 +104,7 @@ namespace Source.Game.UI.Menus
                 VisualDataService.ReleaseMenuAvatar(_avatarVisualData, _avatar);
                 if (_avatar.WipeMaterial != null)
                 {
-                    VisualDataService.ReleaseMenuAvatarSkinWipe(_avatarSkinVisualData, _avatar.WipeMaterial);
+                    VisualDataService.ReleaseMenuAvatarSkinWipe(_lastWipedSkin, _avatar.WipeMaterial);
                 }
                 _avatar = null;
             }
@@ -287,9 +287,10 @@ namespace Source.Game.UI.Menus
 
             counter?.Increment();
             // The wipe material belongs to the outgoing skin, so it is requested before
-            // _avatarSkinVisualData is replaced. The lambda reads the field when it runs, which
-            // may already be the new skin.
-            VisualDataService.LoadAvatarMenuSkinWipe(_avatarSkinVisualData, (a, f) => { OnSkinWipeLoaded(_avatarSkinVisualData, a, f, coroutineID, counter); });
+            // _avatarSkinVisualData is replaced. The lambda uses a local copy, since the field
+            // may already hold the new skin when it runs.
+            AvatarSkinVisualData wipedSkin = _avatarSkinVisualData;
+            VisualDataService.LoadAvatarMenuSkinWipe(wipedSkin, (a, f) => { OnSkinWipeLoaded(wipedSkin, a, f, coroutineID, counter); });
             _lastAvatarSkinID = avatarSkinID;
             _lastWipedSkin = _avatarSkinVisualData;
 
@@ -323,7 +324,7 @@ namespace Source.Game.UI.Menus
                     VisualDataService.ReleaseMenuAvatar(_avatarVisualData, _avatar);
                     if (_avatar.WipeMaterial != null)
                     {
-                        VisualDataService.ReleaseMenuAvatarSkinWipe(_avatarSkinVisualData, _avatar.WipeMaterial);
+                        VisualDataService.ReleaseMenuAvatarSkinWipe(_lastWipedSkin, _avatar.WipeMaterial);
                     }
                     _avatar = null;
                 }
