@@ -102,6 +102,13 @@ namespace Source.Game.UI.Menus
 
 			_rectTransform = _transform as RectTransform;
 			_cached3dPositions = new List<Vector3>();
+			if (_registered3d != null)
+			{
+				for (var i = 0; i < _registered3d.Count; i++)
+				{
+					_cached3dPositions.Add(_registered3d[i].transform.position);
+				}
+			}
 
 			if (_rectTransform == null)
 			{
@@ -349,8 +356,8 @@ namespace Source.Game.UI.Menus
 			var offset = screenPosition.offset3d;
 			if (_cached3dPositions != null)
 			{
-				// Assumes _cached3dPositions has at least as many entries as _registered3d, which
-				// holds only if props are added through Register3DElement.
+				// _cached3dPositions has an entry per prop: Awake caches the inspector props and
+				// Register3DElement adds the rest.
 				for (int i = 0; i < _registered3d.Count; i++)
 				{
 					var originalValue = _cached3dPositions[i];
@@ -511,6 +518,7 @@ namespace Source.Game.UI.Menus
 				if (_coroutine != null)
 				{
 					_coroutine.Stop();
+					Blocker.SetActive(false, "Please Wait...");
 				}
 
 				ActivatePanel();
@@ -550,6 +558,7 @@ namespace Source.Game.UI.Menus
 				if (_coroutine != null)
 				{
 					_coroutine.Stop();
+					Blocker.SetActive(false, "Please Wait...");
 				}
 				OnMenuTransitionIn(data.Context);
 				PlaceScreen(ScreenPlacement.InView);
