@@ -188,8 +188,8 @@ namespace Source.Game.UI.Menus.Profile
         public ProfileData GetLocalProfile() => PlayerCache.UserData.Profile;
 
         /// <summary>
-        /// A userID of 0 selects the local player. If the remote user is not cached, _profile keeps
-        /// its previous value.
+        /// A userID of 0 selects the local player. If the remote user is not cached, _profile is an
+        /// empty profile with that ID until the full user is received.
         /// </summary>
         public void SetBasicProfile(int userID)
         {
@@ -205,10 +205,7 @@ namespace Source.Game.UI.Menus.Profile
             else
             {
                 RemoteUserData cachedUser = RemoteCache.GetCachedUser(userID);
-                if (cachedUser != null)
-                {
-                    _profile = cachedUser.Profile;
-                }
+                _profile = cachedUser != null ? cachedUser.Profile : new ProfileData { UserID = userID };
             }
 
             // A pending received request only matters for strangers. It is cleared for self and
