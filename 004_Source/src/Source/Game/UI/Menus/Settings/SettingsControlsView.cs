@@ -265,18 +265,17 @@ namespace Source.Game.UI.Menus.Settings
     private string RemapKeys(Source.Game.InputDevices.Key key, string actionName)
     {
       DesktopButtons desktopButtons = _userSettingsData.ControllerSetttings.DesktopButtons;
-      // Any two actions that share an equal key make this initializer throw on the duplicate
-      // entry.
-      var buttonData = new Dictionary<Source.Game.InputDevices.Key, string>(_keyActionComparer)
+      // Kept as a list of pairs so that actions sharing an equal key each keep their own entry.
+      var buttonData = new List<KeyValuePair<Source.Game.InputDevices.Key, string>>()
       {
-          {desktopButtons.Dodge, "BOOST"},
-          {desktopButtons.Fire, "FIRE"},
-          {desktopButtons.FireSecondary, "FIRE SECONDARY"},
-          {desktopButtons.MoveLeft, "MOVE LEFT"},
-          {desktopButtons.MoveRight, "MOVE RIGHT"},
-          {desktopButtons.MoveUp, "MOVE UP"},
-          {desktopButtons.MoveDown, "MOVE DOWN"},
-          {desktopButtons.UsePerk, "USE ULTIMATE"}
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.Dodge, "BOOST"),
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.Fire, "FIRE"),
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.FireSecondary, "FIRE SECONDARY"),
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.MoveLeft, "MOVE LEFT"),
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.MoveRight, "MOVE RIGHT"),
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.MoveUp, "MOVE UP"),
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.MoveDown, "MOVE DOWN"),
+          new KeyValuePair<Source.Game.InputDevices.Key, string>(desktopButtons.UsePerk, "USE ULTIMATE")
       };
 
       string oldActionMapped = String.Empty;
