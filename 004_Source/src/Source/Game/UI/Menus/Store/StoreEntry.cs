@@ -595,11 +595,13 @@ namespace Source.Game.UI.Menus.Store
           StoreView.VisualDataService.ReleaseWeaponMenu((WeaponVisualData) _visualData, _menuAvatarWeapon, true);
         }
         _menuAvatarWeapon = null;
+        _previewObject = null;
       }
       else if (_menuAvatar != null)
       {
         StoreView.VisualDataService.ReleaseMenuAvatar((AvatarVisualData) _visualData, _menuAvatar);
         _menuAvatar = null;
+        _previewObject = null;
       }
       else
       {
