@@ -287,12 +287,12 @@ namespace Source.Game.UI.Navigation
         }
 
         /// <summary>
-        /// Does nothing for a tab that is already selected, so pressing the active tab neither
+        /// Does nothing when activating a tab that is already selected, so pressing the active tab neither
         /// closes nor reselects it.
         /// </summary>
         private void ActivateButton(TabButton button, bool active)
         {
-            if (!button.IsSelected)
+            if (!button.IsSelected || !active)
             {
                 if (_background != null)
                 {
