@@ -242,7 +242,7 @@ namespace Source.Game.UI.OmniMenu
                 {
                     BountySlot slot = _entries[i].BountySlot;
 
-                    if (slot.IsFull && slot.IsDecrypting)
+                    if (slot != null && slot.IsFull && slot.IsDecrypting)
                     {
                         hasDecryptingBounty = true;
                         break;
@@ -258,7 +258,7 @@ namespace Source.Game.UI.OmniMenu
                 // During the tutorial, slot 1 is faked from the current tutorial step. It is
                 // copied first, so the mock flags change only this local copy and never the
                 // BountySlot the entry holds.
-                if (i == 0 && FTUEService?.IsActive == true)
+                if (i == 0 && slot != null && FTUEService?.IsActive == true)
                 {
                     slot = new BountySlot
                     {
