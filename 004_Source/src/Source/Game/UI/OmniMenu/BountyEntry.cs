@@ -199,7 +199,7 @@ namespace Source.Game.UI.OmniMenu
                 _animator.SetBool(DecryptedParam, _layout == BountyEntryLayout.Decrypted);
 
                 // Pack's rarity is not populated on the client unless loaded from the server
-                Pack pack = _dataService.GetPack(_bountySlot.PackID);
+                Pack pack = _bountySlot != null ? _dataService.GetPack(_bountySlot.PackID) : null;
                 if (pack != null)
                 {
                     // Rarity is shifted down by one for the animator, so the lowest enum value 1
