@@ -551,10 +551,18 @@ namespace Source.Game.UI.OmniMenu
         {
             if (response.Success)
             {
-                // On success the entry is left in place rather than marked read; only the tracked
-                // entry is released.
+                // On success the entry is marked read and the tracked entry is released.
                 if (_processingEntry != null && response.Data.FriendID == _processingEntry.UserID)
+                {
+                    MarkAsRead(_processingEntry);
+                    TelemetryService.FriendRequestResponse(PlayerCache.UserData.Profile.UserID,
+                                                           PlayerCache.UserData.Profile.LevelID,
+                                                           _processingEntry.InboxData.Profile.UserID,
+                                                           _processingEntry.InboxData.Profile.LevelID,
+                                                           AnalyticsRequestType.Accept);
+
                     _processingEntry = null;
+                }
                 else
                     LogError("Processing entry's user ID did not match the response's user ID");
             }
