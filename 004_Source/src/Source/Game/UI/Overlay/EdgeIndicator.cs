@@ -261,7 +261,7 @@ namespace Source.Game.UI.Overlay
                 Color targetColor = Color.white;
                 float time = 0;
 
-                while (targetColor.a >= 0)
+                while (targetColor.a > 0)
                 {
                     // Lerp clamps time to 1, so alpha stays at 0 once time passes 1.
                     targetColor.a = Mathf.Lerp(1, 0, time);
