@@ -109,7 +109,7 @@ namespace Source.Game.UI.Overlay
         /// Player ID of the current bounty target. The bounty completed and lost handlers set it to
         /// -1.
         /// </summary>
-        private int _bountyTargetID;
+        private int _bountyTargetID = -1;
 
         [Inject]
         private BountyAvailableSignal BountyAvailableSignal { get; set; }
@@ -406,7 +406,7 @@ namespace Source.Game.UI.Overlay
                     // The bounty arrow needs both the local player and the target alive. When
                     // either dies, the bounty branch no longer matches and the player falls
                     // through to the later rules.
-                    if (_showBounty && _localPlayer != null && player.Owner.PlayerID == _bountyTargetID && _localPlayer.IsAlive && player.IsAlive)
+                    if (_showBounty && _localPlayer != null && player.Owner != null && player.Owner.PlayerID == _bountyTargetID && _localPlayer.IsAlive && player.IsAlive)
                     {
                         _cachedVector.x = player.Position.X;
                         _cachedVector.y = player.Position.Y;
@@ -813,7 +813,7 @@ namespace Source.Game.UI.Overlay
         /// </summary>
         private void OnPlayerDamaged(BasePlayerController victim, BasePlayerController instigator, DamageInfo damageInfo)
         {
-            bool isDamageVisible = _localPlayer != null && victim != null && victim.ControlledEntity != null && _localPlayer != victim.ControlledEntity && victim.Team == _localPlayer.Owner.Team;
+            bool isDamageVisible = _localPlayer != null && _localPlayer.Owner != null && victim != null && victim.ControlledEntity != null && _localPlayer != victim.ControlledEntity && victim.Team == _localPlayer.Owner.Team;
 
             if (isDamageVisible)
             {
