@@ -14,7 +14,8 @@ namespace Source.Game.UI.PhotoStudio
 {
     /// <summary>
     /// Stages a subject under a fixed root, moves the camera to saved settings and renders one
-    /// frame into a texture; a staged subject and its settings last for a single Snap.
+    /// frame into a texture; unless Snap keeps the subject, a staged subject and its settings
+    /// last for a single Snap.
     /// </summary>
     public class Photographer : SYBEVANBehaviour, IInitialize
     {
@@ -77,8 +78,9 @@ namespace Source.Game.UI.PhotoStudio
         }
 
         /// <summary>
-        /// Returns the shared texture, reused across calls and freed only by CleanUp; a later Snap
-        /// overwrites it, so copy the result before snapping again. pixelsPerUnit is accepted but
+        /// Returns the shared texture, reused across calls of the same size and freed by CleanUp or
+        /// by a Snap of another size; a later Snap overwrites it, so copy the result before snapping
+        /// again. pixelsPerUnit is accepted but
         /// not used here.
         /// </summary>
         public Texture2D Snap(GameObject subject, PhotoSettingsData settings, bool destroySubject = true, int pixelsPerUnit = _defaultPixelsPerUnit)
@@ -103,10 +105,13 @@ namespace Source.Game.UI.PhotoStudio
             //Render the active texture to the target texture
             int width = _renderTexture.width;
             int height = _renderTexture.height;
-            // The texture is created only on the first snap, so later snaps of a larger size read
-            // into the smaller first texture.
-            if (_texture == null)
+            // The texture is created on the first snap and recreated when the size changes.
+            if (_texture == null || _texture.width != width || _texture.height != height)
             {
+                if (_texture != null)
+                {
+                    Destroy(_texture);
+                }
                 _texture = new Texture2D(width, height, TextureFormat.RGBAHalf, false);
             }
             _texture.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
@@ -125,11 +130,11 @@ namespace Source.Game.UI.PhotoStudio
             if (destroySubject)
             {
                 DestroyImmediate(_subject);
+                _settings = null;
+                _subject = null;
             }
 
             _renderTexture = null;
-            _settings = null;
-            _subject = null;
 
             return _texture;
         }
