@@ -49,6 +49,7 @@ namespace Source.Game.UI.PowerUpHUD
         private Dictionary<PowerUpType, PowerUpHUDElement> _powerUpHUDElementObjs;
 
         private int _activePowerUpCount;
+        private readonly HashSet<PowerUpHUDElement> _countedElements = new HashSet<PowerUpHUDElement>();
 
         [Inject] private PickupDespawnedSignal PickupDespawnedSignal { get; set; }
         [Inject] private GameplayUIStateChangeSignal GameplayUIStateChangeSignal { get; set; }
@@ -145,10 +146,9 @@ namespace Source.Game.UI.PowerUpHUD
                 powerUpHUDElement.Transform.SetSiblingIndex((int)PowerUpType.Num - 1 - _activePowerUpCount);
             }
 
-            // The count rises only on a real activation. Reactivating an element that is
-            // deactivating counts it again, even though its earlier activation was never
-            // decremented.
-            if (powerUpHUDElement.CurrentState != PowerUpHUDElement.State.ActiveOrActivating)
+            // The count rises only for an element not already counted. Reactivating an element
+            // that is still deactivating keeps its earlier count.
+            if (_countedElements.Add(powerUpHUDElement))
             {
                 ++_activePowerUpCount;
                 OccupiedWidthChangedSignal?.Fire(_activePowerUpCount * HorizontalSpaceOccupiedPerElement);
@@ -253,6 +253,7 @@ namespace Source.Game.UI.PowerUpHUD
             // A finished element moves to the front, out of the range used for the active ones.
             deactivatedElement.Transform.SetAsFirstSibling();
 
+            _countedElements.Remove(deactivatedElement);
             --_activePowerUpCount;
             OccupiedWidthChangedSignal?.Fire(_activePowerUpCount * HorizontalSpaceOccupiedPerElement);
         }
