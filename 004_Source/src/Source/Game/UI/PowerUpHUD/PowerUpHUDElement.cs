@@ -84,7 +84,7 @@ namespace Source.Game.UI.PowerUpHUD
 
             // A small epsilon absorbs float drift. Infinite elements never expire on time, but
             // once deactivating they have to get through this check to reach Inactive.
-            if (_timeRemainingInState <= 0.001f && !_isInfinite)
+            if (_timeRemainingInState <= 0.001f && (!_isInfinite || _currentState == State.Deactivating))
             {
                 // The next state wraps through the enum, so going from Deactivating returns to
                 // Inactive.
