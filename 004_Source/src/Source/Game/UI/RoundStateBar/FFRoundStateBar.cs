@@ -173,7 +173,7 @@ namespace Source.Game.UI.RoundStateBar
         /// </summary>
         private void OnScoreChanged(GameTeam state, int score)
         {
-            var localTeam = ClientService.GameInstance.LocalPlayer != null
+            var localTeam = ClientService?.GameInstance?.LocalPlayer != null
                 ? ClientService.GameInstance.LocalPlayer.Team
                 : GameTeam.Team1;
 
