@@ -155,7 +155,7 @@ namespace Source.Game.UI.RoundStateBar
 
         private void OnScoreChanged(GameTeam state, int score)
         {
-            var localTeam = ClientService.GameInstance.LocalPlayer != null
+            var localTeam = ClientService != null && ClientService.GameInstance != null && ClientService.GameInstance.LocalPlayer != null
                 ? ClientService.GameInstance.LocalPlayer.Team
                 : GameTeam.Team1;
 
