@@ -400,9 +400,13 @@ namespace Source.Game.UI.Scoreboard
                 return;
             }
 
-            SetTitleScoreColor(stats.Color, stats.ListIndex);
-            SetTitle(stats.Title, stats.ListIndex);
-            SetScore(stats.Score, stats.ListIndex);
+            // In free-for-all the hidden team B header would map onto team A, so it is skipped.
+            if (_layout != ScoreboardViewLayout.FreeForAll || stats.ListIndex != 1)
+            {
+                SetTitleScoreColor(stats.Color, stats.ListIndex);
+                SetTitle(stats.Title, stats.ListIndex);
+                SetScore(stats.Score, stats.ListIndex);
+            }
 
             // All entries are spawned first, then ordered. Setting sibling indexes while spawning
             // would be shuffled by later spawns and by the join button moving to last.
