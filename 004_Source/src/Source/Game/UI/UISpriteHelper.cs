@@ -11,7 +11,7 @@ namespace Source.Game.UI
     {
         private static readonly string MouseLeft = "IconMouseLeft";
         private static readonly string MouseRight = "IconMouseRight";
-        private static readonly string MouseMiddle = "MouseMiddle";
+        private static readonly string MouseMiddle = "IconMouseMiddle";
 
         private static readonly string MouseScrollUp = "IconMouseScrollUp";
         private static readonly string MouseScrollDown = "IconMouseScrollDown";
