@@ -9,6 +9,8 @@ namespace UnityEngine
 
 		public float length { get; set; }
 
+		public AnimationEvent[] events => _events.ToArray();
+
 		public void AddEvent(AnimationEvent evt) => _events.Add(evt);
 	}
 }

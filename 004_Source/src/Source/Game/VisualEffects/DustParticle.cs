@@ -42,8 +42,8 @@ namespace Source.Game.VisualEffects
 
         /// <summary>
         /// Appends a ToggleSprite event at the end of the right animator's first clip.
-        /// AnimationClip assets are shared, so each pooled instance that wakes adds another event
-        /// to the same clip.
+        /// AnimationClip assets are shared, so the event is added only when the clip does not
+        /// already carry it.
         /// </summary>
         protected override void Awake()
         {
@@ -55,7 +55,10 @@ namespace Source.Game.VisualEffects
                 _event.intParameter = 10;
                 _event.time = _clip.length;
                 _event.functionName = "ToggleSprite";
-                _clip.AddEvent(_event);
+                if (!System.Array.Exists(_clip.events, e => e.functionName == _event.functionName))
+                {
+                    _clip.AddEvent(_event);
+                }
             }
         }
 
