@@ -24,6 +24,7 @@ namespace Source.Game.VisualEffects
         private Transform _parent = default;
         private IResourceService _resourceService = default;
         private AssetLoadedHandler<GameObject> _effectLoadedCallback = default;
+        private bool? _isEnemy = default;
 
         public SubEmitter(ISBMLog logger, IResourceService resourceService)
         {
@@ -64,7 +65,8 @@ namespace Source.Game.VisualEffects
         public void SetEnemy(bool isEnemy)
         {
             // Before the asset finishes loading the particle system is null and the tint is
-            // skipped; nothing reapplies it after loading.
+            // skipped here; it is reapplied once loading completes.
+            _isEnemy = isEnemy;
             if (_data.IsColorized && _particleSystem != null)
             {
                 var main = _particleSystem.main;
@@ -91,6 +93,7 @@ namespace Source.Game.VisualEffects
         public override void Release()
         {
             base.Release();
+            _isEnemy = null;
 
             if (_particleSystem != null)
             {
@@ -105,6 +108,10 @@ namespace Source.Game.VisualEffects
             // state.
             GameObject instance = GameObject.Instantiate(prefab, InitialSpawnPosition, Quaternion.identity, _parent);
             _particleSystem = instance.GetComponent<ParticleSystem>();
+            if (_isEnemy.HasValue)
+            {
+                SetEnemy(_isEnemy.Value);
+            }
         }
     }
 
