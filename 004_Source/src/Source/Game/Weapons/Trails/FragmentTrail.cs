@@ -67,6 +67,12 @@ namespace Source.Game.Weapons.Trails
             _flakTrailRoutine = null;
         }
 
+        private void OnDisable()
+        {
+            // Deactivation stops the fade routine before it can clear the flag.
+            _fading = false;
+        }
+
         #endregion
 
         #region Protected Methods
