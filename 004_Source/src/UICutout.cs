@@ -182,10 +182,9 @@ public class UICutout : SYBEVAN.SYBEVANBehaviour, IDisposable, SYBEVAN.Dependenc
             {
                 Image current = images[i];
                 // Images not masked earlier, or whose name was never cached, are left as they are.
-                if (current.material == null || !_cachedCutoutInfo.ContainsKey(current.name))
+                if (current.material == null || !_cachedCutoutInfo.TryGetValue(current.name, out CutoutInfo cutoutInfo) ||
+                    current.material == cutoutInfo.OriginalMaterial)
                     continue;
-
-                CutoutInfo cutoutInfo = _cachedCutoutInfo[current.name];
 
                 // Destroys the copy made when enabling; this assumes the image still holds that
                 // copy.
