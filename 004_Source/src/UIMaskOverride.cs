@@ -14,5 +14,6 @@ public class UIMaskOverride : MonoBehaviour
         // regardless of any parent mask's stencil.
         textComp.materialForRendering.SetFloat("_Stencil", 255f);
         textComp.materialForRendering.SetFloat("_StencilReadMask", 255f);
+        textComp.materialForRendering.SetFloat("_StencilComp", (float)UnityEngine.Rendering.CompareFunction.Always);
     }
 }
