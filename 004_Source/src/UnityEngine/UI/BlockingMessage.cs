@@ -139,6 +139,10 @@ namespace UnityEngine.UI
         public void Display(string message, float displayTime = DefaultMessageDuration)
         {
             gameObject.SetActive(true);
+            if (_warningTween != null && _warningTween.State == TweenState.Running)
+            {
+                _warningTween.Stop();
+            }
             _text.text = message;
             SetAlpha(_text, 1.0f);
             SetAlpha(_background, 1.0f);
