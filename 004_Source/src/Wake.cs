@@ -112,6 +112,7 @@ public class Wake : MonoBehaviour {
             _fluxStartTime = Time.time;
             _running = true;
             _rampUp = true;
+            _rampDown = false;
             //initialize off screen so we don't see the starting position of the ribbons 
             var pos = transform.position;
             _pointsLocs = new Vector3[4];
@@ -177,6 +178,7 @@ public class Wake : MonoBehaviour {
                     {
                         _sys[i].Stop();
                     }
+                    return;
                 }
                 else
                 {
