@@ -174,8 +174,9 @@ namespace SYBEVAN.DependencyInjection.Context
 
 			if (_container != null)
 			{
-				// Re-parents to the current scene container after a scene change.
-				_container.Parent(ProjectContext.SceneContainer);
+				// Re-parents to the current scene container after a scene change, or to the project
+				// container while the new scene has none yet.
+				_container.Parent(ProjectContext.SceneContainer ?? ProjectContext.ProjectContainer);
 			}
 
 			if (_components != null && _components.Count > 0 && _container != null)
