@@ -54,6 +54,12 @@ namespace Game.Tests.Foundation
             public void DelayedInitialize() => DelayedInitialized = true;
         }
 
+        public sealed class Radar
+        {
+            public Radar(Hud hud) { Hud = hud; }
+            public Hud Hud { get; }
+        }
+
         public sealed class Pickup : MonoBehaviour { public int Value; }
 
         private sealed class ShopFactory : IProvider<Shop>
@@ -133,6 +139,32 @@ namespace Game.Tests.Foundation
         }
 
         [Fact]
+        public void ReleasedNonLazyBindingIsSkippedByCreateNoNLazyObjects()
+        {
+            Counter.Built = 0;
+            var container = new Container();
+            container.Bind<Shop>().AsSingle<Shop>().NonLazy();
+            container.Bind<Counter>().AsSingle<Counter>().NonLazy();
+            container.Release<Shop>();
+
+            container.CreateNoNLazyObjects();
+
+            Assert.Equal(1, Counter.Built);
+        }
+
+        [Fact]
+        public void ChainedSingleBindingGivesBothContractsOneInstance()
+        {
+            var container = new Container();
+            container.Bind<IWeaponStore>().Bind<WeaponStore>().AsSingle<WeaponStore>();
+
+            var store = container.Get<WeaponStore>();
+
+            Assert.Same(store, container.Get<IWeaponStore>());
+            Assert.Equal(1, store.Initialized);
+        }
+
+        [Fact]
         public void WithArgumentsFillsConstructorParametersInOrder()
         {
             var container = new Container();
@@ -142,6 +174,20 @@ namespace Game.Tests.Foundation
 
             Assert.Equal("hi", greeter.Greeting);
             Assert.Equal(3, greeter.Times);
+        }
+
+        [Fact]
+        public void ReboundContractUsesTheNewArguments()
+        {
+            var container = new Container();
+            container.Bind<Greeter>().AsSingle<Greeter>().WithArguments("hi", 3);
+            container.Release<Greeter>();
+            container.Bind<Greeter>().AsSingle<Greeter>().WithArguments("bye", 4);
+
+            Greeter greeter = container.Get<Greeter>();
+
+            Assert.Equal("bye", greeter.Greeting);
+            Assert.Equal(4, greeter.Times);
         }
 
         [Fact]
@@ -172,6 +218,20 @@ namespace Game.Tests.Foundation
 
             container.LateInitialize();
             Assert.Equal(1, store.LateInitialized);
+        }
+
+        [Fact]
+        public void ASingleInjectedIntoPropertiesCanLaterBeAConstructorArgument()
+        {
+            var container = new Container();
+            var hud = new Hud();
+            container.Bind<IWeaponStore>().AsSingle(new WeaponStore());
+            container.Bind<Hud>().AsSingle(hud);
+            container.Bind<Radar>().AsSingle<Radar>();
+
+            container.Inject(hud);
+
+            Assert.Same(hud, container.Get<Radar>().Hud);
         }
 
         [Fact]

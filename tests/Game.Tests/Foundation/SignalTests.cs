@@ -36,6 +36,22 @@ namespace Game.Tests.Foundation
         }
 
         [Fact]
+        public void AListenerThatUnregistersItselfDuringFireDoesNotSkipTheNext()
+        {
+            var calls = new List<int>();
+            var signal = new Hit();
+            System.Action<int> once = null;
+            once = a => { calls.Add(1); signal.UnRegister(once); };
+            signal.Register(once);
+            signal.Register(a => calls.Add(2));
+
+            signal.Fire(0);
+            signal.Fire(0);
+
+            Assert.Equal(new[] { 1, 2, 2 }, calls);
+        }
+
+        [Fact]
         public void ListenersRunInOrderAndDisposeSilencesTheSignal()
         {
             var calls = new List<int>();

@@ -24,6 +24,30 @@ namespace Game.Tests.Foundation
             public void VariableTick() => Calls.Add("variable");
         }
 
+        private sealed class Variable : IVariableTickable
+        {
+            public Action Ticked;
+            public bool ConditionalRate => true;
+            public void VariableTick() => Ticked();
+        }
+
+        [Fact]
+        public void AVariableTickableThatRemovesItselfDoesNotSkipTheNext()
+        {
+            var container = new Container();
+            ITicker ticker = container.Get<ITicker>();
+            var calls = new List<string>();
+            var first = new Variable();
+            var second = new Variable { Ticked = () => calls.Add("second") };
+            first.Ticked = () => { calls.Add("first"); ticker.Remove(first); };
+            ticker.Add(first);
+            ticker.Add(second);
+
+            FrameLoop.RunFrame(0.02f);
+
+            Assert.Equal(new[] { "first", "second" }, calls);
+        }
+
         [Fact]
         public void TheFrameLoopDrivesEveryKindOfTick()
         {

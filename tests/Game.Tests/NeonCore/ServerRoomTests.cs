@@ -76,6 +76,28 @@ namespace Game.Tests.NeonCore
         }
 
         [Fact]
+        public void AClientRemovedBeforeItsJoinIsHandledStaysOutOfTheRoom()
+        {
+            CountingRoom room = _server.AddRoom<CountingRoom>(60);
+            bool left = false;
+            _server.OnClientConnected += client =>
+            {
+                room.AddClient(client);
+                room.RemoveClient(client);
+                left = true;
+            };
+            _server.Start();
+            _client.Connect(NetTestKit.Token(_key, _server.Port, 5));
+            Assert.True(NetTestKit.PumpUntil(_client, () => left));
+
+            // The room starts only now, so it handles the leave and the join together.
+            room.Start();
+
+            Assert.True(NetTestKit.PumpUntil(_client, () => room.Ticks > 3));
+            Assert.Empty(room.Clients);
+        }
+
+        [Fact]
         public void RoomMessageListenerGetsClientMessagesAfterTheAck()
         {
             CountingRoom room = _server.AddRoom<CountingRoom>(60);
