@@ -773,7 +773,7 @@ namespace NorviRio.Core
 
             float rad = launchAngle * MathUtils.Deg2Rad;
             float deltaX = MathUtils.Abs(t_deltaX);
-            float vx = projectileVelocity * MathUtils.Cos(rad);
+            float vx = projectileVelocity * MathUtils.Abs(MathUtils.Cos(rad));
 
             // Offset position by the target position times a calculated arbitrary projectile time.
             float approxTime = deltaX / vx;
