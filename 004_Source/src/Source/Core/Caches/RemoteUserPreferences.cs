@@ -52,7 +52,7 @@ namespace Source.Core.Caches
 
 		public void RemoveAlert( AlertType type, int id )
 		{
-			if ( Alerts.ContainsKey( type ) )
+			if ( Alerts.ContainsKey( type ) && Alerts[type] != null )
 			{
 				var alertList = Alerts[type];
 				alertList.Remove( id );
