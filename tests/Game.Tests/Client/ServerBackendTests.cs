@@ -94,6 +94,29 @@ namespace Game.Tests.Client
         }
 
         [Fact]
+        public void ACustomRoomTheBackendFailsToCreateDeniesItsHost()
+        {
+            var settings = new APISettings(_backend.URL, "StaticData", _backend.URL, _backend.URL, "1", 1, AuthenticationType.Standard);
+            var api = new APIService(_harness.Log, _harness.Storage, new GameCache(), _harness.Data, settings, _harness.Dispatcher);
+            _harness.Create(4, api, false).Start(1, true, false, false);
+            Assert.True(_harness.PumpUntil(() => _harness.Server.Authenticated && _harness.Server.Server.Rooms.Count == 1), "no authenticated room");
+
+            BackendUser host;
+            lock (_backend.Store.Lock)
+            {
+                host = _backend.Store.CreateUser("device-2", null, _staticData);
+                // A stored room whose code cannot be read makes the backend answer room creation with an error.
+                _backend.Store.Rooms[999] = new JObject { ["room_code"] = new JArray() };
+            }
+            ServerTestClient hostClient = _harness.Connect(host.UserID, NorviRioCore.CreateCustomGameRoomID, host.Token, new byte[] { 1, (byte)MatchHarness.MapID, 2, 0, 1 });
+
+            // The host is denied at once instead of waiting for a room that never comes.
+            Assert.True(_harness.PumpUntil(() => hostClient.Failed), "the host was left waiting");
+            Assert.False(hostClient.InRoom);
+            Assert.Equal(1, _harness.Server.Server.Rooms.Count);
+        }
+
+        [Fact]
         public void AMatchPlayedOnTheAuthenticatedServerCountsInThePlayersTotals()
         {
             var settings = new APISettings(_backend.URL, "StaticData", _backend.URL, _backend.URL, "1", 1, AuthenticationType.Standard);

@@ -42,10 +42,13 @@ namespace Game.Tests.Client
             return dir.FullName;
         }
 
-        [Fact]
-        public void AssetBundleServiceLoadsThePlatformBundleFromTheCDN()
+        /// <summary>
+        /// Starts the backend stand-in on the given CDN folder and runs the service's Initialize for
+        /// the Linux platform until it has loaded or failed.
+        /// </summary>
+        private IAssetBundleService InitializeBundles(string contentFolder)
         {
-            _backend.ContentFolder = Path.Combine(Root(), "004_Source/src/Resources/CDN");
+            _backend.ContentFolder = contentFolder;
             _backend.Start();
             string cdn = _backend.URL + "/cdn/";
             var settings = new APISettings(cdn, "StaticData.dat", _backend.URL, _backend.URL, "v1", 1, AuthenticationType.Standard);
@@ -70,6 +73,13 @@ namespace Game.Tests.Client
                 FrameLoop.RunFrame();
                 System.Threading.Thread.Sleep(5);
             }
+            return bundles;
+        }
+
+        [Fact]
+        public void AssetBundleServiceLoadsThePlatformBundleFromTheCDN()
+        {
+            IAssetBundleService bundles = InitializeBundles(Path.Combine(Root(), "004_Source/src/Resources/CDN"));
 
             Assert.True(bundles.Loaded, "the bundles did not load");
             Assert.False(bundles.HasFailed);
@@ -77,6 +87,21 @@ namespace Game.Tests.Client
             Assert.Contains("GET /cdn/Linux/Contents.json", _backend.Requests);
             // The platform bundle is kept for offline starts.
             Assert.True(File.Exists(Path.Combine(_engine.DataFolder, "Linux")) || Directory.GetFiles(_engine.DataFolder, "Linux", SearchOption.AllDirectories).Length > 0);
+        }
+
+        [Fact]
+        public void AssetBundleServiceFailsWhenTheCDNLacksThePlatformBundle()
+        {
+            // The CDN serves the content sizes but not the platform bundle, whose manifest the
+            // service needs to know what else to load.
+            string content = Path.Combine(_engine.DataFolder, "cdn");
+            Directory.CreateDirectory(Path.Combine(content, "Linux"));
+            File.Copy(Path.Combine(Root(), "004_Source/src/Resources/CDN/Linux/Contents.json"), Path.Combine(content, "Linux", "Contents.json"));
+
+            IAssetBundleService bundles = InitializeBundles(content);
+
+            Assert.True(bundles.HasFailed, "a missing platform bundle was not reported as a failure");
+            Assert.Contains("GET /cdn/Linux/Linux", _backend.Requests);
         }
     }
 }

@@ -166,7 +166,7 @@ namespace Game.Tests.NorviRio
             return condition();
         }
 
-        private static string FindRoot()
+        internal static string FindRoot()
         {
             DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.csproj")))

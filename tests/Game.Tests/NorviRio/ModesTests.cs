@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using NorviRio.Core;
 using Xunit;
 
@@ -68,6 +72,33 @@ namespace Game.Tests.NorviRio
             Assert.True(match.RunUntil(() => match.Mode != finished, 60f));
             Assert.Equal(MatchHarness.MapID, match.Mode.MapID);
             Assert.Contains(match.Mode.ModeInfo.ID, new[] { 1, 2, 3, 4, 5, 6 });
+        }
+        [Fact]
+        public void TheVoteAfterAModeWithOneMapOffersTheMapsOfTheOtherMode()
+        {
+            // The playlist holds Free For All, on one map, and Team Deathmatch, on three.
+            JObject data = JObject.Parse(File.ReadAllText(Path.Combine(MatchHarness.FindRoot(), "tests/Game.Tests/NorviRio/Data/MatchStaticData.json")));
+            data["playlists"].First(p => p.Value<int>("id") == MatchHarness.QuickPlayPlaylistID)["game_mode_list"] = "1,2";
+            data["gamemodes"].First(m => m.Value<int>("id") == 2)["map_list"] = "2,3,4";
+            string file = Path.Combine(Path.GetTempPath(), "vote-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, data.ToString());
+            try
+            {
+                MatchHarness match = new MatchHarness(1, MatchHarness.QuickPlayPlaylistID, file);
+                var voting = new MapVotingController(match.Game, match.Data.GetPlaylist(MatchHarness.QuickPlayPlaylistID), match.Data.GetGameMode(1), null);
+
+                // The first choice is Free For All's map; the modes are shuffled for each later pass,
+                // which may meet Free For All again.
+                for (int i = 0; i < 20; i++)
+                {
+                    voting.CreateVoteChoices();
+                    Assert.Equal(new[] { 1, 2, 2 }, voting.VoteChoices.Select(c => c.ModeID).ToArray());
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
         [Fact]
         public void TheTrainingModeFollowsItsStepsToTheEnd()
