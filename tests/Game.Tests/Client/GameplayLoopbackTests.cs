@@ -310,10 +310,15 @@ namespace Game.Tests.Client
                 Assert.Equal(client.Players.Select(player => (player.PlayerID, player.Score)), client.Players.Select(player => (player.PlayerID, rows[player.PlayerID].Score)));
                 Input.SetKey(KeyCode.Tab, false);
 
-                // A gamepad connected and disconnected switches the event system's input modules; it is polled once a
-                // second at the frame rate that the settings menu sets.
-                Application.targetFrameRate = 60;
+                // A gamepad connected and disconnected switches the event system's input modules; it is polled every
+                // frame at the engine's default frame rate (-1), and once a second at the frame rate that the settings
+                // menu sets.
                 var gamepad = scene.Get<Source.Game.InputDevices.GamepadInput>();
+                Input.SetJoystickNames("Gamepad");
+                Assert.True(host.Run(() => gamepad.IsConnected), "the gamepad was not found at the default frame rate");
+                Input.SetJoystickNames();
+                Assert.True(host.Run(() => !gamepad.IsConnected), "the gamepad stayed connected");
+                Application.targetFrameRate = 60;
                 Input.SetJoystickNames("Gamepad");
                 Assert.True(host.Run(() => gamepad.IsConnected), "the gamepad was not found");
                 Input.SetJoystickNames();
