@@ -71,8 +71,13 @@ namespace Game.Tests.Client
             return camera.transform.position;
         }
 
-        [Fact]
-        public void TheCameraFollowsTheLocalPawnInsideTheMapAndShakesOnAHit()
+        /// <summary>
+        /// The audio listener, which the camera's mirror follows, may be missing.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheCameraFollowsTheLocalPawnInsideTheMapAndShakesOnAHit(bool audioListener)
         {
             // The rig as the scene holds it; the map is 80 x 40 around the origin.
             var rig = new GameObject("Camera");
@@ -101,7 +106,7 @@ namespace Game.Tests.Client
             bounds.FromMinMax(new Vector2D(-40f, -20f), new Vector2D(40f, 20f));
             var log = new RecordingLog();
             _container.Bind<ISBMLog>().AsSingle<ISBMLog>(log);
-            _container.Bind<IAudioService>().AsSingle(FakeService<IAudioService>.Create(new Dictionary<string, object> { ["AudioListener"] = new GameObject("Listener").AddComponent<AudioListener>() }));
+            _container.Bind<IAudioService>().AsSingle(FakeService<IAudioService>.Create(new Dictionary<string, object> { ["AudioListener"] = audioListener ? new GameObject("Listener").AddComponent<AudioListener>() : null }));
             _container.Bind<IDataService>().AsSingle(FakeService<IDataService>.Create(new Dictionary<string, object> { ["GetMap"] = new Map { Asset = "Arena" } }));
             _container.Bind<IVisualDataService>().AsSingle(FakeService<IVisualDataService>.Create(new Dictionary<string, object>()));
             _container.Bind<ITouchInputService>().AsSingle(FakeService<ITouchInputService>.Create(new Dictionary<string, object>()));
