@@ -380,6 +380,30 @@ namespace Game.Tests.Client
             });
         }
 
+        [Fact]
+        public void TheArmorysWeaponPanelShowsTheModCountsOfARarityListShorterThanItsSlots()
+        {
+            InTheMenus<ArmoryWeaponMenu>((scene, host, menu) =>
+            {
+                // The panel has more count slots than the shipped data has rarities.
+                TMP_Text[] slots = Enumerable.Range(0, 4).Select(i => (TMP_Text)new GameObject("Count " + i).AddComponent<TextMeshProUGUI>()).ToArray();
+                EngineState.SetField(menu, "_inventoryItems", slots);
+                IPlayerCache cache = ProjectContext.ProjectContainer.Get<IPlayerCache>();
+                LoadoutData loadout = cache.UserData.Loadouts[0];
+                ArmoryContext context = scene.Get<ArmoryContext>();
+                context.SelectionType = ArmorySelectionType.PrimaryWeapon;
+                context.SelectionID = loadout.PrimaryID;
+                context.Loadout = loadout;
+
+                Call(menu, "OnMenuTransitionIn", (object)null);
+
+                int weaponType = _backend.Data.GetWeapon(loadout.PrimaryID).WeaponTypeID;
+                List<PlayerWeaponRarityData> totals = cache.GetPlayerWeaponTotals(weaponType).OrderBy(t => t.RarityID).ToList();
+                Assert.Equal(2, totals.Count);
+                Assert.Equal(totals[1].Count + "/" + totals[1].MaxNumberOfMods, slots[0].text);
+            });
+        }
+
         private static T Prefab<T>(string name) where T : Component
         {
             using (FrameLoop.PrefabScope())
