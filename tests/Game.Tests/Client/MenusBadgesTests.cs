@@ -85,8 +85,11 @@ namespace Game.Tests.Client
             }
         }
 
-        [Fact]
-        public void ClickingAnOwnedBadgeEquipsItOnTheBackendAndInTheProfile()
+        /// <summary>
+        /// The Badges screen opened for a player who wears Rookie and has earned Ace; answers the
+        /// player's data and the entries' parent.
+        /// </summary>
+        private Transform OpenBadges(out BadgesView view, out UserData userData)
         {
             JObject staticData = ShippedStaticData();
             staticData["badgecategories"] = JArray.Parse("[{ 'id': 1, 'name': 'Combat' }]");
@@ -99,7 +102,7 @@ namespace Game.Tests.Client
                 // A new player wears the first badge; Ace they have earned since.
                 ((JArray)_backend.User.Data["badges"]).Add(JObject.Parse("{ 'id': 2, 'is_owned': true }"));
             }
-            UserData userData = UserDataOf(_backend);
+            userData = UserDataOf(_backend);
             IPlayerCache playerCache = FakeService<IPlayerCache>.Create(new Dictionary<string, object> { { nameof(IPlayerCache.UserData), userData } });
             IClientAPIService api = _backend.Login(playerCache);
 
@@ -110,7 +113,7 @@ namespace Game.Tests.Client
             var root = new GameObject("Badges");
             root.SetActive(false);
             root.AddComponent<RectTransform>();
-            BadgesView view = root.AddComponent<BadgesView>();
+            view = root.AddComponent<BadgesView>();
             var category = Child<BadgeCategoryView>(root, "Combat");
             EngineState.SetField(category, "_nameText", Child<TextMeshProUGUI>(category.gameObject, "Name"));
             EngineState.SetField(category, "_entryListTransform", Child<RectTransform>(category.gameObject, "Entries"));
@@ -140,8 +143,13 @@ namespace Game.Tests.Client
 
             typeof(BadgesView).GetMethod("OnMenuTransitionIn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(view, new object[] { null });
             Assert.Equal("2 / 2", MenusLoginTests.Field<TextMeshProUGUI>(view, "_badgeCompletionText").text);
+            return MenusLoginTests.Field<Transform>(category, "_entryListTransform");
+        }
 
-            Transform entries = MenusLoginTests.Field<Transform>(category, "_entryListTransform");
+        [Fact]
+        public void ClickingAnOwnedBadgeEquipsItOnTheBackendAndInTheProfile()
+        {
+            Transform entries = OpenBadges(out BadgesView view, out UserData userData);
             Assert.True(MenusLoginTests.Field<Image>(entries.GetChild(0).GetComponent<BadgeEntry>(), "_equippedFrameImage").enabled);
             BadgeEntry ace = entries.GetChild(1).GetComponent<BadgeEntry>();
             Assert.Equal(2, ace.BadgeID);
@@ -152,6 +160,21 @@ namespace Game.Tests.Client
             Assert.Equal("Ace", MenusLoginTests.Field<TextMeshProUGUI>(view, "_selectedBadgeTitleText").text);
             Assert.True(MenusLoginTests.Field<Image>(ace, "_equippedFrameImage").enabled);
             Assert.False(MenusLoginTests.Field<Image>(entries.GetChild(0).GetComponent<BadgeEntry>(), "_equippedFrameImage").enabled);
+        }
+
+        [Fact]
+        public void TheBadgeEquippedByTheBackendIsMarkedWhenAnotherWasSelectedBeforeTheAnswer()
+        {
+            Transform entries = OpenBadges(out _, out UserData userData);
+            BadgeEntry rookie = entries.GetChild(0).GetComponent<BadgeEntry>();
+            BadgeEntry ace = entries.GetChild(1).GetComponent<BadgeEntry>();
+
+            MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(ace, "_button"));
+            MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(rookie, "_button"));
+
+            Assert.True(_backend.PumpUntil(() => userData.Profile.BadgeID == 2), "the badge was not equipped");
+            Assert.True(MenusLoginTests.Field<Image>(ace, "_equippedFrameImage").enabled);
+            Assert.False(MenusLoginTests.Field<Image>(rookie, "_equippedFrameImage").enabled);
         }
     }
 }
