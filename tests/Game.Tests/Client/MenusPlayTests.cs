@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Game.Tests.Foundation;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Source.Core.ArmajetClientService;
 using Source.Core.Audio;
 using Source.Core.Caches;
@@ -89,11 +90,11 @@ namespace Game.Tests.Client
             Assert.True(loopback.interactable);
         }
 
-        [Fact]
-        public void CreatingACustomGameSendsTheChosenModeMapSizeAndPrivacy()
+        /// <summary>The custom game screen on the given static data; answers its create button.</summary>
+        private Button CustomGameScreen(JObject staticData, out DataService data, out Dictionary<string, IteratingListView> views)
         {
-            var data = new DataService(_log);
-            data.Configure(JsonConvert.DeserializeObject<StaticData>(MenusBadgesTests.ShippedStaticData().ToString()));
+            data = new DataService(_log);
+            data.Configure(JsonConvert.DeserializeObject<StaticData>(staticData.ToString()));
             var profile = new ProfileData { UserID = 7, Region = Region.NA };
             var container = new Container();
             container.Bind<INeonService>().AsSingle(MenusRecordingService<INeonService>.Create(out _neon));
@@ -102,7 +103,7 @@ namespace Game.Tests.Client
             var root = new GameObject("Create Custom Game");
             root.SetActive(false);
             CreateCustomGameController controller = root.AddComponent<CreateCustomGameController>();
-            var views = new Dictionary<string, IteratingListView>();
+            views = new Dictionary<string, IteratingListView>();
             foreach (string field in new[] { "_regionView", "_gameTypeView", "_gameModeView", "_playerCountView", "_gameMapView" })
             {
                 var option = new GameObject(field);
@@ -125,6 +126,13 @@ namespace Game.Tests.Client
             MenusBadgesBackend.Inject(controller, "PlayerCache", FakeService<IPlayerCache>.Create(new Dictionary<string, object> { { nameof(IPlayerCache.UserData), new UserData { Profile = profile } } }));
             MenusBadgesBackend.Inject(controller, "CustomGameContext", context);
             controller.Initialize();
+            return create;
+        }
+
+        [Fact]
+        public void CreatingACustomGameSendsTheChosenModeMapSizeAndPrivacy()
+        {
+            Button create = CustomGameScreen(MenusBadgesTests.ShippedStaticData(), out DataService data, out Dictionary<string, IteratingListView> views);
 
             // The player picks a private game of the shipped data's second visible mode, for 4.
             MenusLoginTests.Click(MenusLoginTests.Field<Button>(views["_gameTypeView"], "_nextButton"));
@@ -140,6 +148,22 @@ namespace Game.Tests.Client
             Assert.Equal(mode.ParsedMapIDs[0], parameters.MapID);
             Assert.Equal(4, parameters.MaxPlayerCount);
             Assert.True(parameters.IsPrivate);
+        }
+
+        [Fact]
+        public void ACustomGameIsCreatedOnTheListedMapWhenTheModeNamesAMissingMapBeforeIt()
+        {
+            JObject staticData = MenusBadgesTests.ShippedStaticData();
+            // Free For All names a map that the data does not have before Temple.
+            staticData["gamemodes"][0]["map_list"] = "9,2";
+            Container.Logger = _log;
+            Button create = CustomGameScreen(staticData, out _, out _);
+
+            MenusLoginTests.Click(create);
+
+            var parameters = (CustomGameParameters)_neon.Last(nameof(INeonService.CreateCustomGame))[1];
+            Assert.Equal(1, parameters.GameModeID);
+            Assert.Equal(2, parameters.MapID);
         }
     }
 }
