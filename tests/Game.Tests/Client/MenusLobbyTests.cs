@@ -6,12 +6,16 @@ using Source.Core.ArmajetClientService;
 using Source.Core.Caches;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
+using Source.Core.Scenes;
 using Source.Game.Atlases;
+using Source.Game.Objects.GameMode;
 using Source.Game.UI.Menus.Challenges;
 using Source.Game.UI.Menus.Lobby;
+using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.U2D;
 using UnityEngine.UI;
 using Xunit;
@@ -81,6 +85,32 @@ namespace Game.Tests.Client
 
             container.Get<MapVotesUpdatedSignal>().Fire(new[] { 3 });
             Assert.Equal("3", counts[0].text);
+        }
+
+        [Fact]
+        public void TheLobbyLoadsGameplayOnItsFirstShowWhenTheMatchIsAlreadyUnderWay()
+        {
+            var loads = new List<string>();
+            var facade = new GameModeFacade();
+            EngineState.SetField(facade, "_mode", FakeService<IGameMode>.Create(new Dictionary<string, object>()));
+            var root = new GameObject("Lobby");
+            root.SetActive(false);
+            root.AddComponent<RectTransform>();
+            LobbyView lobby = root.AddComponent<LobbyView>();
+            Host.GameHost.FillReferences(root, lobby);
+            MenusBadgesBackend.Inject(lobby, "SceneLoader", FakeService<ISceneLoader>.Create(new Dictionary<string, object> { { nameof(ISceneLoader.LoadScene), (Action<string, LoadSceneMode>)((scene, mode) => loads.Add(scene)) } }));
+            MenusBadgesBackend.Inject(lobby, "GameModeFacade", facade);
+            MenusBadgesBackend.Inject(lobby, "CoroutineService", new GameObject("Coroutines").AddComponent<CoroutineStarter>());
+            MenusBadgesBackend.Inject(lobby, "ArmajetClientService", FakeService<IArmajetClientService>.Create(new Dictionary<string, object>()));
+            root.SetActive(true);
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
+            // The match is under way before the lobby is first shown.
+            typeof(LobbyView).GetMethod("OnGameStateChanged", flags).Invoke(lobby, new object[] { GameState.Progress });
+            Assert.Empty(loads);
+            typeof(LobbyView).GetMethod("OnMenuTransitionIn", flags).Invoke(lobby, new object[] { null });
+
+            Assert.Equal(new[] { SceneNames.Gameplay }, loads);
         }
 
         [Fact]
