@@ -93,8 +93,8 @@ namespace Game.Tests.Client
             }
         }
 
-        [Fact]
-        public void TheWeaponMenuEquipsAPerk()
+        /// <summary>The weapon menu on its perk list, with perk 99 selected.</summary>
+        private ArmoryWeaponMenu PerkMenu()
         {
             var menuObject = new GameObject("Armory Weapons");
             menuObject.SetActive(false);
@@ -107,12 +107,37 @@ namespace Game.Tests.Client
             MenusBadgesBackend.Inject(menu, "ArmoryContext", new ArmoryContext { SelectionType = ArmorySelectionType.Perk });
             EngineState.SetField(menu, "_list", new MaximizableList<ArmoryWeaponEntry>(_backend.Log, menuObject.transform, null));
             EngineState.SetField(menu, "_selectedID", 99);
+            return menu;
+        }
+
+        [Fact]
+        public void TheWeaponMenuEquipsAPerk()
+        {
+            ArmoryWeaponMenu menu = PerkMenu();
 
             Call(menu, "EquipPerk");
 
             Assert.True(_backend.PumpUntil(() => _backend.Profile().Value<int>("perk_id") == 99), "the perk was not equipped on the backend");
             Assert.True(_backend.PumpUntil(() => MenusLoginTests.Field<int>(menu, "_rollbackLoadoutID") == 0), "the answer did not come back");
             Assert.Equal(99, _cache.UserData.Profile.PerkID);
+        }
+
+        [Fact]
+        public void APerkTheBackendRefusesLeavesThePreviousPerkEquipped()
+        {
+            int previous = _cache.UserData.Profile.PerkID;
+            ArmoryWeaponMenu menu = PerkMenu();
+            // The player's session has ended on the backend, which refuses the change.
+            lock (_backend.Server.Store.Lock)
+            {
+                _backend.User.Token = "expired";
+            }
+
+            Call(menu, "EquipPerk");
+
+            Assert.True(_backend.PumpUntil(() => MenusLoginTests.Field<int>(menu, "_rollbackLoadoutID") == 0), "the answer did not come back");
+            Assert.Equal(previous, _backend.Profile().Value<int>("perk_id"));
+            Assert.Equal(previous, _cache.UserData.Profile.PerkID);
         }
 
         [Fact]
