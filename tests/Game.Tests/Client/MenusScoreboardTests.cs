@@ -36,6 +36,7 @@ namespace Game.Tests.Client
     [Collection("Engine")]
     public sealed class MenusScoreboardTests : IDisposable
     {
+        private const int FreeForAllID = 1;
         private const int TeamDeathmatchID = 2;
 
         private readonly EngineState _engine = new EngineState();
@@ -80,20 +81,11 @@ namespace Game.Tests.Client
             return board;
         }
 
-        [Fact]
-        public void TheScoreboardFollowsThePlayersTeamsAndScoresOfTheMatch()
+        /// <summary>The scoreboard's bindings as the in-game menu installer makes them, over a match.</summary>
+        private static Container ScoreboardScene(MatchHarness match, ScoreboardView board)
         {
-            var match = new MatchHarness(TeamDeathmatchID);
-            BotPlayerController first = match.AddBot(GameTeam.Team1);
-            BotPlayerController second = match.AddBot(GameTeam.Team2);
-            // The mode may balance the teams its own way; one player ends on each side.
-            BotPlayerController alpha = first.Team == GameTeam.Team2 ? second : first;
-            BotPlayerController bravo = alpha == first ? second : first;
-            Assert.Equal(GameTeam.Team2, bravo.Team);
-
-            var log = new RecordingLog();
             var container = new Container();
-            container.Bind<ISBMLog>().AsSingle<ISBMLog>(log);
+            container.Bind<ISBMLog>().AsSingle<ISBMLog>(new RecordingLog());
             container.Bind<IArmajetClientService>().AsSingle(FakeService<IArmajetClientService>.Create(new Dictionary<string, object> { { nameof(IArmajetClientService.GameInstance), match.Game } }));
             container.Bind<IDataService>().AsSingle<IDataService>(match.Data);
             container.Bind<ICoroutine>().AsSingle(FakeService<ICoroutine>.Create(new Dictionary<string, object>()));
@@ -108,13 +100,28 @@ namespace Game.Tests.Client
                 typeof(IContainer).GetMethod(nameof(IContainer.BindSelf)).MakeGenericMethod(signal).Invoke(container, null);
             }
 
-            ScoreboardView board = Board();
             container.Bind<IFactory<ScoreboardEntryView>>().AsSingle(new ScoreboardEntryFactory(RowPrefab(), 0));
             container.Bind<ScoreboardHeaderView>().AsSingle(new GameObject("Header").AddComponent<ScoreboardHeaderView>());
             container.Bind<ScoreboardView>().AsSingle(board);
             container.Bind<ScoreboardController>().AsSingle().WithArguments(board).NonLazy();
             container.CreateNoNLazyObjects();
             container.Inject(board);
+            return container;
+        }
+
+        [Fact]
+        public void TheScoreboardFollowsThePlayersTeamsAndScoresOfTheMatch()
+        {
+            var match = new MatchHarness(TeamDeathmatchID);
+            BotPlayerController first = match.AddBot(GameTeam.Team1);
+            BotPlayerController second = match.AddBot(GameTeam.Team2);
+            // The mode may balance the teams its own way; one player ends on each side.
+            BotPlayerController alpha = first.Team == GameTeam.Team2 ? second : first;
+            BotPlayerController bravo = alpha == first ? second : first;
+            Assert.Equal(GameTeam.Team2, bravo.Team);
+
+            ScoreboardView board = Board();
+            Container container = ScoreboardScene(match, board);
             var controller = container.Get<ScoreboardController>();
 
             // The players of the match show once the scoreboard is opened.
@@ -144,32 +151,43 @@ namespace Game.Tests.Client
         }
 
         [Fact]
-        public void TheRoundStateBarShowsTheTeamScoresTheModeReports()
+        public void AFreeForAllBoardKeptForTheLobbyKeepsItsOwnHeader()
         {
-            var match = new MatchHarness(TeamDeathmatchID);
-            match.Mode.Team1Score = 2;
-            match.Mode.Team2Score = 4;
+            var match = new MatchHarness(FreeForAllID);
+            match.AddBot();
+            Container container = ScoreboardScene(match, Board());
+            container.Get<ActivateScoreboardSignal>().Fire(true);
+            container.Get<GameStateChangedSignal>().Fire(GameState.GameOver);
 
-            var container = new Container();
+            // The lobby's board is built again from what the match kept.
+            ScoreboardView lobby = Board();
+            container.Inject(lobby);
+            lobby.Populate(container.Get<MatchStats>());
+
+            Assert.Equal("PLAYERS", MenusLoginTests.Field<TMP_Text>(lobby, "_titleTeamA").text);
+        }
+
+        /// <summary>The round state bar over a match's mode, with the services its scene gives it.</summary>
+        private static RoundStateBarView RoundStateBar(MatchHarness match, Dictionary<string, object> clientValues, out Container container, out GameModeFacade facade)
+        {
+            container = new Container();
             container.Bind<ISBMLog>().AsSingle<ISBMLog>(new RecordingLog());
-            IArmajetClientService client = FakeService<IArmajetClientService>.Create(new Dictionary<string, object> { { nameof(IArmajetClientService.GameInstance), match.Game } });
+            IArmajetClientService client = FakeService<IArmajetClientService>.Create(clientValues);
             foreach (Type signal in new[] { typeof(GameStateChangedSignal), typeof(RoundChangedSignal), typeof(TeamScoreChangedSignal), typeof(GameTimerChangedSignal), typeof(GameModeChangedSignal), typeof(MapChangedSignal), typeof(CustomGameHostChangedSignal), typeof(PostGameTickSignal) })
             {
                 typeof(IContainer).GetMethod(nameof(IContainer.BindSelf)).MakeGenericMethod(signal).Invoke(container, null);
             }
 
             // The mode's facade, as the match's entity spawns it.
-            var facade = new GameModeFacade();
+            facade = new GameModeFacade();
             container.Inject(facade);
             facade.SetEntity((Neon.Core.Entities.INetworkedEntity)match.Mode);
 
             // The bar, with the services its scene gives it.
             var root = new GameObject("Round State Bar");
             RoundStateBarView bar = root.AddComponent<RoundStateBarView>();
-            TMP_Text friendly = Child<TextMeshProUGUI>(root, "Friendly");
-            TMP_Text enemy = Child<TextMeshProUGUI>(root, "Enemy");
-            EngineState.SetField(bar, "_friendlyScore", friendly);
-            EngineState.SetField(bar, "_enemyScore", enemy);
+            EngineState.SetField(bar, "_friendlyScore", Child<TextMeshProUGUI>(root, "Friendly"));
+            EngineState.SetField(bar, "_enemyScore", Child<TextMeshProUGUI>(root, "Enemy"));
             EngineState.SetField(bar, "_clockText", Child<TextMeshProUGUI>(root, "Clock"));
             var properties = new Dictionary<string, object>
             {
@@ -189,6 +207,19 @@ namespace Game.Tests.Client
             {
                 typeof(RoundStateBarView).GetProperty(property.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bar, property.Value);
             }
+            return bar;
+        }
+
+        [Fact]
+        public void TheRoundStateBarShowsTheTeamScoresTheModeReports()
+        {
+            var match = new MatchHarness(TeamDeathmatchID);
+            match.Mode.Team1Score = 2;
+            match.Mode.Team2Score = 4;
+
+            RoundStateBarView bar = RoundStateBar(match, new Dictionary<string, object> { { nameof(IArmajetClientService.GameInstance), match.Game } }, out Container container, out GameModeFacade facade);
+            TMP_Text friendly = MenusLoginTests.Field<TextMeshProUGUI>(bar, "_friendlyScore");
+            TMP_Text enemy = MenusLoginTests.Field<TextMeshProUGUI>(bar, "_enemyScore");
             bar.Initialize();
 
             Assert.Equal("2", friendly.text);
@@ -202,6 +233,20 @@ namespace Game.Tests.Client
             // The clock counts down whole seconds from the mode's timer.
             container.Get<GameTimerChangedSignal>().Fire(61.2);
             Assert.Equal("1:02", MenusLoginTests.Field<TextMeshProUGUI>(bar, "_clockText").text);
+        }
+
+        [Fact]
+        public void TheRoundStateBarSetUpBeforeTheMatchIsJoinedShowsTheScoresThatFollow()
+        {
+            var match = new MatchHarness(TeamDeathmatchID);
+            var client = new Dictionary<string, object>();
+            RoundStateBarView bar = RoundStateBar(match, client, out Container container, out _);
+            bar.Initialize();
+
+            client[nameof(IArmajetClientService.GameInstance)] = match.Game;
+            container.Get<TeamScoreChangedSignal>().Fire(GameTeam.Team1, 3);
+
+            Assert.Equal("3", MenusLoginTests.Field<TMP_Text>(bar, "_friendlyScore").text);
         }
     }
 }
