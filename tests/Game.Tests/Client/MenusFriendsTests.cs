@@ -153,6 +153,9 @@ namespace Game.Tests.Client
                 Assert.Contains(me, rook.Friends);
                 Assert.Empty(_session.Me.FriendRequestsFrom);
             }
+
+            // The answered request leaves the inbox, as an ignored one does.
+            Assert.True(_session.PumpUntil(() => inboxObject.GetComponentsInChildren<InboxEntry>().Length == 0));
         }
     }
 }
