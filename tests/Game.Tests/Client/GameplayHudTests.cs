@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Assets.Source.Game.UI.Overlay;
 using Game.Tests.Foundation;
 using Game.Tests.NorviRio;
 using NorviRio.Core;
 using Source.Core.ArmajetClientService;
+using Source.Core.Audio;
 using Source.Core.FTUE;
 using Source.Core.NeonService;
 using Source.Core.Tweens;
@@ -12,17 +14,21 @@ using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.DamageNumbers;
+using Source.Game.UI.PlayerHealth;
 using Source.Game.UI.PowerUpHUD;
+using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.Logging;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Client
 {
     /// <summary>
-    /// The match HUD's damage numbers and power-up badges, bound as the Gameplay scene binds them.
+    /// The match HUD's damage numbers, power-up badges and death marker, bound as the Gameplay scene
+    /// binds them.
     /// </summary>
     [Collection("Engine")]
     public sealed class GameplayHudTests : IDisposable
@@ -109,6 +115,44 @@ namespace Game.Tests.Client
 
             FrameLoop.RunFrames(120, 1f / 60f);
             Assert.Equal(0f, widths[widths.Count - 1]);
+        }
+
+        [Fact]
+        public void TheDeathMarkerLeavesAfterItsTimeWhenHealthReadsZeroTwice()
+        {
+            var root = new GameObject("Health HUD");
+            root.SetActive(false);
+            HealthHudView hud = root.AddComponent<HealthHudView>();
+            PlayerHealthDisplay marker = Child<PlayerHealthDisplay>(root, "Death Marker");
+            Image skull = Child<Image>(marker.gameObject, "Skull");
+            EngineState.SetField(marker, "_images", new List<Image> { skull });
+            EngineState.SetField(hud, "_healthDisplays", new[] { marker });
+            root.SetActive(true);
+            var health = new PlayerHealthChangedSignal();
+            var properties = new Dictionary<string, object>
+            {
+                { "CoroutineService", new GameObject("Coroutines").AddComponent<CoroutineStarter>() },
+                { "HealthChangedSignal", health },
+                { "LocalPlayerCreated", new LocalPawnCreatedSignal() },
+                { "GameStateChangedSignal", new GameStateChangedSignal() },
+                { "GameplayUIStateChangeSignal", new GameplayUIStateChangeSignal() },
+                { "AudioService", FakeService<IAudioService>.Create(new Dictionary<string, object>()) },
+                { "ArmajetClientService", FakeService<IArmajetClientService>.Create(new Dictionary<string, object>()) }
+            };
+            foreach (KeyValuePair<string, object> property in properties)
+            {
+                typeof(HealthHudView).GetProperty(property.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hud, property.Value);
+            }
+            hud.Initialize();
+
+            // Death sets the health to zero more than once in a frame.
+            health.Fire(0);
+            health.Fire(0);
+            FrameLoop.RunFrames(90, 1f / 60f);
+            Assert.Equal(1f, skull.color.a);
+
+            FrameLoop.RunFrames(150, 1f / 60f);
+            Assert.Equal(0f, skull.color.a);
         }
 
         [Fact]
