@@ -181,5 +181,35 @@ namespace Game.Tests.Client
             Assert.False(Screen(menus, ScreenId.Clan).gameObject.activeSelf);
             Assert.False(backButton.activeSelf);
         }
+
+        [Fact]
+        public void ANoticeArrivingWhileTheCozyBarSlidesOutIsShown()
+        {
+            var root = new GameObject("Cozy Bar");
+            root.SetActive(false);
+            CozyBarView bar = root.AddComponent<CozyBarView>();
+            var panel = new GameObject("Panel").AddComponent<RectTransform>();
+            panel.transform.SetParent(root.transform);
+            var hidden = new GameObject("Hidden").transform;
+            hidden.localPosition = new Vector3(0f, 100f, 0f);
+            var shown = new GameObject("Shown").transform;
+            EngineState.SetField(bar, "_panel", panel);
+            EngineState.SetField(bar, "_hiddenLocator", hidden);
+            EngineState.SetField(bar, "_shownLocator", shown);
+            EngineState.SetField(bar, "_showHideDuration", 0.5f);
+            root.SetActive(true);
+
+            bar.Show("FRIEND REQUEST", "Rook");
+            FrameLoop.RunFrames(60);
+            Assert.True(panel.localPosition == shown.localPosition);
+
+            // The next notice comes while the first slides away.
+            bar.Hide();
+            FrameLoop.RunFrames(5);
+            bar.Show("GAME INVITE", "Wingman");
+            FrameLoop.RunFrames(60);
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.True(panel.localPosition == shown.localPosition);
+        }
     }
 }
