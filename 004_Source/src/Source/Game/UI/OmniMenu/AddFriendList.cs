@@ -237,47 +237,47 @@ namespace Source.Game.UI.OmniMenu
 				_lastSearch = _inputField.text;
 				// A success with null data is treated as no match and hides the list. An empty
 				// array keeps the list visible with no entries.
-				bool flag = data != null;
+				bool found = data != null;
 				if (_listRoot != null)
 				{
-					_listRoot.gameObject.SetActive(flag);
+					_listRoot.gameObject.SetActive(found);
 				}
-				if (!flag)
+				if (!found)
 				{
 					SetMessageText("Could not find a user with this name.");
 					return;
 				}
-				int num = data.Length;
-				for (int i = 0; i < num; i++)
+				int resultCount = data.Length;
+				for (int i = 0; i < resultCount; i++)
 				{
-					SearchUserData userPromoteData = data[i];
-					ProfileData user = userPromoteData.User;
+					SearchUserData searchResult = data[i];
+					ProfileData user = searchResult.User;
 					// Only overwrites cached users that are not fully fresh, so a search result
 					// does not replace more complete cached data.
 					if (_remoteCache.GetUserState(user.UserID) != UserStorageState.FullFresh)
 					{
 						_remoteCache.SetUser(user, false);
 					}
-					bool flag2 = _remoteCache.IsFriend(user.UserID);
+					bool isFriend = _remoteCache.IsFriend(user.UserID);
 					// The add button is disabled for existing friends and for users who already
 					// have a "friend-request-sent" message in the cache.
-					bool flag3 = _remoteCache.GetMessageFromUserOfType(user.UserID, "friend-request-sent") != null;
+					bool requestSent = _remoteCache.GetMessageFromUserOfType(user.UserID, "friend-request-sent") != null;
 					// The player's own clan is never overwritten from search results.
-					if (userPromoteData.Clan != null && user.UserID != PlayerCache.UserData.Profile.UserID)
+					if (searchResult.Clan != null && user.UserID != PlayerCache.UserData.Profile.UserID)
 					{
-						_remoteCache.SetClan(userPromoteData.Clan, false, null);
+						_remoteCache.SetClan(searchResult.Clan, false, null);
 					}
 					// Looked up by the user's ClanID after the cache update, so an entry shows no
 					// clan when neither the result nor the cache has one.
-					RemoteClanData clan = _remoteCache.GetClan(userPromoteData.User.ClanID);
+					RemoteClanData clan = _remoteCache.GetClan(searchResult.User.ClanID);
 					AddFriendEntry addFriendEntry = UnityEngine.Object.Instantiate(_addFriendEntryPrefab, _contentsRoot);
 					if (addFriendEntry != null)
 					{
 						addFriendEntry.AddFriendPressed += _addFriendPressed;
 						addFriendEntry.ProfilePressed += _profilePressed;
 						addFriendEntry.MaximizeToggled += _maximizeToggled;
-						addFriendEntry.Populate(BadgeAtlas, RankAtlas, ClanAtlas, userPromoteData.User, clan?.Clan);
-						addFriendEntry.SetInteractable(!flag2 && !flag3);
+						addFriendEntry.Populate(BadgeAtlas, RankAtlas, ClanAtlas, searchResult.User, clan?.Clan);
+						addFriendEntry.SetInteractable(!isFriend && !requestSent);
 						_addFriendEntryInstances.Add(addFriendEntry);
 					}
 				}
