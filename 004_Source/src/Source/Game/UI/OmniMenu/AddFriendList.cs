@@ -282,7 +282,7 @@ namespace Source.Game.UI.OmniMenu
 					}
 				}
 			}
-			else if (statusCode == 404)
+			else if (statusCode == APIConstants.NotFound)
 			{
 				SetMessageText("Could not find a user with the given name.");
 			}
@@ -326,7 +326,7 @@ namespace Source.Game.UI.OmniMenu
 							entry.SetInteractable(interactable: false);
 						}
 					}
-					else if (requestFriendResponse.StatusCode == 404)
+					else if (requestFriendResponse.StatusCode == APIConstants.NotFound)
 					{
 						SetMessageText("Could not find a user with the given name");
 					}
