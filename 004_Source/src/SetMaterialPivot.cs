@@ -11,15 +11,14 @@ public class SetMaterialPivot : MonoBehaviour
 
 	private Vector3 oldCenter;
 
-	private Vector3[] corn;
+	private Vector3[] corners;
 
 	private void Start()
 	{
-		corn = new Vector3[4];
-		if ((bool)material)
+		corners = new Vector3[4];
+		if (material)
 		{
-			float aspect = Camera.main.aspect;
-			material.SetFloat("_Aspect", aspect);
+			material.SetFloat("_Aspect", Camera.main.aspect);
 		}
 		if (!(image == null))
 		{
@@ -43,19 +42,18 @@ public class SetMaterialPivot : MonoBehaviour
 
 	private void ScreenSpaceCenter(Vector3 currentCenter)
 	{
-		Vector2 vector = Camera.main.WorldToScreenPoint(currentCenter);
-		Vector2 vector2 = new Vector2(vector.x / (float)Screen.width, vector.y / (float)Screen.height);
+		Vector2 screenPoint = Camera.main.WorldToScreenPoint(currentCenter);
+		Vector2 screenFraction = new Vector2(screenPoint.x / Screen.width, screenPoint.y / Screen.height);
 		// Passes the screen-space centre to the shader through the colour. Blue and alpha hold x
 		// and y as screen fractions; for example, (960,270) on 1920x1080 gives 0.5 and 0.25.
-		image.color = new Color(1f, 1f, vector2.x, vector2.y);
+		image.color = new Color(1f, 1f, screenFraction.x, screenFraction.y);
 		oldCenter = currentCenter;
 	}
 
 	private Vector3 GetCenter()
 	{
-		rect.GetWorldCorners(corn);
+		rect.GetWorldCorners(corners);
 		// Corners 0 and 2 are bottom-left and top-right, so their midpoint is the centre.
-		Vector3 result = (corn[0] + corn[2]) / 2f;
-		return result;
+		return (corners[0] + corners[2]) / 2f;
 	}
 }
