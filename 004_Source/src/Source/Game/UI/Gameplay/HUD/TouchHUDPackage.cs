@@ -215,13 +215,13 @@ namespace Source.Game.UI.Gameplay.HUD
 			_originalFlipPositionData = new FlipLayoutData[_flipPositionElements.Length];
 			for (int j = 0; j < _flipPositionElements.Length; j++)
 			{
-				RectTransform rect2 = _flipPositionElements[j];
+				RectTransform rect = _flipPositionElements[j];
 				_originalFlipPositionData[j] = new FlipLayoutData
 				{
-					Position = rect2.position,
-					Pivot = rect2.pivot,
-					AnchorMin = rect2.anchorMin,
-					AnchorMax = rect2.anchorMax
+					Position = rect.position,
+					Pivot = rect.pivot,
+					AnchorMin = rect.anchorMin,
+					AnchorMax = rect.anchorMax
 				};
 			}
 			// Snapshots must be taken before this flip, or the mirrored layout would be stored as
@@ -281,9 +281,9 @@ namespace Source.Game.UI.Gameplay.HUD
 		/// </summary>
 		private Vector3 ToFlippedPosition(Vector3 worldPosition)
 		{
-			Vector3 vector = SceneCameras.UICamera.WorldToViewportPoint(worldPosition);
-			vector = new Vector3(1f - vector.x, vector.y, vector.z);
-			return SceneCameras.UICamera.ViewportToWorldPoint(vector);
+			Vector3 viewportPoint = SceneCameras.UICamera.WorldToViewportPoint(worldPosition);
+			viewportPoint = new Vector3(1f - viewportPoint.x, viewportPoint.y, viewportPoint.z);
+			return SceneCameras.UICamera.ViewportToWorldPoint(viewportPoint);
 		}
 
 		/// <summary>
