@@ -421,9 +421,9 @@ namespace Source.Core.Debugging
         /// </summary>
         private static bool Contains(string item, string filter)
         {
-            int num = item.IndexOf(filter, StringComparison.InvariantCultureIgnoreCase);
+            int index = item.IndexOf(filter, StringComparison.InvariantCultureIgnoreCase);
 
-            return num > -1;
+            return index > -1;
         }
 
         #region Events
