@@ -931,11 +931,11 @@ namespace Source.Game.Objects
         /// </summary>
         private Vector3 RotateVector(Vector3 source, float angle)
         {
-            Vector3 vector;
-            vector.x = MathUtility.Cos(angle) * source.x - MathUtility.Sin(angle) * source.y;
-            vector.y = MathUtility.Sin(angle) * source.x + MathUtility.Cos(angle) * source.y;
-            vector.z = 0;
-            return vector;
+            Vector3 rotated;
+            rotated.x = MathUtility.Cos(angle) * source.x - MathUtility.Sin(angle) * source.y;
+            rotated.y = MathUtility.Sin(angle) * source.x + MathUtility.Cos(angle) * source.y;
+            rotated.z = 0;
+            return rotated;
         }
 
         /// <summary>
