@@ -149,7 +149,6 @@ namespace Source.Game.UI.Menus
 
         private void ProcessHomeTriggeredEvents()
         {
-            bool flag = true;
             // A null AccountService counts as already prompted, so the account prompt is skipped
             // rather than dereferencing null.
             bool hasPromptedPlatformLogin = AccountService == null || AccountService.HasPromptedPlatformLogin;
@@ -157,7 +156,7 @@ namespace Source.Game.UI.Menus
             // happened yet.
             AccountCheckPlatformResponseData data = AccountService?.PromptPlatformLogin();
             // The FTUE check is "!= true", so a null FTUEService also lets the prompt through.
-            if (!hasPromptedPlatformLogin && data != null && !AccountService.IsMidatorLoggedIn && FTUEService?.IsActive != flag)
+            if (!hasPromptedPlatformLogin && data != null && !AccountService.IsMidatorLoggedIn && FTUEService?.IsActive != true)
             {
                 if (data.RequiresMidatorID)
                 {
@@ -173,8 +172,8 @@ namespace Source.Game.UI.Menus
                 }
                 else
                 {
-                    string text = string.IsNullOrEmpty(data.Alias) ? "<unnamed>" : data.Alias;
-                    string msg = $"Do you want to load <{TextColor}>{text}</color>'s account with <{TextColor}>Player Rank {data.LevelID}</color>? WARNING: progress in the current game will be lost.";
+                    string alias = string.IsNullOrEmpty(data.Alias) ? "<unnamed>" : data.Alias;
+                    string msg = $"Do you want to load <{TextColor}>{alias}</color>'s account with <{TextColor}>Player Rank {data.LevelID}</color>? WARNING: progress in the current game will be lost.";
                     MessageBox.Show("Account Alert", msg, MessageBoxType.ConfirmCancelX, "YES", "CANCEL", () =>
                     {
                         AccountService.SwitchAccount(data, OnAccountSwitched);
@@ -187,7 +186,7 @@ namespace Source.Game.UI.Menus
 
             // Alias entry takes priority over deeplinks; closing EnterAliasName re-enters this
             // method through OnOtherMenuClosed.
-            if (PlayerCache != null && PlayerCache.UserData.Profile.NeedNewAlias && FTUEService?.IsActive != flag)
+            if (PlayerCache != null && PlayerCache.UserData.Profile.NeedNewAlias && FTUEService?.IsActive != true)
             {
                 OtherMenuSystem.Open<EnterAliasName>();
             }
@@ -199,7 +198,7 @@ namespace Source.Game.UI.Menus
             }
             else
             {
-                if (SBIDLoginPopup.ShouldReminderShow && FTUEService?.IsActive != flag)
+                if (SBIDLoginPopup.ShouldReminderShow && FTUEService?.IsActive != true)
                 {
                     SBIDLoginPopup.ShowReminder();
                     // Returning skips the leaderboard; closing SBIDLoginReminder calls this method
