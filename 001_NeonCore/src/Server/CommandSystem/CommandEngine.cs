@@ -124,13 +124,13 @@ namespace Neon.Core.Server.CommandSystem
             {
                 throw new InvalidOperationException("Attempted to invoke command with non-command string");
             }
-            List<string> list = new List<string>();
-            _lexer.Tokenize(command, list);
-            if (list.Count != 0)
+            List<string> tokens = new List<string>();
+            _lexer.Tokenize(command, tokens);
+            if (tokens.Count != 0)
             {
-                string text = list[0];
-                list.RemoveAt(0);
-                Execute(text, list, context);
+                string commandName = tokens[0];
+                tokens.RemoveAt(0);
+                Execute(commandName, tokens, context);
             }
         }
 
