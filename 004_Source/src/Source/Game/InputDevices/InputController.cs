@@ -246,9 +246,9 @@ namespace Source.Game.InputDevices
 
             if (FtueService.CurrentStepIndex == FTUEStepIndex.GetFragGrenadeKillStep && isCompleted == true)
             {
-                bool b = _ftueBlockWeaponSwitching;
+                bool blockWeaponSwitching = _ftueBlockWeaponSwitching;
                 _ftueBlockWeaponSwitching = false;
-                _ftueBlockWeaponSwitching = b;
+                _ftueBlockWeaponSwitching = blockWeaponSwitching;
             }
         }
     }
