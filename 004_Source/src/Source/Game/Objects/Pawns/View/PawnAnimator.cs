@@ -41,7 +41,7 @@ namespace Source.Game.Objects.Pawns.View
         /// <summary>
         /// Stance sent to the animator when the pawn has no weapon.
         /// </summary>
-        private const int NULL_STANCE = 2; // ATA-9577 pawns having null stance, could also be an invalid number.
+        private const int NULL_STANCE = 2; // Pawns having null stance, could also be an invalid number.
 
 		private const int LeftDirection = -1;
 		private const int RightDirection = 1;
@@ -297,7 +297,7 @@ namespace Source.Game.Objects.Pawns.View
                 }
                 else if (movement == PawnFlag.IsStunned)
                 {
-                    // Speed up/slow down animations based on run speed - ATA-9129
+                    // Speed up/slow down animations based on run speed
                     if (value) // Trap & Root
                     {
                         // Clamp01 keeps the stunned time scale between 0 and 1, so a RunMaxSpeed
