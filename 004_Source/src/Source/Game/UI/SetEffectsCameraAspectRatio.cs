@@ -13,7 +13,7 @@ namespace Source.Game.UI
 
 		private void Start()
 		{
-			if ((bool)_effectsCam)
+			if (_effectsCam)
 			{
 				SetCameraSettings();
 			}
@@ -30,8 +30,7 @@ namespace Source.Game.UI
 		private void SetCameraSettings()
 		{
 			// For example, 1920x1080 gives an aspect of 1.778.
-			float aspect = (float)Screen.width / (float)Screen.height;
-			_effectsCam.aspect = aspect;
+			_effectsCam.aspect = (float)Screen.width / Screen.height;
 			_effectsCam.transform.position = Camera.main.transform.position;
 			_effectsCam.fieldOfView = Camera.main.fieldOfView;
 		}
