@@ -25,8 +25,7 @@ namespace NorviRio.Core {
     /// The base state passes through unchanged and can be extended by subclasses.
     /// </summary>
     public override StateType GetEntityState<StateType>(IServerClient targetClient, bool isInitialState) {
-      StateType state = base.GetEntityState<StateType>(targetClient, isInitialState);
-      return state;
+      return base.GetEntityState<StateType>(targetClient, isInitialState);
     }
 
     public override void SetEntityState(U state, double timestamp) {

@@ -117,8 +117,7 @@ namespace Source.Core.AssetBundleServices
         /// </summary>
         public bool AssetBundleContains(string assetBundleName, string assetName)
         {
-            var contains = false;
-            return contains;
+            return false;
         }
     }
 }

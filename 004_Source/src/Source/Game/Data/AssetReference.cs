@@ -51,8 +51,7 @@ namespace Source.Game.Data
 
         internal bool AssignAssetFromQuery(string filter, string[] searchFolders = null)
         {
-            bool assigned = false;
-            return assigned;
+            return false;
         }
 
         public T LoadAsset<T>() where T : UnityEngine.Object

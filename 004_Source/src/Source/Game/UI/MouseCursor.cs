@@ -47,8 +47,7 @@ namespace Source.Game.UI
 
         public uint GetMouseSpeed()
         {
-            uint speed = 0;
-            return speed;
+            return 0;
         }
 
         public void SetMouseSpeed(uint mouseSpeed)
