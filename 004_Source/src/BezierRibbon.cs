@@ -73,9 +73,9 @@ public class BezierRibbon : BaseRibbon
 
         for (int i = 0; i <= segments; i++)
         {
-            float temp = i * _segmentMultiplier;
+            float t = i * _segmentMultiplier;
 
-            Vector3 pointVec = calcBezierPoint(pnt1, pnt2, pnt3, pnt4, temp);
+            Vector3 pointVec = calcBezierPoint(pnt1, pnt2, pnt3, pnt4, t);
 
             point p; p = new point();
 
@@ -99,7 +99,7 @@ public class BezierRibbon : BaseRibbon
             }
             else
             {
-                newAlpha = _alphaCurve.Evaluate((float)i / (float)segments);
+                newAlpha = _alphaCurve.Evaluate((float)i / segments);
             }
 
             Vector3 normalVec;
@@ -107,11 +107,11 @@ public class BezierRibbon : BaseRibbon
             // The last two samples both take the backward difference as their direction.
             if (i < segments - 1)
             {
-                normalVec = _points[(int)(i + 1)].position - _points[i].position;
+                normalVec = _points[i + 1].position - _points[i].position;
             }
             else
             {
-                normalVec = _points[i].position - _points[(int)(i - 1)].position;
+                normalVec = _points[i].position - _points[i - 1].position;
             }
 
             // The side vector is perpendicular to the tangent in the XY plane; a tangent along Z
@@ -121,9 +121,9 @@ public class BezierRibbon : BaseRibbon
             // Negative for i = 0, but used only when i > 0.
             int triIndex = (i - 1) * 6;
 
-            float temp2 = (profile.Evaluate((float)i / (float)segments));
+            float profileWidth = (profile.Evaluate((float)i / segments));
 
-            Vector3 offsetVec = orthoVector * width * temp2;
+            Vector3 offsetVec = orthoVector * width * profileWidth;
 
             _verts[vertexIndex] = _points[i].position + offsetVec;
             _verts[vertexIndex + 1] = _points[i].position - offsetVec;
@@ -173,9 +173,7 @@ public class BezierRibbon : BaseRibbon
         float ti = 1.0f - t;
 
         // Cubic Bernstein form; t = 0.5 gives 0.125*p1 + 0.375*p2 + 0.375*p3 + 0.125*p4.
-        Vector3 temp = (ti * ti * ti * p1) + (3 * t * ti * ti * p2) + (3 * t * t * ti * p3) + (t * t * t * p4);
-
-        return temp;
+        return (ti * ti * ti * p1) + (3 * t * ti * ti * p2) + (3 * t * t * ti * p3) + (t * t * t * p4);
     }
 
     public void Clear()
