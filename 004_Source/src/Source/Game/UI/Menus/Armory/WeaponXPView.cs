@@ -131,9 +131,9 @@ namespace Source.Game.UI.Menus.Armory
                 if (this._isAtMaxLevel)
                 {
                     int xpForCachedLevel = WeaponUtils.GetLevelXP(this._weaponType, level - 1);
-                    int xp2 = levelXP - xpForCachedLevel;
-                    this._xp = xp2;
-                    this._maxXP = xp2;
+                    int lastLevelSpan = levelXP - xpForCachedLevel;
+                    this._xp = lastLevelSpan;
+                    this._maxXP = lastLevelSpan;
                 }
                 else
                 {
