@@ -278,6 +278,8 @@ namespace Source.Game.UI.Menus.Profile
             {
                 if (r.Success)
                 {
+                    RemoteCache?.MarkAsRead(_friendRequestMessage);
+                    TelemetryService.FriendRequestResponse(PlayerCache.UserData.Profile.UserID, PlayerCache.UserData.Profile.LevelID, _profile.UserID, _profile.LevelID, AnalyticsRequestType.Accept);
                     _friendRequestMessage = null;
                 }
                 onResponse(r);
@@ -293,7 +295,8 @@ namespace Source.Game.UI.Menus.Profile
                 return;
             }
 
-            // Unlike AcceptFriend, the message is marked read and cleared whatever the outcome.
+            // Unlike AcceptFriend, which does so on success, the message is marked read and cleared
+            // whatever the outcome.
             APIService.DenyFriend(_profile.UserID, (RequestFriendResponse r) =>
             {
                 RemoteCache?.MarkAsRead(_friendRequestMessage);
