@@ -354,13 +354,13 @@ namespace Neon.Core.Server
                 DebugLogger.LogWarning("Tried to despawn inactive entity of type " + entity.GetType().Name);
                 return;
             }
-            int num = _networkedEntities.IndexOf(entity);
-            if (num == -1)
+            int index = _networkedEntities.IndexOf(entity);
+            if (index == -1)
             {
                 DebugLogger.LogError("Tried to despawn entity from room it does not exist in");
                 return;
             }
-            _networkedEntities.RemoveAt(num);
+            _networkedEntities.RemoveAt(index);
             int count = _clients._list.Count;
             for (int i = 0; i < count; i++)
             {
@@ -430,32 +430,32 @@ namespace Neon.Core.Server
                 snapshot.GetDestroyedEntities(relative, _tempDestroyList);
                 // Destroys run before creates so that an ID freed and reused in the target
                 // snapshot does not collide with the entity still holding it.
-                int count2 = _tempDestroyList.Count;
-                for (int k = 0; k < count2; k++)
+                int listCount = _tempDestroyList.Count;
+                for (int k = 0; k < listCount; k++)
                 {
-                    INetworkedEntity networkedEntity2 = FindByNetworkID(_tempDestroyList[k]);
-                    if (networkedEntity2 == null)
+                    INetworkedEntity destroyedEntity = FindByNetworkID(_tempDestroyList[k]);
+                    if (destroyedEntity == null)
                     {
                         DebugLogger.LogError("Snapshot diff indicates deletion for entity that doesn't exist!");
                     }
                     else
                     {
-                        Despawn(networkedEntity2);
+                        Despawn(destroyedEntity);
                     }
                 }
-                count2 = _tempCreateList.Count;
-                for (int l = 0; l < count2; l++)
+                listCount = _tempCreateList.Count;
+                for (int l = 0; l < listCount; l++)
                 {
-                    WorldSnapshot.EntityInfo entityInfo2 = _tempCreateList[l];
-                    INetworkedEntity networkedEntity3 = Server.EntityTable.Instantiate(entityInfo2._spawnID);
-                    networkedEntity3.NetworkID = entityInfo2._entityID;
-                    _networkedEntities.Add(networkedEntity3);
-                    networkedEntity3.OnSpawn();
+                    WorldSnapshot.EntityInfo createdInfo = _tempCreateList[l];
+                    INetworkedEntity createdEntity = Server.EntityTable.Instantiate(createdInfo._spawnID);
+                    createdEntity.NetworkID = createdInfo._entityID;
+                    _networkedEntities.Add(createdEntity);
+                    createdEntity.OnSpawn();
                     // Uses a separate count for the clients so the outer create loop keeps its bound.
-                    int count3 = _clients._list.Count;
-                    for (int m = 0; m < count3; m++)
+                    int clientCount = _clients._list.Count;
+                    for (int m = 0; m < clientCount; m++)
                     {
-                        _clients[m].PushEntityOntoQueue(networkedEntity3, true);
+                        _clients[m].PushEntityOntoQueue(createdEntity, true);
                     }
                 }
             }
@@ -464,14 +464,14 @@ namespace Neon.Core.Server
             for (int n = 0; n < snapshot.States.Count; n++)
             {
                 WorldSnapshot.EntityState entityState = snapshot.States[n];
-                INetworkedEntity networkedEntity4 = FindByNetworkID(entityState._entityID);
-                if (networkedEntity4 == null)
+                INetworkedEntity stateEntity = FindByNetworkID(entityState._entityID);
+                if (stateEntity == null)
                 {
                     DebugLogger.LogError("Found entity state in snapshot not contained in snapshot header");
                 }
                 else
                 {
-                    networkedEntity4.SetState(entityState._state, (float)_roomTime);
+                    stateEntity.SetState(entityState._state, (float)_roomTime);
                 }
             }
         }
