@@ -546,19 +546,19 @@ namespace Neon.Core.Server
                 DataWriteMeasurer.MeasureState state = _measurer.GetState();
                 // Drains the client's priority queue; each entity is pushed back as non-priority
                 // before sizing, so one left out still gets sent in a later snapshot.
-                while (client.DequeueEntity(out var entity2))
+                while (client.DequeueEntity(out var queuedEntity))
                 {
-                    if (worldSnapshot.FindInfoByNetworkID(entity2.NetworkID).HasValue)
+                    if (worldSnapshot.FindInfoByNetworkID(queuedEntity.NetworkID).HasValue)
                     {
-                        client.PushEntityOntoQueue(entity2, false);
-                        if (client != null && !entity2.IsRelevantTo(client))
+                        client.PushEntityOntoQueue(queuedEntity, false);
+                        if (client != null && !queuedEntity.IsRelevantTo(client))
                         {
                             continue;
                         }
                         ISerializable serializable = null;
                         if (client.LastAckedSnapshot != null)
                         {
-                            serializable = client.LastAckedSnapshot.FindState(entity2.NetworkID);
+                            serializable = client.LastAckedSnapshot.FindState(queuedEntity.NetworkID);
                         }
                         int position = (int)_measurer.Position;
                         // Rewinds the measurer to the end of the last accepted state, so each try
@@ -566,27 +566,27 @@ namespace Neon.Core.Server
                         _measurer.SetState(state);
                         if (isDelta && client.LastAckedSnapshot != null)
                         {
-                            worldSnapshot.DummySerializeDeltaState(entity2, serializable, client, client.LastAckedSnapshot, _measurer);
+                            worldSnapshot.DummySerializeDeltaState(queuedEntity, serializable, client, client.LastAckedSnapshot, _measurer);
                         }
                         else
                         {
-                            worldSnapshot.DummySerializeState(entity2, client, _measurer);
+                            worldSnapshot.DummySerializeState(queuedEntity, client, _measurer);
                         }
-                        DataWriteMeasurer.MeasureState state2 = _measurer.GetState();
+                        DataWriteMeasurer.MeasureState stateAfterEntity = _measurer.GetState();
                         _measurer.WriteVarInt32(worldSnapshot.States.Count + 1);
                         _measurer.Flush();
-                        int num = (int)_measurer.Position - position;
+                        int sizeDelta = (int)_measurer.Position - position;
                         // The first state that would pass 2400 bytes ends packing; that entity was
                         // already requeued, so it waits for the next snapshot.
                         if (_measurer.Position >= 2400)
                         {
-                            DebugLogger.Log("Reached max size at " + _measurer.Position + ", " + num + ". Attempted to pack states into snapshot: " + worldSnapshot.States.Count + " (last acked snapshot: " + client.LastAckedSnapshotSequence + ")");
+                            DebugLogger.Log("Reached max size at " + _measurer.Position + ", " + sizeDelta + ". Attempted to pack states into snapshot: " + worldSnapshot.States.Count + " (last acked snapshot: " + client.LastAckedSnapshotSequence + ")");
                             break;
                         }
-                        worldSnapshot.AddState(entity2, client, serializable == null);
+                        worldSnapshot.AddState(queuedEntity, client, serializable == null);
                         // Keeps the measurer position after this accepted state, so the next try
                         // builds on top of it.
-                        state = state2;
+                        state = stateAfterEntity;
                     }
                 }
                 client.UpdateQueue();
