@@ -615,16 +615,16 @@ namespace Neon.Core.Server
 
         private void HandlePing(IServerClient sender, DataReader reader)
         {
-            double num = reader.ReadDouble();
-            double value = reader.ReadDouble();
+            double serverTimestamp = reader.ReadDouble();
+            double clientTimestamp = reader.ReadDouble();
             double totalSeconds = DateTimeEx.GetTotalSeconds(DateTime.UtcNow);
             // RTT is now minus the server timestamp the client echoed from the periodic broadcast,
             // in milliseconds; the second double goes back unchanged as message 7 so the client
             // can time its own round trip.
-            double num2 = totalSeconds - num;
-            sender.RTT = (float)(num2 * 1000.0);
+            double rttSeconds = totalSeconds - serverTimestamp;
+            sender.RTT = (float)(rttSeconds * 1000.0);
             DataWriter dataWriter = BeginMessage(7);
-            dataWriter.WriteDouble(value);
+            dataWriter.WriteDouble(clientTimestamp);
             EndMessage(sender, dataWriter, QoSChannel.Unreliable);
         }
 
