@@ -631,11 +631,11 @@ namespace Neon.Core.Server
         private void WorkThread(object context)
         {
             Stopwatch stopwatch = new Stopwatch();
-            double num = 1.0 / (double)Stopwatch.Frequency;
-            double num2 = 0.0;
-            double num3 = 0.0;
-            double num4 = 0.0;
-            long num5 = stopwatch.ElapsedTicks;
+            double secondsPerTick = 1.0 / (double)Stopwatch.Frequency;
+            double tickAccumulator = 0.0;
+            double snapshotAccumulator = 0.0;
+            double pingAccumulator = 0.0;
+            long lastElapsedTicks = stopwatch.ElapsedTicks;
             stopwatch.Start();
             try
             {
@@ -657,29 +657,29 @@ namespace Neon.Core.Server
                     // Seconds since the previous loop pass, from stopwatch ticks times the
                     // seconds-per-tick factor; one elapsed value feeds the tick, snapshot and ping
                     // accumulators alike.
-                    double num6 = (double)(elapsedTicks - num5) * num;
-                    num2 += num6;
-                    num3 += num6;
-                    num4 += num6;
-                    double num7 = 1.0 / (double)_tickrate;
-                    double num8 = 1.0 / (double)_snapshotRate;
+                    double elapsedSeconds = (double)(elapsedTicks - lastElapsedTicks) * secondsPerTick;
+                    tickAccumulator += elapsedSeconds;
+                    snapshotAccumulator += elapsedSeconds;
+                    pingAccumulator += elapsedSeconds;
+                    double tickStep = 1.0 / (double)_tickrate;
+                    double snapshotInterval = 1.0 / (double)_snapshotRate;
                     // The tick step is capped at 50 ms, so a tickrate below 20 runs faster than
                     // set; at tickrate 10 the step is still 0.05 s.
-                    if (num7 > 0.05)
+                    if (tickStep > 0.05)
                     {
-                        num7 = 0.05;
+                        tickStep = 0.05;
                     }
                     // Fixed-step catch-up: a stall runs several ticks back to back, e.g. 0.12 s
                     // owed at a 0.05 s step runs two ticks and carries 0.02 s forward.
-                    while (num2 >= num7)
+                    while (tickAccumulator >= tickStep)
                     {
                         // Time still drains while paused, so unpausing does not replay the ticks
                         // missed during the pause.
-                        num2 -= num7;
+                        tickAccumulator -= tickStep;
                         if (!_isPaused)
                         {
-                            _roomTime += (float)num7;
-                            OnTick((float)num7);
+                            _roomTime += (float)tickStep;
+                            OnTick((float)tickStep);
                             // Each tick stores a global, uncapped snapshot that consumes a fresh
                             // sequence number; per-client snapshots reuse that sequence rather
                             // than taking their own.
@@ -706,7 +706,7 @@ namespace Neon.Core.Server
                         for (int j = 0; j < count; j++)
                         {
                             IServerClient serverClient = _clients[j];
-                            serverClient.TimeSinceLastSnapshot += num6;
+                            serverClient.TimeSinceLastSnapshot += elapsedSeconds;
 
                             // Hysteresis: level 2 drops to 1 only below 250 ms, level 1 rises at
                             // 500 ms and clears only below 200 ms, so an RTT hovering near one
@@ -733,41 +733,41 @@ namespace Neon.Core.Server
                             {
                                 serverClient.CongestionControlLevel = 1;
                             }
-                            double num9 = num8;
+                            double clientSnapshotInterval = snapshotInterval;
                             if (serverClient.CongestionControlLevel > 0)
                             {
                                 // Stretches the interval: at 15 per second the interval is about
                                 // 66.7 ms, level 1 makes it about 133.3 ms and level 2 about 266.7 ms.
-                                num9 *= (double)(serverClient.CongestionControlLevel * 2);
+                                clientSnapshotInterval *= (double)(serverClient.CongestionControlLevel * 2);
                             }
-                            if (serverClient.TimeSinceLastSnapshot >= num9)
+                            if (serverClient.TimeSinceLastSnapshot >= clientSnapshotInterval)
                             {
                                 serverClient.TimeSinceLastSnapshot = 0.0;
                                 WorldSnapshot relative = _snapshotFrameBuffer.FindRelative(0);
                                 // isDelta is always false here, so !isDelta passes true; the
                                 // snapshot takes the newest tick's sequence so the client's acks
                                 // line up with frame-buffer entries.
-                                WorldSnapshot snapshot2 = GenerateSnapshot(serverClient, relative.Sequence, !isDelta, capStates: true);
-                                SendSnapshot(snapshot2, _clients[j], !isDelta);
+                                WorldSnapshot clientSnapshot = GenerateSnapshot(serverClient, relative.Sequence, !isDelta, capStates: true);
+                                SendSnapshot(clientSnapshot, _clients[j], !isDelta);
                             }
                         }
                     }
                     // Broadcasts the server clock once per accumulated second; clients answer with
                     // message 6, which HandlePing reads.
-                    if (num4 >= 1.0)
+                    if (pingAccumulator >= 1.0)
                     {
                         DataWriter dataWriter = BeginMessage(6);
                         dataWriter.WriteDouble(DateTimeEx.GetTotalSeconds(DateTime.UtcNow));
                         EndMessage(dataWriter, QoSChannel.Unreliable);
-                        num4 = 0.0;
+                        pingAccumulator = 0.0;
                     }
-                    num5 = elapsedTicks;
+                    lastElapsedTicks = elapsedTicks;
                     // Sleeps only what is left of one tick step after this pass; when the pass ran
                     // longer than a step, the loop continues at once.
-                    double num10 = num7 - num6;
-                    if (num10 > 0.0)
+                    double sleepSeconds = tickStep - elapsedSeconds;
+                    if (sleepSeconds > 0.0)
                     {
-                        Thread.Sleep((int)(num10 * 1000.0));
+                        Thread.Sleep((int)(sleepSeconds * 1000.0));
                     }
                 }
             }
