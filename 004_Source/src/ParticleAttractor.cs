@@ -140,7 +140,7 @@ public sealed class ParticleAttractor : MonoPoolable
 		{
 			return;
 		}
-		if ((bool)_targetSystem && _targetSystem.isPlaying)
+		if (_targetSystem && _targetSystem.isPlaying)
 		{
 			_doAttract = true;
 			if (_particles == null || _particles.Length < _targetSystem.particleCount)
@@ -148,53 +148,53 @@ public sealed class ParticleAttractor : MonoPoolable
 				_particles = new ParticleSystem.Particle[_targetSystem.particleCount];
 			}
 			_particleCount = _targetSystem.GetParticles(_particles);
-			Vector3 zero = Vector3.zero;
+			Vector3 explosionOffset = Vector3.zero;
 			// Splits the circle into twelve directions. Particle i heads out at i*30 degrees, so
 			// particles 0 and 12 share a direction.
-			float num = (float)Math.PI * 2f / 12f;
+			float angleStep = (float)Math.PI * 2f / 12f;
 			bool allDead = _particleCount > 0;
 			for (int i = 0; i < _particleCount; i++)
 			{
 				ParticleSystem.Particle particle = _particles[i];
-				CustomParticleData value = _customParticleData[i];
-				float num2 = 0f;
-				float num3 = 0f;
-				float num4 = 0f;
-				float num5 = 0f;
-				float num6 = 0f;
+				CustomParticleData customData = _customParticleData[i];
+				float startX = 0f;
+				float changeX = 0f;
+				float startY = 0f;
+				float changeY = 0f;
+				float duration = 0f;
 				float currentLifetime = 0f;
 				float maxLifetime = 0f;
-				switch (value.State)
+				switch (customData.State)
 				{
 				case AttractorState.Exploding:
 					// The exploding phase eases each particle 0.05 units out from the system's
 					// position.
-					zero.x = Mathf.Cos(num * (float)i) * 0.05f;
-					zero.y = Mathf.Sin(num * (float)i) * 0.05f;
-					num2 = _targetSystem.transform.position.x;
-					num3 = zero.x;
-					num4 = _targetSystem.transform.position.y;
-					num5 = zero.y;
-					num6 = value.MaxLifetime;
-					currentLifetime = value.CurrentLifetime;
-					maxLifetime = value.MaxLifetime;
+					explosionOffset.x = Mathf.Cos(angleStep * (float)i) * 0.05f;
+					explosionOffset.y = Mathf.Sin(angleStep * (float)i) * 0.05f;
+					startX = _targetSystem.transform.position.x;
+					changeX = explosionOffset.x;
+					startY = _targetSystem.transform.position.y;
+					changeY = explosionOffset.y;
+					duration = customData.MaxLifetime;
+					currentLifetime = customData.CurrentLifetime;
+					maxLifetime = customData.MaxLifetime;
 					break;
 				case AttractorState.Attracting:
-					num2 = value.Position.x;
+					startX = customData.Position.x;
 					// The change is measured from where the explosion phase ended, so the ease
 					// lands on the attractor when CurrentLifetime reaches MaxLifetime.
-					num3 = _attractor.position.x - value.Position.x;
-					num4 = value.Position.y;
-					num5 = _attractor.position.y - value.Position.y;
-					num6 = _targetSystem.main.startLifetime.constant;
-					currentLifetime = value.CurrentLifetime;
-					maxLifetime = value.MaxLifetime;
+					changeX = _attractor.position.x - customData.Position.x;
+					startY = customData.Position.y;
+					changeY = _attractor.position.y - customData.Position.y;
+					duration = _targetSystem.main.startLifetime.constant;
+					currentLifetime = customData.CurrentLifetime;
+					maxLifetime = customData.MaxLifetime;
 					break;
 				}
-				float x = Cubic.EaseIn(currentLifetime, num2, num3, maxLifetime);
-				float y = Cubic.EaseIn(currentLifetime, num4, num5, maxLifetime);
+				float x = Cubic.EaseIn(currentLifetime, startX, changeX, maxLifetime);
+				float y = Cubic.EaseIn(currentLifetime, startY, changeY, maxLifetime);
 				particle.position = new Vector3(x, y, particle.position.z);
-				if (!value.Dead)
+				if (!customData.Dead)
 				{
 						if (currentLifetime < maxLifetime)
 						{
@@ -202,15 +202,15 @@ public sealed class ParticleAttractor : MonoPoolable
 							// 0.5 to 1 second per phase.
 							currentLifetime += Time.deltaTime * 2f;
 						}
-						else if (value.State == AttractorState.Exploding)
+						else if (customData.State == AttractorState.Exploding)
 						{
 							// Switching to Attracting restarts the clock and freezes the current
 							// position as the start of the second ease. MaxLifetime is reused, so
 							// both phases take the same time.
-							value.TimeStamp = particle.remainingLifetime;
+							customData.TimeStamp = particle.remainingLifetime;
 							currentLifetime = 0f;
-							value.State = AttractorState.Attracting;
-							value.Position = particle.position;
+							customData.State = AttractorState.Attracting;
+							customData.Position = particle.position;
 						}
 						else
 						{
@@ -221,7 +221,7 @@ public sealed class ParticleAttractor : MonoPoolable
 								this.InitialParticleDeathEvent?.Invoke(this);
 								_firstIsDead = true;
 							}
-							value.Dead = true;
+							customData.Dead = true;
 							ParticleLifetimeComplete?.Fire(_particleType);
 							// The particle stays in the system so slot i keeps matching the
 							// custom data. The clear colour hides it while it is still drawn.
@@ -233,9 +233,9 @@ public sealed class ParticleAttractor : MonoPoolable
 						currentLifetime = maxLifetime;
 					}
 				}
-				value.CurrentLifetime = currentLifetime;
-				allDead &= value.Dead;
-				_customParticleData[i] = value;
+				customData.CurrentLifetime = currentLifetime;
+				allDead &= customData.Dead;
+				_customParticleData[i] = customData;
 				_particles[i] = particle;
 			}
 			_targetSystem.SetParticles(_particles, _particleCount);
