@@ -326,7 +326,7 @@ public sealed class ParticleAttractor : MonoPoolable
 		_firstIsDead = false;
 		// Only an idle system is moved. A fountain already playing keeps its source and
 		// destination. Detaching keeps the world position.
-		if ((bool)_targetSystem && !_targetSystem.isPlaying)
+		if (_targetSystem && !_targetSystem.isPlaying)
 		{
 			_targetSystem.transform.position = sourcePosition;
 			_attractor.position = destPosition;
@@ -352,7 +352,7 @@ public sealed class ParticleAttractor : MonoPoolable
 
 	public void StopCoinFountain()
 	{
-		if ((bool)_targetSystem)
+		if (_targetSystem)
 		{
 			_targetSystem.Stop();
 			_targetSystem.Clear();
@@ -362,7 +362,7 @@ public sealed class ParticleAttractor : MonoPoolable
 	public override void Release()
 	{
 		base.Release();
-		if ((bool)_targetSystem)
+		if (_targetSystem)
 		{
 			_targetSystem.Stop();
 			_targetSystem.Clear();
