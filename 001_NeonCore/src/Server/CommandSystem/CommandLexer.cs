@@ -24,18 +24,18 @@ namespace Neon.Core.Server.CommandSystem
         public void Tokenize(string input, List<string> outputTokens)
         {
             _tokenSize = 0;
-            bool flag = false;
+            bool inQuotes = false;
 
-            bool flag2 = IsCommandString(input);
+            bool expectPrefix = IsCommandString(input);
             for (int i = 0; i < input.Length; i++)
             {
                 char c = input[i];
-                if (c == '/' && flag2)
+                if (c == '/' && expectPrefix)
                 {
-                    flag2 = false;
+                    expectPrefix = false;
                     continue;
                 }
-                if (!flag)
+                if (!inQuotes)
                 {
                     if (char.IsWhiteSpace(c))
                     {
@@ -50,7 +50,7 @@ namespace Neon.Core.Server.CommandSystem
                         {
                             outputTokens.Add(new string(_tokenBuffer, 0, _tokenSize));
                         }
-                        flag = true;
+                        inQuotes = true;
                         _tokenSize = 0;
                         continue;
                     }
@@ -62,7 +62,7 @@ namespace Neon.Core.Server.CommandSystem
                     {
                         outputTokens.Add(new string(_tokenBuffer, 0, _tokenSize));
                         _tokenSize = 0;
-                        flag = false;
+                        inQuotes = false;
                         continue;
                     }
                     _tokenBuffer[_tokenSize++] = c;
