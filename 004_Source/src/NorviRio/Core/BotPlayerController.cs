@@ -1602,22 +1602,22 @@ namespace NorviRio.Core
                 // target.
                 for (float t = 0; t < lifetime; t += PROJECTILE_ARC_SIM_DT)
                 {
-                    var pos2 = pos + vel * PROJECTILE_ARC_SIM_DT;
+                    var nextPos = pos + vel * PROJECTILE_ARC_SIM_DT;
 
-                    if (CheckLOS(pos, pos2, out Vector2D hitPos))
+                    if (CheckLOS(pos, nextPos, out Vector2D hitPos))
                     {
                         pos = hitPos;
                         break;
                     }
 
-                    var dist = CollisionUtils.DistanceToLine(ref targetPosition, ref pos, ref pos2, true);
+                    var dist = CollisionUtils.DistanceToLine(ref targetPosition, ref pos, ref nextPos, true);
                     if (dist < threshold) // close enough
                     {
                         return true;
                     }
 
                     // Forward sim
-                    pos = pos2;
+                    pos = nextPos;
                     // Gravity lowers only the vertical velocity, by g * 0.25 each step.
                     vel -= new Vector2D(0, gravity * PROJECTILE_ARC_SIM_DT);
                 }
@@ -1635,18 +1635,18 @@ namespace NorviRio.Core
             // The debug arc draws 5s of flight in 0.1s steps.
             for (float t = 0; t < 5.0f; t += INTERVAL_FOLLOW_PATH)
             {
-                var pos2 = pos + vel * INTERVAL_FOLLOW_PATH;
+                var nextPos = pos + vel * INTERVAL_FOLLOW_PATH;
 
-                DebugDrawer.DrawLine(pos.X, pos.Y, pos2.X, pos2.Y);
+                DebugDrawer.DrawLine(pos.X, pos.Y, nextPos.X, nextPos.Y);
                 
-                if (CheckLOS(pos, pos2, out Vector2D hitPos))
+                if (CheckLOS(pos, nextPos, out Vector2D hitPos))
                 {
                     DebugDrawer.DrawLine(pos.X, pos.Y, hitPos.X, hitPos.Y);
                     break;
                 }
 
                 // Forward sim
-                pos = pos2;
+                pos = nextPos;
                 vel -= new Vector2D(0, projectileGravity) * INTERVAL_FOLLOW_PATH;
             }
         }
@@ -1909,11 +1909,11 @@ namespace NorviRio.Core
             {
                 // Each roll picks left, right or neither, and thrust or not, independently.
                 int r = GameInstance.RNG.Next(0, 3);
-                int r2 = GameInstance.RNG.Next(0, 3);
+                int thrustRoll = GameInstance.RNG.Next(0, 3);
 
                 _input.MoveLeft = r == 0;
                 _input.MoveRight = r == 1;
-                _input.MoveUp = r2 == 0;
+                _input.MoveUp = thrustRoll == 0;
                 _input.MoveDown = false;
 
                 _buttonMashTimer = 0.0f;
@@ -1971,8 +1971,8 @@ namespace NorviRio.Core
             // Flight time is the horizontal distance divided by the horizontal speed component.
             // The target is advanced by that time, and the angle is solved again for the led
             // position.
-            var time2 = MathUtils.Abs(dx) / (projectileVelocity * MathUtils.Abs(MathUtils.Cos(launchAngle * MathUtils.DEG_TO_RAD)));
-            estimatedPosition += targetVelocity * time2;
+            var flightTime = MathUtils.Abs(dx) / (projectileVelocity * MathUtils.Abs(MathUtils.Cos(launchAngle * MathUtils.DEG_TO_RAD)));
+            estimatedPosition += targetVelocity * flightTime;
 
             // If the led position is out of reach, the first-pass angle, aimed at the unled
             // position, is kept.
