@@ -1362,7 +1362,7 @@ namespace NorviRio.Core
 		{
 			//remove until the minimum occupancy is satisfied
 
-			int num = 0;
+			int removed = 0;
 			for (int i = Bots.Count - 1; i >= 0; i--)
 			{
 				BotPlayerController bot = Bots[i];
@@ -1371,9 +1371,9 @@ namespace NorviRio.Core
 					RemovePlayer(bot);
 					AvailableBots.Add(bot.SourceBot);
 					Bots.RemoveAt(i);
-					num++;
+					removed++;
 
-					if (num == removeCount)
+					if (removed == removeCount)
 					{
 						break;
 					}
