@@ -488,10 +488,10 @@ namespace SYBEVAN.DependencyInjection.Containers {
       if (_instances != null && _instances.TryGetValue(contractType, out object item)) {
         InternalDelayInject(item);
       } else if (_parentContainer != null) {
-        object item2 = _parentContainer.Get(contractType);
+        object parentItem = _parentContainer.Get(contractType);
 
-        if (item2 != null) {
-          InternalDelayInject(item2);
+        if (parentItem != null) {
+          InternalDelayInject(parentItem);
         }
       }
     }
