@@ -2237,7 +2237,7 @@ public class CharacterEntity : PlayableEntity<CharacterEntity, CharacterEntityNe
     {
         // The threshold is converted from degrees. Once sliding, it drops to 65%, so a 40°
         // threshold becomes 26° to keep sliding.
-        float slopeThreshold = SlopeSlideThreshold * 0.017453292f; // Degrees to radians
+        float slopeThreshold = SlopeSlideThreshold * MathUtils.Deg2Rad; // Degrees to radians
         
         // Movement hysteresis, makes it so you don't always automatically slide down
         if (context.WasSliding) 
