@@ -200,11 +200,11 @@ namespace Source.Core.Overlays
         public void ShowServerError(int errorCode)
         {
             string description = string.Empty;
-            if (errorCode == 404)
+            if (errorCode == APIConstants.NotFound)
             {
                 description = "Search not found.";
             }
-            else if (errorCode == 500)
+            else if (errorCode == APIConstants.InternalError)
             {
                 description = "Server error encountered!";
             }
