@@ -701,7 +701,7 @@ namespace Source.Game.UI.Menus.Lobby
                     SetMessageText("You have already sent a friend request to this user");
                     contextMenu.TogglFriendButtonInteractibility(false);
                 }
-                else if (response.StatusCode == 200 && !response.APISuccess)
+                else if (response.StatusCode == APIConstants.StatusOK && !response.APISuccess)
                 {
                     SetMessageText("Could not find a user with the given name");
                 }
