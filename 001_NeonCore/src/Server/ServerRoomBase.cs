@@ -151,13 +151,13 @@ namespace Neon.Core.Server
             // The first token picks the handlers; the rest are passed on as arguments. An unknown
             // command does nothing.
             if (!IsCommand(input)) throw new InvalidOperationException("Attempted to invoke command with non-command string");
-            List<string> list = new List<string>();
-            _cmdLexer.Tokenize(input, list);
-            if (list.Count == 0) return;
-            List<ServerRoomCommandHandler> handler = _cmdHandlers.GetList(list[0]);
-            if (handler.Count == 0) return;
-            list.RemoveAt(0);
-            for (int i = 0; i < handler.Count; i++) handler[i].Invoke(list);
+            List<string> tokens = new List<string>();
+            _cmdLexer.Tokenize(input, tokens);
+            if (tokens.Count == 0) return;
+            List<ServerRoomCommandHandler> handlers = _cmdHandlers.GetList(tokens[0]);
+            if (handlers.Count == 0) return;
+            tokens.RemoveAt(0);
+            for (int i = 0; i < handlers.Count; i++) handlers[i].Invoke(tokens);
         }
 
         public void AddCommandListener(string commandName, ServerRoomCommandHandler handler)
