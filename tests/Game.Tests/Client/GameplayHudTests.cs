@@ -39,13 +39,6 @@ namespace Game.Tests.Client
 
         public void Dispose() => _engine.Dispose();
 
-        private static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            return child.AddComponent<T>();
-        }
-
         /// <summary>The power-up badges of the HUD, with the services its scene gives it.</summary>
         private static PowerUpHUD PowerUps(Container container, FTUEService tutorial, List<float> widths)
         {
@@ -65,7 +58,7 @@ namespace Game.Tests.Client
                 {
                     var badge = new GameObject(prefab);
                     PowerUpHUDElement element = badge.AddComponent<PowerUpHUDElement>();
-                    EngineState.SetField(element, "_counterText", Child<TextMeshProUGUI>(badge, "Counter"));
+                    EngineState.SetField(element, "_counterText", MenusBadgesTests.Child<TextMeshProUGUI>(badge, "Counter"));
                     EngineState.SetField(element, "_animator", badge.AddComponent<Animator>());
                     EngineState.SetField(hud, prefab, element);
                 }
@@ -123,8 +116,8 @@ namespace Game.Tests.Client
             var root = new GameObject("Health HUD");
             root.SetActive(false);
             HealthHudView hud = root.AddComponent<HealthHudView>();
-            PlayerHealthDisplay marker = Child<PlayerHealthDisplay>(root, "Death Marker");
-            Image skull = Child<Image>(marker.gameObject, "Skull");
+            PlayerHealthDisplay marker = MenusBadgesTests.Child<PlayerHealthDisplay>(root, "Death Marker");
+            Image skull = MenusBadgesTests.Child<Image>(marker.gameObject, "Skull");
             EngineState.SetField(marker, "_images", new List<Image> { skull });
             EngineState.SetField(hud, "_healthDisplays", new[] { marker });
             root.SetActive(true);
@@ -179,7 +172,7 @@ namespace Game.Tests.Client
             {
                 var number = new GameObject("Damage Number");
                 prefab = number.AddComponent<DamageNumber>();
-                EngineState.SetField(prefab, "_textMeshProObject", Child<TextMeshPro>(number, "Text"));
+                EngineState.SetField(prefab, "_textMeshProObject", MenusBadgesTests.Child<TextMeshPro>(number, "Text"));
             }
             var installer = new GameObject("Scene Context").AddComponent<DamageNumberInstaller>();
             EngineState.SetField(installer, "_damageNumberPrefab", prefab);
