@@ -2,6 +2,7 @@ using System;
 using SYBEVAN.DependencyInjection;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.DependencyInjection.Providers;
+using SYBEVAN.Tickers;
 using UnityEngine;
 using Xunit;
 
@@ -61,6 +62,19 @@ namespace Game.Tests.Foundation
         }
 
         public sealed class Pickup : MonoBehaviour { public int Value; }
+
+        public sealed class Beacon : IPullInject, IInitialize, ITickable, IDisposable
+        {
+            public IWeaponStore Store;
+            public bool Initialized;
+            public int Ticks;
+            public bool Disposed;
+
+            public void PullInject(IContainer container) => Store = container.Get<IWeaponStore>();
+            public void Initialize() => Initialized = true;
+            public void Tick() => Ticks++;
+            public void Dispose() => Disposed = true;
+        }
 
         private sealed class ShopFactory : IProvider<Shop>
         {
@@ -267,6 +281,29 @@ namespace Game.Tests.Foundation
 
             container.Dispose();
             Assert.True(store.Disposed);
+        }
+
+        [Fact]
+        public void APullInjectObjectItBuildsIsInitializedTickedAndDisposed()
+        {
+            var container = new Container();
+            container.Bind<IWeaponStore>().AsSingle<WeaponStore>();
+            container.Bind<Beacon>().AsSingle<Beacon>();
+            container.Bind<ITickable>().AsSingle<Beacon>().NonLazy();
+            var beacon = container.Get<Beacon>();
+            container.CreateNoNLazyObjects();
+            var early = (Beacon)container.Get<ITickable>();
+
+            FrameLoop.RunFrame(0.01f);
+            container.Dispose();
+
+            foreach (Beacon built in new[] { beacon, early })
+            {
+                Assert.NotNull(built.Store);
+                Assert.True(built.Initialized);
+                Assert.Equal(1, built.Ticks);
+                Assert.True(built.Disposed);
+            }
         }
 
         [Fact]

@@ -332,10 +332,10 @@ namespace SYBEVAN.DependencyInjection.Containers {
         //Now we Create an instance
         instance = CreateInstance(provider, contract);
 
-        // IPullInject objects inject themselves and skip attribute injection, Initialize, ticker
-        // registration and disposal tracking.
-        if (instance is IPullInject pullInject) {
-          pullInject.PullInject(this);
+        // IPullInject objects inject themselves instead of attribute injection, then get
+        // Initialize, ticker registration and disposal tracking as Inject gives them.
+        if (instance is IPullInject) {
+          InternalInject(instance);
         } else {
           InternalPropertyInject(instance);
         }
@@ -412,8 +412,8 @@ namespace SYBEVAN.DependencyInjection.Containers {
     /// <param name="instance">The instance of the Contractor</param>
     public TContractor Inject<TContractor>(TContractor instance) where TContractor : class {
       if (instance != null) {
-        // Inject runs Initialize, ticker registration and disposal tracking even for IPullInject
-        // instances, unlike CreateDependency.
+        // Inject runs Initialize, ticker registration and disposal tracking for IPullInject
+        // instances too, as CreateDependency does.
         InternalInject(instance);
       }
 
@@ -809,8 +809,8 @@ namespace SYBEVAN.DependencyInjection.Containers {
             //Now we Create an instance
             instance = CreateInstance(provider, contract);
 
-            if (instance is IPullInject pullInject) {
-              pullInject.PullInject(this);
+            if (instance is IPullInject) {
+              InternalInject(instance);
             } else {
               InternalPropertyInject(instance);
             }
