@@ -86,7 +86,8 @@ namespace SYBEVAN.Tickers
 		}
 
 		/// <summary>
-		/// Finalizer calls depreciated dispose, as this classes lifetime is the entire game, and does not require explicit disposal.
+		/// Finalizer of a Ticker dropped without Dispose releases the shared host. Dispose suppresses it,
+		/// so a disposed Ticker never destroys the host a later Ticker builds.
 		/// </summary>
 		~Ticker()
 		{
@@ -189,6 +190,7 @@ namespace SYBEVAN.Tickers
 			}
 
 			_ticker = null;
+			GC.SuppressFinalize(this);
 		}
 
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.Tickers;
 using UnityEngine;
@@ -46,6 +47,24 @@ namespace Game.Tests.Foundation
             FrameLoop.RunFrame(0.02f);
 
             Assert.Equal(new[] { "first", "second" }, calls);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void BuildAndDisposeTickers() => new Container().DisposeTickers();
+
+        [Fact]
+        public void ADisposedTickerCollectedLaterLeavesTheNextTickerRunning()
+        {
+            BuildAndDisposeTickers();
+            ITicker ticker = new Container().Get<ITicker>();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            var everything = new Everything();
+            ticker.Add(everything);
+
+            FrameLoop.RunFrame(0.02f);
+
+            Assert.Contains("tick", everything.Calls);
         }
 
         [Fact]
