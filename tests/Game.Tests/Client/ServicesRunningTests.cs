@@ -164,6 +164,45 @@ namespace Game.Tests.Client
         }
 
         [Fact]
+        public void AnOverlayAffecteeMadeWhileItsTutorialStepRunsMasksItsFilteredObjects()
+        {
+            var ftue = ProjectContext.ProjectContainer.Get<FTUEService>();
+            var loader = ProjectContext.ProjectContainer.Get<ISceneLoader>();
+            Assert.True(_host.Run(() => !loader.IsLoading), "the boot's load did not finish");
+            Assert.True(ProjectContext.ProjectContainer.Get<ServerTime>().TryGetServerTime(out long now));
+            PlayerPrefs.SetString("FTUECheckpointSaveTime", now.ToString());
+            PlayerPrefs.SetInt("FTUECheckpointStep", (int)FTUEStepIndex.GoToArmoryStep);
+            ftue.Start();
+            Assert.True(_host.Run(() => !loader.IsLoading), "the menus did not load");
+            Assert.Equal(FTUEStepIndex.GoToArmoryStep, ftue.CurrentStepIndex);
+
+            // The armory button of the home screen, made after the step began, with a target under it.
+            var button = new GameObject("Armory Button");
+            MenusBadgesTests.Child<AffecteeTarget>(button, "Target");
+            var affectee = button.AddComponent<FTUEOverlayAffectee>();
+            EngineState.SetField(affectee, "_affecteeStep", FTUEOverlayAffecteeStep.GoToArmory);
+            EngineState.SetField(affectee, "_filteredCompositeObjects", new System.Collections.Generic.List<GameObject> { button });
+            EngineState.SetField(affectee, "_compositeObjects", new System.Collections.Generic.List<GameObject>());
+            EngineState.SetField(affectee, "_images", new System.Collections.Generic.List<UnityEngine.UI.Image>());
+            EngineState.SetField(affectee, "_texts", new System.Collections.Generic.List<TMPro.TMP_Text>());
+
+            // Its label, which takes the step's override material.
+            var label = MenusBadgesTests.Child<TMPro.TextMeshProUGUI>(button, "Label");
+            var labelOverride = label.gameObject.AddComponent<FTUEOverlayAffecteeOverride>();
+            var overrideMaterial = (Material)Activator.CreateInstance(typeof(Material), true);
+            EngineState.SetField(labelOverride, "_affecteeStep", FTUEOverlayAffecteeStep.GoToArmory);
+            EngineState.SetField(labelOverride, "_texts", new System.Collections.Generic.List<TMPro.TMP_Text> { label });
+            EngineState.SetField(labelOverride, "_overrideMaterial", overrideMaterial);
+
+            ProjectContext.ProjectContainer.Inject(affectee);
+            ProjectContext.ProjectContainer.Inject(labelOverride);
+
+            Assert.True(MenusLoginTests.Field<bool>(affectee, "_activated"));
+            Assert.True(MenusLoginTests.Field<bool>(labelOverride, "_activated"));
+            Assert.NotNull(label.fontSharedMaterial);
+        }
+
+        [Fact]
         public void ApplicationReloadLoadsTheMenusAgain()
         {
             var loader = ProjectContext.ProjectContainer.Get<ISceneLoader>();

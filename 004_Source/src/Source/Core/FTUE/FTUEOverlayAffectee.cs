@@ -47,6 +47,8 @@ namespace Source.Core.FTUE
 		public virtual void Initialize()
 		{
 			FTUEStepChangedSignal.Register(OnFTUEStepChanged);
+			// Created before the catch-up call, whose ProcessFilteredObjects fills it.
+			_filteredObjects = new List<GameObject>();
 
 			if (FTUEService.IsActive)
 			{
@@ -55,9 +57,6 @@ namespace Source.Core.FTUE
 				OnFTUEStepChanged(default, default);
 			}
 
-			// The list is created only after the catch-up call, yet ProcessFilteredObjects uses
-			// it.
-			_filteredObjects = new List<GameObject>();
 			FTUEService.RegisterFadeInCompleteHandler(OnFadeInComplete);
 		}
 

@@ -28,9 +28,10 @@ namespace Source.Core.FTUE
 
 		public override void Initialize()
 		{
-			base.Initialize();
-
+			// Created before base.Initialize, whose catch-up call fills it.
 			_overrideCache = new Dictionary<string, OverrideInfo>();
+
+			base.Initialize();
 
 			FTUEEndedSignal.Register(OnFTUEEnded);
 		}
