@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Game.Tests.Foundation;
 using Source.Core.Caches;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Leaderboard;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.Logging;
@@ -91,6 +93,53 @@ namespace Game.Tests.Client
                 }
             }
             Assert.Equal(new[] { "Drift" }, shown);
+        }
+
+        [Fact]
+        public void TheLeaderboardReopenedOnItsFriendsTabFillsTheFriendsTab()
+        {
+            var root = new GameObject("Leaderboard");
+            root.SetActive(false);
+            root.AddComponent<RectTransform>();
+            LeaderboardView view = root.AddComponent<LeaderboardView>();
+            var tabs = new TabButton[3];
+            for (int i = 0; i < tabs.Length; i++)
+            {
+                tabs[i] = Child<TabButton>(root, "Tab " + i);
+                PressedButton button = Child<PressedButton>(tabs[i].gameObject, "Button");
+                button.image = Child<Image>(tabs[i].gameObject, "Image");
+                EngineState.SetField(tabs[i], "_button", button);
+            }
+            EngineState.SetField(view, "_tabButtons", tabs);
+            SeasonView season = Child<SeasonView>(root, "Season");
+            EngineState.SetField(season, "_topEntries", new SeasonTopEntry[0]);
+            EngineState.SetField(view, "_seasonView", season);
+            TMP_Text refresh = Child<TextMeshProUGUI>(root, "Refresh");
+            EngineState.SetField(view, "_refreshText", refresh);
+            LeaderboardReceivedHandler deliver = null;
+            MenusBadgesBackend.Inject(view, "LeaderboardContext", FakeService<ILeaderboardContext>.Create(new Dictionary<string, object>
+            {
+                { nameof(ILeaderboardContext.RegisterForLeaderboardUpdates), (Action<LeaderboardReceivedHandler>)(handler => deliver = handler) }
+            }));
+            root.SetActive(true);
+            MethodInfo transitionIn = typeof(LeaderboardView).GetMethod("OnMenuTransitionIn", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            // Opened, moved to the friends tab, closed and opened again; then the friendless data arrives.
+            transitionIn.Invoke(view, new object[] { null });
+            MenusLoginTests.Click(MenusLoginTests.Field<PressedButton>(tabs[2], "_button"));
+            typeof(LeaderboardView).GetMethod("OnMenuTransitionOut", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, null);
+            transitionIn.Invoke(view, new object[] { null });
+            deliver(new LeaderboardContextData
+            {
+                SeasonData = new SeasonData { PreviousWinners = new UserProfile[0] },
+                Users = new ProfileData[0],
+                Friends = new ProfileData[0],
+                ClanLookup = new Dictionary<int, ClanData>(),
+                ReceivedTimestamp = 1
+            });
+
+            Assert.True(tabs[2].IsSelected);
+            Assert.Equal("You have no friends", refresh.text);
         }
     }
 }

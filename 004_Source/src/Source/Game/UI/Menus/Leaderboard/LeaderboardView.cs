@@ -79,8 +79,8 @@ namespace Source.Game.UI.Menus.Leaderboard
         /// </summary>
         private long _lastReceivedTime;
         /// <summary>
-        /// The first tab press is forced only once; later openings keep the tab buttons as they
-        /// were selected.
+        /// The first tab press is forced only once; later openings keep the tab buttons, and the
+        /// tab index with them, as they were selected.
         /// </summary>
         private bool _firstActivation = true;
 
@@ -158,10 +158,6 @@ namespace Source.Game.UI.Menus.Leaderboard
 
         protected override void OnMenuTransitionIn(object menuContext)
         {
-            // Each opening resets the tab index to players, while the button highlight changes
-            // only on the first opening.
-            _tabIndex = PlayerTabIndex;
-
             if (_leaderboardContext != null)
             {
                 // Registering comes before the update request so that a reply arriving straight
