@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Game.Tests.Foundation;
 using Source.Core.GenericSignals;
 using Source.Game.UI;
@@ -85,6 +86,40 @@ namespace Game.Tests.Client
             UserSettingsData next = GameplaySettingsTests.SettingsContainer(_engine.DataFolder, log).Get<UserSettingsData>();
             Assert.False(next.GameplaySettingsData.DamageNumbers);
             Assert.True(next.GameplaySettingsData.ShowHUD);
+        }
+
+        [Fact]
+        public void PickingTheStoredResolutionAgainInTheDropdownLeavesNothingToApply()
+        {
+            IContainer container = GameplaySettingsTests.SettingsContainer(_engine.DataFolder, new RecordingLog());
+            container.Bind<ICoroutine>().AsSingle<ICoroutine>(new GameObject("Coroutines").AddComponent<CoroutineStarter>());
+            container.Bind<MouseCursor>().AsSingle<MouseCursor>();
+            UserSettingsData settings = container.Get<UserSettingsData>();
+            settings.GameplaySettingsData.Resolutions = new[]
+            {
+                new ResolutionData(new Resolution { width = 1920, height = 1080, refreshRate = 60 }),
+                new ResolutionData(new Resolution { width = 1280, height = 720, refreshRate = 60 })
+            };
+            settings.GameplaySettingsData.ResolutionIndex = 0;
+
+            var tab = new GameObject("Gameplay");
+            var options = (MonoBehaviour)tab.AddComponent(typeof(UserSettingsData).Assembly.GetType("Source.Game.UI.Menus.Settings.GameplaySettingsOptionsView"));
+            MenusBadgesBackend.Inject(options, "UserSettingsData", settings);
+            MenusBadgesBackend.Inject(options, "MouseCursor", container.Get<MouseCursor>());
+            MenusBadgesBackend.Inject(options, "SaveUserSettingsSignal", container.Get<SaveUserSettingsSignal>());
+            PressedButton apply = MenusBadgesTests.Child<PressedButton>(tab, "Apply");
+            EngineState.SetField(options, "_resolutionApply", apply);
+            EngineState.SetField(options, "_scrollRect", MenusBadgesTests.Child<ScrollRect>(tab, "Scroll"));
+            MethodInfo picked = options.GetType().GetMethod("OnResolutionChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            // Another resolution, then the stored one again.
+            picked.Invoke(options, new object[] { 1 });
+            Assert.True(apply.interactable);
+            picked.Invoke(options, new object[] { 0 });
+            Assert.False(apply.interactable);
+
+            options.GetType().GetMethod("OnResolutionApplyPressed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(options, new object[] { apply });
+            Assert.Equal(0, settings.GameplaySettingsData.ResolutionIndex);
         }
     }
 }

@@ -314,9 +314,9 @@ namespace Source.Game.UI.Menus.Settings
 
         private void OnResolutionChanged(int value)
         {
-            // Choosing the stored index again or the trailing empty entry leaves the pending index
-            // and Apply state unchanged.
-            if (value != _userSettings.GameplaySettingsData.ResolutionIndex && value < _userSettings.GameplaySettingsData.Resolutions.Length)
+            // Choosing the trailing empty entry leaves the pending index and Apply state unchanged;
+            // choosing the stored index again makes it pending and disables Apply.
+            if (value < _userSettings.GameplaySettingsData.Resolutions.Length)
             {
                 _pendingResolutionIndex = value;
                 _resolutionApply.interactable = _pendingResolutionIndex != _userSettings.GameplaySettingsData.ResolutionIndex;
