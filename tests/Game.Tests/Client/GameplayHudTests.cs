@@ -149,6 +149,24 @@ namespace Game.Tests.Client
         }
 
         [Fact]
+        public void AChatLineSetWithTheDefaultDurationShowsAndHidesWhenItsTimeRunsOut()
+        {
+            var line = new GameObject("Chat Line");
+            line.SetActive(false);
+            EngineState.SetField(line.AddComponent<Source.Game.UI.Chat.ChatEntry>(), "_chatText", MenusBadgesTests.Child<TextMeshProUGUI>(line, "Text"));
+            line.SetActive(true);
+            var entry = line.GetComponent<Source.Game.UI.Chat.ChatEntry>();
+
+            entry.SetText("hello", Color.white);
+            entry.ResumeTimer();
+
+            Assert.True(entry.Visible);
+            Assert.Equal("hello", line.GetComponentInChildren<TextMeshProUGUI>().text);
+            FrameLoop.RunFrames(11 * 60, 1f / 60f);
+            Assert.False(entry.Visible);
+        }
+
+        [Fact]
         public void DamageTakenAndDamageDealtShowInTheirOwnColours()
         {
             var match = new MatchHarness(TeamDeathmatchID);

@@ -54,7 +54,7 @@ namespace Source.Game.UI.Chat
 
         public void SetText(string text, Color color)
         {
-            SetText(text, color, 0f);
+            SetText(text, color, 10f);
         }
 
         /// <summary>
