@@ -111,6 +111,19 @@ namespace Game.Tests.Client
         }
 
         [Fact]
+        public void AWeaponsXPShowsAgainstTheSpanOfItsLevel()
+        {
+            var weaponType = new WeaponType();
+            weaponType.WeaponGoals[3] = new WeaponGoal { XPRequired = 500 };
+            weaponType.WeaponGoals[4] = new WeaponGoal { XPRequired = 900 };
+
+            WeaponUtils.CalculateDisplayXPForLevel(weaponType, 3, 650, out int xp, out int goal);
+
+            Assert.Equal(150, xp);
+            Assert.Equal(400, goal);
+        }
+
+        [Fact]
         public void TheWeaponMenuEquipsAPerk()
         {
             ArmoryWeaponMenu menu = PerkMenu();

@@ -9,8 +9,9 @@ namespace Source.Game.UI.Menus.Armory
     {
         /// <summary>
         /// Gives XP progress within the current level: numerator is XP earned since the level
-        /// started and denominator is the next level's total XP goal. A null type, missing goals or
-        /// an unknown level give 0 and 0, or raw XP over 0 for an unknown level.
+        /// started and denominator is the XP the level spans up to the next level's goal (0 at the
+        /// top level). A null type, missing goals or an unknown level give 0 and 0, or raw XP over
+        /// 0 for an unknown level.
         /// </summary>
         public static void CalculateDisplayXPForLevel(WeaponType weaponType, int weaponTypeLevel, int weaponTypeXP, out int numeratorXP, out int denominatorXP)
         {
@@ -44,10 +45,9 @@ namespace Source.Game.UI.Menus.Armory
                     nextLevelXpRequired = nextWeaponGoal.XPRequired;
                 }
 
-                // E.g. level 3 starting at 500, level 4 at 900 and 650 XP held gives 150 over 900;
-                // the denominator is the cumulative goal, not the width of the level.
+                // E.g. level 3 starting at 500, level 4 at 900 and 650 XP held gives 150 over 400.
                 numeratorXP = weaponTypeXP - currentLevelXpRequired;
-                denominatorXP = nextLevelXpRequired; // for the next XP level
+                denominatorXP = nextLevelXpRequired - currentLevelXpRequired; // for the next XP level
             }
             else
             {
