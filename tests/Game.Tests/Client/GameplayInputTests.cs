@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Game.Tests.Foundation;
 using NorviRio.Core;
+using Source.Core.FTUE;
 using Source.Game.InputDevices;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
@@ -55,6 +56,36 @@ namespace Game.Tests.Client
             Input.SetKey(KeyCode.A, true);
             state = Read(device, true);
             Assert.False(state.MoveLeft);
+        }
+
+        /// <summary>A device whose player holds the secondary fire.</summary>
+        private sealed class SecondaryHeldDevice : IInputDevice
+        {
+            public void ProcessPawnInput(bool canControlPawn, ref PlayerInputState state)
+            {
+                state.IsSecondary = true;
+                state.Fire = true;
+            }
+
+            public float ProcessLocalPlayerAngle(bool canControlPawn) => 0f;
+            public void ProcessNonPawnInput() { }
+            public void ShowDeviceUI(bool visible) { }
+        }
+
+        [Fact]
+        public void ATutorialStepThatBlocksWeaponSwitchingKeepsThePrimaryWeapon()
+        {
+            var controller = (InputController)Activator.CreateInstance(typeof(InputController), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { new SecondaryHeldDevice(), null }, null);
+            controller.InputStateContainer = new InputStateContainer();
+            controller.FtueService = new FTUEService();
+            MethodInfo stepChanged = typeof(InputController).GetMethod("OnFTUEStepChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            stepChanged.Invoke(controller, new object[] { new FTUEStep(inputAvailability: FTUEInputAvailability.PrimaryFiring), false });
+            Assert.False(controller.GetInput().IsSecondary);
+
+            // The grenade step allows only secondary firing, which needs the secondary weapon.
+            stepChanged.Invoke(controller, new object[] { new FTUEStep(inputAvailability: FTUEInputAvailability.SecondaryFiring), false });
+            Assert.True(controller.GetInput().IsSecondary);
         }
 
         [Fact]

@@ -146,6 +146,8 @@ namespace Source.Game.InputDevices
             input.Dodge &= !_ftueBlockDodgeInput;
             input.UsePerk &= !_ftueBlockUltimate;
             input.Fire &= !_ftueBlockFiring;
+            // A blocked weapon switch keeps the primary weapon.
+            input.IsSecondary &= !_ftueBlockWeaponSwitching;
 
             // Pressing the perk during the airstrike step completes that step. This check runs
             // after masking, so a blocked ultimate cannot complete it.
@@ -238,7 +240,10 @@ namespace Source.Game.InputDevices
             _ftueBlockHorizontalInput = !ftueInputAvailability.HasFlag(FTUEInputAvailability.HorizontalInput);
             _ftueBlockVerticalInput = !ftueInputAvailability.HasFlag(FTUEInputAvailability.VerticalInput);
             _ftueBlockDodgeInput = !ftueInputAvailability.HasFlag(FTUEInputAvailability.DodgeInput);
-            _ftueBlockWeaponSwitching = !ftueInputAvailability.HasFlag(FTUEInputAvailability.WeaponSwitching);
+            // Secondary firing needs the secondary weapon, so a step that allows it also allows
+            // switching to it.
+            _ftueBlockWeaponSwitching = !(ftueInputAvailability.HasFlag(FTUEInputAvailability.WeaponSwitching) ||
+                                          ftueInputAvailability.HasFlag(FTUEInputAvailability.SecondaryFiring));
             // Firing stays allowed if either primary or secondary firing is allowed.
             _ftueBlockFiring = !(ftueInputAvailability.HasFlag(FTUEInputAvailability.PrimaryFiring) ||
                                  ftueInputAvailability.HasFlag(FTUEInputAvailability.SecondaryFiring));
