@@ -15,11 +15,13 @@ using Source.Core.WebServices.Data;
 using Source.Game.Cameras;
 using Source.Game.Data;
 using Source.Game.Gameplay;
+using Source.Game.Graphics;
 using Source.Game.InputDevices;
 using Source.Game.Menus;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.Objects.Projectiles;
 using Source.Game.Settings;
+using Source.Game.Signals;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.Logging;
 using UnityEngine;
@@ -171,6 +173,26 @@ namespace Game.Tests.Client
             Assert.Equal(10f, after.x, 2);
             Assert.Equal(5f, after.y, 2);
             EngineState.SetField(rocket, "_entity", null);
+        }
+
+        [Fact]
+        public void TheSunRegistersAsADirectionalLightWithItsIntensityWhenTheSceneShows()
+        {
+            var sunObject = new GameObject("Sun");
+            Light light = sunObject.AddComponent<Light>();
+            light.type = LightType.Directional;
+            light.intensity = 0.8f;
+            SYBEVANDirectionalLight sun = sunObject.AddComponent<SYBEVANDirectionalLight>();
+            EngineState.SetField(sun, "_light", light);
+            var visible = new GameplaySceneVisibleSignal();
+            EngineState.SetField(sun, "_gameplaySceneVisibleSignal", visible);
+            sun.Initialize();
+
+            visible.Fire();
+
+            Assert.Equal(LightType.Directional, sun.LightType);
+            Assert.Equal(0.8f, sun.Intensity);
+            Assert.False(light.enabled);
         }
     }
 }

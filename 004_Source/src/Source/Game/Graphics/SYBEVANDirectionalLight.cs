@@ -60,8 +60,10 @@ namespace Source.Game.Graphics
             if (_light != null)
             {
                 // The Unity light is switched off because LightController takes care of this light
-                // from here on.
+                // from here on. Its type and intensity are cached here, as the base OnEnable would.
                 _light.enabled = false;
+                LightType = _light.type;
+                Intensity = _light.intensity;
             }
         
             LightController.AddLight(this);
