@@ -3,6 +3,8 @@ using System.Linq;
 using Game.Tests.Foundation;
 using SYBEVAN.DependencyInjection.Containers;
 using SYBEVAN.Logging;
+using Source.Core.Tweens;
+using Source.Game.VisualEffects;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -148,6 +150,28 @@ namespace Game.Tests.Client
 
             FrameLoop.RunFrames(3);
             Assert.Equal(1, sequencesDone);
+        }
+
+        [Fact]
+        public void ASpawnPodFadesInThenFadesOutAsItSinks()
+        {
+            var podObject = new GameObject("SpawnPod");
+            SpawnPod pod = podObject.AddComponent<SpawnPod>();
+            SpriteRenderer sprite = podObject.AddComponent<SpriteRenderer>();
+            EngineState.SetField(pod, "_spriteRenderer", sprite);
+            pod.PositionTweener = new Vector2Tweener();
+            pod.AlphaTweener = new FloatTweener();
+            bool spawned = false;
+            bool despawned = false;
+            pod.SpawnAnimationComplete += () => spawned = true;
+            pod.DespawnAnimationComplete += instance => despawned = true;
+
+            pod.Spawn(new Vector2(2f, 3f), Vector2.up);
+            Assert.True(FrameLoop.RunUntil(() => spawned, 200));
+            Assert.Equal(1f, sprite.color.a, 2);
+
+            Assert.True(FrameLoop.RunUntil(() => despawned, 400));
+            Assert.Equal(0f, sprite.color.a, 2);
         }
     }
 }

@@ -150,12 +150,14 @@ namespace Source.Game.VisualEffects
                 _positionTweener.Start(position, startPosition, EasingTypes.CubicIn, RoutineDuration);
                 _alphaTweener.Start(1.0f, 0.0f, EasingTypes.CubicInOut, RoutineDuration);
 
-                // Only position animates in this loop; the alpha tween is started but its value is
-                // never applied here.
                 while (_positionTweener.State == TweenState.Running)
                 {
                     _positionTweener.Update();
+                    _alphaTweener.Update();
                     transform.position = _positionTweener.Value;
+                    Color currentColor = _spriteRenderer.color;
+                    currentColor.a = _alphaTweener.Value;
+                    _spriteRenderer.color = currentColor;
                     yield return null;
                 }
 
