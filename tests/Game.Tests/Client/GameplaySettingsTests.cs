@@ -78,5 +78,16 @@ namespace Game.Tests.Client
 
             Assert.Equal(KeyCode.S, second.ControllerSetttings.DesktopButtons.MoveDown.Button);
         }
+
+        [Fact]
+        public void AScrollWheelBindingKeepsItsDirectionWhenReserialised()
+        {
+            Key scrollDown = JsonUtility.FromJson<Key>(JsonUtility.ToJson(new Key(true, false)));
+            Key scrollUp = JsonUtility.FromJson<Key>(JsonUtility.ToJson(new Key(true, true)));
+
+            Assert.Equal(new Key(true, false), scrollDown);
+            Assert.Equal(new Key(true, true), scrollUp);
+            Assert.NotEqual(new Key(KeyCode.None), scrollUp);
+        }
     }
 }

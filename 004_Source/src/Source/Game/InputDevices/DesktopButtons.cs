@@ -181,13 +181,10 @@ namespace Source.Game.InputDevices
     public class Key : System.IEquatable<Key>
     {
         public static readonly string MouseScroll = "Mouse ScrollWheel";
-        private bool _mouseScrollUpDirection;
+        [SerializeField] private bool _mouseScrollUpDirection;
         [SerializeField] private KeyCode _button;
 
-        /// <summary>
-        /// Not serialized, so scroll bindings are lost whenever Unity reserialises this object.
-        /// </summary>
-        private bool _mouseScrollWheel;
+        [SerializeField] private bool _mouseScrollWheel;
 
         public Key(KeyCode input)
         {
