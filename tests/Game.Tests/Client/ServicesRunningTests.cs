@@ -135,8 +135,8 @@ namespace Game.Tests.Client
             Assert.Equal(new[] { "Menus>Menus" }, changes);
         }
 
-        [Fact]
-        public void CompletingATutorialStepMovesToTheNextAndShowsItAtItsAnchor()
+        /// <summary>Starts the tutorial from a fresh checkpoint at the armory step, once the menus have loaded.</summary>
+        private FTUEService StartTheTutorialAtTheArmoryStep()
         {
             var ftue = ProjectContext.ProjectContainer.Get<FTUEService>();
             var loader = ProjectContext.ProjectContainer.Get<ISceneLoader>();
@@ -146,6 +146,13 @@ namespace Game.Tests.Client
             PlayerPrefs.SetInt("FTUECheckpointStep", (int)FTUEStepIndex.GoToArmoryStep);
             ftue.Start();
             Assert.True(_host.Run(() => !loader.IsLoading), "the menus did not load");
+            return ftue;
+        }
+
+        [Fact]
+        public void CompletingATutorialStepMovesToTheNextAndShowsItAtItsAnchor()
+        {
+            var ftue = StartTheTutorialAtTheArmoryStep();
             // The armory's anchors, as the Menus scene holds them.
             var textAnchor = new GameObject("SelectPrimaryTextAnchor");
             new GameObject("SelectPrimaryArrowAnchor");
@@ -166,14 +173,7 @@ namespace Game.Tests.Client
         [Fact]
         public void AnOverlayAffecteeMadeWhileItsTutorialStepRunsMasksItsFilteredObjects()
         {
-            var ftue = ProjectContext.ProjectContainer.Get<FTUEService>();
-            var loader = ProjectContext.ProjectContainer.Get<ISceneLoader>();
-            Assert.True(_host.Run(() => !loader.IsLoading), "the boot's load did not finish");
-            Assert.True(ProjectContext.ProjectContainer.Get<ServerTime>().TryGetServerTime(out long now));
-            PlayerPrefs.SetString("FTUECheckpointSaveTime", now.ToString());
-            PlayerPrefs.SetInt("FTUECheckpointStep", (int)FTUEStepIndex.GoToArmoryStep);
-            ftue.Start();
-            Assert.True(_host.Run(() => !loader.IsLoading), "the menus did not load");
+            var ftue = StartTheTutorialAtTheArmoryStep();
             Assert.Equal(FTUEStepIndex.GoToArmoryStep, ftue.CurrentStepIndex);
 
             // The armory button of the home screen, made after the step began, with a target under it.
